@@ -1,0 +1,69 @@
+/// <summary>
+/// Holds the identity and capability data for one device. Capabilities is shared with the
+/// controller, which fills it in.
+/// </summary>
+internal class DeviceInfo {
+    public string DisplayName;
+    public readonly DeviceInfo.DeviceStrings Names;
+    public readonly FeatureFlags Capabilities;
+    public string Manufacturer;
+    public string Suffix;
+    public string Category;
+    public string Label;
+    public string BaseKey;
+    public string Tag;
+    public string ProductName;
+    public bool IsVirtual;
+    public bool IsJoystick;
+    public string Revision;
+    public string Driver;
+    public string Location;
+    public int VendorId;
+    public int ProductId;
+    public string SerialNumber;
+    public string Description;
+    public string Alias;
+    public Rewired.PidVid VendorProductId;
+    public System.Guid InstanceGuid;
+
+    public DeviceInfo() {
+        Names = new DeviceInfo.DeviceStrings();
+        Capabilities = new FeatureFlags();
+    }
+
+    /// <summary>
+    /// Call this after BaseKey, VendorId and ProductId are set. The ids are cut to 16 bits, and the
+    /// GUID is a SHA-1 hash of BaseKey, so the same key always gives the same GUID.
+    /// </summary>
+    public void ComputeInstanceGuid() {
+        VendorProductId = new Rewired.PidVid((ushort)ProductId, (ushort)VendorId);
+        InstanceGuid = Rewired.Utils.MiscTools.CreateGuidHashSHA1(BaseKey);
+    }
+
+    /// <summary>
+    /// Two devices match only when vendor, product, description, joystick flag and BaseKey are all
+    /// equal. Serial number and GUID are not compared.
+    /// </summary>
+    public bool IsSameDevice(DeviceInfo c) {
+        if(c == null) return false;
+        if(VendorId != c.VendorId) return false;
+        if(ProductId != c.ProductId) return false;
+        if(Description != c.Description) return false;
+        if(IsJoystick != c.IsJoystick) return false;
+        if(BaseKey != c.BaseKey) return false;
+        return true;
+    }
+
+    public class DeviceStrings {
+        public string Caption;
+        public string Subtitle;
+        public string Author;
+        public string Version;
+        public string Model;
+        public string Series;
+        public string Family;
+        public string Edition;
+        public string Notes;
+        public DeviceStrings() {}
+    }
+}

@@ -1,0 +1,5 @@
+internal enum DeviceShareMode : uint
+{
+    Shared = 1u,
+    Exclusive = 2u,
+}

@@ -1,0 +1,32 @@
+/// <summary>
+/// Pairs a HID usage page with a usage id; the name comes from the shared lookup table.
+/// </summary>
+internal sealed class HidUsage {
+
+    private ushort usagePage;
+    private ushort usageId;
+
+    public HidUsage(ushort usagePage, ushort usageId) {
+        this.usagePage = usagePage;
+        this.usageId = usageId;
+    }
+
+    public ushort UsagePage {
+        get {
+            return usagePage;
+        }
+    }
+
+    public ushort UsageId {
+        get {
+            return usageId;
+        }
+    }
+
+    public string UsageName {
+        get {
+            UsageNameTable table = UsageNameTable.Instance;
+            return table.GetUsageName(usagePage, usageId);
+        }
+    }
+}

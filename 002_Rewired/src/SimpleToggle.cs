@@ -1,0 +1,5 @@
+internal enum SimpleToggle : int
+{
+    Off = 0,
+    On = 1,
+}

@@ -1,0 +1,11 @@
+namespace Evtenix.QuibleSphere.LevelEditor
+{
+    /// <summary>
+    /// Whether move handles sit at the bounds center or the pivot.
+    /// </summary>
+    internal enum HandleMovePivot
+    {
+        Center,
+        Pivot
+    }
+}
