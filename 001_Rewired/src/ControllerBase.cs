@@ -2,7 +2,7 @@
 /// Base for a Linux joystick opened through a device handle. Identity comes from the DeviceInfo
 /// passed in, and the handle is released on dispose or finalization.
 /// </summary>
-internal abstract class ControllerBase : System.IDisposable, HidJoystickDevice {
+internal abstract partial class ControllerBase : System.IDisposable, HidJoystickDevice {
 
     private readonly DeviceInfo _deviceInfo;
     private ControllerBase.ConnectionState _state;
@@ -191,9 +191,9 @@ internal abstract class ControllerBase : System.IDisposable, HidJoystickDevice {
         if(!IsAttached)
             return false;
 
-        // The buffer is sized by whole words. With 64-bit words this gives 1 + 50/64 = 1 word, or
-        // 64 bits. With 32-bit words it gives 1 + 50/32 = 2 words, or 64 bits.
-        int element_count = 1 + 50 / HidNativeHelper.BitsPerWord;
+        // The buffer holds all 128 force-feedback bits in whole words: 2 words of 64 bits, or 4 of
+        // 32 bits.
+        int element_count = 1 + 127 / HidNativeHelper.BitsPerWord;
 
         int bit_count = element_count * HidNativeHelper.BitsPerWord;
 
@@ -201,7 +201,8 @@ internal abstract class ControllerBase : System.IDisposable, HidJoystickDevice {
         // 32-bit.
         var buffer = new Rewired.Utils.Classes.Data.NativeBuffer(element_count * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4));
 
-        if(HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(21, bit_count), (System.IntPtr)buffer) < 0)
+        // The request takes the buffer's length in bytes.
+        if(HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(21, buffer.Length), (System.IntPtr)buffer) < 0)
             return false;
 
         capabilities.IsEnabled = HidNativeHelper.TestBit(90, (System.IntPtr)buffer);
@@ -222,7 +223,7 @@ internal abstract class ControllerBase : System.IDisposable, HidJoystickDevice {
 
         // The result of this call is not checked. If the call fails, effectCount stays 0, so Mode
         // becomes 0.
-        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEffectCountRequest(), out effectCount);
+        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEffectsRequest(), out effectCount);
 
         capabilities.Mode = (int)effectCount;
 

@@ -55,15 +55,15 @@ internal class DeviceInfo {
     }
 
     public class DeviceStrings {
-        public string Caption;
-        public string Subtitle;
-        public string Author;
-        public string Version;
-        public string Model;
-        public string Series;
-        public string Family;
-        public string Edition;
-        public string Notes;
+        public string Abs;
+        public string Ev;
+        public string Ff;
+        public string Key;
+        public string Led;
+        public string Msc;
+        public string Rel;
+        public string Snd;
+        public string Sw;
         public DeviceStrings() {}
     }
 }

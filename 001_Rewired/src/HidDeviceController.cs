@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Rewired;
 using Rewired.Utils;
 using Rewired.Utils.Classes.Data;
+using AxisInput = LinuxJoystickDataSource_Axis;
 
 internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoystickDevice, Joystick
 {
@@ -410,6 +411,56 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         axisCount = axes.Length;
         hatCount = hats.Length;
         defaultAxisCount = defaultAxis == null ? 0 : 1;
+    }
+
+    /// <summary>
+    /// Reads the input events waiting on the non-blocking handle and applies each to its element
+    /// through the maps OnReady built: keys to buttons, absolute codes to axes or hats, relative
+    /// codes to relative axes.
+    /// </summary>
+    private unsafe void ReadInput()
+    {
+        if (!IsAttached) return;
+        double now = ReInput.realTime;
+        while (true)
+        {
+            int bytesRead;
+            fixed (HidNativeInterop.InputEventRecord* buffer = eventRecords)
+            {
+                bytesRead = HidNativeReader.Read(Handle, (IntPtr)buffer, eventBufferSize);
+            }
+            // Nothing waiting (-1 with EAGAIN), or the device is gone.
+            if (bytesRead < eventRecordSize) return;
+            int count = bytesRead / eventRecordSize;
+            for (int i = 0; i < count; i++)
+            {
+                DispatchEvent(eventRecords[i].Type, eventRecords[i].Code, eventRecords[i].Value, now);
+            }
+            if (bytesRead < eventBufferSize) return;
+        }
+    }
+
+    private void DispatchEvent(int type, int code, int value, double timestamp)
+    {
+        ButtonInput button;
+        AxisInput axis;
+        DirectionalPad hat;
+        switch (type)
+        {
+            case 1: // EV_KEY
+                if (buttonMap != null && buttonMap.TryGetValue(code, out button)) button.Refresh(value, timestamp);
+                break;
+            case 2: // EV_REL
+                if (axisMap != null && axisMap.TryGetValue(code, out axis) && !axis.calibration.IsAbsolute) axis.AddDelta(value, timestamp);
+                break;
+            case 3: // EV_ABS; codes 16-23 are the hat pairs, X even and Y odd
+                if (code >= 16 && code <= 23)
+                {
+                    if (hatMap != null && hatMap.TryGetValue(code & ~1, out hat)) hat.UpdateAxis(value, code & 1, timestamp);
+                }
+                else if (axisMap != null && axisMap.TryGetValue(code, out axis) && axis.calibration.IsAbsolute) axis.Refresh(value, timestamp);
+                break;
+        }
     }
 
     private void PollState()

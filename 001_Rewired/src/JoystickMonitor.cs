@@ -121,7 +121,7 @@ internal class JoystickMonitor : IDisposable
 
         List<DeviceInfo> deviceInfos = new List<DeviceInfo>();
 
-        DeviceBlacklist.Refresh();
+        GamepadDeviceFilter.EnsureInitialized();
 
         try
         {
@@ -194,7 +194,7 @@ internal class JoystickMonitor : IDisposable
 
                     // Both ids are cut to 16 bits before the lookup, so a value such as 0x1046D
                     // would be checked as 0x046D.
-                    if (DeviceBlacklist.IsBlacklisted((ushort)info.VendorId, (ushort)info.ProductId))
+                    if (GamepadDeviceFilter.IsIgnoredDevice((ushort)info.VendorId, (ushort)info.ProductId))
                         continue;
 
                     // Devices are added before the remaining fields are filled; DeviceInfo is a

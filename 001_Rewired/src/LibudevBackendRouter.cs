@@ -1,4 +1,7 @@
 using System;
+using LinkedLibudevBinding = LibudevBinding<LinkedLibudev>;
+using DlopenLibudevBinding = LibudevBinding<DlopenLibudev>;
+using ProbedLibudevBinding = LibudevBinding<ProbedLibudev>;
 
 internal static class LibudevBackendRouter {
     private static readonly BackendKind _version;
@@ -439,6 +442,19 @@ internal static class LibudevBackendRouter {
                 return DlopenLibudevBinding.GetDeviceLink(handle, name);
             default:
                 return IntPtr.Zero;
+        }
+    }
+
+    public static int AddMonitorFilter(IntPtr handle, string subsystem, string devtype) {
+        switch (_version) {
+            case BackendKind.Linked:
+                return LinkedLibudevBinding.AddMonitorFilter(handle, subsystem, devtype);
+            case BackendKind.Probed:
+                return ProbedLibudevBinding.AddMonitorFilter(handle, subsystem, devtype);
+            case BackendKind.Dlopen:
+                return DlopenLibudevBinding.AddMonitorFilter(handle, subsystem, devtype);
+            default:
+                return -1;
         }
     }
 

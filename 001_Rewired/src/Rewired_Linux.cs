@@ -133,9 +133,9 @@ internal class AxisCalibration { // abs axis info
         // calculate zero point
         if (min >= max) { min = short.MinValue; max = short.MaxValue; } // min or max are invalid, so use the signed 16-bit range
         if ((min < 0) && (max > 0)) {
-            // With min -32768 and max 32767 this gives 32767 + 1 - 32768 = 0, so a symmetric
-            // signed range centres on zero.
-            this.Zero = (max + 1 + min); // min is negative and max is positive
+            // The midpoint: with min -32768 and max 32767 this gives (32767 + 1 - 32768) >> 1 = 0,
+            // and with -100..200 it gives 50.
+            this.Zero = ((max + 1 + min) >> 1); // min is negative and max is positive
         } else if ((min < max) && (max > 0)) {
             // For a range of 0..255 this gives (255 + 1) >> 1 = 128.
             this.Zero = ((max + 1) >> 1); // use max/2 if max is positive and min is not negative

@@ -1,0 +1,246 @@
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// Finds and opens a libudev library. Throws DllNotFoundException when it can't.
+/// </summary>
+internal interface ILibudevLocator {
+    IntPtr Open();
+}
+
+/// <summary>
+/// The library the plug-in is linked against, found as a DllImport would find it.
+/// </summary>
+internal struct LinkedLibudev : ILibudevLocator {
+    public IntPtr Open() {
+        return NativeLibrary.Load("libudev.so.1", typeof(LinkedLibudev).Assembly, null);
+    }
+}
+
+/// <summary>
+/// The older soname, opened directly with dlopen.
+/// </summary>
+internal struct DlopenLibudev : ILibudevLocator {
+    public IntPtr Open() {
+        return NativeLibrary.Load("libudev.so.0");
+    }
+}
+
+/// <summary>
+/// The first of the usual names and library folders that opens.
+/// </summary>
+internal struct ProbedLibudev : ILibudevLocator {
+    private static readonly string[] Candidates = {
+        "libudev.so",
+        "/usr/lib/x86_64-linux-gnu/libudev.so.1", "/lib/x86_64-linux-gnu/libudev.so.1",
+        "/usr/lib/aarch64-linux-gnu/libudev.so.1", "/usr/lib64/libudev.so.1", "/usr/lib/libudev.so.1",
+        "/usr/lib/x86_64-linux-gnu/libudev.so.0", "/usr/lib64/libudev.so.0", "/usr/lib/libudev.so.0",
+    };
+
+    public IntPtr Open() {
+        IntPtr handle;
+        for(int i = 0; i < Candidates.Length; i++) {
+            if(NativeLibrary.TryLoad(Candidates[i], out handle)) return handle;
+        }
+        throw new DllNotFoundException("libudev");
+    }
+}
+
+/// <summary>
+/// The libudev calls that LibudevBackendRouter makes, for the library a locator finds. Each member
+/// wraps the udev function its callers need, whatever the router calls it (the router's names
+/// are kept). The type initializer opens the library, so every call throws when it can't be used.
+/// </summary>
+internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, ILibudevLocator {
+
+    private static readonly IntPtr _library = default(TLocator).Open();
+
+    private static readonly IntPtr _udev_new = Export("udev_new");
+    private static readonly IntPtr _udev_unref = Export("udev_unref");
+    private static readonly IntPtr _enumerate_new = Export("udev_enumerate_new");
+    private static readonly IntPtr _enumerate_unref = Export("udev_enumerate_unref");
+    private static readonly IntPtr _enumerate_add_match_subsystem = Export("udev_enumerate_add_match_subsystem");
+    private static readonly IntPtr _enumerate_add_match_sysname = Export("udev_enumerate_add_match_sysname");
+    private static readonly IntPtr _enumerate_scan_devices = Export("udev_enumerate_scan_devices");
+    private static readonly IntPtr _enumerate_get_list_entry = Export("udev_enumerate_get_list_entry");
+    private static readonly IntPtr _list_entry_get_name = Export("udev_list_entry_get_name");
+    private static readonly IntPtr _list_entry_get_next = Export("udev_list_entry_get_next");
+    private static readonly IntPtr _device_new_from_syspath = Export("udev_device_new_from_syspath");
+    private static readonly IntPtr _device_unref = Export("udev_device_unref");
+    private static readonly IntPtr _device_get_parent = Export("udev_device_get_parent");
+    private static readonly IntPtr _device_get_subsystem = Export("udev_device_get_subsystem");
+    private static readonly IntPtr _device_get_devtype = Export("udev_device_get_devtype");
+    private static readonly IntPtr _device_get_sysname = Export("udev_device_get_sysname");
+    private static readonly IntPtr _device_get_syspath = Export("udev_device_get_syspath");
+    private static readonly IntPtr _device_get_sysnum = Export("udev_device_get_sysnum");
+    private static readonly IntPtr _device_get_devnode = Export("udev_device_get_devnode");
+    private static readonly IntPtr _device_get_action = Export("udev_device_get_action");
+    private static readonly IntPtr _device_get_is_initialized = Export("udev_device_get_is_initialized");
+    private static readonly IntPtr _device_get_property_value = Export("udev_device_get_property_value");
+    private static readonly IntPtr _device_get_sysattr_value = Export("udev_device_get_sysattr_value");
+    private static readonly IntPtr _device_set_sysattr_value = Export("udev_device_set_sysattr_value");
+    private static readonly IntPtr _monitor_new_from_netlink = Export("udev_monitor_new_from_netlink");
+    private static readonly IntPtr _monitor_filter_add_match_subsystem_devtype = Export("udev_monitor_filter_add_match_subsystem_devtype");
+    private static readonly IntPtr _monitor_enable_receiving = Export("udev_monitor_enable_receiving");
+    private static readonly IntPtr _monitor_get_fd = Export("udev_monitor_get_fd");
+    private static readonly IntPtr _monitor_receive_device = Export("udev_monitor_receive_device");
+
+    private static IntPtr Export(string name) {
+        return NativeLibrary.GetExport(_library, name);
+    }
+
+    #region Context
+
+    public static IntPtr CreateContext() { return ((delegate* unmanaged<IntPtr>)_udev_new)(); }
+
+    public static void ReleaseContext(IntPtr udev) { ((delegate* unmanaged<IntPtr, IntPtr>)_udev_unref)(udev); }
+
+    #endregion
+
+    #region Enumerator
+
+    /// <summary>udev_enumerate_new</summary>
+    public static IntPtr GetParentDevice(IntPtr udev) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_new)(udev); }
+
+    /// <summary>udev_enumerate_unref</summary>
+    public static void RetainContext(IntPtr enumerator) { ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_unref)(enumerator); }
+
+    /// <summary>udev_enumerate_add_match_subsystem</summary>
+    public static int SetSysattrValue(IntPtr enumerator, string subsystem) { return CallWithString(_enumerate_add_match_subsystem, enumerator, subsystem); }
+
+    /// <summary>udev_enumerate_add_match_sysname</summary>
+    public static int GetSysattrValue(IntPtr enumerator, string sysname) { return CallWithString(_enumerate_add_match_sysname, enumerator, sysname); }
+
+    /// <summary>udev_enumerate_scan_devices</summary>
+    public static int GetDevnum(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, int>)_enumerate_scan_devices)(enumerator); }
+
+    /// <summary>udev_enumerate_get_list_entry</summary>
+    public static IntPtr GetDeviceFileHandle(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_get_list_entry)(enumerator); }
+
+    /// <summary>udev_list_entry_get_name: the device's syspath</summary>
+    public static Utf8Pointer GetDeviceNodeInfo(IntPtr entry) { return ((delegate* unmanaged<IntPtr, void*>)_list_entry_get_name)(entry); }
+
+    /// <summary>udev_list_entry_get_next</summary>
+    public static IntPtr OpenDeviceHandle(IntPtr entry) { return ((delegate* unmanaged<IntPtr, IntPtr>)_list_entry_get_next)(entry); }
+
+    #endregion
+
+    #region Device
+
+    /// <summary>udev_device_new_from_syspath</summary>
+    public static IntPtr GetDeviceByName(IntPtr udev, string syspath) {
+        IntPtr text = Marshal.StringToCoTaskMemUTF8(syspath);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr>)_device_new_from_syspath)(udev, text);
+        } finally {
+            Marshal.FreeCoTaskMem(text);
+        }
+    }
+
+    /// <summary>udev_device_unref</summary>
+    public static void ReleaseDevice(IntPtr device) { ((delegate* unmanaged<IntPtr, IntPtr>)_device_unref)(device); }
+
+    /// <summary>udev_device_get_parent: borrowed from the child, never released</summary>
+    public static IntPtr GetNextListEntry(IntPtr device) { return ((delegate* unmanaged<IntPtr, IntPtr>)_device_get_parent)(device); }
+
+    /// <summary>udev_device_get_subsystem</summary>
+    public static Utf8Pointer GetEntryValue(IntPtr device) { return GetString(_device_get_subsystem, device); }
+
+    /// <summary>udev_device_get_devtype</summary>
+    public static Utf8Pointer GetEntryDevtype(IntPtr device) { return GetString(_device_get_devtype, device); }
+
+    /// <summary>udev_device_get_syspath</summary>
+    public static Utf8Pointer GetEntryPath(IntPtr device) { return GetString(_device_get_syspath, device); }
+
+    /// <summary>udev_device_get_sysname</summary>
+    public static Utf8Pointer GetDeviceNode(IntPtr device) { return GetString(_device_get_sysname, device); }
+
+    /// <summary>udev_device_get_sysnum</summary>
+    public static Utf8Pointer GetDeviceTag(IntPtr device) { return GetString(_device_get_sysnum, device); }
+
+    /// <summary>udev_device_get_devnode: the path to open, such as /dev/input/event0</summary>
+    public static Utf8Pointer GetDeviceDriver(IntPtr device) { return GetString(_device_get_devnode, device); }
+
+    /// <summary>udev_device_get_action: "add" or "remove" for a monitor's device</summary>
+    public static Utf8Pointer GetDeviceSubsystem(IntPtr device) { return GetString(_device_get_action, device); }
+
+    /// <summary>udev_device_get_is_initialized</summary>
+    public static int GetDeviceMajor(IntPtr device) { return ((delegate* unmanaged<IntPtr, int>)_device_get_is_initialized)(device); }
+
+    /// <summary>udev_device_get_property_value</summary>
+    public static Utf8Pointer GetDeviceProperty(IntPtr device, string name) { return GetString(_device_get_property_value, device, name); }
+
+    /// <summary>udev_device_get_sysattr_value</summary>
+    public static Utf8Pointer GetDeviceAttribute(IntPtr device, string name) { return GetString(_device_get_sysattr_value, device, name); }
+
+    /// <summary>udev_device_set_sysattr_value</summary>
+    public static int SetDeviceAttributeValue(IntPtr device, string name, string value) {
+        IntPtr nameText = Marshal.StringToCoTaskMemUTF8(name);
+        IntPtr valueText = Marshal.StringToCoTaskMemUTF8(value);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr, int>)_device_set_sysattr_value)(device, nameText, valueText);
+        } finally {
+            Marshal.FreeCoTaskMem(nameText);
+            Marshal.FreeCoTaskMem(valueText);
+        }
+    }
+
+    #endregion
+
+    #region Monitor
+
+    /// <summary>udev_monitor_new_from_netlink</summary>
+    public static IntPtr GetDeviceLink(IntPtr udev, string name) {
+        IntPtr text = Marshal.StringToCoTaskMemUTF8(name);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr>)_monitor_new_from_netlink)(udev, text);
+        } finally {
+            Marshal.FreeCoTaskMem(text);
+        }
+    }
+
+    /// <summary>udev_monitor_filter_add_match_subsystem_devtype; a null devtype matches any</summary>
+    public static int AddMonitorFilter(IntPtr monitor, string subsystem, string devtype) {
+        IntPtr subsystemText = Marshal.StringToCoTaskMemUTF8(subsystem);
+        IntPtr devtypeText = Marshal.StringToCoTaskMemUTF8(devtype);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr, int>)_monitor_filter_add_match_subsystem_devtype)(monitor, subsystemText, devtypeText);
+        } finally {
+            Marshal.FreeCoTaskMem(subsystemText);
+            Marshal.FreeCoTaskMem(devtypeText);
+        }
+    }
+
+    /// <summary>udev_monitor_enable_receiving</summary>
+    public static int GetDeviceFlags(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_enable_receiving)(monitor); }
+
+    /// <summary>udev_monitor_get_fd</summary>
+    public static int GetDeviceAction(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_get_fd)(monitor); }
+
+    /// <summary>udev_monitor_receive_device</summary>
+    public static IntPtr GetDeviceContext(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, IntPtr>)_monitor_receive_device)(monitor); }
+
+    #endregion
+
+    private static Utf8Pointer GetString(IntPtr function, IntPtr device) {
+        return ((delegate* unmanaged<IntPtr, void*>)function)(device);
+    }
+
+    private static Utf8Pointer GetString(IntPtr function, IntPtr device, string name) {
+        IntPtr text = Marshal.StringToCoTaskMemUTF8(name);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, void*>)function)(device, text);
+        } finally {
+            Marshal.FreeCoTaskMem(text);
+        }
+    }
+
+    private static int CallWithString(IntPtr function, IntPtr handle, string value) {
+        IntPtr text = Marshal.StringToCoTaskMemUTF8(value);
+        try {
+            return ((delegate* unmanaged<IntPtr, IntPtr, int>)function)(handle, text);
+        } finally {
+            Marshal.FreeCoTaskMem(text);
+        }
+    }
+}

@@ -1,0 +1,135 @@
+// Stand-in for the input library core (Rewired), which is not in the repository: hardware maps,
+// which say where each of a controller's elements comes from on one platform.
+using System;
+
+namespace Rewired.Data.Mapping {
+
+    public class HardwareJoystickMap {
+
+        /// <summary>
+        /// The part of a map for one input platform.
+        /// </summary>
+        public abstract class Platform {
+            public readonly InputPlatform platform;
+
+            protected Platform(InputPlatform platform) {
+                this.platform = platform;
+            }
+        }
+
+        public class Platform_Linux_Base : Platform {
+            public Axis[] Axes_orig;
+            public Button[] Buttons_orig;
+
+            public Platform_Linux_Base() : base(InputPlatform.Linux) {
+            }
+
+            public class Axis {
+                public HardwareElementSourceTypeWithHat sourceType;
+                public int sourceAxis;
+                public int sourceButton;
+                public Pole buttonAxisContribution;
+                public int sourceHat;
+                public AxisDirection sourceHatDirection;
+                public AxisRange sourceHatRange;
+                public bool invert;
+            }
+
+            public class Button {
+                public HardwareElementSourceTypeWithHat sourceType;
+                public bool ignoreIfButtonsActive;
+                public int[] ignoreIfButtonsActiveButtons = new int[0];
+                public bool requireMultipleButtons;
+                public int[] requiredButtons = new int[0];
+                public int sourceButton;
+                public int sourceAxis;
+                public float axisDeadZone;
+                public Pole sourceAxisPole;
+                public int sourceHat;
+                public HatDirection sourceHatDirection;
+                public HatType sourceHatType;
+            }
+        }
+    }
+
+    public struct HardwareMapIdentifier {
+        public Guid guid;
+    }
+
+    /// <summary>
+    /// The map the game's side of the library keeps for a connected controller.
+    /// </summary>
+    public class HardwareControllerMap_Game {
+        public readonly string controllerName;
+        public readonly int axisCount;
+        public readonly int buttonCount;
+
+        public HardwareControllerMap_Game(string controllerName, int axisCount, int buttonCount) {
+            this.controllerName = controllerName;
+            this.axisCount = axisCount;
+            this.buttonCount = buttonCount;
+        }
+    }
+
+    /// <summary>
+    /// A hardware map as handed to a platform input manager.
+    /// </summary>
+    public class HardwareJoystickMap_InputManager {
+
+        /// <summary>
+        /// Unknown controllers keep their hats' directions from this button index on, eight to a
+        /// hat and two hats at most.
+        /// </summary>
+        public const int UnknownControllerHatButtonStart = 128;
+
+        public HardwareMapIdentifier hardwareMapIdentifier;
+        public string controllerName;
+        public bool isUnknownController;
+        public bool useSystemName;
+        public int axisCount;
+        public int buttonCount;
+        public HardwareJoystickMap.Platform map;
+
+        public HardwareControllerMap_Game ToGameHardwareControllerMap() {
+            return new HardwareControllerMap_Game(controllerName, axisCount, buttonCount);
+        }
+
+        /// <summary>
+        /// The generic map of a controller no map knows: every axis and button as it is, and, when
+        /// it has hats, the first two hats as eight buttons each after the first 128 buttons.
+        /// </summary>
+        public static HardwareJoystickMap_InputManager CreateUnknown(BridgedControllerHWInfo info) {
+            int hats = Math.Min(info.hardwareHatCount, 2);
+            int plainButtons = hats > 0 ? UnknownControllerHatButtonStart : info.hardwareButtonCount;
+
+            var map = new HardwareJoystickMap_InputManager();
+            map.controllerName = "Unknown Controller";
+            map.isUnknownController = true;
+            map.useSystemName = true;
+            map.axisCount = info.hardwareAxisCount;
+            map.buttonCount = plainButtons + hats * 8;
+
+            if(info.inputManagerSource == InputSource.Linux) {
+                var linux = new HardwareJoystickMap.Platform_Linux_Base();
+                linux.Axes_orig = new HardwareJoystickMap.Platform_Linux_Base.Axis[map.axisCount];
+                for(int i = 0; i < map.axisCount; i++) {
+                    linux.Axes_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Axis { sourceType = HardwareElementSourceTypeWithHat.Axis, sourceAxis = i };
+                }
+                linux.Buttons_orig = new HardwareJoystickMap.Platform_Linux_Base.Button[map.buttonCount];
+                for(int i = 0; i < plainButtons; i++) {
+                    linux.Buttons_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
+                }
+                for(int i = 0; i < hats * 8; i++) {
+                    linux.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_Linux_Base.Button {
+                        sourceType = HardwareElementSourceTypeWithHat.Hat,
+                        sourceHat = i / 8,
+                        sourceHatDirection = (HatDirection)(i % 8),
+                        sourceHatType = HatType.EightWay
+                    };
+                }
+                map.map = linux;
+            }
+            return map;
+        }
+    }
+}

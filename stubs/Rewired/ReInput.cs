@@ -1,0 +1,129 @@
+// Stand-in for the input library core (Rewired), which is not in the repository: the static entry
+// point ReInput, its clock and settings, and the hardware maps it hands the platform plug-ins.
+using System;
+using Rewired.Data;
+using Rewired.Data.Mapping;
+using UnityEngine;
+
+namespace Rewired {
+
+    public static class ReInput {
+
+        private static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
+        private static readonly TimeHelper _time = new TimeHelper();
+        private static readonly ControllerHelper _controllers = new ControllerHelper();
+        private static ConfigVars _configVars = new ConfigVars();
+        private static int _nextJoystickId;
+
+        /// <summary>
+        /// Seconds since the library started, from a monotonic clock.
+        /// </summary>
+        public static double realTime {
+            get { return _clock.Elapsed.TotalSeconds; }
+        }
+
+        public static TimeHelper time {
+            get { return _time; }
+        }
+
+        public static ConfigVars configVars {
+            get { return _configVars; }
+            set { _configVars = value ?? new ConfigVars(); }
+        }
+
+        public static Platforms.Platform currentPlatform {
+            get { return Utils.UnityTools.platform; }
+        }
+
+        /// <summary>
+        /// The update loop being processed now; the InputManager sets it before it updates a loop.
+        /// </summary>
+        public static UpdateLoopType currentUpdateLoop { get; set; }
+
+        public static ControllerHelper controllers {
+            get { return _controllers; }
+        }
+
+        public static int GetNewJoystickId() {
+            return _nextJoystickId++;
+        }
+
+        /// <summary>
+        /// The hardware map for a controller. The stand-in has no maps of known controllers, so
+        /// every controller gets the generic map built from its element counts.
+        /// </summary>
+        public static HardwareJoystickMap_InputManager GetHardwareJoystickMap_InputManager(BridgedControllerHWInfo info) {
+            if(info == null) return null;
+            return HardwareJoystickMap_InputManager.CreateUnknown(info);
+        }
+
+        public class TimeHelper {
+
+            public float unscaledTime {
+                get { return (float)realTime; }
+            }
+        }
+
+        public class ControllerHelper {
+
+            private readonly Keyboard _keyboard = new Keyboard();
+
+            public Keyboard Keyboard {
+                get { return _keyboard; }
+            }
+        }
+    }
+
+    public class Keyboard {
+
+        public bool GetKeyDown(KeyCode key) {
+            return Input.GetKeyDown(key);
+        }
+    }
+
+    public static class Logger {
+
+        public static void Log(object message) {
+            Console.Error.WriteLine("Rewired: " + message);
+        }
+
+        public static void LogWarning(object message) {
+            Console.Error.WriteLine("Rewired warning: " + message);
+        }
+
+        public static void LogError(object message) {
+            Console.Error.WriteLine("Rewired error: " + message);
+        }
+    }
+}
+
+namespace Rewired.Data {
+
+    public interface IConfigVars_Internal {
+    }
+
+    public class ConfigVars : IConfigVars_Internal {
+
+        public Config.UpdateLoopSetting updateLoop = Config.UpdateLoopSetting.Update;
+        public bool useNativeMouse;
+        public bool useNativeKeyboard;
+        public bool useEnhancedDeviceSupport = true;
+        public bool force4WayHatsOnUnknownControllers;
+
+        public bool GetPlatformVar_useNativeMouse() { return useNativeMouse; }
+
+        public bool GetPlatformVar_useNativeKeyboard() { return useNativeKeyboard; }
+
+        public bool GetPlatformVar_useEnhancedDeviceSupport() { return useEnhancedDeviceSupport; }
+    }
+}
+
+namespace Rewired.Internal {
+
+    /// <summary>
+    /// The text a developer tool writes to the screen.
+    /// </summary>
+    public class GUIText {
+        public string text = string.Empty;
+    }
+}
