@@ -1,5 +1,4 @@
 using System;
-using LinkedLibudevBinding = LibudevBinding<LinkedLibudev>;
 using DlopenLibudevBinding = LibudevBinding<DlopenLibudev>;
 using ProbedLibudevBinding = LibudevBinding<ProbedLibudev>;
 

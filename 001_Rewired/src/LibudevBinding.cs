@@ -9,15 +9,6 @@ internal interface ILibudevLocator {
 }
 
 /// <summary>
-/// The library the plug-in is linked against, found as a DllImport would find it.
-/// </summary>
-internal struct LinkedLibudev : ILibudevLocator {
-    public IntPtr Open() {
-        return NativeLibrary.Load("libudev.so.1", typeof(LinkedLibudev).Assembly, null);
-    }
-}
-
-/// <summary>
 /// The older soname, opened directly with dlopen.
 /// </summary>
 internal struct DlopenLibudev : ILibudevLocator {
@@ -47,9 +38,50 @@ internal struct ProbedLibudev : ILibudevLocator {
 }
 
 /// <summary>
-/// The libudev calls that LibudevBackendRouter makes, for the library a locator finds. Each member
-/// wraps the udev function its callers need, whatever the router calls it (the router's names
-/// are kept). The type initializer opens the library, so every call throws when it can't be used.
+/// The libudev calls that LibudevBackendRouter makes, imported from the library the plug-in is
+/// linked against, under the router's names; each throws DllNotFoundException when that library
+/// is missing. LibudevBinding makes the same calls on a library opened at run time.
+/// </summary>
+internal static class LinkedLibudevBinding {
+
+    private const string Library = "libudev.so.1";
+
+    [DllImport(Library, EntryPoint = "udev_new")] public static extern IntPtr CreateContext();
+    [DllImport(Library, EntryPoint = "udev_unref")] public static extern IntPtr ReleaseContext(IntPtr udev);
+    [DllImport(Library, EntryPoint = "udev_enumerate_new")] public static extern IntPtr GetParentDevice(IntPtr udev);
+    [DllImport(Library, EntryPoint = "udev_enumerate_unref")] public static extern IntPtr RetainContext(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem")] public static extern int SetSysattrValue(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string subsystem);
+    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname")] public static extern int GetSysattrValue(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string sysname);
+    [DllImport(Library, EntryPoint = "udev_enumerate_scan_devices")] public static extern int GetDevnum(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetDeviceFileHandle(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_list_entry_get_name")] public static extern Utf8Pointer GetDeviceNodeInfo(IntPtr entry);
+    [DllImport(Library, EntryPoint = "udev_list_entry_get_next")] public static extern IntPtr OpenDeviceHandle(IntPtr entry);
+    [DllImport(Library, EntryPoint = "udev_device_new_from_syspath")] public static extern IntPtr GetDeviceByName(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string syspath);
+    [DllImport(Library, EntryPoint = "udev_device_unref")] public static extern IntPtr ReleaseDevice(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetNextListEntry(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8Pointer GetEntryValue(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_devtype")] public static extern Utf8Pointer GetEntryDevtype(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_syspath")] public static extern Utf8Pointer GetEntryPath(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_sysname")] public static extern Utf8Pointer GetDeviceNode(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_sysnum")] public static extern Utf8Pointer GetDeviceTag(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_devnode")] public static extern Utf8Pointer GetDeviceDriver(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_action")] public static extern Utf8Pointer GetDeviceSubsystem(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_is_initialized")] public static extern int GetDeviceMajor(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_property_value")] public static extern Utf8Pointer GetDeviceProperty(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
+    [DllImport(Library, EntryPoint = "udev_device_get_sysattr_value")] public static extern Utf8Pointer GetDeviceAttribute(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
+    [DllImport(Library, EntryPoint = "udev_device_set_sysattr_value")] public static extern int SetDeviceAttributeValue(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, [MarshalAs(UnmanagedType.LPUTF8Str)] string value);
+    [DllImport(Library, EntryPoint = "udev_monitor_new_from_netlink")] public static extern IntPtr GetDeviceLink(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
+    [DllImport(Library, EntryPoint = "udev_monitor_filter_add_match_subsystem_devtype")] public static extern int AddMonitorFilter(IntPtr monitor, [MarshalAs(UnmanagedType.LPUTF8Str)] string subsystem, [MarshalAs(UnmanagedType.LPUTF8Str)] string devtype);
+    [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving")] public static extern int GetDeviceFlags(IntPtr monitor);
+    [DllImport(Library, EntryPoint = "udev_monitor_get_fd")] public static extern int GetDeviceAction(IntPtr monitor);
+    [DllImport(Library, EntryPoint = "udev_monitor_receive_device")] public static extern IntPtr GetDeviceContext(IntPtr monitor);
+}
+
+/// <summary>
+/// The libudev calls that LibudevBackendRouter makes, for a library a locator finds and opens at
+/// run time. Each member wraps the udev function its callers need, whatever the router calls it
+/// (the router's names are kept; LinkedLibudevBinding declares the same calls). The type
+/// initializer opens the library, so every call throws when it can't be used.
 /// </summary>
 internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, ILibudevLocator {
 

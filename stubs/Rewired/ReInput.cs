@@ -7,19 +7,18 @@ using UnityEngine;
 
 namespace Rewired {
 
-    public static class ReInput {
+    public static partial class ReInput {
 
-        private static readonly System.Diagnostics.Stopwatch _clock = System.Diagnostics.Stopwatch.StartNew();
         private static readonly TimeHelper _time = new TimeHelper();
         private static readonly ControllerHelper _controllers = new ControllerHelper();
         private static ConfigVars _configVars = new ConfigVars();
         private static int _nextJoystickId;
 
         /// <summary>
-        /// Seconds since the library started, from a monotonic clock.
+        /// Seconds since the start, by the engine's clock.
         /// </summary>
         public static double realTime {
-            get { return _clock.Elapsed.TotalSeconds; }
+            get { return UnityEngine.Time.realtimeSinceStartup; }
         }
 
         public static TimeHelper time {
@@ -60,25 +59,10 @@ namespace Rewired {
         public class TimeHelper {
 
             public float unscaledTime {
-                get { return (float)realTime; }
+                get { return UnityEngine.Time.unscaledTime; }
             }
         }
 
-        public class ControllerHelper {
-
-            private readonly Keyboard _keyboard = new Keyboard();
-
-            public Keyboard Keyboard {
-                get { return _keyboard; }
-            }
-        }
-    }
-
-    public class Keyboard {
-
-        public bool GetKeyDown(KeyCode key) {
-            return Input.GetKeyDown(key);
-        }
     }
 
     public static class Logger {

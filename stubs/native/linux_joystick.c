@@ -28,7 +28,7 @@
 #define EXPORT __attribute__((visibility("default")))
 #define MAX_FDS 8
 #define QUEUE_LEN 256
-#define MON_QUEUE_LEN 64
+#define MAX_MONITORS 8
 #define NUM_BUTTONS 12
 #define FIRST_BUTTON 304
 #define NUM_EFFECTS 16
@@ -87,17 +87,10 @@ static unsigned char key_state[KEY_CNT / 8];
 static struct simfd fds[MAX_FDS];
 static struct effect effects[NUM_EFFECTS];
 static int rumble_strong, rumble_weak, rumble_writes, context_count;
-static int mon_pipe[2] = { -1, -1 };
-static char mon_queue[MON_QUEUE_LEN]; /* 'a' = add, 'r' = remove */
-static int mon_head, mon_count;       /* one byte sits in the pipe per entry */
-
-__attribute__((constructor)) static void sim_init(void) {
-    RESOLVE();
-    LOCK();
-    if (mon_pipe[0] < 0 && pipe2(mon_pipe, O_NONBLOCK | O_CLOEXEC) != 0)
-        mon_pipe[0] = mon_pipe[1] = -1;
-    UNLOCK();
-}
+/* Each monitor has its own pipe, like a netlink socket: every hot-plug event is written to all
+ * live monitors as one byte, 'a' (add) or 'r' (remove). */
+struct udev_monitor { int refs; int pipe[2]; };
+static struct udev_monitor *monitors[MAX_MONITORS];
 
 static int read_locked(const int *v) {
     LOCK();
@@ -157,20 +150,15 @@ static void queue_event(int type, int code, int value) {
 }
 
 static void queue_monitor(char action) {
-    if (mon_count == MON_QUEUE_LEN) { /* drop oldest; its pipe byte stands for the new one */
-        mon_head = (mon_head + 1) % MON_QUEUE_LEN;
-        mon_count--;
-    } else if (mon_pipe[1] < 0 || real_write(mon_pipe[1], &action, 1) != 1) {
-        return;
-    }
-    mon_queue[(mon_head + mon_count++) % MON_QUEUE_LEN] = action;
+    for (int i = 0; i < MAX_MONITORS; i++)
+        if (monitors[i])
+            real_write(monitors[i]->pipe[1], &action, 1);
 }
 
 /* ---- libudev ---- */
 struct udev { int refs; };
 struct udev_enumerate { int subsys_set, subsys_ok, sysname_set, sysname_ok; };
 struct udev_list_entry { const char *name; };
-struct udev_monitor { int refs; };
 struct udev_device {
     int kind; /* 0 event0, 1 input0, 2 usb */
     const char *subsystem, *devtype, *sysname, *sysnum, *syspath, *devnode, *action;
@@ -305,8 +293,21 @@ EXPORT int udev_device_set_sysattr_value(struct udev_device *d, const char *n, c
 EXPORT struct udev_monitor *udev_monitor_new_from_netlink(struct udev *u, const char *name) {
     (void)name;
     struct udev_monitor *m = u ? calloc(1, sizeof *m) : NULL;
-    if (m)
-        m->refs = 1;
+    if (!m)
+        return NULL;
+    RESOLVE();
+    LOCK();
+    int slot = 0;
+    while (slot < MAX_MONITORS && monitors[slot])
+        slot++;
+    if (slot == MAX_MONITORS || pipe2(m->pipe, O_NONBLOCK | O_CLOEXEC) != 0) {
+        UNLOCK();
+        free(m);
+        return NULL;
+    }
+    m->refs = 1;
+    monitors[slot] = m;
+    UNLOCK();
     return m;
 }
 
@@ -317,8 +318,16 @@ EXPORT struct udev_monitor *udev_monitor_ref(struct udev_monitor *m) {
 }
 
 EXPORT struct udev_monitor *udev_monitor_unref(struct udev_monitor *m) {
-    if (m && __atomic_sub_fetch(&m->refs, 1, __ATOMIC_SEQ_CST) == 0)
-        free(m);
+    if (!m || __atomic_sub_fetch(&m->refs, 1, __ATOMIC_SEQ_CST) != 0)
+        return NULL;
+    LOCK();
+    for (int i = 0; i < MAX_MONITORS; i++)
+        if (monitors[i] == m)
+            monitors[i] = NULL;
+    UNLOCK();
+    real_close(m->pipe[0]);
+    real_close(m->pipe[1]);
+    free(m);
     return NULL;
 }
 
@@ -329,12 +338,8 @@ EXPORT int udev_monitor_filter_add_match_subsystem_devtype(struct udev_monitor *
 
 EXPORT int udev_monitor_enable_receiving(struct udev_monitor *m) { (void)m; return 0; }
 
-/* One shared pipe for all monitors; it lives as long as the process. */
 EXPORT int udev_monitor_get_fd(struct udev_monitor *m) {
-    if (!m)
-        return -1;
-    sim_init(); /* no-op once the pipe exists */
-    return mon_pipe[0];
+    return m ? m->pipe[0] : -1;
 }
 
 EXPORT struct udev_device *udev_monitor_receive_device(struct udev_monitor *m) {
@@ -343,14 +348,8 @@ EXPORT struct udev_device *udev_monitor_receive_device(struct udev_monitor *m) {
     if (!m)
         return NULL;
     RESOLVE();
-    LOCK();
-    if (mon_count > 0) {
-        d = mon_queue[mon_head] == 'a' ? &dev_event_add : &dev_event_remove;
-        mon_head = (mon_head + 1) % MON_QUEUE_LEN;
-        mon_count--;
-        real_read(mon_pipe[0], &c, 1); /* consume this event's pipe byte */
-    }
-    UNLOCK();
+    if (real_read(m->pipe[0], &c, 1) == 1)
+        d = c == 'a' ? &dev_event_add : &dev_event_remove;
     return d;
 }
 
@@ -583,7 +582,7 @@ EXPORT int ioctl(int fd, unsigned long request, ...) {
 
 /* ---- control exports for the host and tests ---- */
 EXPORT void linux_joystick_plug(void) {
-    sim_init();
+    RESOLVE();
     LOCK();
     if (!plugged) {
         plugged = 1;
@@ -593,7 +592,7 @@ EXPORT void linux_joystick_plug(void) {
 }
 
 EXPORT void linux_joystick_unplug(void) {
-    sim_init();
+    RESOLVE();
     LOCK();
     if (plugged) {
         plugged = 0;

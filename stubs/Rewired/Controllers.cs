@@ -1,0 +1,141 @@
+// Stand-in for the input library core (Rewired), which is not in the repository: the controllers
+// the game reads, filled from the platform plug-in each frame.
+using System;
+using System.Collections.Generic;
+using Rewired.Interfaces;
+using UnityEngine;
+
+namespace Rewired {
+
+    public abstract class Controller {
+
+        public readonly int id;
+        public readonly ControllerType type;
+        public string name;
+
+        protected Controller(int id, ControllerType type, string name) {
+            this.id = id;
+            this.type = type;
+            this.name = name;
+        }
+
+        /// <summary>
+        /// Extra, device-specific features of a controller.
+        /// </summary>
+        public abstract class Extension {
+        }
+    }
+
+    public class Keyboard : Controller {
+
+        public Keyboard() : base(0, ControllerType.Keyboard, "Keyboard") {
+        }
+
+        public bool GetKeyDown(KeyCode key) {
+            return Input.GetKeyDown(key);
+        }
+    }
+
+    /// <summary>
+    /// A joystick a platform plug-in reported. Its values are those the plug-in filled in this
+    /// frame through its data-update delegate.
+    /// </summary>
+    public class Joystick : Controller {
+
+        internal readonly IInputManagerJoystickPublic source;
+        internal readonly ControllerDataUpdater data;
+        private readonly UnknownControllerHat[] _unknownHats;
+
+        public readonly Guid hardwareTypeGuid;
+        public readonly string hardwareName;
+        public readonly bool supportsVibration;
+        public readonly int vibrationMotorCount;
+
+        internal Joystick(BridgedController controller)
+            : base(controller.sourceJoystick.rewiredId, ControllerType.Joystick, controller.sourceJoystick.name) {
+            source = controller.sourceJoystick;
+            data = new ControllerDataUpdater(controller.axisCount, controller.buttonCount);
+            _unknownHats = controller.unknownControllerHats;
+            hardwareTypeGuid = controller.controllerTypeGuid;
+            hardwareName = controller.hw_productName;
+            supportsVibration = controller.hw_supportsVibration;
+            vibrationMotorCount = controller.hw_localVibrationMotorCount;
+        }
+
+        public int axisCount { get { return data.axisCount; } }
+
+        public int buttonCount { get { return data.buttonCount; } }
+
+        public int hatCount { get { return _unknownHats != null ? _unknownHats.Length : 0; } }
+
+        public bool hasReceivedInput { get { return data.hasReceivedInput; } }
+
+        public float GetAxis(int index) {
+            return index >= 0 && index < data.axisCount ? data.axisValues[index] : 0f;
+        }
+
+        public bool GetButton(int index) {
+            return index >= 0 && index < data.buttonCount && data.buttonValues[index];
+        }
+
+        /// <summary>
+        /// The pressed direction of an unknown controller's hat, 0 (up) to 7 clockwise, or -1.
+        /// </summary>
+        public int GetHatDirection(int hat) {
+            if(hat < 0 || hat >= hatCount) return -1;
+            int[] buttons = _unknownHats[hat].buttons.buttonIds;
+            for(int i = 0; i < buttons.Length; i++) {
+                if(GetButton(buttons[i])) return i;
+            }
+            return -1;
+        }
+
+        public void SetVibration(int motorIndex, float motorLevel) {
+            source.SetVibration(motorLevel, motorIndex);
+        }
+
+        public void StopVibration() {
+            source.StopVibration();
+        }
+    }
+
+    public class ControllerStatusChangedEventArgs : EventArgs {
+        public readonly string name;
+        public readonly int controllerId;
+        public readonly ControllerType controllerType;
+
+        public ControllerStatusChangedEventArgs(string name, int controllerId, ControllerType controllerType) {
+            this.name = name;
+            this.controllerId = controllerId;
+            this.controllerType = controllerType;
+        }
+    }
+
+    public static partial class ReInput {
+
+        public class ControllerHelper {
+
+            private readonly Keyboard _keyboard = new Keyboard();
+            internal readonly List<Joystick> joysticks = new List<Joystick>();
+
+            public Keyboard Keyboard {
+                get { return _keyboard; }
+            }
+
+            public IList<Joystick> Joysticks {
+                get { return joysticks.AsReadOnly(); }
+            }
+
+            public int joystickCount {
+                get { return joysticks.Count; }
+            }
+
+            public Joystick GetJoystick(int joystickId) {
+                for(int i = 0; i < joysticks.Count; i++) {
+                    if(joysticks[i].id == joystickId) return joysticks[i];
+                }
+                return null;
+            }
+        }
+    }
+}
