@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace Tests.Linux {
@@ -49,7 +48,7 @@ namespace Tests.Linux {
             hat.UpdateAxis(1, 0, 0);
             Assert.Equal(-1, hat.Angle);
 
-            Thread.Sleep(1100);
+            UnityEngine.EngineLoop.RunFrame(1.1f);
             hat.UpdateAxis(1, 0, 0);
             Assert.Equal(9000, hat.Angle);
             hat.UpdateAxis(-1, 1, 0);
