@@ -17,11 +17,6 @@ namespace UnityEngine {
         private static readonly FrameSynchronizationContext s_Context = new FrameSynchronizationContext();
         private static float s_FixedTimeAccumulator;
 
-        /// <summary>
-        /// The physics step, run after each FixedUpdate.
-        /// </summary>
-        internal static Action<float> PhysicsStep;
-
         internal static List<GameObject> GameObjects { get { return new List<GameObject>(s_GameObjects); } }
 
         internal static void Register(GameObject go) {
@@ -142,7 +137,7 @@ namespace UnityEngine {
                 s_FixedTimeAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedTimeStep = true;
                 Send("FixedUpdate");
-                if(PhysicsStep != null) PhysicsStep(Time.fixedDeltaTime);
+                Physics.Simulate(Time.fixedDeltaTime);
                 RunCoroutines(CoroutinePhase.FixedUpdate);
                 Time.inFixedTimeStep = false;
             }
