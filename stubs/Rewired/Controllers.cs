@@ -20,6 +20,15 @@ namespace Rewired {
         }
 
         /// <summary>
+        /// The templates (such as a gamepad's) whose elements this controller's elements stand for.
+        /// </summary>
+        public IList<IControllerTemplate> Templates { get { return templates.AsReadOnly(); } }
+
+        public int templateCount { get { return templates.Count; } }
+
+        internal readonly List<IControllerTemplate> templates = new List<IControllerTemplate>();
+
+        /// <summary>
         /// Extra, device-specific features of a controller.
         /// </summary>
         public abstract class Extension {
@@ -74,8 +83,14 @@ namespace Rewired {
             return index >= 0 && index < data.axisCount ? data.axisValues[index] : 0f;
         }
 
+        internal bool[] previousButtons = new bool[0];
+
         public bool GetButton(int index) {
             return index >= 0 && index < data.buttonCount && data.buttonValues[index];
+        }
+
+        internal bool GetButtonPrevious(int index) {
+            return index >= 0 && index < previousButtons.Length && previousButtons[index];
         }
 
         /// <summary>
@@ -90,6 +105,23 @@ namespace Rewired {
             return -1;
         }
 
+        /// <summary>
+        /// Whether a button is pressed or an axis pushed beyond the threshold now.
+        /// </summary>
+        internal bool IsActive(float axisThreshold) {
+            for(int i = 0; i < data.buttonCount; i++) if(data.buttonValues[i]) return true;
+            for(int i = 0; i < data.axisCount; i++) if(Math.Abs(data.axisValues[i]) > axisThreshold && !IsRestingTrigger(i)) return true;
+            return false;
+        }
+
+        /// <summary>
+        /// An axis whose resting value is its minimum (a 0-255 trigger reads -1 at rest) reads as
+        /// pushed only once it has left that value.
+        /// </summary>
+        private bool IsRestingTrigger(int axis) {
+            return data.axisValues[axis] <= -0.999f;
+        }
+
         public void SetVibration(int motorIndex, float motorLevel) {
             source.SetVibration(motorLevel, motorIndex);
         }
@@ -97,6 +129,35 @@ namespace Rewired {
         public void StopVibration() {
             source.StopVibration();
         }
+    }
+
+    /// <summary>
+    /// A controller template: standard elements (such as a gamepad's buttons) that the elements of
+    /// the controllers it fits stand for.
+    /// </summary>
+    public interface IControllerTemplate {
+        /// <summary>Fills the template elements the bound element stands for; returns how many.</summary>
+        int GetElementTargets(ActionElementMap elementMap, IList<ControllerTemplateElementTarget> results);
+    }
+
+    public class ControllerTemplateElement {
+        public int id;
+        public string name;
+    }
+
+    public class ControllerTemplateElementTarget {
+        public ControllerTemplateElement element;
+    }
+
+    public class ControllerPollingInfo {
+        public bool success;
+        public ControllerType controllerType;
+        public int controllerId;
+        public ControllerElementType elementType;
+        public int elementIdentifierId;
+        public string elementIdentifierName;
+        public KeyCode keyboardKey;
+        public Pole axisPole;
     }
 
     public class ControllerStatusChangedEventArgs : EventArgs {
@@ -116,6 +177,11 @@ namespace Rewired {
         public class ControllerHelper {
 
             private readonly Keyboard _keyboard = new Keyboard();
+            private readonly Mouse _mouse = new Mouse();
+
+            public Mouse Mouse {
+                get { return _mouse; }
+            }
             internal readonly List<Joystick> joysticks = new List<Joystick>();
 
             public Keyboard Keyboard {

@@ -4,7 +4,12 @@ using System;
 
 namespace Rewired.Data.Mapping {
 
-    public class HardwareJoystickMap {
+    /// <summary>
+    /// A kind of controller: its type GUID, and where its elements come from on each platform.
+    /// </summary>
+    public class HardwareJoystickMap : UnityEngine.ScriptableObject {
+
+        public Guid Guid;
 
         /// <summary>
         /// The part of a map for one input platform.

@@ -8,9 +8,19 @@ using Rewired.Platforms;
 
 namespace Rewired {
 
+    /// <summary>
+    /// Runs before the game's scripts each frame, so they read this frame's input.
+    /// </summary>
+    [UnityEngine.DefaultExecutionOrder(-10000)]
     public class InputManager : UnityEngine.MonoBehaviour {
 
+        /// <summary>
+        /// The game's input data: actions and default maps (JSON, see UserData).
+        /// </summary>
+        public UnityEngine.TextAsset userData;
+
         private void Awake() {
+            ReInput.LoadUserData(userData != null ? userData.text : null);
             ReInput.Initialize();
         }
 
@@ -56,6 +66,7 @@ namespace Rewired {
             } else {
                 Logger.Log("No native input for " + currentPlatform + ". Using Unity input.");
             }
+            _players.Reset();
             isReady = true;
         }
 
@@ -87,11 +98,20 @@ namespace Rewired {
 
         internal static void UpdateInputManager(UpdateLoopType updateLoop) {
             currentUpdateLoop = updateLoop;
-            if(_platformInputManager == null) return;
-            _platformInputManager.Update(updateLoop);
-            foreach(Joystick joystick in _controllers.joysticks) {
-                _updateControllerData(joystick.source.inputManagerId, joystick.data);
+            if(_platformInputManager != null) {
+                _platformInputManager.Update(updateLoop);
+                foreach(Joystick joystick in _controllers.joysticks) {
+                    if(joystick.previousButtons.Length != joystick.buttonCount) joystick.previousButtons = new bool[joystick.buttonCount];
+                    Array.Copy(joystick.data.buttonValues, joystick.previousButtons, joystick.buttonCount);
+                    _updateControllerData(joystick.source.inputManagerId, joystick.data);
+                }
             }
+            _controllers.Mouse.Update();
+            foreach(Player player in _players.Players) {
+                player.controllers.Poll();
+                player.Update();
+            }
+            InputMapper.UpdateAll();
         }
 
         internal static void Shutdown() {
@@ -113,6 +133,7 @@ namespace Rewired {
         private static void OnDeviceConnected(BridgedController controller) {
             var joystick = new Joystick(controller);
             _controllers.joysticks.Add(joystick);
+            foreach(Player player in _players.Players) player.controllers.maps.AddDefaultMap(ControllerType.Joystick, joystick.id);
             if(ControllerConnectedEvent != null) ControllerConnectedEvent(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));
         }
 

@@ -29,6 +29,8 @@ namespace UnityEngine {
 
         public static Vector3 mousePosition { get; private set; }
 
+        public static Vector2 mouseScrollDelta { get; private set; }
+
         public static bool anyKey { get { return _held.Count > 0; } }
 
         public static bool anyKeyDown { get { return _down.Count > 0; } }
@@ -61,7 +63,11 @@ namespace UnityEngine {
 
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
 
+        /// <summary>A scroll seen in the frame it happens.</summary>
+        public static void SetMouseScroll(float delta) { mouseScrollDelta = new Vector2(0f, delta); }
+
         public static void EndFrame() {
+            mouseScrollDelta = Vector2.zero;
             _down.Clear();
             _up.Clear();
         }

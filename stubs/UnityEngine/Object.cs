@@ -172,7 +172,9 @@ namespace UnityEngine {
 
         public Component AddComponent(Type type) {
             foreach(RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-                if(GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
+                foreach(Type requiredType in required.m_Types) {
+                    if(GetComponent(requiredType) == null) AddComponent(requiredType);
+                }
             }
             var component = (Component)Activator.CreateInstance(type, true);
             AttachComponent(component);
