@@ -11,6 +11,10 @@ namespace Evtenix.QuibleSphere
 	[Serializable]
 	public struct GameChallenge
 	{
+		public const int DIFFICULTY_EASY = 0;
+		public const int DIFFICULTY_NORMAL = 1;
+		public const int DIFFICULTY_HARD = 2;
+
 		/// <summary>
 		///     Gets the name of the challenge.
 		/// </summary>

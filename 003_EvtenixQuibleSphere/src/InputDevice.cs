@@ -6,6 +6,7 @@ namespace Evtenix.QuibleSphere
     internal enum InputDevice
     {
         Keyboard,
-        Controller
+        Controller,
+        Mouse = Keyboard
     }
 }

@@ -384,8 +384,39 @@ namespace UnityEngine {
 
     public class ScriptableObject : Object {
 
+        internal static readonly List<WeakReference<ScriptableObject>> s_Loaded = new List<WeakReference<ScriptableObject>>();
+
+        public ScriptableObject() {
+            lock(s_Loaded) s_Loaded.Add(new WeakReference<ScriptableObject>(this));
+        }
+
         public static T CreateInstance<T>() where T : ScriptableObject {
             return (T)Activator.CreateInstance(typeof(T), true);
+        }
+    }
+
+    public static class Resources {
+
+        /// <summary>
+        /// Every loaded object of the type: those of the GameObjects and the assets (scriptable
+        /// objects) in memory.
+        /// </summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object {
+            var list = new List<T>();
+            lock(ScriptableObject.s_Loaded) {
+                ScriptableObject.s_Loaded.RemoveAll(r => !r.TryGetTarget(out _));
+                foreach(WeakReference<ScriptableObject> reference in ScriptableObject.s_Loaded) {
+                    ScriptableObject asset;
+                    if(reference.TryGetTarget(out asset) && asset is T && !asset.m_Destroyed) list.Add((T)(Object)asset);
+                }
+            }
+            foreach(GameObject go in EngineLoop.GameObjects) {
+                if(go is T) list.Add(go as T);
+                foreach(Component c in go.Components) {
+                    if(c is T && !c.m_Destroyed) list.Add(c as T);
+                }
+            }
+            return list.ToArray();
         }
     }
 

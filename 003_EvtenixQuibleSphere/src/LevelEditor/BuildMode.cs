@@ -81,7 +81,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 				m_MousePosition.z = Mathf.Round(m_MousePosition.z / LevelEditor.SnapSettings.MoveSnapZ) * LevelEditor.SnapSettings.MoveSnapZ;
 			}
 
-			if (GameInputManager.GetButtonDown("Camera Ascend") && Camera.CameraState == CameraStates.Normal)
+			if (GameInputManager.GetButtonDown("Camera Ascend") && Camera.CameraState == LevelEditorCamera.ViewTool.None)
 			{
 				// m_Rotation.y cycles 0, 90, 180, 270 and wraps at both ends. It only changes in
 				// 90° steps, so the equality check at 0 holds.
@@ -95,7 +95,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 				}
 			}
 
-			if (GameInputManager.GetButtonDown("Camera Descend") && Camera.CameraState == CameraStates.Normal)
+			if (GameInputManager.GetButtonDown("Camera Descend") && Camera.CameraState == LevelEditorCamera.ViewTool.None)
 			{
 				if (m_Rotation.y == 0f)
 				{
@@ -108,12 +108,12 @@ namespace Evtenix.QuibleSphere.LevelEditor
 			}
 
 			// No placement while Alt Modifier is held.
-			if (GameInputManager.GetMouseButtonDownInScene(0) && Camera.CameraState == CameraStates.Normal && m_BuildMouseHit.transform != null && !GameInputManager.GetButton("Alt Modifier"))
+			if (GameInputManager.GetMouseButtonDownInScene(0) && Camera.CameraState == LevelEditorCamera.ViewTool.None && m_BuildMouseHit.transform != null && !GameInputManager.GetButton("Alt Modifier"))
 			{
 				LevelManager.CreateObject(m_SelectedObject, m_MousePosition, m_Rotation);
 			}
 
-			if (GameInputManager.GetMouseButtonUpInScene(2) && Camera.CameraState == CameraStates.Normal)
+			if (GameInputManager.GetMouseButtonUpInScene(2) && Camera.CameraState == LevelEditorCamera.ViewTool.None)
 			{
 				DeleteObject();
 			}
@@ -121,7 +121,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 		private void DrawCursor()
 		{
-			if (!IsOverUI() && Camera.CameraState == CameraStates.Normal && m_SelectedObject.Prefab != null)
+			if (!IsOverUI() && Camera.CameraState == LevelEditorCamera.ViewTool.None && m_SelectedObject.Prefab != null)
 			{
 				if (!m_Cursor)
 				{

@@ -132,7 +132,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 				LevelEditorCamera.Instance.Focus(m_SelectedObject.gameObject);
 			}
 
-			if (GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Duplicate") && Camera.CameraState == CameraStates.Normal)
+			if (GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Duplicate") && Camera.CameraState == LevelEditorCamera.ViewTool.None)
 			{
 				if (m_SelectedObject != null)
 				{

@@ -310,7 +310,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
                 ClickMainMenu();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Save Level") && Cam.CameraState == LevelEditorCamera.State.FreeLook && m_CanOpenWindow && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Save Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow && LevelEditor.Instance.PlayingLevel == false)
             {
                 // Ctrl-save writes straight to disk only when the save window already holds a name
                 // for a level that exists on disk. Otherwise it opens the save window so a name
@@ -335,17 +335,17 @@ namespace Evtenix.QuibleSphere.LevelEditor
                 StopTakingScreenshot();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE New Level") && Cam.CameraState == LevelEditorCamera.State.FreeLook && m_CanOpenWindow)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE New Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickNewLevel();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Open Level") && Cam.CameraState == LevelEditorCamera.State.FreeLook && m_CanOpenWindow)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Open Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickLoadLevel();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Properties") && Cam.CameraState == LevelEditorCamera.State.FreeLook && m_CanOpenWindow)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Properties") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickProperties();
             }
