@@ -26,7 +26,7 @@ namespace TMPro {
         }
 
         // The engine's key codes; KeyCode names them once the engine stand-in's Input has them.
-        private const KeyCode Return = (KeyCode)13, KeypadEnter = (KeyCode)271;
+        private const KeyCode Return = KeyCode.Return, KeypadEnter = KeyCode.KeypadEnter;
 
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }

@@ -114,8 +114,8 @@ namespace UnityEngine.EventSystems {
     public class EventSystem : UIBehaviour {
 
         // The engine's key codes; KeyCode names them once the engine stand-in's Input has them.
-        internal const KeyCode Return = (KeyCode)13, KeypadEnter = (KeyCode)271;
-        private const KeyCode UpArrow = (KeyCode)273, DownArrow = (KeyCode)274, RightArrow = (KeyCode)275, LeftArrow = (KeyCode)276;
+        internal const KeyCode Return = KeyCode.Return, KeypadEnter = KeyCode.KeypadEnter;
+        private const KeyCode UpArrow = KeyCode.UpArrow, DownArrow = KeyCode.DownArrow, RightArrow = KeyCode.RightArrow, LeftArrow = KeyCode.LeftArrow;
 
         private static readonly List<EventSystem> s_Systems = new List<EventSystem>();
 

@@ -558,7 +558,11 @@ namespace UnityEngine {
                 copy = list;
                 return true;
             }
-            if(valueType.IsValueType) return true;
+            if(valueType.IsValueType) {
+                // The boxed value is already a copy; references inside it are pointed at copies.
+                CopyFields(value, value, map, typeof(object));
+                return true;
+            }
             if(!valueType.IsDefined(typeof(SerializableAttribute), false)) return false;
             object clone = valueType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(valueType, true)
