@@ -13,6 +13,9 @@ internal static class CoreFoundationNative
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
     public static extern CFTypeId CFGetTypeID(IntPtr cf);
 
+    /// <summary>
+    /// Releases a CoreFoundation object reference.
+    /// </summary>
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
     public static extern void CFRelease(IntPtr cf);
 
