@@ -50,6 +50,104 @@ namespace Rewired.Data.Mapping {
                 public HatType sourceHatType;
             }
         }
+
+        /// <summary>
+        /// The macOS part of a map: axes and buttons read from the sticks (element collections),
+        /// buttons and hats of a HID joystick.
+        /// </summary>
+        public class Platform_OSX_Base : Platform {
+            public Axis[] Axes_orig;
+            public Button[] Buttons_orig;
+
+            public Platform_OSX_Base() : base(InputPlatform.OSX) {
+            }
+
+            public class Axis {
+                public HardwareElementSourceTypeWithHat sourceType;
+                public Platforms.OSXAxis sourceAxis;
+                public int sourceStick;
+                public int sourceOtherAxis;
+                public int sourceButton;
+                public Pole buttonAxisContribution;
+                public int sourceHat;
+                public AxisDirection sourceHatDirection;
+                public AxisRange sourceHatRange;
+                public bool invert;
+                /// <summary>
+                /// When set, the axis rests at axisZero (-1 to 1) until the device reports it.
+                /// </summary>
+                public bool calibrateAxis;
+                public float axisZero;
+            }
+
+            public class Button {
+                public HardwareElementSourceTypeWithHat sourceType;
+                public bool ignoreIfButtonsActive;
+                public int[] ignoreIfButtonsActiveButtons = new int[0];
+                public bool requireMultipleButtons;
+                public int[] requiredButtons = new int[0];
+                public int sourceButton;
+                public Platforms.OSXAxis sourceAxis;
+                public int sourceStick;
+                public int sourceOtherAxis;
+                public float axisDeadZone;
+                public Pole sourceAxisPole;
+                public int sourceHat;
+                public HatDirection sourceHatDirection;
+                public HatType sourceHatType;
+            }
+        }
+
+        /// <summary>
+        /// A map part whose elements a plug-in's own code (a driver) defines.
+        /// </summary>
+        public abstract class Platform_Custom : Platform {
+
+            protected Platform_Custom(InputPlatform platform) : base(platform) {
+            }
+
+            public class Element {
+                /// <summary>
+                /// 0: a button, 1: an axis, 2: a hat.
+                /// </summary>
+                public int sourceType;
+                public int sourceAxis;
+                public int sourceButton;
+                public float axisDeadZone;
+            }
+
+            public class Axis : Element {
+                public Pole buttonAxisContribution;
+                public bool invert;
+            }
+
+            public class Button : Element {
+                public Pole sourceAxisPole;
+            }
+        }
+
+        /// <summary>
+        /// The part of a map for controllers read through the core's own HID drivers.
+        /// </summary>
+        public class Platform_InternalDriver_Base : Platform_Custom {
+            public Axis[] Axes_orig;
+            public Button[] Buttons_orig;
+
+            public Platform_InternalDriver_Base() : base(InputPlatform.InternalDriver) {
+            }
+
+            public new class Axis : Platform_Custom.Axis {
+                public int sourceHat;
+                public AxisDirection sourceHatDirection;
+                public AxisRange sourceHatRange;
+            }
+
+            public new class Button : Platform_Custom.Button {
+                public int sourceHat;
+                public HatDirection sourceHatDirection;
+                public HatType sourceHatType;
+            }
+        }
     }
 
     public struct HardwareMapIdentifier {
@@ -70,6 +168,12 @@ namespace Rewired.Data.Mapping {
             this.buttonCount = buttonCount;
         }
     }
+
+}
+
+namespace Rewired {
+
+    using Rewired.Data.Mapping;
 
     /// <summary>
     /// A hardware map as handed to a platform input manager.

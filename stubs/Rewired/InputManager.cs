@@ -18,6 +18,10 @@ namespace Rewired {
             ReInput.UpdateInputManager(UpdateLoopType.Update);
         }
 
+        private void OnApplicationFocus(bool hasFocus) {
+            ReInput.SetApplicationFocus(hasFocus);
+        }
+
         private void OnDestroy() {
             ReInput.Shutdown();
         }

@@ -55,6 +55,14 @@ namespace Rewired {
         public int buttonCount;
         public float[] axisValues;
         public bool[] buttonValues;
+        /// <summary>
+        /// The values of pressure-sensitive buttons, 0 to 1.
+        /// </summary>
+        public float[] buttonPressureValues;
+        /// <summary>
+        /// Whether each axis has moved since the controller connected.
+        /// </summary>
+        public bool[] axisHasBeenPressedOSXLinux;
         public bool hasReceivedInput;
 
         public ControllerDataUpdater(int axisCount, int buttonCount) {
@@ -62,6 +70,8 @@ namespace Rewired {
             this.buttonCount = buttonCount;
             axisValues = new float[axisCount];
             buttonValues = new bool[buttonCount];
+            buttonPressureValues = new float[buttonCount];
+            axisHasBeenPressedOSXLinux = new bool[axisCount];
         }
     }
 
@@ -76,6 +86,10 @@ namespace Rewired {
         public string hw_productName;
         public Guid hw_deviceGuid;
         public int hw_productId;
+        public int hw_vendorId;
+        public int hw_version;
+        public string hw_manufacturer;
+        public string hw_serialNumber;
         public PidVid hw_pidVid;
         public bool hw_isBluetoothDevice;
         public string hw_bluetoothDeviceName;
@@ -89,8 +103,10 @@ namespace Rewired {
         public HardwareControllerMap_Game gameHardwareMap;
         public string instanceName;
         public string productName;
+        public bool isXInputDevice;
         public int axisCount;
         public int buttonCount;
+        public bool[] isButtonPressureSensitive;
         public UnknownControllerHat[] unknownControllerHats;
         public Guid controllerTypeGuid;
         public Controller.Extension controllerExtension;

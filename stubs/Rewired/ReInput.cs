@@ -30,8 +30,44 @@ namespace Rewired {
             set { _configVars = value ?? new ConfigVars(); }
         }
 
-        public static Platforms.Platform currentPlatform {
-            get { return Utils.UnityTools.platform; }
+        public static Platform currentPlatform {
+            get { return (Platform)Utils.UnityTools.platform; }
+        }
+
+        /// <summary>
+        /// Seconds since the start, by the engine's unscaled clock.
+        /// </summary>
+        public static double unscaledTime {
+            get { return UnityEngine.Time.unscaledTime; }
+        }
+
+        /// <summary>
+        /// The engine's frame number.
+        /// </summary>
+        public static uint absFrame {
+            get { return (uint)UnityEngine.Time.frameCount; }
+        }
+
+        /// <summary>
+        /// Whether input is read while the application is not focused.
+        /// </summary>
+        public static bool applicationRunInBackground { get; set; }
+
+        public static event Action<bool> ApplicationFocusChangedEvent;
+
+        private static bool _hasFocus = true;
+
+        /// <summary>
+        /// Input of every controller type is allowed while the application has focus.
+        /// </summary>
+        public static bool IsInputAllowed(ControllerType controllerType) {
+            return _hasFocus;
+        }
+
+        internal static void SetApplicationFocus(bool hasFocus) {
+            if(_hasFocus == hasFocus) return;
+            _hasFocus = hasFocus;
+            if(ApplicationFocusChangedEvent != null) ApplicationFocusChangedEvent(hasFocus);
         }
 
         /// <summary>

@@ -28,6 +28,51 @@ namespace Rewired.Utils {
         public static int Min(int a, int b) { return a < b ? a : b; }
 
         public static float Abs(float value) { return value < 0f ? -value : value; }
+
+        public static int Abs(int value) { return value < 0 ? -value : value; }
+
+        public static int Sign(int value) { return value > 0 ? 1 : value < 0 ? -1 : 0; }
+
+        public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
+
+        public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
+
+        /// <summary>
+        /// Whether two floats differ by no more than their rounding: a millionth of the larger
+        /// magnitude, or a few of the smallest floats near zero.
+        /// </summary>
+        public static bool Approximately(float a, float b) {
+            float tolerance = Math.Max(1e-6f * Math.Max(Abs(a), Abs(b)), float.Epsilon * 8f);
+            return Abs(b - a) < tolerance;
+        }
+    }
+
+    public static class ArrayTools {
+
+        public static void Fill<T>(T[] array, T value) {
+            if(array == null) return;
+            for(int i = 0; i < array.Length; i++) array[i] = value;
+        }
+    }
+
+    public static class CollectionTools {
+
+        /// <summary>
+        /// The value under the key, or the type's default when the key is missing or holds a value
+        /// of another type.
+        /// </summary>
+        public static T GetDictionaryValueSafe<T>(System.Collections.Generic.Dictionary<string, object> dictionary, string key) {
+            object value;
+            if(dictionary == null || key == null || !dictionary.TryGetValue(key, out value) || !(value is T)) return default(T);
+            return (T)value;
+        }
+    }
+
+    public static class NativeTools {
+
+        public static IntPtr OffsetIntPtr(IntPtr pointer, int offset) {
+            return IntPtr.Add(pointer, offset);
+        }
     }
 
     public static class MiscTools {
