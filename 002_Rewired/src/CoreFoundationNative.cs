@@ -55,6 +55,30 @@ internal static class CoreFoundationNative
     [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
     public static extern IntPtr CFArrayGetValueAtIndex(IntPtr theArray, CFIndex idx);
 
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
+    public static extern CFTypeId CFArrayGetTypeID();
+
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
+    public static extern CFTypeId CFStringGetTypeID();
+
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    public static extern IntPtr CFStringCreateWithCharacters(IntPtr allocator, string chars, CFIndex numChars);
+
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl)]
+    public static extern CFIndex CFStringGetLength(IntPtr theString);
+
+    [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+    public static extern void CFStringGetCharacters(IntPtr theString, CFRange range, [Out] char[] buffer);
+
+    /// <summary>
+    /// A span of a CoreFoundation sequence: start and length.
+    /// </summary>
+    public struct CFRange
+    {
+        public CFIndex location;
+        public CFIndex length;
+    }
+
     /// <summary>
     /// Looked up once, then cached. The address stays valid after the library is closed because
     /// CoreFoundation stays loaded in the process.
@@ -124,7 +148,7 @@ internal static class CoreFoundationNative
     }
 
     /// <summary>
-    /// Address of the exported mode constant, passed as the run loop mode when scheduling devices.
+    /// The exported mode constant's CFString, passed as the run loop mode when scheduling devices.
     /// </summary>
     public static IntPtr DefaultRunLoopMode
     {

@@ -11,6 +11,26 @@ using Rewired.Utils;
 #region SystemDeviceType_Custom
 internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, IUpdateLoopHandler, IJoystick {
 
+    private int buttonCount;
+    private int axisCount;
+    private int hatCount;
+    private int accelerometerCount;
+    private int gyroscopeCount;
+    private int touchpadCount;
+    private ButtonLoopSet buttonLoop;
+    private HidAxisItem[] axisStates;
+    private HidHatSwitchItem[] hatStates;
+    private int[] hatValues;
+    private HIDAccelerometer[] accelerometers;
+    private HIDGyroscope[] gyroscopes;
+    private HIDTouchpad[] touchpads;
+    private IJoystickElementHandler inputHandler;
+    // Its own flag: the base's Dispose returns early on the base's flag, so sharing one would
+    // keep the device from being paused.
+    private bool isDisposed;
+
+    private HidDevice rawDevice { get { return device; } }
+
     public int[] HatValues { get { return hatValues; } }
     public int GyroscopeCount { get { return gyroscopeCount; } }
     public int AccelerometerCount { get { return accelerometerCount; } }
@@ -58,6 +78,13 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         }
     }
 
+    /// <summary>
+    /// The factory under the name the device search calls it by.
+    /// </summary>
+    public static CustomHidJoystick reDupChbxMCJSDEVHzgiTAfUwrvq(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
+        return construct(device, driver, hidOutputReportHandler);
+    }
+
     public static CustomHidJoystick construct(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
         if (device == null) return null;
         if (driver == null) return null;
@@ -85,9 +112,9 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     }
 
     /// <summary>
-    /// Returns false for every index, so a warning for an unsupported index is never allowed.
+    /// Returns false for every index: no button of a custom-driver joystick is pressure-sensitive.
     /// </summary>
-    public override bool ShouldAllowWarningForUnsupportedIndex(int id) {
+    public override bool IsElementEnabled(int id) {
         if(id >= 0) {
             if(id < buttonCount) return false;
         }
@@ -115,9 +142,9 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         }
     }
 
-    public override SimpleToggle ControllerType { get { return SimpleToggle.On; } }
+    public override SimpleToggle DeviceCategory { get { return SimpleToggle.On; } }
 
-    public override InputSource Source { get { return Rewired.InputSource.HID; } }
+    public override InputSource InputSourceType { get { return Rewired.InputSource.HID; } }
 
     public override int ButtonCount { get { return buttonCount; } }
     public override int AxisCount { get { return axisCount; } }

@@ -16,7 +16,10 @@ using Rewired.Utils;
 
         public enum DeviceMode {
             Normal,
-            Raw
+            Raw,
+            // The names the device search sets the modes by.
+            DqHcuhBGUDzLvueXgYwzoiNFjNt = Raw,
+            lvxwMllKsInPzmmEuXkhroKYYby = Normal
         }
 
         private Action<HidValueQueue> _elementValueChanged;

@@ -25,7 +25,7 @@ public virtual bool IsSameDevice(HidJoystickBase other, bool compareLocation) {
 		if (other == null) {
 			return false;
 		}
-		if (DeviceType != other.DeviceType) {
+		if (DeviceCategory != other.DeviceCategory) {
 			return false;
 		}
 		if (DevicePath != other.DevicePath) {
@@ -216,6 +216,53 @@ public static int CompareDevices(HidJoystickBase left, HidJoystickBase right) {
 			return -1;
 		}
 		return 0;
+	}
+#endregion
+#region Joystick slots
+protected HidDevice device;
+private bool isDisposed;
+private int instanceId;
+private static int nextInstanceId;
+
+/// <summary>
+/// Off for the element/stick layout of XboxHidJoystick, On for a custom driver.
+/// </summary>
+public abstract SimpleToggle DeviceCategory { get; }
+public abstract InputSource InputSourceType { get; }
+public abstract int ButtonCount { get; }
+public abstract int AxisCount { get; }
+public abstract int HatCount { get; }
+public abstract bool HasVibrationMotors { get; }
+public abstract int VibrationMotorCount { get; }
+/// <summary>
+/// Whether the button at the index is pressure-sensitive.
+/// </summary>
+public abstract bool IsElementEnabled(int index);
+public abstract void RegisterHandler(IJoystickElementHandler handler);
+/// <summary>
+/// Reads every element once; joysticks that only report through events leave it empty.
+/// </summary>
+public virtual void Poll() {
+	}
+public abstract void SetForce(int motorIndex, float value, bool autoUpdate);
+/// <summary>
+/// Stops vibration.
+/// </summary>
+public abstract void Calibrate();
+public ushort UsagePage { 
+		get {
+			return device.PrimaryUsagePage;
+		}
+	}
+public ushort Usage { 
+		get {
+			return device.PrimaryUsage;
+		}
+	}
+public InputSource InputSourceName { 
+		get {
+			return InputSourceType;
+		}
 	}
 #endregion
 }

@@ -11,13 +11,31 @@ internal sealed class HidUsage {
         this.usageId = usageId;
     }
 
-    public ushort UsagePage {
+    public ushort Page {
         get {
             return usagePage;
         }
     }
 
-    public ushort UsageId {
+    public ushort Id {
+        get {
+            return usageId;
+        }
+    }
+
+    /// <summary>
+    /// The usage page, under the name the device search reads it by.
+    /// </summary>
+    public ushort gGuigKyIuElxQVylBLwdMYcKjRe {
+        get {
+            return usagePage;
+        }
+    }
+
+    /// <summary>
+    /// The usage id, under the name the device search reads it by.
+    /// </summary>
+    public ushort cgDOTsRxofuIUpIWvWeaAJDFaFZ {
         get {
             return usageId;
         }

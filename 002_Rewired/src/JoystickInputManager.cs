@@ -509,6 +509,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
         bool hasReceivedInput; // whether we have received input. we need to know this so we don't report false buttonUp events before the first real input
         uint lastInputFrame;
         bool isDisposed;
+        public HidJoystickBase Source;
         #endregion
 
         #region Public Properties
@@ -1248,13 +1249,13 @@ internal partial class JoystickInputManager : PlatformInputManager {
             for(int i = 0; i < HardwareButtonCount; i++) {
                 // Custom joysticks are polled rather than event-driven. Buttons get a 0 timestamp
                 // and are written to the current loop state only.
-                HardwareButtons[i].SetValue(joystick.GetButton(i) ? 1 : 0, 0, false);
+                HardwareButtons[i].SetValue(joystick.GetButtonById(i) ? 1 : 0, 0, false);
             }
             for(int i = 0; i < HardwareAxisCount; i++) {
-                HardwareAxisValues[i] = joystick.GetAxis(i);
+                HardwareAxisValues[i] = joystick.GetAxisById(i);
             }
             for(int i = 0; i < HardwareHatValues.Length; i++) {
-                HardwareHatValues[i] = joystick.GetHat(i);
+                HardwareHatValues[i] = joystick.GetHatById(i);
             }
         }
 

@@ -16,6 +16,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     SimpleCallback attachedCallback;
     UpdateCallback detachedCallback;
     bool isDisposed;
+    HidJoystickBase[] jNUHXVmmclqpxAYXsPeJOjvbaMLj;
 
     public HidJoystickBase[] Devices {
         get { return jNUHXVmmclqpxAYXsPeJOjvbaMLj; }
@@ -303,6 +304,13 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
             // Must be unique; add
             sticksToAdd.Add(new DeviceKey(hidDeviceList[i].IoService, hidDeviceList[i].LogicalIndex));
         }
+    }
+
+    /// <summary>
+    /// Finds all HID devices on the system that have the specified usage page and usage.
+    /// </summary>
+    List<HidDevice> WGpFCKcWOvQZDccuZFVVpXfWxLY(uint usagePage, uint usage, bool filterKbMouseTouch) {
+        return FindDevices(IOKitNative.IOServiceMatching("IOHIDDevice"), usage, usagePage, filterKbMouseTouch);
     }
 
     /// <summary>

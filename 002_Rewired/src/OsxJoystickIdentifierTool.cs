@@ -90,7 +90,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
 
         // A controller type of SimpleToggle.On marks a custom driver. Type 0 is handled below as
         // the stick-collection layout.
-        bool usingCustomDriver = joy.Joystick.ControllerType == SimpleToggle.On;
+        bool usingCustomDriver = joy.Joystick.DeviceCategory == SimpleToggle.On;
 
         // Show HID joystick info
 
@@ -114,7 +114,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         displayString += "\n";
         // Only type 0 reports a stick count, taken from its collections. Other types show the flat
         // axis, button and hat counts.
-        if (joy.Joystick.ControllerType == 0) {
+        if (joy.Joystick.DeviceCategory == 0) {
             DrawLine("Stick Count", (joy.Joystick as XboxHidJoystick).CollectionCount);
             DrawLine("Axis Count", joy.Joystick.AxisCount);
             DrawLine("Button Count", joy.Joystick.ButtonCount);
@@ -127,7 +127,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             displayString += "\n";
         }
 
-        if(joy.Joystick.ControllerType == 0) {
+        if(joy.Joystick.DeviceCategory == 0) {
 
             // Monitored Sticks
             int stickCount = (joy.Joystick as XboxHidJoystick).CollectionCount;
@@ -181,19 +181,19 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             var customJoystick = joy.Joystick as CustomHidJoystick;
 
             for (int i = 0; i < customJoystick.AxisCount; i++) {
-                float axisVal = customJoystick.GetAxisValue(i);
+                float axisVal = customJoystick.GetAxisById(i);
                 string s = i.ToString();
                 // Reading the raw axis value may throw. In that case the line still shows the
                 // normalized value, so the axis is never missing from the list.
                 try {
-                    DrawLine(s, axisVal.ToString() + " (" + customJoystick.GetAxisRawValue(i) + ")");
+                    DrawLine(s, axisVal.ToString() + " (" + customJoystick.GetAxisRawById(i) + ")");
                 } catch {
                     DrawLine(s, "FAILED! Axis value = " + axisVal);
                 }
             }
 
             for(int i = 0; i < customJoystick.HatCount; i++) {
-                int angle = customJoystick.GetHatValue(i);
+                int angle = customJoystick.GetHatById(i);
                 DrawLine("Hat " + i, angle);
             }
 
@@ -244,7 +244,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
 
             string buttonString = "";
             for(int i = 0; i < customJoystick.ButtonCount; i++) {
-                bool isOn = customJoystick.GetButton(i);
+                bool isOn = customJoystick.GetButtonById(i);
                 if(isOn) {
                     if(buttonString != "") {
                         buttonString += ", ";
@@ -357,12 +357,13 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         public int LastHatCount;
         public readonly AxisData[] Axes;
         public readonly StickData[] Sticks;
+        public readonly HidJoystickBase Joystick;
 
         public JoystickEntry(HidJoystickBase joy) {
             Joystick = joy;
             // Only type 0 joysticks have sticks. For every other type StickCount is 0 and Sticks
             // stays null.
-            StickCount = joy.ControllerType == 0 ? (joy as XboxHidJoystick).CollectionCount : 0;
+            StickCount = joy.DeviceCategory == 0 ? (joy as XboxHidJoystick).CollectionCount : 0;
             AxisCount = joy.AxisCount;
             HatCount = joy.HatCount;
             ButtonCount = joy.ButtonCount;
@@ -376,7 +377,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             // 2 * 8 = 28.
             ElementCount = ButtonCount + HatCount * 8;
 
-            if(StickCount > 0 && joy.ControllerType == 0) {
+            if(StickCount > 0 && joy.DeviceCategory == 0) {
                 Sticks = new StickData[StickCount];
                 for(int i = 0; i < StickCount; i++) {
                     Sticks[i] = new StickData((joy as XboxHidJoystick).GetCollection(i));

@@ -396,8 +396,8 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     }
 
     public override bool IsElementEnabled(int i) {
-        if(i < 0 || i >= ElementCount) return false;
-        // Bounded by ElementCount, which is the button list's size.
+        if(i < 0 || i >= ButtonCount) return false;
+        // Bounded by ButtonCount, which is the button list's size.
         return HidElements[i].IsRangeDerived;
     }
 
@@ -414,9 +414,9 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
 
     public override SimpleToggle DeviceCategory { get { return SimpleToggle.Off; } }
     public override InputSource InputSourceType { get { return (InputSource)3; } }
-    public override int ElementCount { get { return elements.Count; } }
+    public override int ButtonCount { get { return elements.Count; } }
 
-    public override int TotalButtonCount { get {
+    public override int AxisCount { get {
         int buttonCount = 0;
         for(int i = 0; i < CollectionCount; i++) {
             if(collections[i] == null) continue;
@@ -425,7 +425,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         return buttonCount;
     } }
 
-    public override int TotalAxisCount { get { int axisCount = 0;
+    public override int HatCount { get { int axisCount = 0;
             for(int i = 0; i < CollectionCount; i++) {
                 if(collections[i] == null) continue;
                 axisCount += collections[i].CollectionElementCount;
@@ -436,14 +436,14 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
 
     #region JoystickForceFeedbackCapabilities Properties
 
-    public override int ForceFeedbackMotorCount {
+    public override int VibrationMotorCount {
         get {
             if(forceFeedback == null) return 0;
             return forceFeedback.DeviceIndex;
         }
     }
 
-    public override bool HasForceFeedback {
+    public override bool HasVibrationMotors {
         get {
             // Motor control requires a device that can play effects, not just any force-feedback
             // object.
@@ -457,12 +457,12 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     #region JoystickForceFeedback Methods
 
     public override void SetForce(int motor, float magnitude, bool doClamp) {
-        if(!HasForceFeedback) return;
+        if(!HasVibrationMotors) return;
         (forceFeedback as IForceEffectPlayer).PlayEffect(motor, magnitude, doClamp);
     }
 
     public override void Calibrate() {
-        if(!HasForceFeedback) return;
+        if(!HasVibrationMotors) return;
         (forceFeedback as IForceEffectPlayer).StopEffects();
     }
 

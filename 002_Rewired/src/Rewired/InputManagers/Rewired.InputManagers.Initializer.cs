@@ -26,7 +26,7 @@ namespace Rewired.InputManagers
         /// </summary>
         public override object Initialize(Rewired.Data.IConfigVars_Internal configVars)
         {
-            if(UnityTools.platform == Platform.OSX)
+            if(UnityTools.platform == Rewired.Platforms.Platform.OSX)
             {
                 return new global::JoystickInputManager(
                     (ConfigVars)configVars, 
