@@ -1,0 +1,85 @@
+extern alias OSX;
+
+using System;
+using System.Collections;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Rewired;
+using Rewired.Data.Mapping;
+using UnityEngine;
+using Xunit;
+using static Tests.OSX.SimulatedHid;
+
+namespace Tests.OSX {
+
+    /// <summary>
+    /// How the macOS plug-in names a joystick's hardware and keeps its ids across reconnects.
+    /// </summary>
+    public class JoystickIdentityTests {
+
+        private static readonly Type Controller = typeof(OSX::JoystickInputManager).GetNestedType("JoystickController", BindingFlags.NonPublic);
+
+        private readonly OSX::JoystickInputManager manager;
+        private int nextId = 10;
+
+        public JoystickIdentityTests() {
+            // The manager's own start needs IOKit; its id bookkeeping does not.
+            manager = (OSX::JoystickInputManager)RuntimeHelpers.GetUninitializedObject(typeof(OSX::JoystickInputManager));
+            Set(manager, "registry", Activator.CreateInstance(typeof(OSX::JoystickInputManager).GetNestedType("JoystickRegistry", BindingFlags.NonPublic), true));
+            Set(manager, "getNewJoystickId", new Func<int>(() => nextId++));
+        }
+
+        private static object Connect(string serial, long productId = 2) {
+            Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> map = info =>
+                new HardwareJoystickMap_InputManager { controllerName = "Pad", map = new HardwareJoystickMap.Platform_OSX_Base() };
+            return Activator.CreateInstance(Controller, OSX::XboxHidJoystick.TryCreate(Gamepad(serial, productId)), 0, map, new Action(() => { }));
+        }
+
+        private static IList List(params object[] joysticks) {
+            var list = (IList)Activator.CreateInstance(typeof(System.Collections.Generic.List<>).MakeGenericType(Controller));
+            foreach(object joystick in joysticks) list.Add(joystick);
+            return list;
+        }
+
+        private IList Assign(IList previous, params object[] current) {
+            IList list = List(current);
+            Call(manager, "AssignJoystickIds", previous.Count, list.Count, previous, list);
+            return list;
+        }
+
+        private static int Id(object joystick, string name) {
+            return (int)Controller.GetProperty(name).GetValue(joystick);
+        }
+
+        [Fact]
+        public void HardwareIdentifier_JoinsPlatformSourceProductAndIds() {
+            Application.platform = RuntimePlatform.OSXPlayer;
+            try {
+                Assert.Equal("osxosxpadone46172", OSX::XboxHidJoystick.TryCreate(Gamepad()).HardwareIdentifier);
+            } finally {
+                Application.platform = RuntimePlatform.LinuxPlayer;
+            }
+        }
+
+        [Fact]
+        public void Ids_AreNewForNewDevicesAndRestoredOnReconnect() {
+            IList first = Assign(List(), Connect("A"), Connect("B"));
+            Assert.Equal(new[] { 0, 1 }, new[] { Id(first[0], "inputManagerId"), Id(first[1], "inputManagerId") });
+            Assert.Equal(new[] { 10, 11 }, new[] { Id(first[0], "rewiredId"), Id(first[1], "rewiredId") });
+
+            // B comes back alone: the registry gives it its ids again.
+            IList again = Assign(List(), Connect("B"));
+            Assert.Equal(new[] { 1, 11 }, new[] { Id(again[0], "inputManagerId"), Id(again[0], "rewiredId") });
+
+            // Another model gets a new id and the lowest free input manager id; the list is
+            // ordered by input manager id.
+            IList withNew = Assign(again, Connect("B"), Connect("C", 3));
+            Assert.Equal(new[] { 0, 1 }, new[] { Id(withNew[0], "inputManagerId"), Id(withNew[1], "inputManagerId") });
+            Assert.Equal(new[] { 12, 11 }, new[] { Id(withNew[0], "rewiredId"), Id(withNew[1], "rewiredId") });
+
+            // With A gone, the same model under another serial number takes A's ids.
+            IList sameModel = Assign(List(), Connect("D"));
+            Assert.Equal(new[] { 0, 10 }, new[] { Id(sameModel[0], "inputManagerId"), Id(sameModel[0], "rewiredId") });
+        }
+    }
+}
