@@ -102,10 +102,10 @@ using Rewired.Utils;
                     specialType = HatPart.Second;
                 }
                 int steamControllerID;
-                // Substring(8) skips the eight characters of "GamePad-", so "GamePad-3" gives slot
-                // 3. If the suffix does not parse, the slot stays -1 and the properties are left
-                // as reported.
-                if(specialType != HatPart.None && Int32.TryParse(Product.Substring(8), out steamControllerID)) { // parse ID value
+                // The suffix follows "GamePad-" (8 characters) or "StreamingGamePad-" (17), so
+                // "GamePad-3" gives slot 3. If the suffix does not parse, the slot stays -1 and
+                // the properties are left as reported.
+                if(specialType != HatPart.None && Int32.TryParse(Product.Substring(specialType == HatPart.First ? 8 : 17), out steamControllerID)) { // parse ID value
                     _slotIndex = steamControllerID;
                     
                     _controllerKind = specialType;
