@@ -174,8 +174,8 @@ namespace Rewired {
                     return elementId >= 0 && elementId < MouseElementNames.Length ? MouseElementNames[elementId] : "Mouse " + elementId;
                 default:
                     if(elementType == ControllerElementType.Axis) return "Axis " + elementId;
-                    if(elementId >= Data.Mapping.HardwareJoystickMap_InputManager.UnknownControllerHatButtonStart) {
-                        int hatIndex = elementId - Data.Mapping.HardwareJoystickMap_InputManager.UnknownControllerHatButtonStart;
+                    if(elementId >= HardwareJoystickMap_InputManager.UnknownControllerHatButtonStart) {
+                        int hatIndex = elementId - HardwareJoystickMap_InputManager.UnknownControllerHatButtonStart;
                         return "Hat " + hatIndex / 8 + " " + (Data.Mapping.HatDirection)(hatIndex % 8);
                     }
                     return "Button " + elementId;
