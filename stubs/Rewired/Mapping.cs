@@ -284,6 +284,3 @@ namespace Rewired {
         }
     }
 }
-
-namespace Rewired.ControllerExtensions {
-}

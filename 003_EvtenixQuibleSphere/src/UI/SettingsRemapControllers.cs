@@ -1,5 +1,4 @@
 using Rewired;
-using Rewired.ControllerExtensions;
 using Rewired.Data.Mapping;
 using System.Collections.Generic;
 using System.IO;
