@@ -4,13 +4,15 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 namespace Host {
 
     /// <summary>
-    /// The program's start: does the engine's part and no more. It creates the input library's
-    /// InputManager, runs the frame loop, and carries out typed commands, one per line, from
-    /// standard input or from the file given as the first argument.
+    /// The program's start: does the engine's part and no more. It registers the game's scenes,
+    /// opens the first one, runs the frame loop, and carries out typed commands, one per line,
+    /// from standard input or from the file given as an argument.
     /// </summary>
     public static class Program {
 
@@ -29,12 +31,11 @@ namespace Host {
                 }
             }
 
-            LinuxJoystickStandIn.Install();
-            new GameObject("Rewired Input Manager").AddComponent<Rewired.InputManager>();
+            Start(Game.Scenes.Loading);
 
             TextReader input = script != null ? new StreamReader(script) : Console.In;
             string line;
-            while((line = input.ReadLine()) != null) {
+            while(!Application.quitRequested && (line = input.ReadLine()) != null) {
                 line = line.Trim();
                 if(line.Length == 0 || line.StartsWith("#", StringComparison.Ordinal)) continue;
                 if(line == "quit") break;
@@ -50,6 +51,17 @@ namespace Host {
         }
 
         /// <summary>
+        /// Points the plug-ins at the device stand-ins, registers the scenes and opens the first
+        /// one at the end of the first frame.
+        /// </summary>
+        public static void Start(string firstScene) {
+            LinuxJoystickStandIn.Install();
+            Game.Scenes.Register();
+            SceneManager.LoadScene(firstScene);
+            RunFrames(1, false);
+        }
+
+        /// <summary>
         /// Carries out one command; returns what it prints, or null.
         /// </summary>
         public static string Execute(string line) {
@@ -61,6 +73,31 @@ namespace Host {
                 case "wait":
                     RunFrames((int)Math.Ceiling(ParseFloat(words[1]) / FrameTime), true);
                     return null;
+                case "key":
+                    Input.SetKey(ParseKey(words[1]), true);
+                    RunFrames(1, false);
+                    Input.SetKey(ParseKey(words[1]), false);
+                    RunFrames(1, false);
+                    return null;
+                case "hold":
+                    Input.SetKey(ParseKey(words[1]), true);
+                    return null;
+                case "release":
+                    Input.SetKey(ParseKey(words[1]), false);
+                    return null;
+                case "mouse":
+                    Input.SetMousePosition(new Vector3(ParseFloat(words[1]), ParseFloat(words[2]), 0f));
+                    UIHost.PointerLeave();
+                    return null;
+                case "mousebutton":
+                    Input.SetKey(KeyCode.Mouse0 + int.Parse(words[1]), words[2] == "down");
+                    return null;
+                case "click":
+                    return UIHost.Click(words[1]) ? Frame() : "? no button " + words[1];
+                case "type":
+                    return UIHost.Type(words[1], line.Substring(line.IndexOf(words[1], StringComparison.Ordinal) + words[1].Length).Trim()) ? Frame() : "? no input field " + words[1];
+                case "pick":
+                    return UIHost.Pick(words[1], int.Parse(words[2])) ? Frame() : "? no dropdown " + words[1];
                 case "pad":
                     return Pad(words);
                 case "vibrate":
@@ -76,12 +113,21 @@ namespace Host {
             }
         }
 
+        private static string Frame() {
+            RunFrames(1, false);
+            return null;
+        }
+
+        private static KeyCode ParseKey(string name) {
+            return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+        }
+
         /// <summary>
         /// Runs frames; paced in real time when asked, so that threads polling for devices see the
         /// time pass as well.
         /// </summary>
         public static void RunFrames(int count, bool realTime) {
-            for(int i = 0; i < count; i++) {
+            for(int i = 0; i < count && !Application.quitRequested; i++) {
                 EngineLoop.RunFrame(FrameTime);
                 if(realTime) Thread.Sleep((int)(FrameTime * 1000));
             }
@@ -115,6 +161,10 @@ namespace Host {
 
         public static string Show() {
             var text = new StringBuilder();
+            text.AppendLine("Scene: " + SceneManager.GetActiveScene().name);
+            text.AppendLine(UIHost.Describe().TrimEnd());
+            string play = Game.Status.Describe();
+            if(play != null) text.AppendLine(play);
             var joysticks = Rewired.ReInput.controllers.Joysticks;
             text.AppendLine("Joysticks: " + joysticks.Count);
             foreach(Rewired.Joystick joystick in joysticks) {

@@ -19,20 +19,30 @@ namespace Rewired {
         /// </summary>
         public UnityEngine.TextAsset userData;
 
+        private static InputManager s_Active;
+
+        /// <summary>
+        /// The first InputManager runs the library; another one (a scene loaded later holding its
+        /// own) does nothing.
+        /// </summary>
         private void Awake() {
+            if(s_Active != null) return;
+            s_Active = this;
             ReInput.LoadUserData(userData != null ? userData.text : null);
             ReInput.Initialize();
         }
 
         private void Update() {
-            ReInput.UpdateInputManager(UpdateLoopType.Update);
+            if(s_Active == this) ReInput.UpdateInputManager(UpdateLoopType.Update);
         }
 
         private void OnApplicationFocus(bool hasFocus) {
-            ReInput.SetApplicationFocus(hasFocus);
+            if(s_Active == this) ReInput.SetApplicationFocus(hasFocus);
         }
 
         private void OnDestroy() {
+            if(s_Active != this) return;
+            s_Active = null;
             ReInput.Shutdown();
         }
     }

@@ -31,6 +31,14 @@ namespace UnityEngine {
             return JsonConvert.DeserializeObject<T>(json, s_Settings);
         }
 
+        /// <summary>
+        /// Reads the JSON's fields into an existing object, such as an asset.
+        /// </summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) {
+            if(string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
+            JsonConvert.PopulateObject(json, objectToOverwrite, s_Settings);
+        }
+
         public static object FromJson(string json, Type type) {
             if(string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject(json, type, s_Settings);

@@ -224,18 +224,19 @@ namespace UnityEngine {
         }
 
         /// <summary>
-        /// Depth first, this object first.
+        /// Depth first, this object first. This object is always searched; below it, inactive
+        /// objects only with includeInactive.
         /// </summary>
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
             var list = new List<T>();
-            CollectInChildren(this, includeInactive, list);
+            CollectInChildren(this, includeInactive, list, true);
             return list.ToArray();
         }
 
-        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> list) {
-            if(!includeInactive && !go.activeInHierarchy) return;
+        private static void CollectInChildren<T>(GameObject go, bool includeInactive, List<T> list, bool root) {
+            if(!root && !includeInactive && !go.activeSelf) return;
             list.AddRange(go.GetComponents<T>());
-            for(int i = 0; i < go.transform.childCount; i++) CollectInChildren(go.transform.GetChild(i).gameObject, includeInactive, list);
+            for(int i = 0; i < go.transform.childCount; i++) CollectInChildren(go.transform.GetChild(i).gameObject, includeInactive, list, false);
         }
 
         public T GetComponentInParent<T>() {

@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using Evtenix.QuibleSphere;
+using Evtenix.QuibleSphere.LevelEditor;
+using UnityEngine;
+using static Host.Game.Wiring;
+
+namespace Host.Game {
+
+    /// <summary>
+    /// The game's prefabs, built in code: the player, the camera rig and one per block kind of the
+    /// object list. They live under an inactive holder that survives scene loads, so they neither
+    /// wake nor show; Instantiate copies them into the scene. Meshes, materials and sounds are
+    /// blank placeholders.
+    /// </summary>
+    internal static class Prefabs {
+
+        public const int DefaultLayer = 0, IgnoreRaycastLayer = 2, GroundLayer = 8, BridgeLayer = 9;
+
+        private static GameObject s_Holder;
+        private static Material s_Material;
+
+        public static Transform Holder {
+            get {
+                if(s_Holder == null) {
+                    s_Holder = new GameObject("Prefabs");
+                    s_Holder.SetActive(false);
+                    UnityEngine.Object.DontDestroyOnLoad(s_Holder);
+                }
+                return s_Holder.transform;
+            }
+        }
+
+        public static Material BlankMaterial {
+            get {
+                if(s_Material == null) s_Material = new Material(Shader.Find("Standard")) { name = "Blank" };
+                return s_Material;
+            }
+        }
+
+        private static GameObject Prefab(string name) {
+            return Wiring.Object(name, Holder);
+        }
+
+        private static T Renderer<T>(GameObject go) where T : Renderer {
+            T renderer = go.AddComponent<T>();
+            renderer.sharedMaterial = BlankMaterial;
+            return renderer;
+        }
+
+        private static BoxCollider Box(GameObject go, bool trigger = false, Vector3? size = null, Vector3? center = null) {
+            var box = go.AddComponent<BoxCollider>();
+            box.isTrigger = trigger;
+            if(size.HasValue) box.size = size.Value;
+            if(center.HasValue) box.center = center.Value;
+            return box;
+        }
+
+        private static GameObject Child(GameObject parent, string name, Vector3 localPosition, string tag = null) {
+            GameObject child = Wiring.Object(name, parent.transform);
+            child.transform.localPosition = localPosition;
+            if(tag != null) child.tag = tag;
+            return child;
+        }
+
+        private static ParticleSystem Particles(GameObject parent, string name) {
+            GameObject child = Child(parent, name, Vector3.zero);
+            var particles = child.AddComponent<ParticleSystem>();
+            Renderer<ParticleSystemRenderer>(child);
+            return particles;
+        }
+
+        /// <summary>A cube of ground: solid, on the ground layer.</summary>
+        private static GameObject Solid(string name) {
+            GameObject go = Prefab(name);
+            go.layer = GroundLayer;
+            Renderer<MeshRenderer>(go);
+            Box(go);
+            go.AddComponent<ObjectVariables>();
+            return go;
+        }
+
+        #region Variables
+
+        private static readonly Dictionary<Type, string> s_FieldArrays = new Dictionary<Type, string> {
+            { typeof(ObjectVariables.FloatField), "m_FloatFields" }, { typeof(ObjectVariables.Vector3Field), "m_Vector3Fields" },
+            { typeof(ObjectVariables.ObjectField), "m_ObjectFields" }, { typeof(ObjectVariables.ColorField), "m_ColorFields" },
+            { typeof(ObjectVariables.ToggleField), "m_ToggleFields" }, { typeof(ObjectVariables.StringField), "m_StringFields" },
+        };
+
+        /// <summary>
+        /// Adds an editable variable of the block: a float, Vector3, object id, colour, bool or
+        /// string field with its default.
+        /// </summary>
+        private static void Variable<TField>(GameObject go, string name, object value, string typeName = null) where TField : struct {
+            ObjectVariables vars = go.GetComponent<ObjectVariables>() ?? go.AddComponent<ObjectVariables>();
+            object field = new TField();
+            Set(field, "m_Name", name);
+            Set(field, "m_Value", value);
+            if(typeName != null) Set(field, "m_TypeName", typeName);
+            string arrayName = s_FieldArrays[typeof(TField)];
+            var old = (TField[])Get(vars, arrayName);
+            var fields = new TField[old.Length + 1];
+            old.CopyTo(fields, 0);
+            fields[old.Length] = (TField)field;
+            Set(vars, arrayName, fields);
+        }
+
+        #endregion
+
+        private static ObjectList s_ObjectList;
+
+        /// <summary>
+        /// Every block kind the editor offers and the levels name, with its prefab.
+        /// </summary>
+        public static ObjectList ObjectList {
+            get {
+                if(s_ObjectList != null) return s_ObjectList;
+                var objects = new List<ObjectData>();
+                Action<string, string, bool, GameObject> add = (id, name, hidden, prefab) => {
+                    var data = new ObjectData();
+                    Set(data, "m_ID", id);
+                    Set(data, "m_ObjectName", name);
+                    Set(data, "m_Hidden", hidden);
+                    Set(data, "m_Prefab", prefab);
+                    objects.Add(data);
+                };
+                add("block", "Ground Block", false, Solid("Ground Block"));
+                add("blank_block", "Blank Block", true, Solid("Blank Block"));
+                add("spawnpoint", "Spawnpoint Block", false, Spawnpoint());
+                add("finish", "Finish Block", false, Finish());
+                add("point", "Point Block", false, Pickup<PointBlock>("Point Block", "Point"));
+                add("jump", "Jump Block", false, Jump());
+                add("key", "Key Block", false, Key());
+                add("door", "Door Block", false, Door());
+                add("checkpoint", "Checkpoint Block", false, Checkpoint());
+                add("death_grid", "Death Grid", false, DeathGrid());
+                s_ObjectList = ScriptableObject.CreateInstance<ObjectList>();
+                s_ObjectList.name = "ObjectList";
+                Set(s_ObjectList, "m_Objects", objects.ToArray());
+                return s_ObjectList;
+            }
+        }
+
+        private static GameObject Spawnpoint() {
+            GameObject go = Solid("Spawnpoint Block");
+            go.AddComponent<SpawnpointBlock>();
+            Set(go.GetComponent<SpawnpointBlock>(), "m_Spawnpoint", Child(go, "Spawnpoint", new Vector3(0f, 3.5f, 0f), "Respawn").transform);
+            Variable<ObjectVariables.FloatField>(go, "Start Rotation", 0f);
+            return go;
+        }
+
+        private static GameObject Finish() {
+            GameObject go = Prefab("Finish Block");
+            go.tag = "Finish";
+            Renderer<MeshRenderer>(go);
+            Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1f, 0f));
+            go.AddComponent<ObjectVariables>();
+            go.AddComponent<FinishBlock>();
+            return go;
+        }
+
+        /// <summary>A block with a pickup floating above it, a trigger with the pickup's tag.</summary>
+        private static GameObject Pickup<T>(string name, string tag) where T : PickupBlock {
+            GameObject go = Solid(name);
+            GameObject point = Child(go, "Point", new Vector3(0f, 1.5f, 0f), tag);
+            point.layer = IgnoreRaycastLayer;
+            point.AddComponent<SphereCollider>().isTrigger = true;
+            Renderer<MeshRenderer>(point);
+            Set(go.AddComponent<T>(), "m_Point", point.transform);
+            return go;
+        }
+
+        private static GameObject Jump() {
+            GameObject go = Pickup<JumpBlock>("Jump Block", "Jump");
+            Variable<ObjectVariables.FloatField>(go, "Jumps Amount", 1f);
+            return go;
+        }
+
+        private static GameObject Key() {
+            GameObject go = Pickup<KeyBlock>("Key Block", "Key");
+            Set(go.GetComponent<KeyBlock>(), "m_KeyParticles", Particles(go, "Key Particles"));
+            Variable<ObjectVariables.ObjectField>(go, "Target", -1, "Toggleable");
+            return go;
+        }
+
+        private static GameObject Door() {
+            GameObject go = Solid("Door Block");
+            GameObject door = Child(go, "Door", new Vector3(0f, 1.5f, 0f));
+            door.transform.localScale = new Vector3(1f, 2f, 1f);
+            Renderer<MeshRenderer>(door);
+            Box(door);
+            Set(go.AddComponent<DoorBlock>(), "m_Door", door.transform);
+            Variable<ObjectVariables.ColorField>(go, "Door Color", Color.white);
+            return go;
+        }
+
+        private static GameObject Checkpoint() {
+            GameObject go = Solid("Checkpoint Block");
+            Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1.5f, 0f));
+            go.AddComponent<AudioSource>();
+            Set(go.AddComponent<CheckpointBlock>(), "m_Particles", Particles(go, "Checkpoint Particles"));
+            return go;
+        }
+
+        private static GameObject DeathGrid() {
+            GameObject go = Solid("Death Grid");
+            go.tag = "DeathGrid";
+            return go;
+        }
+
+        /// <summary>
+        /// The ball: a sphere body tagged Player with its sounds and trail.
+        /// </summary>
+        public static PlayerStats Player(ChallengeSettings challengeSettings) {
+            GameObject go = Prefab("Player");
+            go.tag = "Player";
+            go.layer = IgnoreRaycastLayer;
+            var body = go.AddComponent<Rigidbody>();
+            body.drag = 0.5f;
+            go.AddComponent<SphereCollider>();
+            Renderer<TrailRenderer>(go);
+            Renderer<MeshRenderer>(Child(go, "Ball", Vector3.zero));
+            var controller = go.AddComponent<PlayerController>();
+            Set(controller, "m_JumpSource", Child(go, "Jump Sound", Vector3.zero).AddComponent<AudioSource>());
+            var stats = go.AddComponent<PlayerStats>();
+            Set(stats, "m_ChallengeSettings", challengeSettings);
+            Set(stats, "m_DieSoundSource", Child(go, "Die Sound", Vector3.zero).AddComponent<AudioSource>());
+            Set(stats, "m_RespawnSoundSource", Child(go, "Respawn Sound", Vector3.zero).AddComponent<AudioSource>());
+            Set(stats, "m_PointSoundSource", Child(go, "Point Sound", Vector3.zero).AddComponent<AudioSource>());
+            return stats;
+        }
+
+        /// <summary>
+        /// The camera rig: the controller on a pivot, its camera behind and above, tagged
+        /// MainCamera.
+        /// </summary>
+        public static CameraController CameraRig(Transform parent, bool mainMenu) {
+            GameObject go = parent == null ? Prefab("Camera Rig") : Wiring.Object("Camera Rig", parent);
+            GameObject cameraObject = Child(go, "Main Camera", new Vector3(0f, 6f, -8f), "MainCamera");
+            cameraObject.transform.localEulerAngles = new Vector3(30f, 0f, 0f);
+            var controller = go.AddComponent<CameraController>();
+            Set(controller, "m_ChildCamera", cameraObject.AddComponent<Camera>());
+            Set(controller, "m_IsMainMenu", mainMenu);
+            return controller;
+        }
+    }
+}

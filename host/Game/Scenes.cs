@@ -1,0 +1,156 @@
+using Evtenix.QuibleSphere;
+using Evtenix.QuibleSphere.LevelEditor;
+using Evtenix.QuibleSphere.Managers.MainMenu;
+using Evtenix.QuibleSphere.Other;
+using Evtenix.QuibleSphere.UI;
+using Evtenix.QuibleSphere.UI.MainMenu;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static Host.Game.Wiring;
+
+namespace Host.Game {
+
+    /// <summary>
+    /// The game's scenes, registered by name: each builder creates what the scene file would hold.
+    /// </summary>
+    internal static class Scenes {
+
+        public const string Loading = "Loading", MainMenu = "MainMenu", Game = "Game", GameUI = "GameUI",
+            LevelEditor = "LevelEditor", Trailer = "Trailer", LoadSceneTester = "LoadSceneTester";
+
+        public static void Register() {
+            SceneManager.RegisterScene(Loading, BuildLoading);
+            SceneManager.RegisterScene(MainMenu, BuildMainMenu);
+        }
+
+        private static Transform Canvas(string name = "Canvas") {
+            return Wiring.Object(name, null, true).transform;
+        }
+
+        private static T UI<T>(string name, Transform parent) where T : Component {
+            GameObject go = Wiring.Object(name, parent, true);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        private static void BuildLoading() {
+            var loading = Add<StartLoadingScreen>("Loading Screen", Canvas());
+            Set(loading, "m_SceneToLoad", Scene(MainMenu));
+            AutoWire(loading);
+        }
+
+        /// <summary>
+        /// What every scene holds once: the event system, and the objects that then stay for the
+        /// whole run (input, music, settings, bug reporter, achievement notification).
+        /// </summary>
+        private static void BuildCommon() {
+            Add<EventSystem>("EventSystem");
+
+            GameObject input = Wiring.Object("Input Manager");
+            input.AddComponent<Rewired.InputManager>().userData = GameAssets.InputData;
+            var gameInput = input.AddComponent<GameInputManager>();
+            Set(gameInput, "m_OSXRuntimeModifierKey", KeyCode.LeftCommand);
+            object design = new GameInputManager.ControllerDesign();
+            Set(design, "m_Template", GameAssets.GamepadTemplate);
+            string[] glyphs = { "m_LeftStick", "m_RightStick", "m_ActionBottomRow1", "m_ActionBottomRow2", "m_ActionTopRow1", "m_ActionTopRow2",
+                "m_LeftShoulder", "m_LeftTrigger", "m_RightShoulder", "m_RightTrigger", "m_Center1", "m_Center2",
+                "m_Dpad", "m_DpadCross", "m_DpadUp", "m_DpadRight", "m_DpadDown", "m_DpadLeft" };
+            foreach(string glyph in glyphs) Set(design, glyph, ChildName(glyph));
+            Set(gameInput, "m_ControllerDesigns", new[] { (GameInputManager.ControllerDesign)design });
+            AutoWire(gameInput);
+
+            GameObject music = Wiring.Object("Music");
+            var musicEntity = music.AddComponent<MusicEntity>();
+            var musicAudio = UI<AudioSource>("Music Audio", music.transform);
+            musicAudio.outputAudioMixerGroup = GameAssets.MusicMix;
+            musicAudio.loop = true;
+            Set(musicEntity, "m_MusicAudio", musicAudio);
+            Set(musicEntity, "m_TickingAudio", UI<AudioSource>("Ticking Audio", music.transform));
+
+            Transform overlay = Canvas("Overlay");
+            AutoWire(Set(Add<BugReporter>("Bug Reporter", overlay), "m_ReportKey", KeyCode.F12));
+            var notification = Add<AchievementNotification>("Achievement Notification", overlay);
+            Set(notification, "m_AchievementSettings", GameAssets.AchievementSettings);
+            AutoWire(notification);
+
+            var settings = Add<SettingsManager>("Settings", Canvas("Settings Canvas"));
+            Set(settings, "m_MasterMix", GameAssets.MasterMix);
+            Set(settings, "m_MusicMix", GameAssets.MusicMix);
+            Set(settings, "m_EffectsMix", GameAssets.EffectsMix);
+            Set(settings, "m_Effects", ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>());
+            RectTransform view = UI<RectTransform>("Settings View", settings.transform);
+            Set(settings, "m_SettingsView", view);
+            Transform list = Wiring.Object("List", view, true).transform;
+            foreach(string template in new[] { "m_HeaderPrefab", "m_TogglePrefab", "m_DropdownPrefab", "m_SliderPrefab", "m_ButtonPrefab" }) {
+                var component = Wiring.Object(ChildName(template), list, true).AddComponent(Field(typeof(SettingsManager), template).FieldType);
+                if(component.GetType().Assembly == typeof(GameProgress).Assembly) AutoWire(component);
+                else UI<TMPro.TextMeshProUGUI>("Text", component.transform);
+                Set(settings, template, component);
+            }
+            var remapping = UI<SettingsRemapControllers>("Remapping", view);
+            Set(remapping, "m_Headers", Wiring.Object("Headers", remapping.transform, true).transform);
+            AutoWire(remapping);
+            Set(settings, "m_Remapping", remapping);
+            Set(settings, "m_BackButton", UI<Button>("BackButton", view));
+        }
+
+        private static void BuildMainMenu() {
+            BuildCommon();
+
+            var level = Add<LevelManager>("Level");
+            Set(level, "m_ObjectList", Prefabs.ObjectList);
+            CameraController rig = Prefabs.CameraRig(Wiring.Object("Camera Holder").transform, true);
+
+            Transform canvas = Canvas();
+            var menu = canvas.gameObject.AddComponent<MainMenuManager>();
+            Set(menu, "m_LevelSettings", GameAssets.LevelSettings);
+            Set(menu, "m_LevelList", GameAssets.LevelList);
+            Set(menu, "m_GameScene", Scene(Game));
+            Set(menu, "m_LevelEditorScene", Scene(LevelEditor));
+            Set(menu, "cameraHolder", rig.transform.parent);
+            Set(menu, "m_TransistionTime", 0.5f);
+            Set(menu, "m_FadeTime", 0.5f);
+
+            RectTransform main = UI<RectTransform>("Main", canvas);
+            Set(menu, "m_Main", main);
+            RectTransform start = UI<RectTransform>("StartButtons", main);
+            Set(menu, "m_StartButtons", start);
+            foreach(string button in new[] { "m_PlayButton", "m_StatisticsButton", "m_CreateLevelsButton", "m_CreditsButton", "m_SettingsButton", "m_PrivacyButton", "m_QuitButton" }) {
+                Set(menu, button, UI<Button>(ChildName(button), start));
+            }
+            RectTransform play = UI<RectTransform>("PlayButtons", main);
+            Set(menu, "m_PlayButtons", play);
+            Set(menu, "m_ContinueButton", UI<Button>("ContinueButton", Wiring.Object("Continue", play, true).transform));
+            Set(menu, "m_NewGameButton", UI<Button>("NewGameButton", play));
+            Set(menu, "m_SelectLevelButton", UI<Button>("SelectLevelButton", play));
+            Set(menu, "m_ChallengesButton", UI<Button>("ChallengesButton", Wiring.Object("Challenges", play, true).transform));
+            Set(menu, "m_CustomLevelsButton", UI<Button>("CustomLevelsButton", play));
+            Set(menu, "m_PlayBackButton", UI<Button>("PlayBackButton", play));
+
+            Panel<PatchNotes>(menu, "m_PatchNotes", canvas);
+            Panel<Credits>(menu, "m_Credits", canvas);
+            var stats = Panel<StatisticsPanel>(menu, "m_Stats", canvas);
+            Set(stats, "m_ChallengeSettings", GameAssets.ChallengeSettings);
+            Set(stats, "m_AchievementSettings", GameAssets.AchievementSettings);
+            Set(Panel<SelectLevel>(menu, "m_SelectLevel", canvas), "m_LevelList", GameAssets.LevelList);
+            Set(Panel<ChallengesPanel>(menu, "m_Challenges", canvas), "m_ChallengeSettings", GameAssets.ChallengeSettings);
+            Panel<CustomLevels>(menu, "m_CustomLevels", canvas);
+
+            var dialog = UI<DialogWindow>("DialogWindow", canvas);
+            AutoWire(dialog);
+            Set(menu, "m_DialogWindow", dialog);
+            AutoWire(menu);
+        }
+
+        /// <summary>
+        /// A main menu panel: its object is its view, holding its own UI.
+        /// </summary>
+        private static T Panel<T>(MainMenuManager menu, string field, Transform canvas) where T : MainMenuPanel {
+            T panel = UI<T>(ChildName(field), canvas);
+            Set(panel, "m_PanelView", panel.transform);
+            Set(menu, field, panel);
+            return AutoWire(panel);
+        }
+    }
+}
