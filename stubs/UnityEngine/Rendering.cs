@@ -55,6 +55,8 @@ namespace UnityEngine {
         }
 
         public bool HasProperty(string propertyName) { return m_Colors.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName); }
+
+        public bool SetPass(int pass) { return true; }
     }
 
     public class Texture : Object {
@@ -335,7 +337,13 @@ namespace UnityEngine {
     }
 
     public static class GL {
+        public const int LINES = 1;
+
         public static void PushMatrix() { }
         public static void PopMatrix() { }
+        public static void Begin(int mode) { }
+        public static void End() { }
+        public static void Color(Color c) { }
+        public static void Vertex(Vector3 v) { }
     }
 }
