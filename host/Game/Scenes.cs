@@ -69,7 +69,9 @@ namespace Host.Game {
             Set(musicEntity, "m_TickingAudio", UI<AudioSource>("Ticking Audio", music.transform));
 
             Transform overlay = Canvas("Overlay");
-            AutoWire(Set(Add<BugReporter>("Bug Reporter", overlay), "m_ReportKey", KeyCode.F12));
+            var bugReporter = Set(Add<BugReporter>("Bug Reporter", overlay), "m_ReportKey", KeyCode.F12);
+            RectTransform box = UI<RectTransform>("BoxRect", bugReporter.transform);
+            AutoWire(Set(bugReporter, "m_BoxRect", box), box);
             var notification = Add<AchievementNotification>("Achievement Notification", overlay);
             Set(notification, "m_AchievementSettings", GameAssets.AchievementSettings);
             AutoWire(notification);

@@ -68,15 +68,20 @@ namespace Host.Game {
         /// with new child objects of the field's type, named after the field.
         /// </summary>
         public static T AutoWire<T>(T component) where T : Component {
+            return AutoWire(component, component.transform);
+        }
+
+        /// <summary>The same, with the new objects under the given parent.</summary>
+        public static T AutoWire<T>(T component, Transform parent) where T : Component {
             for(Type t = component.GetType(); t != null && t.Assembly == GameAssembly; t = t.BaseType) {
                 foreach(FieldInfo f in t.GetFields(Fields)) {
                     if(!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                     object current = f.GetValue(component);
                     if(current is UnityEngine.Object && (UnityEngine.Object)current != null) continue;
                     if(current != null && !(current is UnityEngine.Object)) continue;
-                    bool gameUI = f.FieldType.Assembly == GameAssembly && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace != null && f.FieldType.Namespace.EndsWith(".UI", StringComparison.Ordinal);
+                    bool gameUI = f.FieldType.Assembly == GameAssembly && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace != null && f.FieldType.Namespace.Contains(".UI");
                     if(Array.IndexOf(UITypes, f.FieldType) < 0 && !gameUI && !IsHertzUI(f.FieldType) && f.FieldType != typeof(GameObject)) continue;
-                    GameObject child = Object(ChildName(f.Name), component.transform, true);
+                    GameObject child = Object(ChildName(f.Name), parent, true);
                     if(f.FieldType == typeof(GameObject)) {
                         f.SetValue(component, child);
                         continue;
@@ -85,7 +90,8 @@ namespace Host.Game {
                     if(f.FieldType == typeof(RectTransform)) value = child.transform;
                     else if(f.FieldType == typeof(Selectable)) value = child.AddComponent<Button>();
                     else value = child.AddComponent(f.FieldType);
-                    if(value is TMP_InputField) Set(value, "m_TextComponent", null);
+                    // A button shows its label in a text below it.
+                    if(value is Button) Object("Text", child.transform, true).AddComponent<TextMeshProUGUI>();
                     if(value.GetType().Assembly == GameAssembly) AutoWire(value);
                     f.SetValue(component, value);
                 }

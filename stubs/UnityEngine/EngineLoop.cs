@@ -189,14 +189,29 @@ namespace UnityEngine {
             }
         }
 
+        /// <summary>
+        /// A GameObject goes with its children: every script of the hierarchy gets OnDisable, then
+        /// OnDestroy, while all of them can still find each other; then all are gone.
+        /// </summary>
         internal static void DestroyNow(Object obj) {
             var go = obj as GameObject;
             if(go != null) {
-                for(int i = go.transform.childCount - 1; i >= 0; i--) DestroyNow(go.transform.GetChild(i).gameObject);
-                foreach(Component c in new List<Component>(go.Components)) DestroyComponent(c);
-                go.m_Destroyed = true;
+                MonoBehaviour[] behaviours = go.GetComponentsInChildren<MonoBehaviour>(true);
+                foreach(MonoBehaviour b in behaviours) {
+                    if(b.m_Awoken && !b.m_Destroyed && b.isActiveAndEnabled) b.SendMessageInternal("OnDisable", null);
+                }
+                foreach(MonoBehaviour b in behaviours) {
+                    if(b.m_Awoken && !b.m_Destroyed) b.SendMessageInternal("OnDestroy", null);
+                }
+                foreach(Transform t in go.GetComponentsInChildren<Transform>(true)) {
+                    foreach(Component c in t.gameObject.Components) {
+                        c.m_Destroyed = true;
+                        if(c is MonoBehaviour) StopCoroutines((MonoBehaviour)c);
+                    }
+                    t.gameObject.m_Destroyed = true;
+                    s_GameObjects.Remove(t.gameObject);
+                }
                 go.transform.RemoveFromParent();
-                s_GameObjects.Remove(go);
                 return;
             }
             var component = obj as Component;
