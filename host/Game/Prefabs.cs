@@ -209,10 +209,14 @@ namespace Host.Game {
             return go;
         }
 
+        private static PlayerStats s_Player;
+
+        public static PlayerStats PlayerPrefab { get { return s_Player ?? (s_Player = Player(GameAssets.ChallengeSettings)); } }
+
         /// <summary>
         /// The ball: a sphere body tagged Player with its sounds and trail.
         /// </summary>
-        public static PlayerStats Player(ChallengeSettings challengeSettings) {
+        private static PlayerStats Player(ChallengeSettings challengeSettings) {
             GameObject go = Prefab("Player");
             go.tag = "Player";
             go.layer = IgnoreRaycastLayer;

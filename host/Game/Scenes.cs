@@ -23,6 +23,8 @@ namespace Host.Game {
         public static void Register() {
             SceneManager.RegisterScene(Loading, BuildLoading);
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
+            SceneManager.RegisterScene(Game, BuildGame);
+            SceneManager.RegisterScene(GameUI, BuildGameUI);
         }
 
         private static Transform Canvas(string name = "Canvas") {
@@ -143,6 +145,65 @@ namespace Host.Game {
             AutoWire(dialog);
             Set(menu, "m_DialogWindow", dialog);
             AutoWire(menu);
+        }
+
+        /// <summary>
+        /// The level being played: the game controller, the level's objects, the camera, pools and
+        /// effects. It loads the in-level UI scene beside it.
+        /// </summary>
+        private static void BuildGame() {
+            BuildCommon();
+
+            var level = Add<LevelManager>("Level");
+            Set(level, "m_ObjectList", Prefabs.ObjectList);
+            Prefabs.CameraRig(null, false).transform.SetParent(null);
+
+            var game = Add<RuntimeGameController>("Game Controller");
+            Set(game, "m_PlayerPrefab", Prefabs.PlayerPrefab);
+            Set(game, "m_LevelSettings", GameAssets.LevelSettings);
+            Set(game, "m_LevelList", GameAssets.LevelList);
+            Set(game, "m_MainMenuScene", Scene(MainMenu));
+            Set(game, "m_GameUIScene", Scene(GameUI));
+            Set(game, "m_CheckpointReplacement", (CodeStage.AntiCheat.ObscuredTypes.ObscuredString)"blank_block");
+
+            BuildEffects();
+        }
+
+        /// <summary>What the game scene and the editor's play share: particles, the ground grid, the replay recorder, the cannon balls.</summary>
+        private static void BuildEffects() {
+            var particles = Add<ParticleManager>("Particles");
+            foreach(string field in new[] { "m_DeathParticles", "m_PointPickup", "m_JumpPickup", "m_JumpParticles" }) {
+                Set(particles, field, Wiring.Object(ChildName(field), particles.transform).AddComponent<ParticleSystem>());
+            }
+            GameObject grid = Wiring.Object("Ground Grid");
+            grid.AddComponent<MeshRenderer>().sharedMaterial = Prefabs.BlankMaterial;
+            var groundGrid = grid.AddComponent<GroundGrid>();
+            Set(groundGrid, "m_NormalMaterial", Prefabs.BlankMaterial);
+            Set(groundGrid, "m_LevelEditorMaterial", Prefabs.BlankMaterial);
+            Add<ReplayManager>("Replay Manager");
+        }
+
+        /// <summary>
+        /// The in-level UI: the HUD, the end menu and the pause menu.
+        /// </summary>
+        private static void BuildGameUI() {
+            Transform canvas = Canvas("Game UI");
+            var ui = canvas.gameObject.AddComponent<RuntimeUIManager>();
+            Set(ui, "m_LevelSettings", GameAssets.LevelSettings);
+            var main = UI<CanvasGroup>("Main", canvas);
+            Set(ui, "m_Main", main);
+            GameObject end = Wiring.Object("EndMenu", canvas, true);
+            Set(ui, "m_EndMenu", end);
+            AutoWire(ui, end.transform, "m_EndBackground", "m_EndBox", "m_EndTimeText", "m_EndDeathsText", "m_EndReplayButton", "m_EndMenuButton",
+                "m_EndNextButton", "pointsGoalLabel", "m_PointsGoalIcon", "m_TimeGoalIcon", "m_DeathsGoalIcon", "m_Leaderboards", "m_VoteBox",
+                "m_VoteUpButton", "m_VoteDownButton", "m_SkipButton");
+            AutoWire(ui, main.transform);
+
+            var pause = UI<PauseManager>("Pause", canvas);
+            Set(pause, "m_MusicMix", GameAssets.MusicMix);
+            Set(pause, "m_ChallengeSettings", GameAssets.ChallengeSettings);
+            RectTransform view = UI<RectTransform>("PauseView", pause.transform);
+            AutoWire(Set(pause, "m_PauseView", view), view);
         }
 
         /// <summary>

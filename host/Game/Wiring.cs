@@ -71,11 +71,12 @@ namespace Host.Game {
             return AutoWire(component, component.transform);
         }
 
-        /// <summary>The same, with the new objects under the given parent.</summary>
-        public static T AutoWire<T>(T component, Transform parent) where T : Component {
+        /// <summary>The same, with the new objects under the given parent; only the named fields, if any are named.</summary>
+        public static T AutoWire<T>(T component, Transform parent, params string[] only) where T : Component {
             for(Type t = component.GetType(); t != null && t.Assembly == GameAssembly; t = t.BaseType) {
                 foreach(FieldInfo f in t.GetFields(Fields)) {
                     if(!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                    if(only.Length > 0 && Array.IndexOf(only, f.Name) < 0) continue;
                     object current = f.GetValue(component);
                     if(current is UnityEngine.Object && (UnityEngine.Object)current != null) continue;
                     if(current != null && !(current is UnityEngine.Object)) continue;

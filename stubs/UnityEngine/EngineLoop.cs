@@ -156,6 +156,9 @@ namespace UnityEngine {
 
             FlushDestroyed();
             SceneManagement.SceneManager.RunPendingLoads();
+            // What a scene's objects destroyed while it loaded (duplicates of lasting objects)
+            // is gone before the next frame.
+            FlushDestroyed();
             Input.EndFrame();
         }
 

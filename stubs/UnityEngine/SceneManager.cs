@@ -145,9 +145,13 @@ namespace UnityEngine.SceneManagement {
         /// load waits for allowSceneActivation.
         /// </summary>
         internal static void RunPendingLoads() {
-            var pending = new List<KeyValuePair<string, LoadSceneMode>>(s_Pending);
-            s_Pending.Clear();
-            foreach(var load in pending) Load(load.Key, load.Value);
+            // A load asked for while a scene loads (such as an additive scene its objects load on
+            // Awake) happens in the same step.
+            for(int guard = 0; s_Pending.Count > 0 && guard < 8; guard++) {
+                var pending = new List<KeyValuePair<string, LoadSceneMode>>(s_Pending);
+                s_Pending.Clear();
+                foreach(var load in pending) Load(load.Key, load.Value);
+            }
             foreach(AsyncOperation operation in s_PendingOperations.ToArray()) {
                 if(!operation.allowSceneActivation) continue;
                 s_PendingOperations.Remove(operation);
