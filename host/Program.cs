@@ -93,11 +93,13 @@ namespace Host {
                     Input.SetKey(KeyCode.Mouse0 + int.Parse(words[1]), words[2] == "down");
                     return null;
                 case "click":
-                    return UIHost.Click(words[1]) ? Frame() : "? no button " + words[1];
+                    string name = line.Substring(words[0].Length).Trim();
+                    return UIHost.Click(name) ? Frame() : "? no button " + name;
                 case "type":
                     return UIHost.Type(words[1], line.Substring(line.IndexOf(words[1], StringComparison.Ordinal) + words[1].Length).Trim()) ? Frame() : "? no input field " + words[1];
                 case "pick":
-                    return UIHost.Pick(words[1], int.Parse(words[2])) ? Frame() : "? no dropdown " + words[1];
+                    string dropdown = line.Substring(words[0].Length, line.LastIndexOf(' ') - words[0].Length).Trim();
+                    return UIHost.Pick(dropdown, int.Parse(words[words.Length - 1])) ? Frame() : "? no dropdown " + dropdown;
                 case "pad":
                     return Pad(words);
                 case "vibrate":

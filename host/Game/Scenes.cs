@@ -25,6 +25,9 @@ namespace Host.Game {
             SceneManager.RegisterScene(MainMenu, BuildMainMenu);
             SceneManager.RegisterScene(Game, BuildGame);
             SceneManager.RegisterScene(GameUI, BuildGameUI);
+            SceneManager.RegisterScene(LevelEditor, BuildLevelEditor);
+            SceneManager.RegisterScene(Trailer, BuildTrailer);
+            SceneManager.RegisterScene(LoadSceneTester, BuildLoadSceneTester);
         }
 
         private static Transform Canvas(string name = "Canvas") {
@@ -135,11 +138,12 @@ namespace Host.Game {
             Panel<PatchNotes>(menu, "m_PatchNotes", canvas);
             Panel<Credits>(menu, "m_Credits", canvas);
             var stats = Panel<StatisticsPanel>(menu, "m_Stats", canvas);
+            Options(stats, "m_Toolbar", "Achievements", "Stats");
             Set(stats, "m_ChallengeSettings", GameAssets.ChallengeSettings);
             Set(stats, "m_AchievementSettings", GameAssets.AchievementSettings);
             Set(Panel<SelectLevel>(menu, "m_SelectLevel", canvas), "m_LevelList", GameAssets.LevelList);
             Set(Panel<ChallengesPanel>(menu, "m_Challenges", canvas), "m_ChallengeSettings", GameAssets.ChallengeSettings);
-            Panel<CustomLevels>(menu, "m_CustomLevels", canvas);
+            Options(Panel<CustomLevels>(menu, "m_CustomLevels", canvas), "m_Toolbar", "Subscribed", "My Levels", "Browse");
 
             var dialog = UI<DialogWindow>("DialogWindow", canvas);
             AutoWire(dialog);
@@ -204,6 +208,88 @@ namespace Host.Game {
             Set(pause, "m_ChallengeSettings", GameAssets.ChallengeSettings);
             RectTransform view = UI<RectTransform>("PauseView", pause.transform);
             AutoWire(Set(pause, "m_PauseView", view), view);
+        }
+
+        /// <summary>
+        /// The level editor: the editor with its modes and play controller, its camera, its UI
+        /// and windows. It loads the in-level UI scene beside it for test plays.
+        /// </summary>
+        private static void BuildLevelEditor() {
+            BuildCommon();
+
+            var level = Add<LevelManager>("Level");
+            Set(level, "m_ObjectList", Prefabs.ObjectList);
+            BuildEffects();
+
+            GameObject editorObject = Wiring.Object("Level Editor");
+            var editor = editorObject.AddComponent<Evtenix.QuibleSphere.LevelEditor.LevelEditor>();
+            Set(editor, "m_GameUIScene", Scene(GameUI));
+            Set(editor, "m_SnapSettings", new Evtenix.QuibleSphere.LevelEditor.LevelEditor.LevelEditorSnapSettings());
+            Set(editor, "m_XAxisColor", Color.red);
+            Set(editor, "m_YAxisColor", Color.green);
+            Set(editor, "m_ZAxisColor", Color.blue);
+            Set(editor, "m_Handle1", Wiring.Object("Handle 1").AddComponent<LevelEditorHandles>());
+            Set(editor, "m_Handle2", Wiring.Object("Handle 2").AddComponent<LevelEditorHandles>());
+            int all = ~(1 << Prefabs.IgnoreRaycastLayer);
+            Set(Set(editorObject.AddComponent<BuildMode>(), "m_BuildHitLayer", (LayerMask)all), "m_AllHitLayer", (LayerMask)all);
+            Set(editorObject.AddComponent<EditMode>(), "m_HitLayer", (LayerMask)all);
+            Set(Set(editorObject.AddComponent<BridgeMode>(), "m_BridgeID", "bridge"), "m_HitLayer", (LayerMask)all);
+            var play = editorObject.AddComponent<LevelEditorGameController>();
+            Set(play, "m_CameraSetupPrefab", Prefabs.CameraRig(null, false));
+            Set(play, "m_PlayerPrefab", Prefabs.PlayerPrefab);
+            Set(play, "m_LevelSettings", GameAssets.LevelSettings);
+
+            GameObject cameraObject = Wiring.Object("Editor Camera");
+            cameraObject.tag = "MainCamera";
+            cameraObject.transform.position = new Vector3(0f, 10f, -10f);
+            cameraObject.transform.eulerAngles = new Vector3(40f, 0f, 0f);
+            cameraObject.AddComponent<Camera>();
+            cameraObject.AddComponent<LevelEditorCamera>();
+            cameraObject.AddComponent<LevelEditorGL>();
+
+            Transform canvas = Canvas("Editor UI");
+            var ui = canvas.gameObject.AddComponent<LevelEditorUI>();
+            Set(ui, "m_Music", UI<AudioSource>("Music", canvas));
+            AutoWire(ui);
+            var itemBox = ui.GetComponentInChildren<LevelEditorItemBox>(true);
+            Set(itemBox, "m_PreviewCamera", Wiring.Object("Preview Camera", canvas).AddComponent<Camera>());
+            ((Component)Get(itemBox, "m_ItemTemplate")).gameObject.AddComponent<Button>();
+            Options(ui, "m_EditorModeToolbar", "Build", "Edit", "Bridge");
+        }
+
+        /// <summary>
+        /// The trailer: a level with the player, every cannon firing when the player enters the
+        /// event trigger.
+        /// </summary>
+        private static void BuildTrailer() {
+            BuildCommon();
+            var level = Add<LevelManager>("Level");
+            Set(level, "m_ObjectList", Prefabs.ObjectList);
+            Prefabs.CameraRig(null, false).transform.SetParent(null);
+            BuildEffects();
+            var trailer = Add<Evtenix.QuibleSphere.Other.Trailer>("Trailer");
+            Set(trailer, "m_LevelToLoad", Text("Levels/level_1.json"));
+            Set(trailer, "m_PlayerPrefab", Prefabs.PlayerPrefab.gameObject);
+            GameObject trigger = Wiring.Object("Event Trigger");
+            trigger.transform.position = new Vector3(0f, 1f, 4f);
+            trigger.AddComponent<BoxCollider>().isTrigger = true;
+            trigger.AddComponent<Evtenix.QuibleSphere.Other.EventTrigger>();
+        }
+
+        /// <summary>A scene whose Space key loads the main menu.</summary>
+        private static void BuildLoadSceneTester() {
+            BuildCommon();
+            Set(Add<global::LoadSceneTester>("Load Scene Tester"), "scene", Scene(MainMenu));
+        }
+
+        /// <summary>Gives a toolbar its option buttons, labelled.</summary>
+        private static void Options(Component owner, string field, params string[] labels) {
+            var toolbar = (Evtenix.HertzLib.UI.Toolbar)Get(owner, field);
+            foreach(string label in labels) {
+                Button option = UI<Button>(label.Replace(" ", "") + "Tab", toolbar.transform);
+                UI<TMPro.TextMeshProUGUI>("Text", option.transform).text = label;
+                toolbar.Options.Add(option);
+            }
         }
 
         /// <summary>

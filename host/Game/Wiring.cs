@@ -25,6 +25,13 @@ namespace Host.Game {
             typeof(Button), typeof(Toggle), typeof(Slider), typeof(Selectable), typeof(CanvasGroup), typeof(RectTransform),
         };
 
+        /// <summary>The level editor's own UI components (its windows, inspector and fields).</summary>
+        private static readonly Type[] EditorUITypes = {
+            typeof(Evtenix.QuibleSphere.LevelEditor.LevelEditorWindow), typeof(Evtenix.QuibleSphere.LevelEditor.InspectorField),
+            typeof(Evtenix.QuibleSphere.LevelEditor.LevelEditorItemBox), typeof(Evtenix.QuibleSphere.LevelEditor.LevelEditorItemButton),
+            typeof(Evtenix.QuibleSphere.LevelEditor.LevelEditorInspector),
+        };
+
         private static Assembly GameAssembly { get { return typeof(Evtenix.QuibleSphere.GameProgress).Assembly; } }
 
         public static GameObject Object(string name, Transform parent = null, bool ui = false) {
@@ -80,7 +87,8 @@ namespace Host.Game {
                     object current = f.GetValue(component);
                     if(current is UnityEngine.Object && (UnityEngine.Object)current != null) continue;
                     if(current != null && !(current is UnityEngine.Object)) continue;
-                    bool gameUI = f.FieldType.Assembly == GameAssembly && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace != null && f.FieldType.Namespace.Contains(".UI");
+                    bool gameUI = f.FieldType.Assembly == GameAssembly && typeof(MonoBehaviour).IsAssignableFrom(f.FieldType)
+                        && (f.FieldType.Namespace != null && f.FieldType.Namespace.Contains(".UI") || Array.Exists(EditorUITypes, e => e.IsAssignableFrom(f.FieldType)));
                     if(Array.IndexOf(UITypes, f.FieldType) < 0 && !gameUI && !IsHertzUI(f.FieldType) && f.FieldType != typeof(GameObject)) continue;
                     GameObject child = Object(ChildName(f.Name), parent, true);
                     if(f.FieldType == typeof(GameObject)) {

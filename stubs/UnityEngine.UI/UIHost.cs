@@ -104,10 +104,26 @@ namespace UnityEngine.EventSystems {
         /// The first active object of that name that matches, preferring one the player can use
         /// (visible and interactable).
         /// </summary>
+        /// <summary>
+        /// The object of that name, or else the one whose label (a text below it) reads that, as a
+        /// player finds a button by what it says.
+        /// </summary>
         private static GameObject Find(string name, System.Predicate<GameObject> match) {
+            return Find(name, match, false) ?? Find(name, match, true);
+        }
+
+        private static string Label(GameObject go) {
+            foreach(Graphic g in go.GetComponentsInChildren<Graphic>()) {
+                string text = g.HostText();
+                if(!string.IsNullOrEmpty(text)) return text;
+            }
+            return null;
+        }
+
+        private static GameObject Find(string name, System.Predicate<GameObject> match, bool byLabel) {
             GameObject first = null;
             foreach(GameObject go in Hierarchy()) {
-                if(go.name != name || !match(go)) continue;
+                if((byLabel ? Label(go) : go.name) != name || !match(go)) continue;
                 Selectable s = go.GetComponent<Selectable>();
                 if((s == null || s.IsInteractable()) && Alpha(go) > 0f && BlocksRaycasts(go)) return go;
                 if(first == null) first = go;

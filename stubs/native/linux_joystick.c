@@ -28,7 +28,7 @@
 #define EXPORT __attribute__((visibility("default")))
 #define MAX_FDS 8
 #define QUEUE_LEN 256
-#define MAX_MONITORS 8
+#define MAX_MONITORS 256
 #define NUM_BUTTONS 12
 #define FIRST_BUTTON 304
 #define NUM_EFFECTS 16
