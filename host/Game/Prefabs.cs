@@ -135,6 +135,18 @@ namespace Host.Game {
                 add("door", "Door Block", false, Door());
                 add("checkpoint", "Checkpoint Block", false, Checkpoint());
                 add("death_grid", "Death Grid", false, DeathGrid());
+                add("teleport", "Teleport Block", false, Teleport());
+                add("teleport_exit", "Teleport Exit", false, TeleportExit());
+                add("hammer", "Hammer Block", false, Hammer());
+                add("laser_pillar", "Laser Pillar", false, LaserPillar());
+                add("bridge_laser", "Bridge Laser", false, BridgeLaser());
+                add("cannon", "Cannon", false, Cannon());
+                add("confuse", "Confuse Block", false, Effect<ConfuseBlock>("Confuse Block", true));
+                add("blindness", "Blindness Block", false, Effect<BlindnessBlock>("Blindness Block", true));
+                add("cure", "Cure Block", false, Effect<CureBlock>("Cure Block", false));
+                add("message", "Message Trigger", false, Message());
+                add("rotator", "Rotating Block", false, Rotating());
+                add("bridge", "Bridge", true, Bridge());
                 s_ObjectList = ScriptableObject.CreateInstance<ObjectList>();
                 s_ObjectList.name = "ObjectList";
                 Set(s_ObjectList, "m_Objects", objects.ToArray());
@@ -200,6 +212,165 @@ namespace Host.Game {
             Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1.5f, 0f));
             go.AddComponent<AudioSource>();
             Set(go.AddComponent<CheckpointBlock>(), "m_Particles", Particles(go, "Checkpoint Particles"));
+            return go;
+        }
+
+        private static GameObject Teleport() {
+            GameObject go = Solid("Teleport Block");
+            Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1.5f, 0f));
+            go.AddComponent<AudioSource>();
+            Set(go.AddComponent<TeleportBlock>(), "m_Particles", Particles(go, "Teleport Particles"));
+            Variable<ObjectVariables.ColorField>(go, "Color", Color.white);
+            Variable<ObjectVariables.ObjectField>(go, "Exit", -1, "TeleportExit");
+            Variable<ObjectVariables.ToggleField>(go, "Start Enabled", true);
+            return go;
+        }
+
+        private static GameObject TeleportExit() {
+            GameObject go = Solid("Teleport Exit");
+            Set(go.AddComponent<TeleportExit>(), "m_Particles", Particles(go, "Exit Particles"));
+            Variable<ObjectVariables.FloatField>(go, "Camera Rotation", 0f);
+            return go;
+        }
+
+        private static GameObject Hammer() {
+            GameObject go = Solid("Hammer Block");
+            GameObject hammer = Child(go, "Hammer", new Vector3(0f, 1.5f, 0f));
+            var body = hammer.AddComponent<Rigidbody>();
+            body.isKinematic = true;
+            body.useGravity = false;
+            GameObject arm = Child(hammer, "Arm", new Vector3(0f, 0f, 1.5f));
+            arm.transform.localScale = new Vector3(0.5f, 0.5f, 3f);
+            Renderer<MeshRenderer>(arm);
+            Box(arm);
+            Set(go.AddComponent<HammerBlock>(), "m_Hammer", body);
+            Variable<ObjectVariables.ToggleField>(go, "Start Enabled", true);
+            Variable<ObjectVariables.FloatField>(go, "Rotate Speed", 90f);
+            Variable<ObjectVariables.FloatField>(go, "Start Offset", 0f);
+            return go;
+        }
+
+        /// <summary>
+        /// A laser beam: its trigger, tagged Laser, runs along its forward axis and is stretched to
+        /// what the beam hits.
+        /// </summary>
+        private static Laser Beam(GameObject parent, string name, Vector3 localPosition, Vector3 localEuler) {
+            GameObject beam = Child(parent, name, localPosition);
+            beam.transform.localEulerAngles = localEuler;
+            var laser = beam.AddComponent<Laser>();
+            Set(laser, "m_HitLayer", (LayerMask)(1 << GroundLayer | 1 << DefaultLayer));
+            GameObject ray = Child(beam, "Ray", Vector3.zero, "Laser");
+            ray.layer = IgnoreRaycastLayer;
+            Box(ray, true, new Vector3(0.2f, 0.2f, 1f), new Vector3(0f, 0f, 0.5f));
+            Renderer<LineRenderer>(ray);
+            Set(laser, "m_HitParticles", Particles(beam, "Hit Particles"));
+            return laser;
+        }
+
+        private static GameObject LaserPillar() {
+            GameObject go = Solid("Laser Pillar");
+            GameObject pillar = Child(go, "Pillar", new Vector3(0f, 1.5f, 0f));
+            Beam(pillar, "Laser 1", Vector3.zero, Vector3.zero);
+            Beam(pillar, "Laser 2", Vector3.zero, new Vector3(0f, 180f, 0f));
+            Set(go.AddComponent<LaserPillar>(), "m_Pillar", pillar.transform);
+            Variable<ObjectVariables.FloatField>(go, "Rotate Speed", 45f);
+            Variable<ObjectVariables.FloatField>(go, "Start Offset", 0f);
+            Variable<ObjectVariables.FloatField>(go, "Max Distance", 10f);
+            return go;
+        }
+
+        private static GameObject BridgeLaser() {
+            GameObject go = Solid("Bridge Laser");
+            GameObject children = Child(go, "Lasers", new Vector3(0f, 1.5f, 0f));
+            Beam(children, "Laser", Vector3.zero, Vector3.zero);
+            var laser = go.AddComponent<BridgeLaser>();
+            Set(laser, "m_ChildObjects", children.transform);
+            Set(laser, "m_BridgeLayer", (LayerMask)(1 << BridgeLayer));
+            Variable<ObjectVariables.FloatField>(go, "Bob Speed", 1f);
+            Variable<ObjectVariables.FloatField>(go, "Position Offset", 0f);
+            Variable<ObjectVariables.FloatField>(go, "Start Offset", 0f);
+            return go;
+        }
+
+        /// <summary>
+        /// A cannon: its range is a trigger sphere; it turns its barrel, aims a laser sight, fires
+        /// cannon balls, and breaks into gibs.
+        /// </summary>
+        private static GameObject Cannon() {
+            GameObject go = Solid("Cannon");
+            var range = go.AddComponent<SphereCollider>();
+            range.isTrigger = true;
+            range.radius = 10f;
+            go.AddComponent<AudioSource>();
+            GameObject rotator = Child(go, "Rotator", new Vector3(0f, 1f, 0f));
+            GameObject shoot = Child(rotator, "Shoot Position", new Vector3(0f, 0.5f, 1f));
+            GameObject sight = Child(rotator, "Laser Sight", new Vector3(0f, 0.5f, 0.5f));
+            for(int i = 0; i < 3; i++) {
+                GameObject gib = Child(rotator, "Gib " + i, new Vector3(i - 1f, 0.5f, 0f));
+                gib.AddComponent<Rigidbody>();
+                Renderer<MeshRenderer>(gib);
+                gib.AddComponent<CannonGib>();
+            }
+            var cannon = go.AddComponent<Cannon>();
+            Set(cannon, "m_Rotator", rotator.transform);
+            Set(cannon, "m_ShootPosition", shoot.transform);
+            Set(cannon, "m_LaserSight", Renderer<LineRenderer>(sight));
+            Set(cannon, "m_ShootParticles", Particles(shoot, "Shoot Particles"));
+            Set(cannon, "m_LaserSightMask", (LayerMask)(1 << GroundLayer | 1 << DefaultLayer));
+            Variable<ObjectVariables.FloatField>(go, "Range", 10f);
+            return go;
+        }
+
+        private static CannonBall s_CannonBall;
+
+        /// <summary>The ball a cannon fires, kept in the cannon ball pool.</summary>
+        public static CannonBall CannonBallPrefab {
+            get {
+                if(s_CannonBall != null) return s_CannonBall;
+                GameObject go = Prefab("Cannon Ball");
+                go.AddComponent<Rigidbody>().useGravity = false;
+                go.AddComponent<SphereCollider>().radius = 0.3f;
+                Renderer<TrailRenderer>(go);
+                Renderer<MeshRenderer>(Child(go, "Ball", Vector3.zero));
+                return s_CannonBall = go.AddComponent<CannonBall>();
+            }
+        }
+
+        /// <summary>A trigger block that puts a status effect on the player, or takes them off.</summary>
+        private static GameObject Effect<T>(string name, bool timed) where T : MonoBehaviour {
+            GameObject go = Solid(name);
+            Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1.5f, 0f));
+            go.AddComponent<T>();
+            if(timed) {
+                Variable<ObjectVariables.FloatField>(go, "Duration", 5f);
+                Variable<ObjectVariables.ToggleField>(go, "Lasts Forever", false);
+            }
+            return go;
+        }
+
+        private static GameObject Message() {
+            GameObject go = Prefab("Message Trigger");
+            go.layer = IgnoreRaycastLayer;
+            Box(go, true, new Vector3(1f, 2f, 1f), new Vector3(0f, 1f, 0f));
+            go.AddComponent<ObjectVariables>();
+            go.AddComponent<MessageTrigger>();
+            Variable<ObjectVariables.StringField>(go, "Message", "");
+            return go;
+        }
+
+        private static GameObject Rotating() {
+            GameObject go = Solid("Rotating Block");
+            go.AddComponent<Rotator>();
+            Variable<ObjectVariables.FloatField>(go, "Rotate Speed", 45f);
+            return go;
+        }
+
+        private static GameObject Bridge() {
+            GameObject go = Solid("Bridge");
+            go.layer = BridgeLayer;
+            go.AddComponent<Bridge>();
+            Variable<ObjectVariables.Vector3Field>(go, "Point 1", Vector3.zero);
+            Variable<ObjectVariables.Vector3Field>(go, "Point 2", Vector3.zero);
             return go;
         }
 

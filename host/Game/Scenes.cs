@@ -185,6 +185,7 @@ namespace Host.Game {
             Set(groundGrid, "m_NormalMaterial", Prefabs.BlankMaterial);
             Set(groundGrid, "m_LevelEditorMaterial", Prefabs.BlankMaterial);
             Add<ReplayManager>("Replay Manager");
+            Set(Add<CannonBallPool>("Cannon Balls"), "m_CannonPoolPrefab", Prefabs.CannonBallPrefab);
         }
 
         /// <summary>
@@ -199,8 +200,8 @@ namespace Host.Game {
             GameObject end = Wiring.Object("EndMenu", canvas, true);
             Set(ui, "m_EndMenu", end);
             AutoWire(ui, end.transform, "m_EndBackground", "m_EndBox", "m_EndTimeText", "m_EndDeathsText", "m_EndReplayButton", "m_EndMenuButton",
-                "m_EndNextButton", "pointsGoalLabel", "m_PointsGoalIcon", "m_TimeGoalIcon", "m_DeathsGoalIcon", "m_Leaderboards", "m_VoteBox",
-                "m_VoteUpButton", "m_VoteDownButton", "m_SkipButton");
+                "m_EndNextButton", "pointsGoalLabel", "m_PointsGoalIcon", "m_TimeGoalIcon", "m_DeathsGoalIcon", "m_Leaderboards", "m_VoteBox");
+            AutoWire(ui, ((RectTransform)Get(ui, "m_VoteBox")).transform, "m_VoteUpButton", "m_VoteDownButton", "m_SkipButton");
             AutoWire(ui, main.transform);
 
             var pause = UI<PauseManager>("Pause", canvas);
