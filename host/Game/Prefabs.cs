@@ -20,8 +20,20 @@ namespace Host.Game {
         private static GameObject s_Holder;
         private static Material s_Material;
 
+        /// <summary>
+        /// After the engine has quit (all objects destroyed), the prefabs are built anew.
+        /// </summary>
+        private static void Refresh() {
+            if(ReferenceEquals(s_Holder, null) || s_Holder) return;
+            s_Holder = null;
+            s_ObjectList = null;
+            s_Player = null;
+            s_CannonBall = null;
+        }
+
         public static Transform Holder {
             get {
+                Refresh();
                 if(s_Holder == null) {
                     s_Holder = new GameObject("Prefabs");
                     s_Holder.SetActive(false);
@@ -115,6 +127,7 @@ namespace Host.Game {
         /// </summary>
         public static ObjectList ObjectList {
             get {
+                Refresh();
                 if(s_ObjectList != null) return s_ObjectList;
                 var objects = new List<ObjectData>();
                 Action<string, string, bool, GameObject> add = (id, name, hidden, prefab) => {
@@ -326,6 +339,7 @@ namespace Host.Game {
         /// <summary>The ball a cannon fires, kept in the cannon ball pool.</summary>
         public static CannonBall CannonBallPrefab {
             get {
+                Refresh();
                 if(s_CannonBall != null) return s_CannonBall;
                 GameObject go = Prefab("Cannon Ball");
                 go.AddComponent<Rigidbody>().useGravity = false;
@@ -382,7 +396,12 @@ namespace Host.Game {
 
         private static PlayerStats s_Player;
 
-        public static PlayerStats PlayerPrefab { get { return s_Player ?? (s_Player = Player(GameAssets.ChallengeSettings)); } }
+        public static PlayerStats PlayerPrefab {
+            get {
+                Refresh();
+                return s_Player ?? (s_Player = Player(GameAssets.ChallengeSettings));
+            }
+        }
 
         /// <summary>
         /// The ball: a sphere body tagged Player with its sounds and trail.
