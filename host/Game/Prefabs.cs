@@ -167,8 +167,15 @@ namespace Host.Game {
             }
         }
 
+        /// <summary>
+        /// A pillar three units high with its foot at the object's position: the player appears
+        /// resting on top of it (SpawnpointBlock puts the spawn 3.5 units up).
+        /// </summary>
         private static GameObject Spawnpoint() {
             GameObject go = Solid("Spawnpoint Block");
+            BoxCollider box = go.GetComponent<BoxCollider>();
+            box.center = new Vector3(0f, 1.5f, 0f);
+            box.size = new Vector3(1f, 3f, 1f);
             go.AddComponent<SpawnpointBlock>();
             Set(go.GetComponent<SpawnpointBlock>(), "m_Spawnpoint", Child(go, "Spawnpoint", new Vector3(0f, 3.5f, 0f), "Respawn").transform);
             Variable<ObjectVariables.FloatField>(go, "Start Rotation", 0f);

@@ -112,18 +112,17 @@ namespace UnityEngine.EventSystems {
             return Find(name, match, false) ?? Find(name, match, true);
         }
 
-        private static string Label(GameObject go) {
+        private static bool HasLabel(GameObject go, string label) {
             foreach(Graphic g in go.GetComponentsInChildren<Graphic>()) {
-                string text = g.HostText();
-                if(!string.IsNullOrEmpty(text)) return text;
+                if(g.HostText() == label) return true;
             }
-            return null;
+            return false;
         }
 
         private static GameObject Find(string name, System.Predicate<GameObject> match, bool byLabel) {
             GameObject first = null;
             foreach(GameObject go in Hierarchy()) {
-                if((byLabel ? Label(go) : go.name) != name || !match(go)) continue;
+                if(!(byLabel ? HasLabel(go, name) : go.name == name) || !match(go)) continue;
                 Selectable s = go.GetComponent<Selectable>();
                 if((s == null || s.IsInteractable()) && Alpha(go) > 0f && BlocksRaycasts(go)) return go;
                 if(first == null) first = go;

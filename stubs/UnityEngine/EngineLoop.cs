@@ -173,6 +173,7 @@ namespace UnityEngine {
             s_DestroyQueue.Clear();
             s_Coroutines.Clear();
             SceneManagement.SceneManager.Reset();
+            Input.Reset();
         }
 
         #endregion

@@ -66,6 +66,13 @@ namespace UnityEngine {
         /// <summary>A scroll seen in the frame it happens.</summary>
         public static void SetMouseScroll(float delta) { mouseScrollDelta = new Vector2(0f, delta); }
 
+        /// <summary>Every key and button let go, the pointer at the origin (the application quit).</summary>
+        internal static void Reset() {
+            _held.Clear();
+            mousePosition = Vector3.zero;
+            EndFrame();
+        }
+
         public static void EndFrame() {
             mouseScrollDelta = Vector2.zero;
             _down.Clear();

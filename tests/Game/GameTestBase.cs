@@ -18,6 +18,11 @@ namespace Tests.Game {
             Application.rootFolder = Path.Combine(Folder, "data");
             PlayerPrefs.Reload();
             Evtenix.QuibleSphere.Managers.ProgressManager.Reload();
+            LinuxJoystickStandIn.Install();
+            LinuxJoystickStandIn.Plug();
+            for(int i = 0; i < 6; i++) LinuxJoystickStandIn.Axis(i, i == 2 || i == 5 ? -1f : 0f);
+            for(int i = 0; i < 12; i++) LinuxJoystickStandIn.Button(i, false);
+            LinuxJoystickStandIn.Hat(-1);
         }
 
         protected static string Run(params string[] commands) {

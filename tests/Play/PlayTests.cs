@@ -1,0 +1,121 @@
+using System.IO;
+using Evtenix.QuibleSphere;
+using Evtenix.QuibleSphere.Managers;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Play {
+
+    /// <summary>
+    /// Playing a level from the main menu, as the README starts the program.
+    /// </summary>
+    public class PlayTests : Tests.Game.GameTestBase {
+
+        private static PlayerStats Player { get { return PlayerStats.Instance; } }
+        private static GameController Game { get { return GameController.Instance; } }
+
+        /// <summary>Every shipped level unlocked, the program started, the level picked in Select Level.</summary>
+        private void Play(string levelName) {
+            Directory.CreateDirectory(Application.persistentDataPath);
+            ProgressManager.ResetProgress();
+            foreach(LevelList.LevelItem level in Host.Game.GameAssets.LevelList.Levels) ProgressManager.SetUnlocked(level.LevelIdentifier, true);
+            Program.Start("Loading");
+            Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click SelectLevelButton", "frames 30", "click " + levelName, "frames 250");
+        }
+
+        [Fact]
+        public void NewGame_PlaysTheIntroAndPutsTheBallOnTheSpawnPoint() {
+            Program.Start("Loading");
+            Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click NewGameButton", "frames 80");
+            Assert.Contains("Stage 1</size>\\nFirst Steps", Program.Show());
+            Run("frames 170");
+            Assert.Equal(new Vector3(0f, 3.5f, 0f), Player.transform.position);
+            Assert.Contains("PointsText: 2", Program.Show());
+        }
+
+        [Fact]
+        public void Moving_RollsTheBallAndJumpSpendsAJumpOnlyOnTheGround() {
+            Play("First Steps");
+            Run("hold W", "frames 30", "release W");
+            Assert.True(Player.transform.position.z > 0.5f);
+            float z = Player.transform.position.z;
+            LinuxJoystickStandIn.Axis(1, -1f);
+            Run("frames 30");
+            LinuxJoystickStandIn.Axis(1, 0f);
+            Assert.True(Player.transform.position.z > z + 0.5f);
+
+            Run("frames 60");
+            Player.JumpsAmount = 1;
+            Run("key Space", "frames 3");
+            Assert.Equal(0, Player.JumpsAmount);
+            Assert.True(Player.Controller.Rig.velocity.y > 0f);
+            Player.JumpsAmount = 1;
+            Run("key Space");
+            Assert.Equal(1, Player.JumpsAmount);
+        }
+
+        [Fact]
+        public void Timer_StartsAtTheFirstMoveAndPointsLeftGoDown() {
+            Play("First Steps");
+            Run("frames 60");
+            Assert.Equal(60f, (float)Game.LevelTimer);
+            Run("hold W", "frames 100");
+            Assert.True(Game.LevelTimer < 60f);
+            Assert.Equal(1, (int)Game.CurrentPoints);
+            Assert.Contains("PointsText: 1", Program.Show());
+        }
+
+        [Fact]
+        public void Restart_KillsAndTheBallComesBackAtTheSpawnWithTheTimerRestored() {
+            Play("First Steps");
+            Run("hold W", "frames 20", "release W", "key R");
+            Assert.True(Player.Dead);
+            Assert.Equal(1, (int)Game.Deaths);
+            Run("frames 70");
+            Assert.False(Player.Dead);
+            Assert.Equal(new Vector3(0f, 3.5f, 0f), Player.transform.position);
+            Assert.Equal(60f, (float)Game.LevelTimer);
+        }
+
+        [Fact]
+        public void Checkpoint_KeepsThePointsTakenAndIsWhereTheBallComesBack() {
+            Play("Checkpoint");
+            Run("hold W", "frames 240", "release W");
+            Assert.Equal(1, (int)Game.Deaths);
+            Run("frames 70");
+            Assert.Equal(0, (int)Game.CurrentPoints);
+            Assert.True(Player.transform.position.z > 6f);
+        }
+
+        [Fact]
+        public void Finish_SavesTheLevelsProgressAndShowsTheEndScreen() {
+            Play("First Steps");
+            Run("hold W", "frames 400", "release W");
+            string end = Program.Show();
+            Assert.Contains("EndTimeText:", end);
+            Assert.Contains("Got all points", end);
+            LevelProgress progress = ProgressManager.GetLevelProgress("level_1");
+            Assert.True(progress.Finished);
+            Assert.True(progress.GoalPoints && progress.GoalDeaths && progress.GoalTime);
+            Assert.True(progress.BestTime > 0f);
+            Assert.Equal("level_2", ProgressManager.GetContinue());
+            Assert.Equal(2, StatsManager.GetInt("STAT_POINTS_COLLECTED"));
+
+            Run("click EndMenuButton", "frames 120");
+            Assert.Contains("Scene: MainMenu", Program.Show());
+        }
+
+        [Fact]
+        public void Pause_StopsTheTimerUntilResume() {
+            Play("First Steps");
+            Run("hold W", "frames 20", "release W", "key Escape", "frames 5");
+            Assert.Contains("button ResumeButton", Program.Show());
+            float timer = Game.LevelTimer;
+            Run("frames 60");
+            Assert.Equal(timer, (float)Game.LevelTimer);
+            Run("click ResumeButton", "frames 30");
+            Assert.DoesNotContain("ResumeButton", Program.Show());
+        }
+    }
+}
