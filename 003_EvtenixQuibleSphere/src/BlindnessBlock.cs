@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Evtenix.QuibleSphere
 {
-    internal class BlindnessBlock : MonoBehaviour
+    internal class BlindnessBlock : MonoBehaviour, IGameEntity
     {
         private const string DURATION_VARIABLE = "Duration";
         private const string INFINITE_VARIABLE = "Lasts Forever";
@@ -50,6 +50,8 @@ namespace Evtenix.QuibleSphere
             m_ConfuseTime = Variables.GetFloat(DURATION_VARIABLE);
             m_LastForever = Variables.GetToggle(INFINITE_VARIABLE);
         }
+
+        public void Stop() { }
 
         private void OnToggleChanged(string fieldName, bool value)
         {

@@ -53,6 +53,10 @@ namespace Tests.Play {
             Player.JumpsAmount = 1;
             Run("key Space");
             Assert.Equal(1, Player.JumpsAmount);
+
+            float yaw = CameraController.Instance.transform.eulerAngles.y;
+            Run("hold E", "frames 30", "release E");
+            Assert.NotEqual(yaw, CameraController.Instance.transform.eulerAngles.y);
         }
 
         [Fact]
@@ -102,8 +106,32 @@ namespace Tests.Play {
             Assert.Equal("level_2", ProgressManager.GetContinue());
             Assert.Equal(2, StatsManager.GetInt("STAT_POINTS_COLLECTED"));
 
-            Run("click EndMenuButton", "frames 120");
+            Run("click EndReplayButton", "frames 300");
+            Assert.Contains("PointsText: 2", Program.Show());
+            Run("hold W", "frames 400", "release W", "click EndNextButton", "frames 80");
+            Assert.Contains("Stage 2</size>\\nCheckpoint", Program.Show());
+        }
+
+        [Fact]
+        public void Continue_PlaysTheNextLevelAndSelectLevelShowsTheGoals() {
+            Play("First Steps");
+            Run("hold W", "frames 400", "release W", "click EndMenuButton", "frames 120");
             Assert.Contains("Scene: MainMenu", Program.Show());
+            Run("click SelectLevelButton", "frames 30");
+            var button = Object.FindObjectsOfType<Evtenix.QuibleSphere.UI.MainMenu.LevelButton>()[0];
+            Assert.Equal(Color.white, ((UnityEngine.UI.Image)Host.Game.Wiring.Get(button, "m_PointsGoalIcon")).color);
+            Run("click CloseButton", "frames 60", "click ContinueButton", "frames 80");
+            Assert.Contains("Stage 2</size>\\nCheckpoint", Program.Show());
+        }
+
+        [Fact]
+        public void LastLevel_FirstFinishShowsTheClosingTextAndUnlocksItsAchievement() {
+            Play("Hazards");
+            Player.transform.position = new Vector3(0f, 1.5f, 18f);
+            Run("frames 60");
+            Assert.True(StatsManager.GetInt("STAT_DEATHS") == 0 && ProgressManager.IsAchivemenetUnlocked("ACH_FINISH_GAME"));
+            Run("click Finish Game", "frames 60");
+            Assert.Contains("Thanks for playing!", Program.Show());
         }
 
         [Fact]

@@ -1,0 +1,82 @@
+using Evtenix.QuibleSphere;
+using Evtenix.QuibleSphere.Managers;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Play {
+
+    /// <summary>
+    /// The blocks of the shipped levels doing what their scripts say when the ball reaches them.
+    /// </summary>
+    public class BlockTests : Tests.Game.GameTestBase {
+
+        private static PlayerStats Player { get { return PlayerStats.Instance; } }
+
+        private void Play(string levelName) {
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            ProgressManager.ResetProgress();
+            foreach(LevelList.LevelItem level in Host.Game.GameAssets.LevelList.Levels) ProgressManager.SetUnlocked(level.LevelIdentifier, true);
+            Program.Start("Loading");
+            Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click SelectLevelButton", "frames 30", "click " + levelName, "frames 250");
+        }
+
+        /// <summary>Puts the ball into the trigger above a block of the level, at rest.</summary>
+        private static void Visit(float x, float z) {
+            Player.transform.position = new Vector3(x, 1.5f, z);
+            Player.Controller.Rig.velocity = Vector3.zero;
+            Run("frames 3");
+        }
+
+        [Fact]
+        public void Key_OpensTheDoorAcrossThePath() {
+            Play("Locked Door");
+            var door = Object.FindObjectOfType<DoorBlock>();
+            Assert.True(door.Door.GetComponent<Collider>().enabled);
+            Run("hold W", "frames 240");
+            Assert.False(door.Door.GetComponent<Collider>().enabled);
+            Assert.Contains("EndTimeText", Program.Show());
+        }
+
+        [Fact]
+        public void Laser_KillsTheBall() {
+            Play("Hazards");
+            Run("hold W", "frames 120");
+            Assert.True(Player.Dead);
+        }
+
+        [Fact]
+        public void StatusBlocks_ConfuseBlindAndCure() {
+            Play("Hazards");
+            Visit(-5f, 4f);
+            Assert.True(Player.Controller.ConfusionTimer > 4f);
+            Visit(-5f, 10f);
+            Assert.Equal(3f, Player.Controller.BlindTimer, 1);
+            Visit(-5f, 7f);
+            Assert.Equal(0f, Player.Controller.ConfusionTimer);
+            Assert.Equal(0f, Player.Controller.BlindTimer);
+        }
+
+        [Fact]
+        public void Teleport_MovesTheBallToItsExitAndMessagesShowTheirKeys() {
+            Play("Hazards");
+            Visit(5f, 9f);
+            Assert.True(Vector3.Distance(Player.transform.position, new Vector3(5f, 3.5f, 16f)) < 1.5f);
+            Visit(-5f, 13f);
+            Assert.Contains("Press Space to jump.", Program.Show());
+        }
+
+        [Fact]
+        public void MovingBlocks_HammersAndRotatorsTurnAndTheCannonFiresAtTheBall() {
+            Play("Hazards");
+            Transform hammer = Object.FindObjectOfType<HammerBlock>().transform.Find("Hammer");
+            Transform rotator = Object.FindObjectOfType<Rotator>().transform;
+            Quaternion hammerBefore = hammer.rotation, rotatorBefore = rotator.rotation;
+            Visit(-5f, 13f);
+            Run("frames 300");
+            Assert.NotEqual(hammerBefore, hammer.rotation);
+            Assert.NotEqual(rotatorBefore, rotator.rotation);
+            Assert.NotEmpty(Object.FindObjectsOfType<CannonBall>());
+        }
+    }
+}
