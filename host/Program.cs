@@ -21,17 +21,19 @@ namespace Host {
         private static GameObject _identifier;
 
         public static int Main(string[] args) {
-            string script = null;
+            string script = null, firstScene = Game.Scenes.Loading;
             for(int i = 0; i < args.Length; i++) {
                 if(args[i] == "--platform" && i + 1 < args.Length) {
                     string platform = args[++i].ToLowerInvariant();
                     Application.platform = platform == "osx" ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+                } else if(args[i] == "--scene" && i + 1 < args.Length) {
+                    firstScene = args[++i];
                 } else {
                     script = args[i];
                 }
             }
 
-            Start(Game.Scenes.Loading);
+            Start(firstScene);
 
             TextReader input = script != null ? new StreamReader(script) : Console.In;
             string line;

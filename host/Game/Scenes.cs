@@ -260,7 +260,7 @@ namespace Host.Game {
 
         /// <summary>
         /// The trailer: a level with the player, every cannon firing when the player enters the
-        /// event trigger.
+        /// event trigger. The player plays back the first level's replay when one has been saved.
         /// </summary>
         private static void BuildTrailer() {
             BuildCommon();
@@ -270,10 +270,18 @@ namespace Host.Game {
             BuildEffects();
             var trailer = Add<Evtenix.QuibleSphere.Other.Trailer>("Trailer");
             Set(trailer, "m_LevelToLoad", Text("Levels/level_1.json"));
-            Set(trailer, "m_PlayerPrefab", Prefabs.PlayerPrefab.gameObject);
+            PlayerStats player = Prefabs.PlayerPrefab;
+            string replay = System.IO.Path.Combine(Application.dataPath, "Replays", "replay0.json");
+            if(System.IO.File.Exists(replay)) {
+                player = UnityEngine.Object.Instantiate(player, Prefabs.Holder);
+                Set(player.GetComponent<PlayerController>(), "m_Replay", new TextAsset(System.IO.File.ReadAllBytes(replay)));
+            }
+            Set(trailer, "m_PlayerPrefab", player.gameObject);
             GameObject trigger = Wiring.Object("Event Trigger");
             trigger.transform.position = new Vector3(0f, 1f, 4f);
-            trigger.AddComponent<BoxCollider>().isTrigger = true;
+            var box = trigger.AddComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(6f, 2f, 1f);
             trigger.AddComponent<Evtenix.QuibleSphere.Other.EventTrigger>();
         }
 

@@ -153,13 +153,16 @@ namespace UnityEngine {
     }
 
     public class TextAsset : Object {
-        private readonly string m_Text;
+        private readonly byte[] m_Bytes;
 
-        public TextAsset(string text) { m_Text = text ?? string.Empty; }
+        public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty); }
 
-        public string text { get { return m_Text; } }
+        /// <summary>An asset imported from a file as it is, as the engine keeps a binary .bytes or .json file.</summary>
+        public TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(m_Text); } }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(m_Bytes); } }
+
+        public byte[] bytes { get { return m_Bytes; } }
     }
 
     public class Renderer : Component {
