@@ -56,6 +56,7 @@ namespace Host {
         /// </summary>
         public static void Start(string firstScene) {
             LinuxJoystickStandIn.Install();
+            OsxGamepadStandIn.Install();
             Game.Scenes.Register();
             SceneManager.LoadScene(firstScene);
             RunFrames(1, false);
@@ -130,12 +131,14 @@ namespace Host {
         /// </summary>
         public static void RunFrames(int count, bool realTime) {
             for(int i = 0; i < count && !Application.quitRequested; i++) {
+                if(Application.platform == RuntimePlatform.OSXPlayer) OsxGamepadStandIn.Pump();
                 EngineLoop.RunFrame(FrameTime);
                 if(realTime) Thread.Sleep((int)(FrameTime * 1000));
             }
         }
 
         private static string Pad(string[] words) {
+            if(Application.platform == RuntimePlatform.OSXPlayer) return OsxPad(words);
             switch(words[1]) {
                 case "plug": LinuxJoystickStandIn.Plug(); return null;
                 case "unplug": LinuxJoystickStandIn.Unplug(); return null;
@@ -143,6 +146,21 @@ namespace Host {
                 case "button": LinuxJoystickStandIn.Button(int.Parse(words[2]), words[3] != "0"); return null;
                 case "hat": LinuxJoystickStandIn.Hat(int.Parse(words[2])); return null;
                 default: throw new ArgumentException("pad plug|unplug|axis I V|button I 0|1|hat V");
+            }
+        }
+
+        /// <summary>
+        /// The pad commands for the simulated macOS HID gamepad; pad plug takes an optional USB
+        /// product id (hex).
+        /// </summary>
+        private static string OsxPad(string[] words) {
+            switch(words[1]) {
+                case "plug": OsxGamepadStandIn.Plug(words.Length > 2 ? Convert.ToInt32(words[2], 16) : OsxGamepadStandIn.GenericProductId); return null;
+                case "unplug": OsxGamepadStandIn.Unplug(); return null;
+                case "axis": OsxGamepadStandIn.Axis(int.Parse(words[2]), ParseFloat(words[3])); return null;
+                case "button": OsxGamepadStandIn.Button(int.Parse(words[2]), words[3] != "0"); return null;
+                case "hat": OsxGamepadStandIn.Hat(int.Parse(words[2])); return null;
+                default: throw new ArgumentException("pad plug [PID]|unplug|axis I V|button I 0|1|hat V");
             }
         }
 
@@ -180,8 +198,13 @@ namespace Host {
                 text.AppendLine();
             }
             int strong, weak;
-            int plays = LinuxJoystickStandIn.Rumble(out strong, out weak);
-            text.AppendLine("Pad: " + (LinuxJoystickStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + plays + " plays)");
+            if(Application.platform == RuntimePlatform.OSXPlayer) {
+                int inits, updates = OsxGamepadStandIn.Rumble(out strong, out weak, out inits);
+                text.AppendLine("Pad: " + (OsxGamepadStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + updates + " updates, " + inits + " initialisations)");
+            } else {
+                int plays = LinuxJoystickStandIn.Rumble(out strong, out weak);
+                text.AppendLine("Pad: " + (LinuxJoystickStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + plays + " plays)");
+            }
             if(_identifier != null) {
                 var tool = _identifier.GetComponent<Rewired.Dev.ElementIdentifier>();
                 if(tool != null) text.Append(tool.text.text);

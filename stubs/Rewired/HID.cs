@@ -1,6 +1,6 @@
 // Stand-in for the input library core (Rewired), which is not in the repository: the types of
 // Rewired.HID and Rewired.HID.Drivers through which a plug-in reads devices with the core's own
-// HID drivers. The stand-in has no drivers; these are the contract a driver fills.
+// HID drivers: the contract a driver fills, and one plain driver, for the simulated gamepad.
 using System;
 
 namespace Rewired.HID {
@@ -128,10 +128,11 @@ namespace Rewired.HID.Drivers {
     public abstract class HIDDeviceDriver : IDisposable {
 
         /// <summary>
-        /// The kinds of device the core has drivers for. The stand-in has none.
+        /// The kinds of device the core has drivers for.
         /// </summary>
         public enum DriverType {
             None = 0,
+            SimpleGamepad = 1,
         }
 
         public HIDAxis[] axes;
@@ -155,9 +156,10 @@ namespace Rewired.HID.Drivers {
         public abstract void Dispose();
 
         /// <summary>
-        /// The driver for a vendor and product id; None, as the stand-in has no drivers.
+        /// The driver for a vendor and product id, or None.
         /// </summary>
         public static DriverType FindDriverId(int vendorId, int productId) {
+            if(vendorId == SimpleGamepadDriver.VendorId && productId == SimpleGamepadDriver.ProductId) return DriverType.SimpleGamepad;
             return DriverType.None;
         }
 
@@ -165,6 +167,7 @@ namespace Rewired.HID.Drivers {
         /// A new driver of the type, or null when there is none.
         /// </summary>
         public static HIDDeviceDriver GetDriver(DriverType driverType, InitArgs args) {
+            if(driverType == DriverType.SimpleGamepad) return new SimpleGamepadDriver();
             return null;
         }
 
@@ -200,6 +203,66 @@ namespace Rewired.HID.Drivers {
                 this.writeReportQueued = writeReportQueued;
                 this.getFeatureReport = getFeatureReport;
             }
+        }
+    }
+
+    /// <summary>
+    /// The driver of a plain USB gamepad (1209:0002) whose 7-byte input report, with no report id,
+    /// holds X, Y, Z and Rz (a byte each, 0-255), the hat in the low half of the fifth byte (0-7
+    /// clockwise from up, 8 centred) and buttons 1-12 as bits of the last two bytes.
+    /// </summary>
+    public class SimpleGamepadDriver : HIDDeviceDriver {
+
+        public const int VendorId = 0x1209;
+        public const int ProductId = 0x0002;
+        private const int ReportLength = 7;
+
+        public SimpleGamepadDriver() {
+            ushort[] usages = { 0x30, 0x31, 0x32, 0x35 };
+            axes = new HIDAxis[usages.Length];
+            for(int i = 0; i < axes.Length; i++) {
+                axes[i] = new HIDAxis { hidInfo = new HIDElementInfo { usagePage = 1, usage = usages[i], dataIndex = i, bitSize = 8, logicalMax = 255 } };
+            }
+            hats = new[] { new HIDHat { hidInfo = new HIDElementInfo { usagePage = 1, usage = 0x39, dataIndex = 4, bitSize = 4, logicalMax = 7 }, rawValue = 8 } };
+            buttons = new HIDButton[12];
+            for(int i = 0; i < buttons.Length; i++) buttons[i] = new HIDButton();
+            accelerometers = new HIDAccelerometer[0];
+            gyroscopes = new HIDGyroscope[0];
+            touchpads = new HIDTouchpad[0];
+        }
+
+        public override int ButtonCount { get { return buttons.Length; } }
+        public override int AxisCount { get { return axes.Length; } }
+        public override int HatCount { get { return hats.Length; } }
+        public override int AccelerometerCount { get { return 0; } }
+        public override int GyroscopeCount { get { return 0; } }
+        public override int TouchpadCount { get { return 0; } }
+        public override int VibrationMotorCount { get { return 0; } }
+
+        /// <summary>
+        /// The gamepad has no features beyond its elements.
+        /// </summary>
+        public override Controller.Extension CreateControllerExtension() {
+            return null;
+        }
+
+        public override void Update(UpdateLoopType updateLoop) {
+        }
+
+        public override void ParseInputReport(IntPtr report, int length, double timestamp) {
+            if(length < ReportLength) return;
+            var data = new byte[ReportLength];
+            System.Runtime.InteropServices.Marshal.Copy(report, data, 0, ReportLength);
+            for(int i = 0; i < axes.Length; i++) axes[i].rawValue = data[i];
+            hats[0].rawValue = data[4] & 0x0F;
+            int bits = data[5] | data[6] << 8;
+            for(int i = 0; i < buttons.Length; i++) {
+                buttons[i].rawValue = (bits >> i & 1) != 0;
+                buttons[i].timestamp = timestamp;
+            }
+        }
+
+        public override void Dispose() {
         }
     }
 }

@@ -237,6 +237,50 @@ namespace Rewired {
                     };
                 }
                 map.map = linux;
+            } else if(info.inputManagerSource == InputSource.OSX) {
+                // One stick: axes 0 and 1 are its X and Y, the others its other axes in order.
+                var osx = new HardwareJoystickMap.Platform_OSX_Base();
+                osx.Axes_orig = new HardwareJoystickMap.Platform_OSX_Base.Axis[map.axisCount];
+                for(int i = 0; i < map.axisCount; i++) {
+                    osx.Axes_orig[i] = new HardwareJoystickMap.Platform_OSX_Base.Axis {
+                        sourceType = HardwareElementSourceTypeWithHat.Axis,
+                        sourceAxis = i == 0 ? Platforms.OSXAxis.X : i == 1 ? Platforms.OSXAxis.Y : Platforms.OSXAxis.Other,
+                        sourceOtherAxis = i - 2
+                    };
+                }
+                osx.Buttons_orig = new HardwareJoystickMap.Platform_OSX_Base.Button[map.buttonCount];
+                for(int i = 0; i < plainButtons; i++) {
+                    osx.Buttons_orig[i] = new HardwareJoystickMap.Platform_OSX_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
+                }
+                for(int i = 0; i < hats * 8; i++) {
+                    osx.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_OSX_Base.Button {
+                        sourceType = HardwareElementSourceTypeWithHat.Hat,
+                        sourceHat = i / 8,
+                        sourceHatDirection = (HatDirection)(i % 8),
+                        sourceHatType = HatType.EightWay
+                    };
+                }
+                map.map = osx;
+            } else if(info.inputManagerSource == InputSource.HID) {
+                // Read through one of the core's HID drivers: source types 0 button, 1 axis, 2 hat.
+                var driver = new HardwareJoystickMap.Platform_InternalDriver_Base();
+                driver.Axes_orig = new HardwareJoystickMap.Platform_InternalDriver_Base.Axis[map.axisCount];
+                for(int i = 0; i < map.axisCount; i++) {
+                    driver.Axes_orig[i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Axis { sourceType = 1, sourceAxis = i };
+                }
+                driver.Buttons_orig = new HardwareJoystickMap.Platform_InternalDriver_Base.Button[map.buttonCount];
+                for(int i = 0; i < plainButtons; i++) {
+                    driver.Buttons_orig[i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Button { sourceType = 0, sourceButton = i };
+                }
+                for(int i = 0; i < hats * 8; i++) {
+                    driver.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Button {
+                        sourceType = 2,
+                        sourceHat = i / 8,
+                        sourceHatDirection = (HatDirection)(i % 8),
+                        sourceHatType = HatType.EightWay
+                    };
+                }
+                map.map = driver;
             }
             return map;
         }
