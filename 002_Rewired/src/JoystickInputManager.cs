@@ -675,6 +675,11 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         public void SetStickValue(StickValueKind kind, int stickIndex, int elementIndex, int value, double timestamp) {
             if(!IsConnected) return;
+            // Buttons belong to no stick, so a device with buttons and no stick has them too.
+            if(kind == StickValueKind.ButtonValue) {
+                SetButtonValue(elementIndex, value, timestamp);
+                return;
+            }
             // Out-of-range indices and elements missing from the stick throw rather than being
             // ignored, so a mismatch between map and device shows up immediately.
             if(stickIndex < 0 || stickIndex >= StickCount) throw new ArgumentOutOfRangeException("stickIndex");
@@ -693,9 +698,6 @@ internal partial class JoystickInputManager : PlatformInputManager {
                     return;
                 case StickValueKind.HatValue:
                     stick.SetHatValue(elementIndex, value, timestamp);
-                    return;
-                case StickValueKind.ButtonValue:
-                    SetButtonValue(elementIndex, value, timestamp);
                     return;
                 default:
                     throw new ArgumentOutOfRangeException("kind");

@@ -410,6 +410,11 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         /// elementIndex.
         /// </summary>
         public void SetStickAxis(StickAxis type, int stickIndex, int elementIndex, int value) {
+            // Buttons belong to no stick, so a device with buttons and no stick has them too.
+            if(type == StickAxis.Button) {
+                SetButtonValue(elementIndex, value);
+                return;
+            }
             if(stickIndex < 0 || stickIndex >= StickCount) throw new ArgumentOutOfRangeException("stickIndex");
             StickData stick = Sticks[stickIndex];
             switch(type) {
@@ -428,9 +433,6 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
                     break;
                 case StickAxis.Hat:
                     stick.SetHatValue(elementIndex, value);
-                    break;
-                case StickAxis.Button:
-                    SetButtonValue(elementIndex, value);
                     break;
             }
         }

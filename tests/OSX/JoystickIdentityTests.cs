@@ -62,6 +62,27 @@ namespace Tests.OSX {
         }
 
         [Fact]
+        public void ButtonsOnlyDevice_ItsButtonsReachTheJoystickAndTheTool() {
+            // A gamepad collection with two buttons and no axis or hat: a device without sticks.
+            OSX::XboxHidJoystick device = OSX::XboxHidJoystick.TryCreate(Device("Buttons", 0x1209, 3, "E", Element(1, 5, 1, 0, 0, false, Element(9, 1, 20), Element(9, 2, 21))));
+            Func<BridgedControllerHWInfo, HardwareJoystickMap_InputManager> map = info =>
+                new HardwareJoystickMap_InputManager { controllerName = "Buttons", map = new HardwareJoystickMap.Platform_OSX_Base() };
+            object joystick = Activator.CreateInstance(Controller, device, 0, map, new Action(() => { }));
+            MethodInfo setStickValue = Controller.GetMethod("SetStickValue");
+            // Kind 4, a button, as the device reports it: stick 0, button 1, pressed.
+            setStickValue.Invoke(joystick, new object[] { Enum.ToObject(setStickValue.GetParameters()[0].ParameterType, 4), 0, 1, 1, 0.0 });
+            object button = ((Array)Controller.GetField("HardwareButtons").GetValue(joystick)).GetValue(1);
+            Assert.Equal(1f, button.GetType().GetProperty("Value").GetValue(button));
+
+            Type entryType = typeof(OSX::OsxJoystickIdentifierTool).GetNestedType("JoystickEntry", BindingFlags.NonPublic);
+            object entry = Activator.CreateInstance(entryType, device);
+            MethodInfo setStickAxis = entryType.GetMethod("SetStickAxis");
+            setStickAxis.Invoke(entry, new object[] { Enum.ToObject(setStickAxis.GetParameters()[0].ParameterType, 4), 0, 1, 1 });
+            object toolButton = ((Array)entryType.GetField("Axes").GetValue(entry)).GetValue(1);
+            Assert.True((bool)toolButton.GetType().GetField("IsPressed").GetValue(toolButton));
+        }
+
+        [Fact]
         public void Ids_AreNewForNewDevicesAndRestoredOnReconnect() {
             IList first = Assign(List(), Connect("A"), Connect("B"));
             Assert.Equal(new[] { 0, 1 }, new[] { Id(first[0], "inputManagerId"), Id(first[1], "inputManagerId") });
