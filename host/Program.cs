@@ -200,7 +200,7 @@ namespace Host {
             int strong, weak;
             if(Application.platform == RuntimePlatform.OSXPlayer) {
                 int inits, updates = OsxGamepadStandIn.Rumble(out strong, out weak, out inits);
-                text.AppendLine("Pad: " + (OsxGamepadStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + updates + " updates, " + inits + " initialisations)");
+                text.AppendLine("Pad: " + (OsxGamepadStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + updates + " updates, " + inits + " initialisations), " + OsxGamepadStandIn.SleepCalls + " keep-awake calls");
             } else {
                 int plays = LinuxJoystickStandIn.Rumble(out strong, out weak);
                 text.AppendLine("Pad: " + (LinuxJoystickStandIn.IsPlugged ? "plugged" : "unplugged") + ", rumble " + strong + " " + weak + " (" + plays + " plays)");
