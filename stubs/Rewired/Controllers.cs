@@ -110,17 +110,16 @@ namespace Rewired {
         /// </summary>
         internal bool IsActive(float axisThreshold) {
             for(int i = 0; i < data.buttonCount; i++) if(data.buttonValues[i]) return true;
-            for(int i = 0; i < data.axisCount; i++) if(Math.Abs(data.axisValues[i]) > axisThreshold && !IsRestingTrigger(i)) return true;
+            if(_restingAxes == null) _restingAxes = (float[])data.axisValues.Clone();
+            for(int i = 0; i < data.axisCount; i++) if(Math.Abs(data.axisValues[i] - _restingAxes[i]) > axisThreshold) return true;
             return false;
         }
 
         /// <summary>
-        /// An axis whose resting value is its minimum (a 0-255 trigger reads -1 at rest) reads as
-        /// pushed only once it has left that value.
+        /// The axes' values when the controller was first filled: an axis counts as pushed once it
+        /// has left its own rest (a 0-255 trigger rests at -1, a stick at 0).
         /// </summary>
-        private bool IsRestingTrigger(int axis) {
-            return data.axisValues[axis] <= -0.999f;
-        }
+        private float[] _restingAxes;
 
         public void SetVibration(int motorIndex, float motorLevel) {
             source.SetVibration(motorLevel, motorIndex);
