@@ -55,6 +55,9 @@ namespace Host {
         /// one at the end of the first frame.
         /// </summary>
         public static void Start(string firstScene) {
+            // The game keeps its levels in the user's documents folder, which .NET names only
+            // when it exists.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             LinuxJoystickStandIn.Install();
             Game.Scenes.Register();
             SceneManager.LoadScene(firstScene);

@@ -15,7 +15,7 @@ namespace Host.Game {
     /// </summary>
     internal static class Prefabs {
 
-        public const int DefaultLayer = 0, IgnoreRaycastLayer = 2, GroundLayer = 8, BridgeLayer = 9;
+        public const int DefaultLayer = 0, IgnoreRaycastLayer = 2, GroundLayer = 8, BridgeLayer = 9, GridLayer = 10;
 
         private static GameObject s_Holder;
         private static Material s_Material;

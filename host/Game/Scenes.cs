@@ -221,6 +221,13 @@ namespace Host.Game {
             var level = Add<LevelManager>("Level");
             Set(level, "m_ObjectList", Prefabs.ObjectList);
             BuildEffects();
+            // The grid is the floor the build mode places on: raycasts hit its top at y 0, nothing
+            // collides with it.
+            GameObject grid = GameObject.Find("Ground Grid");
+            grid.layer = Prefabs.GridLayer;
+            grid.AddComponent<BoxCollider>().size = new Vector3(1000f, 1f, 1000f);
+            grid.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+            for(int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(Prefabs.GridLayer, layer);
 
             GameObject editorObject = Wiring.Object("Level Editor");
             var editor = editorObject.AddComponent<Evtenix.QuibleSphere.LevelEditor.LevelEditor>();
@@ -231,10 +238,10 @@ namespace Host.Game {
             Set(editor, "m_ZAxisColor", Color.blue);
             Set(editor, "m_Handle1", Wiring.Object("Handle 1").AddComponent<LevelEditorHandles>());
             Set(editor, "m_Handle2", Wiring.Object("Handle 2").AddComponent<LevelEditorHandles>());
-            int all = ~(1 << Prefabs.IgnoreRaycastLayer);
-            Set(Set(editorObject.AddComponent<BuildMode>(), "m_BuildHitLayer", (LayerMask)all), "m_AllHitLayer", (LayerMask)all);
-            Set(editorObject.AddComponent<EditMode>(), "m_HitLayer", (LayerMask)all);
-            Set(Set(editorObject.AddComponent<BridgeMode>(), "m_BridgeID", "bridge"), "m_HitLayer", (LayerMask)all);
+            int all = ~(1 << Prefabs.IgnoreRaycastLayer), objects = all & ~(1 << Prefabs.GridLayer);
+            Set(Set(editorObject.AddComponent<BuildMode>(), "m_BuildHitLayer", (LayerMask)all), "m_AllHitLayer", (LayerMask)objects);
+            Set(editorObject.AddComponent<EditMode>(), "m_HitLayer", (LayerMask)objects);
+            Set(Set(editorObject.AddComponent<BridgeMode>(), "m_BridgeID", "bridge"), "m_HitLayer", (LayerMask)objects);
             var play = editorObject.AddComponent<LevelEditorGameController>();
             Set(play, "m_CameraSetupPrefab", Prefabs.CameraRig(null, false));
             Set(play, "m_PlayerPrefab", Prefabs.PlayerPrefab);
@@ -256,6 +263,10 @@ namespace Host.Game {
             Set(itemBox, "m_PreviewCamera", Wiring.Object("Preview Camera", canvas).AddComponent<Camera>());
             ((Component)Get(itemBox, "m_ItemTemplate")).gameObject.AddComponent<Button>();
             Options(ui, "m_EditorModeToolbar", "Build", "Edit", "Bridge");
+            // Each window's overlay is a full-screen button whose image dims the scene.
+            foreach(LevelEditorWindow window in ui.GetComponentsInChildren<LevelEditorWindow>(true)) {
+                ((Component)Get(window, "m_Overlay")).gameObject.AddComponent<Image>();
+            }
         }
 
         /// <summary>

@@ -258,6 +258,7 @@ namespace UnityEngine {
         public static bool queriesHitTriggers = true;
 
         private static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+        private static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
         private static HashSet<(Collider, Collider)> s_Overlapping = new HashSet<(Collider, Collider)>();
 
         public static bool Raycast(Vector3 origin, Vector3 direction) {
@@ -287,6 +288,17 @@ namespace UnityEngine {
             }
             return found;
         }
+
+        /// <summary>
+        /// The layer collision matrix of the project's settings: colliders on two ignored layers
+        /// pass through each other (raycasts still see both).
+        /// </summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+            if(ignore) { s_IgnoredLayers.Add((layer1, layer2)); s_IgnoredLayers.Add((layer2, layer1)); }
+            else { s_IgnoredLayers.Remove((layer1, layer2)); s_IgnoredLayers.Remove((layer2, layer1)); }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) { return s_IgnoredLayers.Contains((layer1, layer2)); }
 
         private static List<Collider> Colliders() {
             var list = new List<Collider>();
@@ -324,6 +336,7 @@ namespace UnityEngine {
                     Rigidbody otherBody = other.attachedRigidbody;
                     // Each pair of two bodies is looked at once.
                     if(otherBody != null && other.GetInstanceID() < mover.GetInstanceID()) continue;
+                    if(GetIgnoreLayerCollision(mover.gameObject.layer, other.gameObject.layer)) continue;
                     Vector3 normal, point;
                     float depth;
                     if(!Contact(mover, other, out normal, out point, out depth)) continue;
