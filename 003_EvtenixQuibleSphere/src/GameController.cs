@@ -146,10 +146,11 @@ namespace Evtenix.QuibleSphere
         }
 
         /// <summary>
-        /// Throws if the level has no object tagged "Respawn". async void, so callers cannot await
-        /// OnStartLevelAsync finishing before the cursor locks.
+        /// Throws to the caller if the level has no object tagged "Respawn". The rest runs on in
+        /// async void StartLevelAsync, so callers cannot await OnStartLevelAsync finishing before
+        /// the cursor locks.
         /// </summary>
-        public async void StartLevel()
+        public void StartLevel()
         {
             Time.timeScale = 1f;
             RenderSettings.fogDensity = 0.02f;
@@ -192,6 +193,11 @@ namespace Evtenix.QuibleSphere
                 PlayTime = 0f;
             }
 
+            StartLevelAsync();
+        }
+
+        private async void StartLevelAsync()
+        {
             await OnStartLevelAsync();
 
             CursorManager.ShowCursor(false);

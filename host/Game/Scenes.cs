@@ -259,10 +259,20 @@ namespace Host.Game {
             var ui = canvas.gameObject.AddComponent<LevelEditorUI>();
             Set(ui, "m_Music", UI<AudioSource>("Music", canvas));
             AutoWire(ui);
+            // The main object holds the editor's own controls, hidden while a level is played.
+            Transform mainObject = ((GameObject)Get(ui, "m_MainObject")).transform;
+            foreach(string field in new[] { "m_NewLevelButton", "m_SaveLevelButton", "m_LoadLevelButton", "m_PublishLevelButton", "m_PropertiesButton",
+                "m_PlayLevelButton", "m_HelpButton", "m_GridSizeField", "m_MainMenuButton", "m_EditorModeToolbar", "m_ItemBox", "m_Inspector" }) {
+                ((Component)Get(ui, field)).transform.SetParent(mainObject, false);
+            }
             var itemBox = ui.GetComponentInChildren<LevelEditorItemBox>(true);
             Set(itemBox, "m_PreviewCamera", Wiring.Object("Preview Camera", canvas).AddComponent<Camera>());
             ((Component)Get(itemBox, "m_ItemTemplate")).gameObject.AddComponent<Button>();
             Options(ui, "m_EditorModeToolbar", "Build", "Edit", "Bridge");
+            var help = ui.GetComponentInChildren<HelpWindow>(true);
+            UI<TMPro.TextMeshProUGUI>("HelpText", help.transform).text = "1 2 3: build, edit, bridge mode\nLeft click: place or select; middle click: remove; E Q: turn"
+                + "\nRight drag with W A S D E Q: fly; Alt + left drag: orbit; wheel or Alt + right drag: dolly; F: focus"
+                + "\nDelete: delete; Ctrl + D: duplicate; = -: grid size\nCtrl + N S O P: new, save, open, properties; Escape: stop playing";
             // Each window's overlay is a full-screen button whose image dims the scene.
             foreach(LevelEditorWindow window in ui.GetComponentsInChildren<LevelEditorWindow>(true)) {
                 ((Component)Get(window, "m_Overlay")).gameObject.AddComponent<Image>();
