@@ -17,7 +17,7 @@ namespace Evtenix.QuibleSphere
 
 		[SerializeField] private string m_FileExtension = ".json";
 		private static LevelManager instance;
-		private int m_CurrentInstanceID;
+		private int m_CurrentInstanceID = 1;
 		/// <summary>
 		/// One list per object ID, filled in Awake from the object list; CreateObject and
 		/// DeleteObject index it directly, so an ID missing from the list throws.
