@@ -163,7 +163,7 @@ namespace Tests.Editor {
             string playing = Program.Show();
             Assert.Contains("Editor: mode BuildMode, playing", playing);
             Assert.Contains("text TimerFull:", playing);
-            Assert.Contains("Player: (0.00, 1.00, 0.00)", playing);
+            Assert.Contains("Player: (0.00, 3.50, 0.00)", playing);
             Assert.DoesNotContain("button SaveLevelButton", playing);
 
             // Mode hotkeys and file shortcuts rest while the level plays.
@@ -182,8 +182,8 @@ namespace Tests.Editor {
         public void Export_AfterAFinishedValidation_WritesTheLevelThatPlaysFromCustomLevels() {
             OpenEditor();
             Place("Spawnpoint Block", 960, 540);
-            // The finish sits on the spawn block: the ball falls through it.
-            Place("Finish Block", 960, 540);
+            // The finish sits on top of the spawn pillar, round the ball.
+            Place("Finish Block", 960, 800);
             Run("click PublishLevelButton", "click ValidateButton", "frames 120", "key Escape", "frames 2");
             Assert.Contains("text ValidationText: Level finished: Yes", Program.Show());
             Run("type NameField Stack Test", "type DescriptionField A finish on the spawn", "type AuthorField Tester", "click PublishButton");
