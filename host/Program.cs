@@ -190,6 +190,7 @@ namespace Host {
             text.AppendLine(UIHost.Describe().TrimEnd());
             string play = Game.Status.Describe();
             if(play != null) text.AppendLine(play);
+            text.AppendLine(Game.Status.DescribeEngine());
             var joysticks = Rewired.ReInput.controllers.Joysticks;
             text.AppendLine("Joysticks: " + joysticks.Count);
             foreach(Rewired.Joystick joystick in joysticks) {

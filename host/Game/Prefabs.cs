@@ -18,7 +18,7 @@ namespace Host.Game {
         public const int DefaultLayer = 0, IgnoreRaycastLayer = 2, GroundLayer = 8, BridgeLayer = 9, GridLayer = 10;
 
         private static GameObject s_Holder;
-        private static Material s_Material;
+        private static Material s_Material, s_ColorBlindMaterial;
 
         /// <summary>
         /// After the engine has quit (all objects destroyed), the prefabs are built anew.
@@ -47,6 +47,14 @@ namespace Host.Game {
             get {
                 if(s_Material == null) s_Material = new Material(Shader.Find("Standard")) { name = "Blank" };
                 return s_Material;
+            }
+        }
+
+        /// <summary>What a pickup shows in colour-blind mode (a blank placeholder too).</summary>
+        public static Material ColorBlindMaterial {
+            get {
+                if(s_ColorBlindMaterial == null) s_ColorBlindMaterial = new Material(Shader.Find("Standard")) { name = "Colour Blind" };
+                return s_ColorBlindMaterial;
             }
         }
 
@@ -198,7 +206,9 @@ namespace Host.Game {
             GameObject point = Child(go, "Point", new Vector3(0f, 1.5f, 0f), tag);
             point.layer = IgnoreRaycastLayer;
             point.AddComponent<SphereCollider>().isTrigger = true;
-            Renderer<MeshRenderer>(point);
+            var switcher = point.AddComponent<ColorBlindSwitcher>();
+            Set(switcher, "m_TargetBlock", Renderer<MeshRenderer>(point));
+            Set(switcher, "m_ColorBlindMaterial", ColorBlindMaterial);
             Set(go.AddComponent<T>(), "m_Point", point.transform);
             return go;
         }

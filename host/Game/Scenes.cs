@@ -91,8 +91,15 @@ namespace Host.Game {
             Transform list = Wiring.Object("List", view, true).transform;
             foreach(string template in new[] { "m_HeaderPrefab", "m_TogglePrefab", "m_DropdownPrefab", "m_SliderPrefab", "m_ButtonPrefab" }) {
                 var component = Wiring.Object(ChildName(template), list, true).AddComponent(Field(typeof(SettingsManager), template).FieldType);
-                if(component.GetType().Assembly == typeof(GameProgress).Assembly) AutoWire(component);
-                else UI<TMPro.TextMeshProUGUI>("Text", component.transform);
+                if(component.GetType().Assembly == typeof(GameProgress).Assembly) {
+                    AutoWire(component);
+                    // The label lies on its control, as a toggle's label does.
+                    Transform label = component.transform.Find("Label");
+                    Selectable control = component.GetComponentInChildren<Selectable>(true);
+                    if(label != null && control != null) label.SetParent(control.transform, false);
+                } else {
+                    UI<TMPro.TextMeshProUGUI>("Text", component.transform);
+                }
                 Set(settings, template, component);
             }
             var remapping = UI<SettingsRemapControllers>("Remapping", view);

@@ -24,6 +24,26 @@ namespace Host.Game {
                 p.x, p.y, p.z, player.Dead ? " dead" : "", (float)game.LevelTimer, (int)game.CurrentPoints, player.JumpsAmount, (int)game.Deaths);
         }
 
+        /// <summary>
+        /// The music and its ticking, the cursor, and how many pickups show their colour-blind
+        /// material.
+        /// </summary>
+        public static string DescribeEngine() {
+            var text = new StringBuilder();
+            MusicEntity music = MusicEntity.Instance;
+            if(music != null) {
+                text.Append("Music: ").Append(music.MusicAudio.isPlaying ? "playing" : "stopped").Append(" at volume ").Append(F(music.MusicAudio.volume))
+                    .Append("; ticking volume ").Append(F(music.TickingAudio.volume)).Append('\n');
+            }
+            text.Append("Cursor: ").Append(Cursor.visible ? "shown" : "hidden").Append(", ").Append(Cursor.lockState);
+            int colorBlind = 0;
+            foreach(ColorBlindSwitcher switcher in Object.FindObjectsOfType<ColorBlindSwitcher>()) {
+                Material shown = ((Renderer)Wiring.Get(switcher, "m_TargetBlock")).sharedMaterial;
+                if(shown != null && shown.name.StartsWith(Prefabs.ColorBlindMaterial.name, System.StringComparison.Ordinal)) colorBlind++;
+            }
+            return text.Append("; colour-blind pickups ").Append(colorBlind).ToString();
+        }
+
         private static string DescribeEditor() {
             var editor = Object.FindObjectOfType<Evtenix.QuibleSphere.LevelEditor.LevelEditor>();
             if(editor == null) return null;
