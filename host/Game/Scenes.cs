@@ -79,20 +79,27 @@ namespace Host.Game {
             AutoWire(Set(bugReporter, "m_BoxRect", box), box);
             var notification = Add<AchievementNotification>("Achievement Notification", overlay);
             Set(notification, "m_AchievementSettings", GameAssets.AchievementSettings);
-            AutoWire(notification);
+            RectTransform notificationBox = UI<RectTransform>("NotificationBox", notification.transform);
+            AutoWire(Set(notification, "m_NotificationBox", notificationBox), notificationBox);
 
             var settings = Add<SettingsManager>("Settings", Canvas("Settings Canvas"));
             Set(settings, "m_MasterMix", GameAssets.MasterMix);
             Set(settings, "m_MusicMix", GameAssets.MusicMix);
             Set(settings, "m_EffectsMix", GameAssets.EffectsMix);
-            Set(settings, "m_Effects", ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>());
+            var effects = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.PostProcessProfile>();
+            effects.AddSettings<UnityEngine.Rendering.PostProcessing.Bloom>();
+            Set(settings, "m_Effects", effects);
             RectTransform view = UI<RectTransform>("Settings View", settings.transform);
             Set(settings, "m_SettingsView", view);
             Transform list = Wiring.Object("List", view, true).transform;
             foreach(string template in new[] { "m_HeaderPrefab", "m_TogglePrefab", "m_DropdownPrefab", "m_SliderPrefab", "m_ButtonPrefab" }) {
                 var component = Wiring.Object(ChildName(template), list, true).AddComponent(Field(typeof(SettingsManager), template).FieldType);
-                if(component.GetType().Assembly == typeof(GameProgress).Assembly) AutoWire(component);
-                else UI<TMPro.TextMeshProUGUI>("Text", component.transform);
+                if(component.GetType().Assembly == typeof(GameProgress).Assembly) {
+                    // A row's label lies on its control, so the control is found by what it says.
+                    AutoWire(component, component.transform, "m_Toggle", "m_Dropdown", "m_Slider");
+                    Selectable control = component.GetComponentInChildren<Selectable>(true);
+                    AutoWire(component, control != null ? control.transform : component.transform);
+                } else UI<TMPro.TextMeshProUGUI>("Text", component.transform);
                 Set(settings, template, component);
             }
             var remapping = UI<SettingsRemapControllers>("Remapping", view);
@@ -141,12 +148,28 @@ namespace Host.Game {
             Options(stats, "m_Toolbar", "Achievements", "Stats");
             Set(stats, "m_ChallengeSettings", GameAssets.ChallengeSettings);
             Set(stats, "m_AchievementSettings", GameAssets.AchievementSettings);
+            var collector = new AchievementBox.AchievementProgress();
+            Set(Set(Set(collector, "m_AchievementID", "ACH_100_POINTS"), "m_StatName", "STAT_POINTS_COLLECTED"), "m_MaxStat", 100);
+            Set(stats, "m_ProgressAchievements", new[] { collector });
             Set(Panel<SelectLevel>(menu, "m_SelectLevel", canvas), "m_LevelList", GameAssets.LevelList);
-            Set(Panel<ChallengesPanel>(menu, "m_Challenges", canvas), "m_ChallengeSettings", GameAssets.ChallengeSettings);
-            Options(Panel<CustomLevels>(menu, "m_CustomLevels", canvas), "m_Toolbar", "Subscribed", "My Levels", "Browse");
+            var challenges = Set(Panel<ChallengesPanel>(menu, "m_Challenges", canvas), "m_ChallengeSettings", GameAssets.ChallengeSettings);
+            Label(challenges, "m_ContinueChallengeButton", "Continue");
+            Label(challenges, "m_PlayChallengeButton", "Play");
+            // The workshop box, the offline box and the info box each hold their own UI.
+            var customLevels = UI<CustomLevels>("CustomLevels", canvas);
+            AutoWire(customLevels, customLevels.transform, "m_SteamBox", "m_NonSteamBox", "m_InfoBox");
+            AutoWire(customLevels, ((GameObject)Get(customLevels, "m_SteamBox")).transform, "m_Toolbar", "m_WorkshopButton", "m_SteamErrorText",
+                "m_LoadingCircle", "m_PageText", "m_PreviousPageButton", "m_NextPageButton", "m_BackButton");
+            AutoWire(customLevels, ((GameObject)Get(customLevels, "m_NonSteamBox")).transform, "m_NonSteamWorkshopButton", "m_NonSteamBackButton", "m_NoLevelsText");
+            AutoWire(customLevels, ((GameObject)Get(customLevels, "m_InfoBox")).transform);
+            Panel(menu, "m_CustomLevels", customLevels);
+            Options(customLevels, "m_Toolbar", "Subscribed", "My Levels", "Browse");
+            // The offline entries play as soon as they are listed: their template is clickable.
+            ((WorkshopLevelButton)Get(customLevels, "m_NonSteamWorkshopButton")).isClickable = true;
 
             var dialog = UI<DialogWindow>("DialogWindow", canvas);
             AutoWire(dialog);
+            ((Button)Get(dialog, "m_Overlay")).gameObject.AddComponent<Image>();
             Set(menu, "m_DialogWindow", dialog);
             AutoWire(menu);
         }
@@ -293,11 +316,19 @@ namespace Host.Game {
             }
         }
 
+        /// <summary>Writes a button's label.</summary>
+        private static void Label(Component owner, string field, string text) {
+            ((Button)Get(owner, field)).GetComponentInChildren<TMPro.TextMeshProUGUI>().text = text;
+        }
+
         /// <summary>
         /// A main menu panel: its object is its view, holding its own UI.
         /// </summary>
         private static T Panel<T>(MainMenuManager menu, string field, Transform canvas) where T : MainMenuPanel {
-            T panel = UI<T>(ChildName(field), canvas);
+            return Panel(menu, field, UI<T>(ChildName(field), canvas));
+        }
+
+        private static T Panel<T>(MainMenuManager menu, string field, T panel) where T : MainMenuPanel {
             Set(panel, "m_PanelView", panel.transform);
             Set(menu, field, panel);
             return AutoWire(panel);

@@ -1,5 +1,5 @@
 // Stand-in for DOTween's extension methods (the package is not in the repository): settings
-// (SetEase, SetLoops, SetUpdate, SetTarget, OnComplete), control (Kill, IsPlaying, IsComplete; a
+// (SetEase, SetLoops, SetUpdate, SetTarget, OnComplete), control (Kill, IsActive, IsPlaying, IsComplete; a
 // null or killed tween is ignored), Sequence building (Append, AppendInterval), and the
 // shortcuts on engine types (Transform, RectTransform, AudioSource, Material).
 using UnityEngine;
@@ -59,6 +59,11 @@ namespace DG.Tweening {
             if(complete) t.CompleteNow();
             t.Kill();
             DOTween.Unregister(t);
+        }
+
+        /// <summary>False once the tween is killed (a completed tween is killed).</summary>
+        public static bool IsActive(this Tween t) {
+            return t != null && t.m_Active;
         }
 
         /// <summary>False for a killed (or completed and so killed) tween.</summary>

@@ -86,8 +86,9 @@ namespace Evtenix.QuibleSphere.UI
 			if (m_AchievmenetQueue.Count > 0)
 			{
 				// A new notice starts only when no sequence is playing, otherwise it waits in the
-				// queue until the current one completes.
-				if (m_AnimateSequence == null || (m_AnimateSequence != null && m_AnimateSequence.IsComplete()))
+				// queue until the current one completes. A completed sequence is killed, and a
+				// killed one reports not complete, so it counts as done as well.
+				if (m_AnimateSequence == null || !m_AnimateSequence.IsActive() || m_AnimateSequence.IsComplete())
 				{
 					PopNotification(m_AchievmenetQueue.Dequeue());
 				}

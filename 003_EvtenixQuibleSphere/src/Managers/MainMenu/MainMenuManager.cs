@@ -835,15 +835,16 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
 
         public void LoadCustomLevel(string path, string author)
         {
-            LoadLevel(false);
             if (!File.Exists(path))
             {
                 m_CurrentState = MainMenuState.Notify;
                 Dialog.ShowDialog("Error!", "Something went wrong when loading a custom level!\nSorry!", "OK",
                     OnConfirmCustomLevelError);
                 SelectButton(Dialog.YesButton);
+                return;
             }
 
+            LoadLevel(false);
             m_LevelSettings.CustomLevel = true;
             m_LevelSettings.CustomLevelToLoad = path;
             m_LevelSettings.CustomLevelAuthor = author;
