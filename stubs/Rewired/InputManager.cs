@@ -133,6 +133,8 @@ namespace Rewired {
             _platformInputManager = null;
             _platformInitializer = null;
             _controllers.joysticks.Clear();
+            // The next start numbers its joysticks from 0 again, as a new run does.
+            _nextJoystickId = 0;
             isReady = false;
         }
 

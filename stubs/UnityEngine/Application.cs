@@ -63,9 +63,10 @@ namespace UnityEngine {
         public static bool isFocused { get; internal set; } = true;
 
         /// <summary>
-        /// True once the game asked to quit; the host ends its loop.
+        /// True once the game asked to quit; the host ends its loop. A new start after the
+        /// engine quits begins without it.
         /// </summary>
-        public static bool quitRequested { get; private set; }
+        public static bool quitRequested { get; internal set; }
 
         public static void Quit() { quitRequested = true; }
     }

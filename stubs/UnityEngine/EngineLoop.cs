@@ -163,7 +163,8 @@ namespace UnityEngine {
         }
 
         /// <summary>
-        /// Sends OnApplicationQuit and destroys every object, as when the application quits.
+        /// Sends OnApplicationQuit and destroys every object, as when the application quits. A new
+        /// start then begins as a new run would: at time scale 1, with no quit asked for.
         /// </summary>
         public static void Quit() {
             Broadcast("OnApplicationQuit", null);
@@ -173,6 +174,8 @@ namespace UnityEngine {
             s_DestroyQueue.Clear();
             s_Coroutines.Clear();
             SceneManagement.SceneManager.Reset();
+            Time.timeScale = 1f;
+            Application.quitRequested = false;
         }
 
         #endregion
