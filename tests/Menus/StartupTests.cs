@@ -22,6 +22,9 @@ namespace Tests.Menus {
             Assert.False(ProgressManager.AllLevelsUnlocked());
             Assert.True(ProgressManager.GetLevelProgress("level_1").Unlocked);
 
+            // A gamepad finds the dialog's answer selected.
+            Run("pad button 0 1", "frames 2", "pad button 0 0", "frames 5");
+            Assert.Contains("selected: YesButton", Program.Show());
             Run("click YesButton");
             Assert.DoesNotContain("Corrupt save file!", Program.Show());
         }

@@ -123,20 +123,16 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
             m_DialogWindow.Init();
             m_DialogWindow.gameObject.SetActive(false);
 
+            bool corruptSave = false;
             try
             {
                 m_AllLevelsUnlocked = ProgressManager.AllLevelsUnlocked();
             }
             catch (IOException)
             {
-                m_CurrentState = MainMenuState.Notify;
-                Dialog.ShowDialog("Corrupt save file!",
-                    "Oh no! Your save file has been corrupt!\nUnfortunately, all your progress will be reset!",
-                    "OK :(",
-                    OnConfirmCorruptSaveFile);
+                corruptSave = true;
                 m_AllLevelsUnlocked = false;
                 ProgressManager.ResetProgress();
-                SelectButton(Dialog.YesButton);
             }
 
             m_VersionText.text = Application.version;
@@ -154,6 +150,18 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
             // black is still running.
             FadeIn(1.0f, false);
             Select();
+
+            // The notice comes after the views are set up and selected, so it keeps the state
+            // and the focus.
+            if (corruptSave)
+            {
+                m_CurrentState = MainMenuState.Notify;
+                Dialog.ShowDialog("Corrupt save file!",
+                    "Oh no! Your save file has been corrupt!\nUnfortunately, all your progress will be reset!",
+                    "OK :(",
+                    OnConfirmCorruptSaveFile);
+                SelectButton(Dialog.YesButton);
+            }
 
             m_PatchNotes.gameObject.SetActive(false);
 
