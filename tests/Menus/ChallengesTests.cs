@@ -7,8 +7,7 @@ using Xunit;
 namespace Tests.Menus {
 
     /// <summary>
-    /// The challenges (offered once every level is unlocked) play the two straight levels: holding
-    /// W rolls from the spawn point to the finish.
+    /// The challenges (offered once every level is unlocked) play the first two levels.
     /// </summary>
     public class ChallengesTests : MenuTestBase {
 
@@ -27,11 +26,14 @@ namespace Tests.Menus {
             OpenChallenges();
             Assert.Contains("ChallengeDifficultyLabel: Difficulty: Easy", Program.Show());
 
-            Run("click Play", "frames 200", "hold W", "frames 300");
+            Run("click Play", "frames 200", "hold W", "frames 250");
             Assert.Contains("<size=28>Stage 2</size>\\nCheckpoint", Program.Show());
             Assert.Equal("level_2", ProgressManager.GetChallengeContinue().LevelIdentifier);
 
-            Run("frames 300", "release W");
+            // The second level's gap needs a jump: the ball is put on its finish once it rolls.
+            Run("frames 60");
+            PlayerStats.Instance.transform.position = new UnityEngine.Vector3(0f, 1.5f, 20f);
+            Run("frames 60", "release W");
             string end = Program.Show();
             Assert.Contains("Text: Finish Challenge", end);
             Assert.Contains("Title: Speedrunner", end);
@@ -86,11 +88,16 @@ namespace Tests.Menus {
             Assert.Contains("<b>You can not stop and continue this challenge later!</b>", Program.Show());
             Run("click Play", "frames 200");
 
-            // Beside both points, yet through the finish: no win while points are left.
-            Run("hold W", "frames 30", "release W", "frames 150", "hold D", "frames 6", "release D", "frames 200", "hold W", "frames 200", "release W");
+            // Past both points, straight through the finish: no win while points are left.
+            Run("hold W", "frames 10", "release W");
+            PlayerStats.Instance.transform.position = new UnityEngine.Vector3(0f, 1.5f, 12f);
+            Run("frames 20");
             string missed = Program.Show();
             Assert.Contains("points left 2", missed);
             Assert.DoesNotContain("EndTimeText", missed);
+
+            // Back at the spawn, a touch of W starts the clock again.
+            Run("frames 120", "hold W", "frames 5", "release W");
 
             bool timedOut = false;
             for(int i = 0; i < 150 && !timedOut; i++) timedOut = Run("frames 30", "show").Contains("dead; timer 0.00");

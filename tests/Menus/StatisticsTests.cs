@@ -23,8 +23,8 @@ namespace Tests.Menus {
             Run("click StatisticsButton", "frames 60");
 
             string achievements = Program.Show();
-            // One achievement of 12 (the completion one left out), no level, no challenge: 1/27.
-            Assert.Contains("ProgressText: Game Progress: 4%", achievements);
+            // One achievement of 12 (the completion one left out), no level, no challenge: 1/31.
+            Assert.Contains("ProgressText: Game Progress: 3%", achievements);
             Assert.Contains("button AchievementBox(Clone)\ntext NameLabel: The End", achievements);
             Assert.Contains("NameLabel: Collector\ntext DescriptionLabel: Collect 100 points.\ntext ProgressText: 30%", achievements);
             Assert.Contains("NameLabel: ?????????\ntext DescriptionLabel: ????????????", achievements);
