@@ -107,6 +107,8 @@ namespace Host.Game {
             AutoWire(remapping);
             Set(settings, "m_Remapping", remapping);
             Set(settings, "m_BackButton", UI<Button>("BackButton", view));
+            // Hidden until a menu opens it.
+            view.gameObject.SetActive(false);
         }
 
         private static void BuildMainMenu() {

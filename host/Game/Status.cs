@@ -25,8 +25,8 @@ namespace Host.Game {
         }
 
         /// <summary>
-        /// The music and its ticking, the cursor, and how many pickups show their colour-blind
-        /// material.
+        /// The music and its ticking, the cursor, how many pickups show their colour-blind material
+        /// and how many cannon balls fly.
         /// </summary>
         public static string DescribeEngine() {
             var text = new StringBuilder();
@@ -41,7 +41,8 @@ namespace Host.Game {
                 Material shown = ((Renderer)Wiring.Get(switcher, "m_TargetBlock")).sharedMaterial;
                 if(shown != null && shown.name.StartsWith(Prefabs.ColorBlindMaterial.name, System.StringComparison.Ordinal)) colorBlind++;
             }
-            return text.Append("; colour-blind pickups ").Append(colorBlind).ToString();
+            int balls = System.Linq.Enumerable.Count(Object.FindObjectsOfType<CannonBall>(), ball => ball.gameObject.activeInHierarchy);
+            return text.Append("; colour-blind pickups ").Append(colorBlind).Append("; cannon balls flying ").Append(balls).ToString();
         }
 
         private static string DescribeEditor() {
