@@ -18,6 +18,10 @@ namespace Tests.Game {
             Application.rootFolder = Path.Combine(Folder, "data");
             PlayerPrefs.Reload();
             Evtenix.QuibleSphere.Managers.ProgressManager.Reload();
+            // What a new process starts with: the keyboard as the device, a free cursor.
+            Evtenix.QuibleSphere.GameInputManager.CurrentDevice = Evtenix.QuibleSphere.InputDevice.Keyboard;
+            Cursor.visible = true;
+            Cursor.lockState = CursorLockMode.None;
             LinuxJoystickStandIn.Install();
             LinuxJoystickStandIn.Plug();
             for(int i = 0; i < 6; i++) LinuxJoystickStandIn.Axis(i, i == 2 || i == 5 ? -1f : 0f);
