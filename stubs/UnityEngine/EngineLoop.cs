@@ -164,7 +164,8 @@ namespace UnityEngine {
 
         /// <summary>
         /// Sends OnApplicationQuit and destroys every object, as when the application quits. A new
-        /// start then begins as a new run would: at time scale 1, with no quit asked for.
+        /// start then begins as a new run would: at time scale 1, its fixed steps in step with its
+        /// first frame, with no quit asked for.
         /// </summary>
         public static void Quit() {
             Broadcast("OnApplicationQuit", null);
@@ -176,6 +177,7 @@ namespace UnityEngine {
             SceneManagement.SceneManager.Reset();
             Input.Reset();
             Time.timeScale = 1f;
+            s_FixedTimeAccumulator = 0f;
             Application.quitRequested = false;
         }
 

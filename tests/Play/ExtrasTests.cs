@@ -93,7 +93,7 @@ namespace Tests.Play {
         public void Level_TicksUnderTenSecondsLocksTheCursorAndShowsColourBlindPickups() {
             NewGame("Color Blind Mode");
             Assert.Contains("Cursor: hidden, Locked; colour-blind pickups 2", Program.Show());
-            Run("key A", "frames 2900");
+            Run("hold A", "frames 3", "release A", "frames 2900");
             Assert.Contains("ticking volume 0\n", Program.Show());
             Run("frames 300");
             Assert.DoesNotContain("ticking volume 0\n", Program.Show());
