@@ -11,11 +11,6 @@ namespace UnityEngine.Rendering.PostProcessing {
         public bool overrideState;
         public T value;
 
-        public void Override(T x) {
-            overrideState = true;
-            value = x;
-        }
-
         public static implicit operator T(ParameterOverride<T> prop) { return prop.value; }
     }
 

@@ -77,8 +77,6 @@ namespace Rewired {
 
         public int hatCount { get { return _unknownHats != null ? _unknownHats.Length : 0; } }
 
-        public bool hasReceivedInput { get { return data.hasReceivedInput; } }
-
         public float GetAxis(int index) {
             return index >= 0 && index < data.axisCount ? data.axisValues[index] : 0f;
         }

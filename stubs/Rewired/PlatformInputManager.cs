@@ -26,8 +26,6 @@ namespace Rewired {
         protected Action<BridgedController> _DeviceConnectedEvent;
         protected Action<ControllerDisconnectedEventArgs> _DeviceDisconnectedEvent;
 
-        public event Action SystemDeviceConnectedEvent { add { _SystemDeviceConnectedEvent += value; } remove { _SystemDeviceConnectedEvent -= value; } }
-        public event Action SystemDeviceDisconnectedEvent { add { _SystemDeviceDisconnectedEvent += value; } remove { _SystemDeviceDisconnectedEvent -= value; } }
         public event Action<UpdateControllerInfoEventArgs> UpdateControllerInfoEvent { add { _UpdateControllerInfoEvent += value; } remove { _UpdateControllerInfoEvent -= value; } }
         public event Action<BridgedController> DeviceConnectedEvent { add { _DeviceConnectedEvent += value; } remove { _DeviceConnectedEvent -= value; } }
         public event Action<ControllerDisconnectedEventArgs> DeviceDisconnectedEvent { add { _DeviceDisconnectedEvent += value; } remove { _DeviceDisconnectedEvent -= value; } }

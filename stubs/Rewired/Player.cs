@@ -314,8 +314,6 @@ namespace Rewired {
 
             private readonly List<Player> _players = new List<Player>();
 
-            public int playerCount { get { return _players.Count; } }
-
             public IList<Player> Players { get { return _players.AsReadOnly(); } }
 
             public Player GetPlayer(int playerId) {

@@ -44,7 +44,6 @@ namespace TMPro {
         /// <summary>
         /// The text object that shows the field's text (kept up to date; stars for a password).
         /// </summary>
-        public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
 

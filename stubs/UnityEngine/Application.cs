@@ -88,8 +88,6 @@ namespace UnityEngine {
             }
         }
 
-        public static Resolution currentResolution { get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; } }
-
         public static void SetResolution(int width, int height, bool fullscreen) {
             s_Width = width;
             s_Height = height;

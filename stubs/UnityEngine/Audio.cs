@@ -16,10 +16,7 @@ namespace UnityEngine {
     public class AudioSource : Behaviour {
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
 
         private bool m_Playing;
@@ -34,8 +31,6 @@ namespace UnityEngine {
             m_Paused = false;
             playCount++;
         }
-
-        public void PlayOneShot(AudioClip oneShot) { playCount++; }
 
         public void Stop() {
             m_Playing = false;

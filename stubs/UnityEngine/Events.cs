@@ -23,8 +23,6 @@ namespace UnityEngine.Events {
 
         public void RemoveAllListeners() { Listeners.Clear(); }
 
-        public int GetPersistentEventCount() { return 0; }
-
         protected Delegate[] Snapshot() { return Listeners.ToArray(); }
     }
 

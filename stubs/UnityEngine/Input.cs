@@ -31,8 +31,6 @@ namespace UnityEngine {
 
         public static Vector2 mouseScrollDelta { get; private set; }
 
-        public static bool anyKey { get { return _held.Count > 0; } }
-
         public static bool anyKeyDown { get { return _down.Count > 0; } }
 
         public static bool GetKey(KeyCode key) { return _held.Contains(key); }
@@ -64,7 +62,6 @@ namespace UnityEngine {
         public static void SetMousePosition(Vector3 position) { mousePosition = position; }
 
         /// <summary>A scroll seen in the frame it happens.</summary>
-        public static void SetMouseScroll(float delta) { mouseScrollDelta = new Vector2(0f, delta); }
 
         /// <summary>Every key and button let go, the pointer at the origin (the application quit).</summary>
         internal static void Reset() {

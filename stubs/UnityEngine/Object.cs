@@ -63,10 +63,6 @@ namespace UnityEngine {
             if(!IsNull(obj)) EngineLoop.ScheduleDestroy(obj, delay);
         }
 
-        public static void DestroyImmediate(Object obj) {
-            if(!IsNull(obj)) EngineLoop.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target) {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
             if(go != null) SceneManagement.SceneManager.MoveToDontDestroyOnLoad(go.transform.root.gameObject);
@@ -261,14 +257,6 @@ namespace UnityEngine {
             }
             return null;
         }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) {
-            var list = new List<GameObject>();
-            foreach(GameObject go in EngineLoop.GameObjects) {
-                if(go.activeInHierarchy && go.tag == tag) list.Add(go);
-            }
-            return list.ToArray();
-        }
     }
 
     public class Component : Object {
@@ -325,10 +313,6 @@ namespace UnityEngine {
             if(routine != null) routine.m_Stopped = true;
         }
 
-        public void StopAllCoroutines() {
-            EngineLoop.StopCoroutines(this);
-        }
-
         public void Invoke(string methodName, float time) {
             StartCoroutine(InvokeLater(methodName, time));
         }
@@ -336,10 +320,6 @@ namespace UnityEngine {
         private IEnumerator InvokeLater(string methodName, float time) {
             yield return new WaitForSeconds(time);
             SendMessageInternal(methodName, null);
-        }
-
-        internal bool HasMessage(string message) {
-            return FindMessage(GetType(), message, 0) != null;
         }
 
         /// <summary>

@@ -23,7 +23,6 @@ namespace UnityEngine {
     public class Rigidbody : Component {
         public float mass = 1f;
         public float drag;
-        public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
         public Vector3 velocity;
@@ -62,15 +61,10 @@ namespace UnityEngine {
             AddForce((distance > 0f ? away / distance : Vector3.up) * explosionForce * scale, mode);
         }
 
-        public void MovePosition(Vector3 newPosition) { position = newPosition; }
-
         public void MoveRotation(Quaternion newRotation) { rotation = newRotation; }
 
         public void Sleep() { m_Sleeping = true; }
 
-        public void WakeUp() { m_Sleeping = false; }
-
-        public bool IsSleeping() { return m_Sleeping; }
     }
 
     public abstract class Collider : Component {
@@ -246,8 +240,6 @@ namespace UnityEngine {
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-        public int contactCount { get { return contacts.Length; } }
-        public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 
     public static class Physics {

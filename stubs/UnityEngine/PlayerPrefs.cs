@@ -33,10 +33,6 @@ namespace UnityEngine {
 
         public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 
-        public static void DeleteAll() { Values.Clear(); Save(); }
-
-        public static void SetInt(string key, int value) { Values[key] = (long)value; Save(); }
-
         public static void SetFloat(string key, float value) { Values[key] = (double)value; Save(); }
 
         public static void SetString(string key, string value) { Values[key] = value; Save(); }

@@ -26,7 +26,6 @@ namespace UnityEngine {
 
         public Shader shader;
         public Texture mainTexture;
-        public int renderQueue = -1;
 
         public Material(Shader shader) { this.shader = shader; }
 
@@ -54,8 +53,6 @@ namespace UnityEngine {
             return m_Floats.TryGetValue(propertyName, out f) ? f : 0f;
         }
 
-        public bool HasProperty(string propertyName) { return m_Colors.ContainsKey(propertyName) || m_Floats.ContainsKey(propertyName); }
-
         public bool SetPass(int pass) { return true; }
     }
 
@@ -76,10 +73,6 @@ namespace UnityEngine {
             this.height = height;
             m_Pixels = new Color[width * height];
         }
-
-        public Color GetPixel(int x, int y) { return m_Pixels[y * width + x]; }
-
-        public void SetPixel(int x, int y, Color color) { m_Pixels[y * width + x] = color; }
 
         public void ReadPixels(Rect source, int destX, int destY) {
             // The screen is not drawn: what is read is blank.
@@ -197,7 +190,6 @@ namespace UnityEngine {
             get { return new Bounds(transform.TransformPoint(m_Bounds.center), Vector3.Scale(m_Bounds.size, transform.lossyScale)); }
         }
 
-        public Bounds localBounds { get { return m_Bounds; } set { m_Bounds = value; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -229,15 +221,11 @@ namespace UnityEngine {
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
 
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
-
         public void SetPositions(Vector3[] positions) {
             positionCount = positions.Length;
             for(int i = 0; i < positions.Length; i++) m_Positions[i] = positions[i];
         }
     }
-
-    public enum ParticleSystemGradientMode { Color = 0 }
 
     public struct ParticleSystemMinMaxGradient {
         public Color color;
@@ -296,12 +284,10 @@ namespace UnityEngine {
     public class Camera : Behaviour {
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public bool orthographic;
         public float orthographicSize = 5f;
         public int cullingMask = -1;
         public RenderTexture targetTexture;
-        public Color backgroundColor = Color.black;
 
         public int renderCount { get; private set; }
 

@@ -52,8 +52,6 @@ namespace UnityEngine.SceneManagement {
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount { get { return s_Loaded.Count; } }
-
         #region Host
 
         /// <summary>
@@ -62,8 +60,6 @@ namespace UnityEngine.SceneManagement {
         public static void RegisterScene(string name, Action builder) {
             s_Builders[name] = builder;
         }
-
-        public static bool IsRegistered(string name) { return s_Builders.ContainsKey(name); }
 
         #endregion
 
@@ -91,22 +87,12 @@ namespace UnityEngine.SceneManagement {
 
         public static Scene GetActiveScene() { return SceneForNewObjects; }
 
-        public static bool SetActiveScene(Scene scene) {
-            if(!s_Loaded.Contains(scene)) return false;
-            Scene previous = s_Active;
-            s_Active = scene;
-            if(activeSceneChanged != null && previous != scene) activeSceneChanged(previous, scene);
-            return true;
-        }
-
         public static Scene GetSceneByName(string name) {
             foreach(Scene scene in s_Loaded) {
                 if(scene.name == name) return scene;
             }
             return default(Scene);
         }
-
-        public static Scene GetSceneAt(int index) { return s_Loaded[index]; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
@@ -129,14 +115,6 @@ namespace UnityEngine.SceneManagement {
             operation.progress = 0.9f;
             operation.m_Complete = () => Load(sceneName, mode);
             s_PendingOperations.Add(operation);
-            return operation;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) {
-            Scene scene = GetSceneByName(sceneName);
-            var operation = new AsyncOperation();
-            if(scene.IsValid()) Unload(scene);
-            operation.Finish();
             return operation;
         }
 

@@ -42,8 +42,6 @@ namespace UnityEngine {
             return null;
         }
 
-        public int GetSiblingIndex() { return m_Parent != null ? m_Parent.m_Children.IndexOf(this) : 0; }
-
         public void SetSiblingIndex(int index) {
             if(m_Parent == null) return;
             m_Parent.m_Children.Remove(this);
@@ -51,8 +49,6 @@ namespace UnityEngine {
         }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         public bool IsChildOf(Transform other) {
             for(Transform t = this; t != null; t = t.m_Parent) if(t == other) return true;
@@ -127,8 +123,6 @@ namespace UnityEngine {
         }
 
         public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-
-        public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
 
