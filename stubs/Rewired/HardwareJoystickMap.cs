@@ -224,18 +224,11 @@ namespace Rewired {
                 for(int i = 0; i < map.axisCount; i++) {
                     linux.Axes_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Axis { sourceType = HardwareElementSourceTypeWithHat.Axis, sourceAxis = i };
                 }
-                linux.Buttons_orig = new HardwareJoystickMap.Platform_Linux_Base.Button[map.buttonCount];
-                for(int i = 0; i < plainButtons; i++) {
-                    linux.Buttons_orig[i] = new HardwareJoystickMap.Platform_Linux_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
-                }
-                for(int i = 0; i < hats * 8; i++) {
-                    linux.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_Linux_Base.Button {
-                        sourceType = HardwareElementSourceTypeWithHat.Hat,
-                        sourceHat = i / 8,
-                        sourceHatDirection = (HatDirection)(i % 8),
-                        sourceHatType = HatType.EightWay
-                    };
-                }
+                linux.Buttons_orig = UnknownButtons(plainButtons, hats,
+                    i => new HardwareJoystickMap.Platform_Linux_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i },
+                    (hat, direction) => new HardwareJoystickMap.Platform_Linux_Base.Button {
+                        sourceType = HardwareElementSourceTypeWithHat.Hat, sourceHat = hat, sourceHatDirection = direction, sourceHatType = HatType.EightWay
+                    });
                 map.map = linux;
             } else if(info.inputManagerSource == InputSource.OSX) {
                 // One stick: axes 0 and 1 are its X and Y, the others its other axes in order.
@@ -248,18 +241,11 @@ namespace Rewired {
                         sourceOtherAxis = i - 2
                     };
                 }
-                osx.Buttons_orig = new HardwareJoystickMap.Platform_OSX_Base.Button[map.buttonCount];
-                for(int i = 0; i < plainButtons; i++) {
-                    osx.Buttons_orig[i] = new HardwareJoystickMap.Platform_OSX_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i };
-                }
-                for(int i = 0; i < hats * 8; i++) {
-                    osx.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_OSX_Base.Button {
-                        sourceType = HardwareElementSourceTypeWithHat.Hat,
-                        sourceHat = i / 8,
-                        sourceHatDirection = (HatDirection)(i % 8),
-                        sourceHatType = HatType.EightWay
-                    };
-                }
+                osx.Buttons_orig = UnknownButtons(plainButtons, hats,
+                    i => new HardwareJoystickMap.Platform_OSX_Base.Button { sourceType = HardwareElementSourceTypeWithHat.Button, sourceButton = i },
+                    (hat, direction) => new HardwareJoystickMap.Platform_OSX_Base.Button {
+                        sourceType = HardwareElementSourceTypeWithHat.Hat, sourceHat = hat, sourceHatDirection = direction, sourceHatType = HatType.EightWay
+                    });
                 map.map = osx;
             } else if(info.inputManagerSource == InputSource.HID) {
                 // Read through one of the core's HID drivers: source types 0 button, 1 axis, 2 hat.
@@ -268,21 +254,25 @@ namespace Rewired {
                 for(int i = 0; i < map.axisCount; i++) {
                     driver.Axes_orig[i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Axis { sourceType = 1, sourceAxis = i };
                 }
-                driver.Buttons_orig = new HardwareJoystickMap.Platform_InternalDriver_Base.Button[map.buttonCount];
-                for(int i = 0; i < plainButtons; i++) {
-                    driver.Buttons_orig[i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Button { sourceType = 0, sourceButton = i };
-                }
-                for(int i = 0; i < hats * 8; i++) {
-                    driver.Buttons_orig[plainButtons + i] = new HardwareJoystickMap.Platform_InternalDriver_Base.Button {
-                        sourceType = 2,
-                        sourceHat = i / 8,
-                        sourceHatDirection = (HatDirection)(i % 8),
-                        sourceHatType = HatType.EightWay
-                    };
-                }
+                driver.Buttons_orig = UnknownButtons(plainButtons, hats,
+                    i => new HardwareJoystickMap.Platform_InternalDriver_Base.Button { sourceType = 0, sourceButton = i },
+                    (hat, direction) => new HardwareJoystickMap.Platform_InternalDriver_Base.Button {
+                        sourceType = 2, sourceHat = hat, sourceHatDirection = direction, sourceHatType = HatType.EightWay
+                    });
                 map.map = driver;
             }
             return map;
+        }
+
+        /// <summary>
+        /// The buttons of a generic map: the plain buttons in order, then eight per hat, one per
+        /// direction clockwise from up.
+        /// </summary>
+        private static T[] UnknownButtons<T>(int plainButtons, int hats, Func<int, T> button, Func<int, HatDirection, T> hatButton) {
+            var buttons = new T[plainButtons + hats * 8];
+            for(int i = 0; i < plainButtons; i++) buttons[i] = button(i);
+            for(int i = 0; i < hats * 8; i++) buttons[plainButtons + i] = hatButton(i / 8, (HatDirection)(i % 8));
+            return buttons;
         }
     }
 }
