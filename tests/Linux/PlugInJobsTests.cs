@@ -1,10 +1,9 @@
 using System;
-using System.Diagnostics;
-using System.Threading;
 using Host;
 using Rewired;
 using UnityEngine;
 using Xunit;
+using static Tests.PlugInRuns;
 
 namespace Tests.Linux {
 
@@ -32,15 +31,6 @@ namespace Tests.Linux {
             Program.RunFrames(1, false);
         }
 
-        private static bool RunUntil(Func<bool> condition) {
-            var clock = Stopwatch.StartNew();
-            while(!condition()) {
-                if(clock.Elapsed.TotalSeconds > 3) return false;
-                Program.RunFrames(1, false);
-                Thread.Sleep(20);
-            }
-            return true;
-        }
 
         [Fact]
         public void Bootstrap_MakesTheInputManagerOnLinuxOnly() {
@@ -90,26 +80,7 @@ namespace Tests.Linux {
         [Fact]
         public void HotPlug_RaisesDisconnectAndConnectAndKeepsTheId() {
             Start();
-            int id = ReInput.controllers.Joysticks[0].id;
-            int disconnected = -1, connected = -1;
-            Action<ControllerStatusChangedEventArgs> onDisconnected = args => disconnected = args.controllerId;
-            Action<ControllerStatusChangedEventArgs> onConnected = args => connected = args.controllerId;
-            ReInput.ControllerDisconnectedEvent += onDisconnected;
-            ReInput.ControllerConnectedEvent += onConnected;
-            try {
-                LinuxJoystickStandIn.Unplug();
-                Assert.True(RunUntil(() => disconnected >= 0));
-                Assert.Equal(id, disconnected);
-                Assert.Equal(0, ReInput.controllers.joystickCount);
-
-                LinuxJoystickStandIn.Plug();
-                Assert.True(RunUntil(() => connected >= 0));
-                Assert.Equal(id, connected);
-                Assert.Equal(1, ReInput.controllers.joystickCount);
-            } finally {
-                ReInput.ControllerDisconnectedEvent -= onDisconnected;
-                ReInput.ControllerConnectedEvent -= onConnected;
-            }
+            PlugInRuns.AssertHotPlugKeepsTheId(LinuxJoystickStandIn.Unplug, LinuxJoystickStandIn.Plug);
         }
 
         [Fact]

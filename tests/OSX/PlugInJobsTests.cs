@@ -1,12 +1,11 @@
 extern alias OSX;
 
 using System;
-using System.Diagnostics;
-using System.Threading;
 using Host;
 using Rewired;
 using UnityEngine;
 using Xunit;
+using static Tests.PlugInRuns;
 
 namespace Tests.OSX {
 
@@ -39,15 +38,6 @@ namespace Tests.OSX {
             return connected;
         }
 
-        private static bool RunUntil(Func<bool> condition, double seconds = 3) {
-            var clock = Stopwatch.StartNew();
-            while(!condition()) {
-                if(clock.Elapsed.TotalSeconds > seconds) return false;
-                Program.RunFrames(1, false);
-                Thread.Sleep(20);
-            }
-            return true;
-        }
 
         [Fact]
         public void Bootstrap_MakesTheInputManagerOnMacOSOnly() {
@@ -108,26 +98,7 @@ namespace Tests.OSX {
         [Fact]
         public void HotPlug_RaisesDisconnectAndConnectAndKeepsTheId() {
             Start();
-            int id = ReInput.controllers.Joysticks[0].id;
-            int disconnected = -1, connected = -1;
-            Action<ControllerStatusChangedEventArgs> onDisconnected = args => disconnected = args.controllerId;
-            Action<ControllerStatusChangedEventArgs> onConnected = args => connected = args.controllerId;
-            ReInput.ControllerDisconnectedEvent += onDisconnected;
-            ReInput.ControllerConnectedEvent += onConnected;
-            try {
-                OsxGamepadStandIn.Unplug();
-                Assert.True(RunUntil(() => disconnected >= 0));
-                Assert.Equal(id, disconnected);
-                Assert.Equal(0, ReInput.controllers.joystickCount);
-
-                OsxGamepadStandIn.Plug();
-                Assert.True(RunUntil(() => connected >= 0));
-                Assert.Equal(id, connected);
-                Assert.Equal(1, ReInput.controllers.joystickCount);
-            } finally {
-                ReInput.ControllerDisconnectedEvent -= onDisconnected;
-                ReInput.ControllerConnectedEvent -= onConnected;
-            }
+            PlugInRuns.AssertHotPlugKeepsTheId(OsxGamepadStandIn.Unplug, () => OsxGamepadStandIn.Plug());
         }
 
         [Fact]
