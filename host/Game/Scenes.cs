@@ -319,7 +319,11 @@ namespace Host.Game {
             PlayerStats player = Prefabs.PlayerPrefab;
             string replay = System.IO.Path.Combine(Application.dataPath, "Replays", "replay0.json");
             if(System.IO.File.Exists(replay)) {
-                player = UnityEngine.Object.Instantiate(player, Prefabs.Holder);
+                // The player with the replay is a prefab of this scene only: it sleeps under an
+                // inactive object and goes with the scene.
+                GameObject replayPrefab = Wiring.Object("Replay Player Prefab");
+                replayPrefab.SetActive(false);
+                player = UnityEngine.Object.Instantiate(player, replayPrefab.transform);
                 Set(player.GetComponent<PlayerController>(), "m_Replay", new TextAsset(System.IO.File.ReadAllBytes(replay)));
             }
             Set(trailer, "m_PlayerPrefab", player.gameObject);

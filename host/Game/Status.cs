@@ -19,9 +19,10 @@ namespace Host.Game {
             PlayerStats player = PlayerStats.Instance;
             if(player == null) return editor;
             UnityEngine.Vector3 p = player.transform.position;
-            if(game == null) return string.Format(CultureInfo.InvariantCulture, "Player: ({0:0.00}, {1:0.00}, {2:0.00})", p.x, p.y, p.z);
-            return (editor != null ? editor + "\n" : "") + string.Format(CultureInfo.InvariantCulture, "Player: ({0:0.00}, {1:0.00}, {2:0.00}){3}; timer {4:0.00}; points left {5}; jumps {6}; deaths {7}",
-                p.x, p.y, p.z, player.Dead ? " dead" : "", (float)game.LevelTimer, (int)game.CurrentPoints, player.JumpsAmount, (int)game.Deaths);
+            string position = string.Format(CultureInfo.InvariantCulture, "Player: ({0:0.00}, {1:0.00}, {2:0.00})", p.x, p.y, p.z);
+            if(game == null) return position;
+            return (editor != null ? editor + "\n" : "") + position + string.Format(CultureInfo.InvariantCulture, "{0}; timer {1:0.00}; points left {2}; jumps {3}; deaths {4}",
+                player.Dead ? " dead" : "", (float)game.LevelTimer, (int)game.CurrentPoints, player.JumpsAmount, (int)game.Deaths);
         }
 
         /// <summary>
