@@ -261,9 +261,9 @@ namespace Evtenix.QuibleSphere
 				SetRectTransformAnchors(m_CurrentView, 0f, 0f, 1f, 1f);
 			}
 
+			OnPaused?.Invoke();
 			if (toggle)
 			{
-				OnPaused?.Invoke();
 				GameInputManager.SetButtons(new ControllerDesignBinding("Confirm", InputLayout.ConfirmButton));
 				if (GameInputManager.CurrentDevice == InputDevice.Controller)
 				{

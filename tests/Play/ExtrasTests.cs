@@ -27,7 +27,7 @@ namespace Tests.Play {
         [Fact]
         public void Replay_AFinishedLevelIsSavedAndTheTrailerPlaysItBackFiringTheCannons() {
             NewGame();
-            Run("hold W", "frames 400", "release W");
+            Run("hold W", "frames 60", "key Escape", "frames 5", "click ResumeButton", "frames 400", "release W");
             Assert.True(File.Exists(Path.Combine(Application.dataPath, "Replays", "replay0.json")));
             EngineLoop.Quit();
 

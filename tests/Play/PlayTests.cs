@@ -57,6 +57,10 @@ namespace Tests.Play {
             float yaw = CameraController.Instance.transform.eulerAngles.y;
             Run("hold E", "frames 30", "release E");
             Assert.NotEqual(yaw, CameraController.Instance.transform.eulerAngles.y);
+            Run("frames 60");
+            yaw = CameraController.Instance.transform.eulerAngles.y;
+            Run("mouse 960 540", "frames 2", "mouse 1200 540", "frames 30");
+            Assert.NotEqual(yaw, CameraController.Instance.transform.eulerAngles.y);
         }
 
         [Fact]
