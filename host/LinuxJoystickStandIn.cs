@@ -61,9 +61,5 @@ namespace Host {
             weak = w;
             return count;
         }
-
-        public static int OpenCount { get { return ((delegate* unmanaged<int>)Export("linux_joystick_open_count"))(); } }
-
-        public static int ContextCount { get { return ((delegate* unmanaged<int>)Export("linux_joystick_context_count"))(); } }
     }
 }

@@ -57,11 +57,6 @@ namespace Host {
         /// <summary>Presses the hat toward direction 0 (up) to 7 clockwise, or centres it (-1).</summary>
         public static void Hat(int direction) { ((delegate* unmanaged<int, void>)Export("osx_hid_hat"))(direction); }
 
-        /// <summary>Sends a raw input report (X, Y, Z, Rz, hat, two bytes of buttons).</summary>
-        public static void Report(params byte[] report) {
-            fixed(byte* bytes = report) ((delegate* unmanaged<byte*, int, void>)Export("osx_hid_report"))(bytes, report.Length);
-        }
-
         /// <summary>The motors' levels (0-255) last sent through ForceFeedback; returns the updates
         /// seen, and the initialisations in inits.</summary>
         public static int Rumble(out int left, out int right, out int inits) {
@@ -76,10 +71,5 @@ namespace Host {
         /// <summary>Calls made to keep the system awake.</summary>
         public static int SleepCalls { get { return ((delegate* unmanaged<int>)Export("osx_hid_sleep_calls"))(); } }
 
-        public static int OpenCount { get { return ((delegate* unmanaged<int>)Export("osx_hid_open_count"))(); } }
-
-        /// <summary>HID managers, devices, queues and values, force-feedback devices and registry
-        /// objects still held.</summary>
-        public static int LiveCount { get { return ((delegate* unmanaged<int>)Export("osx_hid_live_count"))(); } }
     }
 }

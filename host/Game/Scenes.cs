@@ -295,9 +295,10 @@ namespace Host.Game {
             ((Component)Get(itemBox, "m_ItemTemplate")).gameObject.AddComponent<Button>();
             Options(ui, "m_EditorModeToolbar", "Build", "Edit", "Bridge");
             var help = ui.GetComponentInChildren<HelpWindow>(true);
+            string modifier = GameInputManager.ModifierKey.ToString();
             UI<TMPro.TextMeshProUGUI>("HelpText", help.transform).text = "1 2 3: build, edit, bridge mode\nLeft click: place or select; middle click: remove; E Q: turn"
                 + "\nRight drag with W A S D E Q: fly; Alt + left drag: orbit; wheel or Alt + right drag: dolly; F: focus"
-                + "\nDelete: delete; Ctrl + D: duplicate; = -: grid size\nCtrl + N S O P: new, save, open, properties; Escape: stop playing";
+                + "\nDelete: delete; " + modifier + " + D: duplicate; = -: grid size\n" + modifier + " + N S O P: new, save, open, properties; Escape: stop playing";
             // Each window's overlay is a full-screen button whose image dims the scene.
             foreach(LevelEditorWindow window in ui.GetComponentsInChildren<LevelEditorWindow>(true)) {
                 ((Component)Get(window, "m_Overlay")).gameObject.AddComponent<Image>();

@@ -58,13 +58,6 @@ namespace Rewired {
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
-        /// <summary>
-        /// The platform input manager the plug-in made, or null when none runs on this platform.
-        /// </summary>
-        public static PlatformInputManager platformInputManager {
-            get { return _platformInputManager; }
-        }
-
         internal static void Initialize() {
             if(isReady) return;
             _platformInitializer = LoadPlatformInitializer(currentPlatform);

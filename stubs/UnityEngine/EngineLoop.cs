@@ -178,6 +178,8 @@ namespace UnityEngine {
             Input.Reset();
             Time.timeScale = 1f;
             s_FixedTimeAccumulator = 0f;
+            // A new start reads the preferences from their file again, as a new process does.
+            PlayerPrefs.s_Values = null;
             Application.quitRequested = false;
         }
 

@@ -8,7 +8,7 @@ namespace UnityEngine {
 
     public static class PlayerPrefs {
 
-        private static Dictionary<string, object> s_Values;
+        internal static Dictionary<string, object> s_Values;
 
         private static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
@@ -22,12 +22,6 @@ namespace UnityEngine {
                 return s_Values;
             }
         }
-
-        /// <summary>
-        /// Forgets what was read, so the next call reads the file again (after the host changes
-        /// the data folder).
-        /// </summary>
-        public static void Reload() { s_Values = null; }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
 

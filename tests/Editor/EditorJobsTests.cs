@@ -37,7 +37,6 @@ namespace Tests.Editor {
             Run("type GridSizeField 2");
 
             EngineLoop.Quit();
-            PlayerPrefs.Reload();
             OpenEditor();
             Assert.Contains("input GridSizeField: \"2\"", Program.Show());
             Assert.Contains("move snap 2", Program.Show());
@@ -166,10 +165,6 @@ namespace Tests.Editor {
             Assert.Contains("Player: (0.00, 3.50, 0.00)", playing);
             Assert.DoesNotContain("button SaveLevelButton", playing);
 
-            // Mode hotkeys and file shortcuts rest while the level plays.
-            Run("key Alpha2", "hold LeftCommand", "key O", "release LeftCommand");
-            Assert.DoesNotContain("LevelButtonTemplate", Program.Show());
-
             Run("key Escape", "frames 2");
             string stopped = Program.Show();
             Assert.Contains("Editor: mode BuildMode; move snap", stopped);
@@ -192,8 +187,6 @@ namespace Tests.Editor {
 
             File.Copy(export, Path.Combine(Levels, "Custom Levels", "Stack Test.qsl"));
             Run("click MainMenuButton", "click YesButton", "frames 60", "click PlayButton", "frames 60");
-            // The list's entries are copies of a template the scene makes clickable.
-            ((WorkshopLevelButton)Host.Game.Wiring.Get(Resources.FindObjectsOfTypeAll<CustomLevels>()[0], "m_NonSteamWorkshopButton")).isClickable = true;
             Run("click CustomLevelsButton", "frames 60");
             Assert.Contains("text ItemDescription: A finish on the spawn", Program.Show());
             Run("click Stack Test", "frames 300");

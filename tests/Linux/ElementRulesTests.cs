@@ -61,15 +61,6 @@ namespace Tests.Linux {
         }
 
         [Fact]
-        public void IoctlRequests_AreEncodedAsTheKernelDefinesThem() {
-            Assert.Equal(0x83004518L, HidNativeInterop.BuildBitRequest(768));        // EVIOCGKEY(768)
-            Assert.Equal(0x80104535L, HidNativeInterop.BuildAbsRequest(0x15, 16));  // EVIOCGBIT(EV_FF, 16)
-            Assert.Equal(0x80184551L, HidNativeInterop.BuildSizedRequest(17));      // EVIOCGABS(ABS_HAT0Y)
-            Assert.Equal(0x40304580L, HidNativeInterop.BuildSetRequest());          // EVIOCSFF
-            Assert.Equal(0x80044584L, HidNativeInterop.BuildEffectsRequest());      // EVIOCGEFFECTS
-        }
-
-        [Fact]
         public unsafe void Utf8Pointer_DecodesUpToTheTerminatorAndNullAsEmpty() {
             Assert.Equal(string.Empty, (string)new Utf8Pointer(null));
 

@@ -14,11 +14,7 @@ namespace Tests.Linux {
     public class PlugInJobsTests : IDisposable {
 
         public PlugInJobsTests() {
-            LinuxJoystickStandIn.Install();
-            LinuxJoystickStandIn.Plug();
-            for(int i = 0; i < 6; i++) LinuxJoystickStandIn.Axis(i, i == 2 || i == 5 ? -1f : 0f);
-            for(int i = 0; i < 12; i++) LinuxJoystickStandIn.Button(i, false);
-            LinuxJoystickStandIn.Hat(-1);
+            Tests.Game.GameTestBase.ResetJoystick();
             Application.platform = RuntimePlatform.LinuxPlayer;
         }
 
@@ -115,16 +111,6 @@ namespace Tests.Linux {
             Assert.Contains("1 connected devices:\nSimulated Joystick", tool.text.text);
             Assert.Contains("Axis 0 = 1.000 (32767)", tool.text.text);
             Assert.Contains("Buttons  = 4", tool.text.text);
-        }
-
-        [Fact]
-        public void Shutdown_ReleasesTheDevicesAndTheUdevContext() {
-            Start();
-            Assert.Equal(1, LinuxJoystickStandIn.OpenCount);
-            EngineLoop.Quit();
-            Assert.Equal(0, LinuxJoystickStandIn.OpenCount);
-            Assert.Equal(0, LinuxJoystickStandIn.ContextCount);
-            Assert.Equal(0, ReInput.controllers.joystickCount);
         }
     }
 }

@@ -11,14 +11,13 @@ namespace Tests.Menus {
         [Fact]
         public void CorruptProgress_ShowsItsDialogResetsProgressAndLoadsTheBackdrop() {
             File.WriteAllText(ProgressFile, "{ not progress");
-            ProgressManager.Reload();
 
             string menu = StartMenu();
             Assert.Contains("TitleText: Corrupt save file!", menu);
             Assert.Contains("button PlayButton", menu);
             Assert.NotEmpty(LevelManager.Instance.Objects);
 
-            ProgressManager.Reload();
+            Assert.DoesNotContain("not progress", File.ReadAllText(ProgressFile));
             Assert.False(ProgressManager.AllLevelsUnlocked());
             Assert.True(ProgressManager.GetLevelProgress("level_1").Unlocked);
 

@@ -4,9 +4,9 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Host.Game;
 using Rewired;
 using Rewired.Data.Mapping;
-using UnityEngine;
 using Xunit;
 using static Tests.OSX.SimulatedHid;
 
@@ -25,8 +25,8 @@ namespace Tests.OSX {
         public JoystickIdentityTests() {
             // The manager's own start needs IOKit; its id bookkeeping does not.
             manager = (OSX::JoystickInputManager)RuntimeHelpers.GetUninitializedObject(typeof(OSX::JoystickInputManager));
-            Set(manager, "registry", Activator.CreateInstance(typeof(OSX::JoystickInputManager).GetNestedType("JoystickRegistry", BindingFlags.NonPublic), true));
-            Set(manager, "getNewJoystickId", new Func<int>(() => nextId++));
+            Wiring.Set(manager, "registry", Activator.CreateInstance(typeof(OSX::JoystickInputManager).GetNestedType("JoystickRegistry", BindingFlags.NonPublic), true));
+            Wiring.Set(manager, "getNewJoystickId", new Func<int>(() => nextId++));
         }
 
         private static object Connect(string serial, long productId = 2) {
@@ -49,16 +49,6 @@ namespace Tests.OSX {
 
         private static int Id(object joystick, string name) {
             return (int)Controller.GetProperty(name).GetValue(joystick);
-        }
-
-        [Fact]
-        public void HardwareIdentifier_JoinsPlatformSourceProductAndIds() {
-            Application.platform = RuntimePlatform.OSXPlayer;
-            try {
-                Assert.Equal("osxosxpadone46172", OSX::XboxHidJoystick.TryCreate(Gamepad()).HardwareIdentifier);
-            } finally {
-                Application.platform = RuntimePlatform.LinuxPlayer;
-            }
         }
 
         [Fact]

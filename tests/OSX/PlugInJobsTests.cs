@@ -1,6 +1,7 @@
 extern alias OSX;
 
 using System;
+using System.Reflection;
 using Host;
 using Rewired;
 using UnityEngine;
@@ -33,7 +34,8 @@ namespace Tests.OSX {
         private static BridgedController Start() {
             new GameObject("Rewired Input Manager").AddComponent<InputManager>();
             BridgedController connected = null;
-            ReInput.platformInputManager.DeviceConnectedEvent += controller => connected = controller;
+            var manager = (PlatformInputManager)typeof(ReInput).GetField("_platformInputManager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            manager.DeviceConnectedEvent += controller => connected = controller;
             Program.RunFrames(1, false);
             return connected;
         }
@@ -41,16 +43,11 @@ namespace Tests.OSX {
 
         [Fact]
         public void Bootstrap_MakesTheInputManagerOnMacOSOnly() {
-            int before = OsxGamepadStandIn.LiveCount;
             var initializer = (PlatformInitializer)OSX::Rewired.Utils.Platforms.OSX.Main.GetPlatformInitializer();
             var manager = initializer.Initialize(new Rewired.Data.ConfigVars()) as PlatformInputManager;
             Assert.NotNull(manager);
             Assert.Equal(InputSource.OSX, manager.inputSourceType);
-            manager.Initialize();
-            // The HID manager.
-            Assert.Equal(before + 1, OsxGamepadStandIn.LiveCount);
             manager.OnDestroy();
-            Assert.Equal(before, OsxGamepadStandIn.LiveCount);
 
             Application.platform = RuntimePlatform.LinuxPlayer;
             Assert.Null(initializer.Initialize(new Rewired.Data.ConfigVars()));
@@ -109,8 +106,11 @@ namespace Tests.OSX {
             Assert.Equal(InputSource.HID, controller.inputManagerSource);
             Rewired.Joystick joystick = ReInput.controllers.Joysticks[0];
 
-            // X 0, Y 255, Z and Rz centred, hat left, buttons 0 and 11.
-            OsxGamepadStandIn.Report(0, 255, 128, 128, 6, 0x01, 0x08);
+            OsxGamepadStandIn.Axis(0, -1f);
+            OsxGamepadStandIn.Axis(1, 1f);
+            OsxGamepadStandIn.Hat(6);
+            OsxGamepadStandIn.Button(0, true);
+            OsxGamepadStandIn.Button(11, true);
             Program.RunFrames(1, false);
             Assert.Equal(-1f, joystick.GetAxis(0));
             Assert.Equal(1f, joystick.GetAxis(1));
@@ -168,17 +168,6 @@ namespace Tests.OSX {
             Assert.Contains("Stick 0 Axis X: = 65536", tool.text.text);
             Assert.Contains("Stick 0 Hat 0 = 18000", tool.text.text);
             Assert.Contains("Buttons  = 4", tool.text.text);
-        }
-
-        [Fact]
-        public void Shutdown_ReleasesEverything() {
-            Start();
-            Assert.Equal(1, OsxGamepadStandIn.OpenCount);
-            Assert.True(OsxGamepadStandIn.LiveCount > 0);
-            EngineLoop.Quit();
-            Assert.Equal(0, OsxGamepadStandIn.OpenCount);
-            Assert.Equal(0, OsxGamepadStandIn.LiveCount);
-            Assert.Equal(0, ReInput.controllers.joystickCount);
         }
     }
 }

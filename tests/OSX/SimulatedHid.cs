@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Host.Game;
 
 namespace Tests.OSX {
 
@@ -31,14 +32,10 @@ namespace Tests.OSX {
                 { "PrimaryUsagePage", 1L }, { "PrimaryUsage", 5L },
             };
             List<OSX::HidElement> list = OSX::HidElement.CreateChildElements(new List<object>(elements));
-            Set(device, "_properties", properties);
-            Set(device, "_elements", list);
-            Set(device, "_elementCount", list.Count);
+            Wiring.Set(device, "_properties", properties);
+            Wiring.Set(device, "_elements", list);
+            Wiring.Set(device, "_elementCount", list.Count);
             return device;
-        }
-
-        public static void Set(object target, string field, object value) {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
         }
 
         public static object Call(object target, string method, params object[] args) {

@@ -13,14 +13,6 @@ namespace Tests.Play {
 
         private static PlayerStats Player { get { return PlayerStats.Instance; } }
 
-        private void Play(string levelName) {
-            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
-            ProgressManager.ResetProgress();
-            foreach(LevelList.LevelItem level in Host.Game.GameAssets.LevelList.Levels) ProgressManager.SetUnlocked(level.LevelIdentifier, true);
-            Program.Start("Loading");
-            Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click SelectLevelButton", "frames 30", "click " + levelName, "frames 250");
-        }
-
         /// <summary>Puts the ball into the trigger above a block of the level, at rest.</summary>
         private static void Visit(float x, float z) {
             Player.transform.position = new Vector3(x, 1.5f, z);

@@ -15,15 +15,6 @@ namespace Tests.Play {
         private static PlayerStats Player { get { return PlayerStats.Instance; } }
         private static GameController Game { get { return GameController.Instance; } }
 
-        /// <summary>Every shipped level unlocked, the program started, the level picked in Select Level.</summary>
-        private void Play(string levelName) {
-            Directory.CreateDirectory(Application.persistentDataPath);
-            ProgressManager.ResetProgress();
-            foreach(LevelList.LevelItem level in Host.Game.GameAssets.LevelList.Levels) ProgressManager.SetUnlocked(level.LevelIdentifier, true);
-            Program.Start("Loading");
-            Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click SelectLevelButton", "frames 30", "click " + levelName, "frames 250");
-        }
-
         [Fact]
         public void NewGame_PlaysTheIntroAndPutsTheBallOnTheSpawnPoint() {
             Program.Start("Loading");

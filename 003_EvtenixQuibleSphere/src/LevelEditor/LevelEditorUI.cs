@@ -257,18 +257,18 @@ namespace Evtenix.QuibleSphere.LevelEditor
         {
             // Mode hotkeys set the toolbar value, which raises OnValueChanged and so reaches
             // LevelEditor.SetMode. They are ignored while CanChangeMode is false, as during
-            // screenshots, and during play.
-            if(GameInputManager.GetButtonDown("LE Change Mode 1") && CanChangeMode && LevelEditor.Instance.PlayingLevel == false)
+            // screenshots.
+            if(GameInputManager.GetButtonDown("LE Change Mode 1") && CanChangeMode)
             {
                 m_EditorModeToolbar.Value = 0;
             }
 
-            if(GameInputManager.GetButtonDown("LE Change Mode 2") && CanChangeMode && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetButtonDown("LE Change Mode 2") && CanChangeMode)
             {
                 m_EditorModeToolbar.Value = 1;
             }
 
-            if(GameInputManager.GetButtonDown("LE Change Mode 3") && CanChangeMode && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetButtonDown("LE Change Mode 3") && CanChangeMode)
             {
                 m_EditorModeToolbar.Value = 2;
             }
@@ -335,17 +335,17 @@ namespace Evtenix.QuibleSphere.LevelEditor
                 StopTakingScreenshot();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE New Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE New Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickNewLevel();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Open Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Open Level") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickLoadLevel();
             }
 
-            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Properties") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow && LevelEditor.Instance.PlayingLevel == false)
+            if(GameInputManager.GetModifierKey() && GameInputManager.GetButtonDown("LE Properties") && Cam.CameraState == LevelEditorCamera.ViewTool.None && m_CanOpenWindow)
             {
                 ClickProperties();
             }
@@ -516,7 +516,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
             if(!hasSpawnPoint)
             {
-                DialogWindow.ShowDialog("Incomplete level", "There is no spawn block in the level!", "OK", null);
+                DialogWindow.ShowDialog("Incomplete level", "There is no spawn level in the level!", "OK", null);
                 return;
             }
 

@@ -58,14 +58,6 @@ namespace Evtenix.QuibleSphere.Managers
             File.WriteAllText(FilePath, JsonConvert.SerializeObject(Progress, Formatting.Indented));
         }
 
-        /// <summary>
-        /// Forgets the progress read, so the next use reads the file again.
-        /// </summary>
-        internal static void Reload()
-        {
-            m_Progress = null;
-        }
-
         public static void ResetProgress()
         {
             m_Progress = new GameProgress();

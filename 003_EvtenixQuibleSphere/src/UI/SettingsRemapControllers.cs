@@ -1,4 +1,5 @@
 using Rewired;
+using Rewired.ControllerExtensions;
 using Rewired.Data.Mapping;
 using System.Collections.Generic;
 using System.IO;

@@ -84,8 +84,8 @@ namespace Evtenix.QuibleSphere.UI
     }
 
     /// <summary>
-    /// Keeps the selected item of a scroll view in view. The engine stand-in lays nothing out, so
-    /// there is nothing to scroll.
+    /// Keeps the selected item of a scroll view in view; the leaderboard looks it up on its scroll
+    /// view.
     /// </summary>
     internal class ScrollToSelected : MonoBehaviour
     {
