@@ -1,6 +1,4 @@
 using System.IO;
-using Evtenix.QuibleSphere.UI;
-using Evtenix.QuibleSphere.UI.MainMenu;
 using Host;
 using UnityEngine;
 using Xunit;

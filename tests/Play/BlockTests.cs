@@ -1,5 +1,4 @@
 using Evtenix.QuibleSphere;
-using Evtenix.QuibleSphere.Managers;
 using Host;
 using UnityEngine;
 using Xunit;

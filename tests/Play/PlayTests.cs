@@ -1,4 +1,3 @@
-using System.IO;
 using Evtenix.QuibleSphere;
 using Evtenix.QuibleSphere.Managers;
 using Host;
