@@ -4,19 +4,13 @@ using UnityEngine;
 namespace Evtenix.QuibleSphere.LevelEditor
 {
 	/// <summary>
-	/// Axis handles on the selected objects. Dragging an axis moves, turns or scales the targets
-	/// along it in steps of the editor's snap settings, and raises OnDrag on every change.
+	/// Axis handles on the selected objects. Dragging an axis moves the targets along it in steps
+	/// of the editor's snap settings, and raises OnDrag on every change.
 	/// </summary>
 	internal class LevelEditorHandles : MonoBehaviour, IUpdate, IGizmos
 	{
 		private static readonly Color[] AXIS_COLORS = { Color.red, Color.green, Color.blue };
 
-		[SerializeField]
-		private HandleTool m_Tool = HandleTool.Move;
-		[SerializeField]
-		private HandleMovePivot m_MovePivot = HandleMovePivot.Pivot;
-		[SerializeField]
-		private HandleRotatePivot m_RotatePivot = HandleRotatePivot.Global;
 		/// <summary>
 		/// Axis length as a share of the distance to the camera, so the handles keep their size on
 		/// screen.
@@ -33,11 +27,8 @@ namespace Evtenix.QuibleSphere.LevelEditor
 		private HandleAxis m_Axis = HandleAxis.None;
 		private Vector3 m_DragOrigin;
 		private Vector3 m_DragDirection;
-		private float m_DragLength;
 		private float m_DragStart;
 		private Vector3[] m_StartPositions;
-		private Quaternion[] m_StartRotations;
-		private Vector3[] m_StartScales;
 		private Material m_Material;
 
 		public delegate void DragEvent();
@@ -70,7 +61,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 		/// </summary>
 		public void GameUpdate()
 		{
-			if (m_Targets.Length == 0 || m_Tool == HandleTool.None)
+			if (m_Targets.Length == 0)
 			{
 				return;
 			}
@@ -98,7 +89,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 		public void DrawLevelEditorGizmos()
 		{
-			if (m_Targets.Length == 0 || m_Tool == HandleTool.None)
+			if (m_Targets.Length == 0)
 			{
 				return;
 			}
@@ -171,27 +162,21 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 			m_DragOrigin = pivot;
 			m_DragDirection = GetAxis(m_Axis - HandleAxis.X);
-			m_DragLength = length;
 			m_DragStart = GetMouseAlongAxis();
 
 			m_StartPositions = new Vector3[m_Targets.Length];
-			m_StartRotations = new Quaternion[m_Targets.Length];
-			m_StartScales = new Vector3[m_Targets.Length];
 
 			for (int i = 0; i < m_Targets.Length; i++)
 			{
 				m_StartPositions[i] = m_Targets[i].position;
-				m_StartRotations[i] = m_Targets[i].rotation;
-				m_StartScales[i] = m_Targets[i].localScale;
 			}
 
 			IsDragging = true;
 		}
 
 		/// <summary>
-		/// Applies the distance the mouse has moved along the axis since the drag began, snapped to
-		/// whole steps: a move by that distance, a turn of one radian per handle length, or a scale
-		/// of one per handle length.
+		/// Moves the targets by the distance the mouse has moved along the axis since the drag
+		/// began, snapped to whole steps.
 		/// </summary>
 		private void Drag()
 		{
@@ -201,20 +186,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 			for (int i = 0; i < m_Targets.Length; i++)
 			{
-				switch (m_Tool)
-				{
-					case HandleTool.Move:
-						m_Targets[i].position = m_StartPositions[i] + m_DragDirection * Snap(amount, step);
-						break;
-					case HandleTool.Rotate:
-						m_Targets[i].rotation = Quaternion.AngleAxis(Snap(amount / m_DragLength * Mathf.Rad2Deg, step), m_DragDirection) * m_StartRotations[i];
-						break;
-					case HandleTool.Scale:
-						Vector3 scale = m_StartScales[i];
-						scale[axis] += Snap(amount / m_DragLength, step);
-						m_Targets[i].localScale = scale;
-						break;
-				}
+				m_Targets[i].position = m_StartPositions[i] + m_DragDirection * Snap(amount, step);
 			}
 
 			OnDrag?.Invoke();
@@ -222,7 +194,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 		}
 
 		/// <summary>
-		/// The step of the current tool on this axis, or 0 when that snapping is off.
+		/// The move step on this axis, or 0 when that snapping is off.
 		/// </summary>
 		private float GetSnapStep(int axis)
 		{
@@ -233,17 +205,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 				return 0;
 			}
 
-			switch (m_Tool)
-			{
-				case HandleTool.Move:
-					return snap.EnableMoveSnap ? new Vector3(snap.MoveSnapX, snap.MoveSnapY, snap.MoveSnapZ)[axis] : 0;
-				case HandleTool.Rotate:
-					return snap.EnableRotateSnap ? new Vector3(snap.RotateSnapX, snap.RotateSnapY, snap.RotateSnapZ)[axis] : 0;
-				case HandleTool.Scale:
-					return snap.EnableScaleSnap ? new Vector3(snap.ScaleSnapX, snap.ScaleSnapY, snap.ScaleSnapZ)[axis] : 0;
-				default:
-					return 0;
-			}
+			return snap.EnableMoveSnap ? new Vector3(snap.MoveSnapX, snap.MoveSnapY, snap.MoveSnapZ)[axis] : 0;
 		}
 
 		private static float Snap(float value, float step)
@@ -265,34 +227,19 @@ namespace Evtenix.QuibleSphere.LevelEditor
 		}
 
 		/// <summary>
-		/// The first target's position, or the middle of the targets' bounds.
+		/// The first target's position.
 		/// </summary>
 		private Vector3 GetPivot()
 		{
-			if (m_MovePivot == HandleMovePivot.Pivot)
-			{
-				return m_Targets[0].position;
-			}
-
-			Vector3 sum = Vector3.zero;
-
-			for (int i = 0; i < m_Targets.Length; i++)
-			{
-				Renderer renderer = m_Targets[i].GetComponentInChildren<Renderer>();
-				sum += renderer != null ? renderer.bounds.center : m_Targets[i].position;
-			}
-
-			return sum / m_Targets.Length;
+			return m_Targets[0].position;
 		}
 
 		/// <summary>
-		/// World axis 0, 1 or 2 (x, y, z), or the first target's own axis when local.
+		/// World axis 0, 1 or 2 (x, y, z).
 		/// </summary>
 		private Vector3 GetAxis(int axis)
 		{
-			Vector3 direction = axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
-
-			return m_RotatePivot == HandleRotatePivot.Local ? m_Targets[0].rotation * direction : direction;
+			return axis == 0 ? Vector3.right : axis == 1 ? Vector3.up : Vector3.forward;
 		}
 
 		private float GetLength(Vector3 pivot)
