@@ -8,7 +8,6 @@ namespace UnityEngine.Rendering.PostProcessing {
 
     [Serializable]
     public class ParameterOverride<T> {
-        public bool overrideState;
         public T value;
 
         public static implicit operator T(ParameterOverride<T> prop) { return prop.value; }
@@ -20,7 +19,7 @@ namespace UnityEngine.Rendering.PostProcessing {
     /// <summary>One effect's settings in a profile; active switches the effect on or off.</summary>
     public class PostProcessEffectSettings : ScriptableObject {
         public bool active = true;
-        public BoolParameter enabled = new BoolParameter { overrideState = true, value = true };
+        public BoolParameter enabled = new BoolParameter { value = true };
     }
 
     public sealed class Bloom : PostProcessEffectSettings { }

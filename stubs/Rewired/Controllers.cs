@@ -56,7 +56,6 @@ namespace Rewired {
         private readonly UnknownControllerHat[] _unknownHats;
 
         public readonly Guid hardwareTypeGuid;
-        public readonly string hardwareName;
         public readonly bool supportsVibration;
         public readonly int vibrationMotorCount;
 
@@ -66,7 +65,6 @@ namespace Rewired {
             data = new ControllerDataUpdater(controller.axisCount, controller.buttonCount);
             _unknownHats = controller.unknownControllerHats;
             hardwareTypeGuid = controller.controllerTypeGuid;
-            hardwareName = controller.hw_productName;
             supportsVibration = controller.hw_supportsVibration;
             vibrationMotorCount = controller.hw_localVibrationMotorCount;
         }

@@ -174,34 +174,11 @@ namespace Rewired.HID.Drivers {
         /// <summary>
         /// What a driver is given about its device: the update loops, the connection, the ranges it
         /// scales axes and hats to, the report sizes, and the device's report writers and
-        /// feature-report reader.
+        /// feature-report reader. The one driver here needs none of it, so none is kept.
         /// </summary>
         public class InitArgs {
-            public readonly Config.UpdateLoopSetting updateLoop;
-            public readonly DeviceConnectionType connectionType;
-            public readonly int axisMax;
-            public readonly int axisMin;
-            public readonly int hatNeutralValue;
-            public readonly int hatStep;
-            public readonly int maxInputReportSize;
-            public readonly int maxOutputReportSize;
-            public readonly Func<OutputReport, bool> writeReport;
-            public readonly Func<OutputReport, bool> writeReportQueued;
-            public readonly Func<byte, byte[]> getFeatureReport;
-
             public InitArgs(Config.UpdateLoopSetting updateLoop, DeviceConnectionType connectionType, int axisMax, int axisMin, int hatNeutralValue, int hatStep,
                 int maxInputReportSize, int maxOutputReportSize, Func<OutputReport, bool> writeReport, Func<OutputReport, bool> writeReportQueued, Func<byte, byte[]> getFeatureReport) {
-                this.updateLoop = updateLoop;
-                this.connectionType = connectionType;
-                this.axisMax = axisMax;
-                this.axisMin = axisMin;
-                this.hatNeutralValue = hatNeutralValue;
-                this.hatStep = hatStep;
-                this.maxInputReportSize = maxInputReportSize;
-                this.maxOutputReportSize = maxOutputReportSize;
-                this.writeReport = writeReport;
-                this.writeReportQueued = writeReportQueued;
-                this.getFeatureReport = getFeatureReport;
             }
         }
     }

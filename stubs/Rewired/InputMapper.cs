@@ -38,7 +38,7 @@ namespace Rewired {
             if(status != Status.Listening) return;
             status = Status.Idle;
             s_Listening.Remove(this);
-            if(StoppedEvent != null) StoppedEvent(new StoppedEventData(this));
+            if(StoppedEvent != null) StoppedEvent(new StoppedEventData());
         }
 
         public void RemoveAllEventListeners() {
@@ -61,8 +61,8 @@ namespace Rewired {
             ControllerPollingInfo info = Poll(_context.controllerMap);
             if(info == null) return;
             if(options.isElementAllowedCallback != null && !options.isElementAllowedCallback(info)) return;
-            ActionElementMap assigned = Assign(info);
-            if(InputMappedEvent != null) InputMappedEvent(new InputMappedEventData(assigned));
+            Assign(info);
+            if(InputMappedEvent != null) InputMappedEvent(new InputMappedEventData());
             Stop();
         }
 
@@ -143,13 +143,11 @@ namespace Rewired {
         }
 
         public class InputMappedEventData {
-            public readonly ActionElementMap actionElementMap;
-            internal InputMappedEventData(ActionElementMap map) { actionElementMap = map; }
+            internal InputMappedEventData() { }
         }
 
         public class StoppedEventData {
-            public readonly InputMapper inputMapper;
-            internal StoppedEventData(InputMapper mapper) { inputMapper = mapper; }
+            internal StoppedEventData() { }
         }
     }
 }

@@ -24,12 +24,9 @@ namespace UnityEngine {
 
         public bool isPlaying { get { return m_Playing && !m_Paused; } }
 
-        public int playCount { get; private set; }
-
         public void Play() {
             m_Playing = true;
             m_Paused = false;
-            playCount++;
         }
 
         public void Stop() {

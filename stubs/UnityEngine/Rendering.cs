@@ -204,8 +204,7 @@ namespace UnityEngine {
     }
 
     public class TrailRenderer : Renderer {
-        public int clearCount { get; private set; }
-        public void Clear() { clearCount++; }
+        public void Clear() { }
     }
 
     public class LineRenderer : Renderer {
@@ -234,19 +233,18 @@ namespace UnityEngine {
     }
 
     /// <summary>
-    /// Counts the particles it is asked to emit; modules hold their settings.
+    /// Emits nothing; it holds whether it plays, and its modules hold their settings.
     /// </summary>
     public class ParticleSystem : Component {
         [SerializeField] private MainModuleData m_Main = new MainModuleData();
         [SerializeField] private bool m_EmissionEnabled = true;
 
-        public int emittedCount { get; private set; }
         public bool isPlaying { get; private set; }
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
 
-        public void Emit(int count) { emittedCount += count; }
+        public void Emit(int count) { }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Clear() { }
@@ -289,13 +287,11 @@ namespace UnityEngine {
         public int cullingMask = -1;
         public RenderTexture targetTexture;
 
-        public int renderCount { get; private set; }
-
         public static Camera main { get { return GameObject.FindGameObjectWithTag("MainCamera")?.GetComponent<Camera>(); } }
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
 
-        public void Render() { renderCount++; }
+        public void Render() { }
 
         public Vector3 ScreenToViewportPoint(Vector3 position) {
             return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);

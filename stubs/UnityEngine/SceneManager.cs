@@ -49,7 +49,6 @@ namespace UnityEngine.SceneManagement {
         private static Scene? s_Building;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         #region Host
@@ -169,7 +168,6 @@ namespace UnityEngine.SceneManagement {
             }
             s_Loaded.Remove(scene);
             if(s_Active == scene) s_Active = default(Scene);
-            if(sceneUnloaded != null) sceneUnloaded(scene);
         }
 
         internal static void Reset() {

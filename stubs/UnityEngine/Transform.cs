@@ -124,12 +124,6 @@ namespace UnityEngine {
 
         public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo) {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 
         public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
@@ -149,13 +143,6 @@ namespace UnityEngine {
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-
-        public void LookAt(Vector3 worldPosition) {
-            Vector3 direction = worldPosition - position;
-            if(direction.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(direction);
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position); }
 
         internal void RemoveFromParent() {
             if(m_Parent != null) m_Parent.m_Children.Remove(this);

@@ -20,7 +20,6 @@
 #include <string.h>
 #include <sys/eventfd.h>
 #include <sys/select.h>
-#include <sys/sysmacros.h>
 #include <sys/time.h>
 #include <unistd.h>
 #include <linux/input.h>
@@ -89,7 +88,7 @@ static struct effect effects[NUM_EFFECTS];
 static int rumble_strong, rumble_weak, rumble_writes, context_count;
 /* Each monitor has its own pipe, like a netlink socket: every hot-plug event is written to all
  * live monitors as one byte, 'a' (add) or 'r' (remove). */
-struct udev_monitor { int refs; int pipe[2]; };
+struct udev_monitor { int pipe[2]; };
 static struct udev_monitor *monitors[MAX_MONITORS];
 
 static int read_locked(const int *v) {
@@ -189,14 +188,6 @@ EXPORT struct udev *udev_new(void) {
     return u;
 }
 
-EXPORT struct udev *udev_ref(struct udev *u) {
-    LOCK();
-    if (u)
-        u->refs++;
-    UNLOCK();
-    return u;
-}
-
 EXPORT struct udev *udev_unref(struct udev *u) {
     LOCK();
     int dead = u && --u->refs == 0;
@@ -251,20 +242,16 @@ EXPORT struct udev_device *udev_device_new_from_syspath(struct udev *u, const ch
     return strcmp(path, SYS_INPUT) == 0 ? &dev_input : NULL;
 }
 
-EXPORT struct udev_device *udev_device_ref(struct udev_device *d) { return d; }
 EXPORT struct udev_device *udev_device_unref(struct udev_device *d) { (void)d; return NULL; }
 EXPORT struct udev_device *udev_device_get_parent(struct udev_device *d) { return d ? d->parent : NULL; }
 EXPORT const char *udev_device_get_subsystem(struct udev_device *d) { return d ? d->subsystem : NULL; }
 EXPORT const char *udev_device_get_devtype(struct udev_device *d) { return d ? d->devtype : NULL; }
 EXPORT const char *udev_device_get_sysname(struct udev_device *d) { return d ? d->sysname : NULL; }
 EXPORT const char *udev_device_get_syspath(struct udev_device *d) { return d ? d->syspath : NULL; }
-EXPORT const char *udev_device_get_devpath(struct udev_device *d) { return d ? d->syspath + 4 : NULL; }
 EXPORT const char *udev_device_get_sysnum(struct udev_device *d) { return d ? d->sysnum : NULL; }
-EXPORT const char *udev_device_get_driver(struct udev_device *d) { (void)d; return NULL; }
 EXPORT const char *udev_device_get_devnode(struct udev_device *d) { return d ? d->devnode : NULL; }
 EXPORT const char *udev_device_get_action(struct udev_device *d) { return d ? d->action : NULL; }
 EXPORT int udev_device_get_is_initialized(struct udev_device *d) { (void)d; return 1; }
-EXPORT dev_t udev_device_get_devnum(struct udev_device *d) { return makedev(d && !d->kind ? 13 : 0, d && !d->kind ? 64 : 0); }
 
 EXPORT const char *udev_device_get_property_value(struct udev_device *d, const char *key) {
     return d && key && d->kind <= 1 && strcmp(key, "ID_INPUT_JOYSTICK") == 0 ? "1" : NULL;
@@ -305,30 +292,9 @@ EXPORT struct udev_monitor *udev_monitor_new_from_netlink(struct udev *u, const 
         free(m);
         return NULL;
     }
-    m->refs = 1;
     monitors[slot] = m;
     UNLOCK();
     return m;
-}
-
-EXPORT struct udev_monitor *udev_monitor_ref(struct udev_monitor *m) {
-    if (m)
-        __atomic_add_fetch(&m->refs, 1, __ATOMIC_SEQ_CST);
-    return m;
-}
-
-EXPORT struct udev_monitor *udev_monitor_unref(struct udev_monitor *m) {
-    if (!m || __atomic_sub_fetch(&m->refs, 1, __ATOMIC_SEQ_CST) != 0)
-        return NULL;
-    LOCK();
-    for (int i = 0; i < MAX_MONITORS; i++)
-        if (monitors[i] == m)
-            monitors[i] = NULL;
-    UNLOCK();
-    real_close(m->pipe[0]);
-    real_close(m->pipe[1]);
-    free(m);
-    return NULL;
 }
 
 EXPORT int udev_monitor_filter_add_match_subsystem_devtype(struct udev_monitor *m, const char *s, const char *t) {
