@@ -26,6 +26,8 @@
 #define REPORT_SIZE 7
 #define REPORT_LOG 32
 #define NUM_ELEMENTS 18 /* the collection, 4 axes, the hat, 12 buttons */
+#define NUM_AXES 4
+#define NUM_BUTTONS 12
 #define MAX_QUEUED 32
 #define SERVICE_BASE 0x1000u /* service id = base + plug generation */
 #define ITERATOR_BASE 0x7000u
@@ -334,6 +336,7 @@ EXPORT void osx_hid_unplug(void) { pad.plugged = 0; }
 EXPORT int osx_hid_is_plugged(void) { return pad.plugged; }
 
 EXPORT void osx_hid_axis(int index, int value) {
+    if (index < 0 || index >= NUM_AXES) return;
     uint8_t r[REPORT_SIZE];
     memcpy(r, pad.report, REPORT_SIZE);
     r[index] = (uint8_t)value;
@@ -341,6 +344,7 @@ EXPORT void osx_hid_axis(int index, int value) {
 }
 
 EXPORT void osx_hid_button(int index, int pressed) {
+    if (index < 0 || index >= NUM_BUTTONS) return;
     uint8_t r[REPORT_SIZE];
     memcpy(r, pad.report, REPORT_SIZE);
     if (pressed) r[5 + index / 8] |= 1 << index % 8;
