@@ -85,7 +85,7 @@ static struct axis axes[] = {
 static unsigned char key_state[KEY_CNT / 8];
 static struct simfd fds[MAX_FDS];
 static struct effect effects[NUM_EFFECTS];
-static int rumble_strong, rumble_weak, rumble_writes, context_count;
+static int rumble_strong, rumble_weak, rumble_writes;
 /* Each monitor has its own pipe, like a netlink socket: every hot-plug event is written to all
  * live monitors as one byte, 'a' (add) or 'r' (remove). */
 struct udev_monitor { int pipe[2]; };
@@ -179,19 +179,14 @@ static struct udev_list_entry event_entry = { SYS_EVENT };
 
 EXPORT struct udev *udev_new(void) {
     struct udev *u = calloc(1, sizeof *u);
-    if (u) {
+    if (u)
         u->refs = 1;
-        LOCK();
-        context_count++;
-        UNLOCK();
-    }
     return u;
 }
 
 EXPORT struct udev *udev_unref(struct udev *u) {
     LOCK();
     int dead = u && --u->refs == 0;
-    context_count -= dead;
     UNLOCK();
     if (dead)
         free(u);
@@ -622,14 +617,3 @@ EXPORT int linux_joystick_rumble(int *strong, int *weak) {
     UNLOCK();
     return n;
 }
-
-EXPORT int linux_joystick_open_count(void) {
-    int n = 0;
-    LOCK();
-    for (int i = 0; i < MAX_FDS; i++)
-        n += fds[i].used;
-    UNLOCK();
-    return n;
-}
-
-EXPORT int linux_joystick_context_count(void) { return read_locked(&context_count); }

@@ -79,7 +79,7 @@ static const uint8_t rest[REPORT_SIZE] = { 128, 128, 128, 128, 8, 0, 0 };
 static struct { int plugged, generation, product; uint8_t report[REPORT_SIZE]; } pad = { 1, 1, 0x0001, { 128, 128, 128, 128, 8 } };
 static uint8_t report_log[REPORT_LOG][REPORT_SIZE];
 static long report_count;
-static int iterator_left[64], next_iterator, io_refs, open_count, ff_devices;
+static int iterator_left[64], next_iterator;
 static int rumble_left, rumble_right, rumble_updates, rumble_inits, sleep_calls;
 
 /* ---- CoreFoundation ---- */
@@ -119,7 +119,6 @@ EXPORT void CFRelease(Obj *o) {
         if (o->keys) CFRelease(o->keys[i]);
     }
     if (o->type == T_MANAGER || o->type == T_QUEUE) CFRelease(o->device); /* matching array, queue's device */
-    if (o->type == T_DEVICE) open_count -= o->opened;
     UNLOCK();
     free(o->items);
     free(o->keys);
@@ -303,7 +302,7 @@ static void queue_value(Obj *q, Obj *element) {
 
 /* A new input report: it is logged for input-report callbacks, and each element whose value it
  * changes is queued in every started queue of the gamepad that monitors it. */
-EXPORT void osx_hid_report(const uint8_t *report, int length) {
+static void osx_hid_report(const uint8_t *report, int length) {
     if (!pad.plugged) return;
     init_elements();
     LOCK();
@@ -369,7 +368,6 @@ EXPORT int IOServiceGetMatchingServices(unsigned port, Obj *matching, unsigned *
     LOCK();
     int k = next_iterator++ % 64;
     iterator_left[k] = pad.plugged;
-    io_refs++;
     UNLOCK();
     *iterator = ITERATOR_BASE + k;
     return 0;
@@ -379,14 +377,11 @@ EXPORT unsigned IOIteratorNext(unsigned iterator) {
     unsigned k = iterator - ITERATOR_BASE;
     if (k >= 64 || !iterator_left[k] || !pad.plugged) return 0;
     iterator_left[k] = 0;
-    LOCK();
-    io_refs++;
-    UNLOCK();
     return current_service();
 }
 
-EXPORT int IOObjectRetain(unsigned object) { LOCK(); io_refs++; UNLOCK(); return 0; }
-EXPORT int IOObjectRelease(unsigned object) { LOCK(); io_refs--; UNLOCK(); return 0; }
+EXPORT int IOObjectRetain(unsigned object) { return 0; }
+EXPORT int IOObjectRelease(unsigned object) { return 0; }
 
 /* The gamepad's driver is the 360-controller class, so rumble is offered. */
 EXPORT int IOObjectConformsTo(unsigned object, const char *className) {
@@ -412,14 +407,13 @@ EXPORT int IOHIDDeviceOpen(Obj *d, unsigned options) {
     if (d->service != current_service()) return (int)0xE00002D8; /* kIOReturnNotAttached */
     LOCK();
     d->opened++;
-    open_count++;
     UNLOCK();
     return 0;
 }
 
 EXPORT int IOHIDDeviceClose(Obj *d, unsigned options) {
     LOCK();
-    if (d->opened > 0) d->opened--, open_count--;
+    if (d->opened > 0) d->opened--;
     UNLOCK();
     return 0;
 }
@@ -582,9 +576,6 @@ typedef struct { uint32_t size, command; uint8_t *in; uint32_t inSize; void *out
 EXPORT int FFIsForceFeedback(unsigned service) { return service == current_service() ? 0 : (int)0x80040001; }
 
 EXPORT int FFCreateDevice(unsigned service, void **device) {
-    LOCK();
-    ff_devices++;
-    UNLOCK();
     *device = malloc(1);
     return 0;
 }
@@ -611,9 +602,6 @@ EXPORT int FFDeviceEscape(void *device, FFEFFESCAPE *escape) {
 }
 
 EXPORT int FFReleaseDevice(void *device) {
-    LOCK();
-    ff_devices--;
-    UNLOCK();
     free(device);
     return 0;
 }
@@ -651,15 +639,3 @@ EXPORT int osx_hid_rumble(int *left, int *right, int *inits) {
 
 /* Sleep-prevention calls: user-activity updates and assertions made. */
 EXPORT int osx_hid_sleep_calls(void) { return sleep_calls; }
-
-EXPORT int osx_hid_open_count(void) { return open_count; }
-
-/* HID managers, devices, queues and values alive, force-feedback devices and registry objects held. */
-EXPORT int osx_hid_live_count(void) {
-    LOCK();
-    int n = ff_devices + io_refs;
-    for (Obj *o = heap; o; o = o->next)
-        if (o->type >= T_MANAGER) n++;
-    UNLOCK();
-    return n;
-}
