@@ -135,6 +135,30 @@ namespace Rewired {
         int GetElementTargets(ActionElementMap elementMap, IList<ControllerTemplateElementTarget> results);
     }
 
+    /// <summary>
+    /// The gamepad template the core gives every joystick: it reads each joystick through the
+    /// game's one joystick map, so each mapped axis and button stands for one gamepad element.
+    /// </summary>
+    internal sealed class GamepadTemplate : IControllerTemplate {
+
+        // Template element ids as GameInputManager.ControllerDesign.ElementIdentifierIdToGlyph lists
+        // them, by joystick button and axis, chosen so each glyph agrees with the hint the game shows
+        // for the same action: Jump and Confirm (button 0) the bottom row, Back (1), Delete (3), the
+        // tabs (6, 7) the shoulders, the pages (8, 9) the d-pad, Pause (11) the start button;
+        // axes 0 and 1 the left stick, 3 and 4 the right. -1 is an element the gamepad lacks.
+        private static readonly int[] ButtonElementIds = { 4, 5, 7, 8, 11, 13, 10, 12, 22, 20, 14, 15 };
+        private static readonly int[] AxisElementIds = { 0, 1, -1, 2, 3 };
+
+        public int GetElementTargets(ActionElementMap elementMap, IList<ControllerTemplateElementTarget> results) {
+            results.Clear();
+            int[] ids = elementMap.elementType == ControllerElementType.Axis ? AxisElementIds : ButtonElementIds;
+            int index = elementMap.elementIdentifierId;
+            if(index < 0 || index >= ids.Length || ids[index] < 0) return 0;
+            results.Add(new ControllerTemplateElementTarget { element = new ControllerTemplateElement { id = ids[index] } });
+            return results.Count;
+        }
+    }
+
     public class ControllerTemplateElement {
         public int id;
         public string name;

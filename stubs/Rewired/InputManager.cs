@@ -141,6 +141,7 @@ namespace Rewired {
 
         private static void OnDeviceConnected(BridgedController controller) {
             var joystick = new Joystick(controller);
+            joystick.templates.Add(new GamepadTemplate());
             _controllers.joysticks.Add(joystick);
             foreach(Player player in _players.Players) player.controllers.maps.AddDefaultMap(ControllerType.Joystick, joystick.id);
             if(ControllerConnectedEvent != null) ControllerConnectedEvent(new ControllerStatusChangedEventArgs(joystick.name, joystick.id, ControllerType.Joystick));

@@ -55,6 +55,8 @@ namespace Tests.Play {
             Assert.True(Vector3.Distance(Player.transform.position, new Vector3(5f, 3.5f, 16f)) < 1.5f);
             Visit(-5f, 13f);
             Assert.Contains("Press Space to jump.", Program.Show());
+            Run("pad button 2 1", "frames 2", "pad button 2 0", "frames 2");
+            Assert.Contains("Press <sprite name=\"ActionBottomRow1\"> to jump.", Program.Show());
         }
 
         [Fact]
