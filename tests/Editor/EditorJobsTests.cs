@@ -87,6 +87,20 @@ namespace Tests.Editor {
         }
 
         [Fact]
+        public void Edit_ClickOnSceneryThatIsNoObject_DropsTheSelection() {
+            OpenEditor();
+            Place("Jump Block", 960, 540);
+            AddScenery();
+            Run("key Alpha2");
+            ClickAt(960, 540);
+            Assert.Contains("Handle 1 at (0, 0, 0)", Program.Show());
+            ClickAt(720, 540);
+            string dropped = Program.Show();
+            Assert.Contains("Object 1 jump at (0, 0, 0) turned (0, 0, 0) scale (1, 1, 1); Jumps Amount 1", dropped);
+            Assert.DoesNotContain("Handle 1", dropped);
+        }
+
+        [Fact]
         public void Bridge_TwoClicksOnTwoObjects_SpanABridgeAboveThem() {
             OpenEditor();
             Place("Ground Block", 960, 540);
@@ -96,6 +110,18 @@ namespace Tests.Editor {
             Assert.Contains("Object 1 block at (0, 0, 0) turned (0, 0, 0) scale (1, 1, 1) outlined 2", Program.Show());
             ClickAt(1200, 540);
             Assert.Contains("bridge at (1.25, 2.99, 0) turned (0, 90, 0) scale (1, 1, 2.5); Point 1 (0, 3, 0); Point 2 (2.5, 3, 0)", Program.Show());
+        }
+
+        [Fact]
+        public void Bridge_FromSceneryThatIsNoObject_SpansToTheObject() {
+            OpenEditor();
+            Place("Ground Block", 1200, 540);
+            AddScenery();
+            Run("key Alpha3");
+            // The pointer rests on the block, then clicks the scenery as soon as it gets there.
+            Run("mouse 1200 540", "frames 2", "mouse 720 540", "frames 1", "mousebutton 0 down", "frames 1", "mousebutton 0 up", "frames 2");
+            ClickAt(1200, 540);
+            Assert.Contains("Point 1 (-2.5, 3, 0); Point 2 (2.5, 3, 0)", Program.Show());
         }
 
         [Fact]

@@ -26,6 +26,11 @@ namespace Tests.Editor {
             Run("mouse " + x + " " + y, "frames 2", "mousebutton " + button + " down", "frames 1", "mousebutton " + button + " up", "frames 2");
         }
 
+        /// <summary>A solid box of the scene that is no level object, at (-2.5, 0, 0): screen point (720, 540).</summary>
+        protected static void AddScenery() {
+            new GameObject("Scenery").AddComponent<BoxCollider>().transform.position = new Vector3(-2.5f, 0f, 0f);
+        }
+
         /// <summary>Picks an object in the build mode's item box and places it at a point of the screen.</summary>
         protected static void Place(string item, float x, float y) {
             Run("click " + item);

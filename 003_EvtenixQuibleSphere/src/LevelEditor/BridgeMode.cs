@@ -61,7 +61,10 @@ namespace Evtenix.QuibleSphere.LevelEditor
 					m_StartObject = m_Hit.transform.GetComponentInParent<LevelEditorObject>();
 
 					// The start object gets outline 2, and hovered objects get outline 1.
-					m_StartObject.ToggleOutline(true, 2);
+					if (m_StartObject)
+					{
+						m_StartObject.ToggleOutline(true, 2);
+					}
 
 					m_PlacedFirst = true;
 				}
@@ -118,7 +121,11 @@ namespace Evtenix.QuibleSphere.LevelEditor
 					if ((m_StartObject == null || (m_StartObject != null && m_StartObject.transform != m_Hit.transform)))
 					{
 						m_HoverOver = m_Hit.transform.GetComponentInParent<LevelEditorObject>();
-						m_HoverOver.ToggleOutline(true, 1);
+
+						if (m_HoverOver)
+						{
+							m_HoverOver.ToggleOutline(true, 1);
+						}
 					}
 					else
 					{

@@ -179,7 +179,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 				}
 
 				// Check if it has a bridge attached.
-				m_SelectedBridge = m_SelectedObject.GetComponentInParent<Bridge>();
+				m_SelectedBridge = m_SelectedObject ? m_SelectedObject.GetComponentInParent<Bridge>() : null;
 
 				if (m_SelectedBridge != null)
 				{
@@ -189,7 +189,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 					m_BridgePoint2.position = m_SelectedBridge.Point2;
 				}
 
-				SetHandle(m_SelectedObject.transform);
+				SetHandle(m_SelectedObject ? m_SelectedObject.transform : null);
 			}
 			else
 			{

@@ -241,7 +241,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 			MeshFilter mesh = target.GetComponentInChildren<MeshFilter>();
 			if (mesh != null && mesh.sharedMesh != null)
 			{
-				bounds = mesh.sharedMesh.bounds;
+				bounds = new Bounds(mesh.sharedMesh.bounds.center, Vector3.Scale(mesh.sharedMesh.bounds.size, mesh.transform.lossyScale));
 			}
 			else
 			{

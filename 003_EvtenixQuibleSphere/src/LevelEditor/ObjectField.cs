@@ -41,9 +41,8 @@ namespace Evtenix.QuibleSphere.LevelEditor
             // index into LevelManager.Instance.Objects.
             if (value >= 0)
             {
-                // Only the label text is set here; m_Value stays null, so Value returns -1 until
-                // the user picks an object.
-                SetText(LevelManager.Instance.Objects[value]);
+                m_Value = LevelManager.Instance.Objects[value];
+                SetText(m_Value);
             }
             else
             {

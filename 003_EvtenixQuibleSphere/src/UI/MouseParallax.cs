@@ -15,7 +15,7 @@ namespace Evtenix.QuibleSphere.UI
 		private void Start()
 		{
 			cam = Camera.main;
-			startPosition = transform.position;
+			startPosition = rect.anchoredPosition;
 		}
 
 		private void Update()
@@ -25,9 +25,9 @@ namespace Evtenix.QuibleSphere.UI
 			Vector3 pos = cam.ScreenToViewportPoint(Input.mousePosition) - new Vector3(0.5f, 0.5f);
 			pos.z = 0;
 
-			// The largest shift is half of moveModifier in each direction; the startPosition saved
-			// in Start is never used here.
-			rect.anchoredPosition = new Vector2(pos.x * moveModifier, pos.y * moveModifier);
+			// The largest shift is half of moveModifier in each direction, around the anchored
+			// position saved in Start.
+			rect.anchoredPosition = new Vector2(startPosition.x + pos.x * moveModifier, startPosition.y + pos.y * moveModifier);
 		}
 	}
 }

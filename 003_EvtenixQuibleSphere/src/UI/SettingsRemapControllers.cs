@@ -82,7 +82,7 @@ namespace Evtenix.QuibleSphere.UI
 			m_InputMapper.options.ignoreMouseXAxis = true;
 			m_InputMapper.options.ignoreMouseYAxis = true;
 			// Handlers are added with += on every enable. OnDisable strips the mapper's listeners
-			// with RemoveAllEventListeners, but this options callback is not removed there.
+			// with RemoveAllEventListeners and removes this options callback.
 			m_InputMapper.options.isElementAllowedCallback += ElementAllowedCallback;
 			m_InputMapper.options.checkForConflicts = true;
 			ReInput.ControllerConnectedEvent += OnControllerChanged;
@@ -97,6 +97,7 @@ namespace Evtenix.QuibleSphere.UI
 		{
 			m_InputMapper.Stop();
 			m_InputMapper.RemoveAllEventListeners();
+			m_InputMapper.options.isElementAllowedCallback -= ElementAllowedCallback;
 
 			ReInput.ControllerConnectedEvent -= OnControllerChanged;
 			ReInput.ControllerDisconnectedEvent -= OnControllerChanged;

@@ -131,6 +131,7 @@ namespace Evtenix.QuibleSphere.UI
         private void StartLoading()
         {
             m_LoadingCircle.gameObject.SetActive(true);
+            loadingTween?.Kill();
             loadingTween = m_LoadingCircle.transform.DORotate(new Vector3(0, 0, 360), 1f, RotateMode.LocalAxisAdd)
                 .SetLoops(-1)
                 .SetUpdate(true)

@@ -59,11 +59,11 @@ namespace Evtenix.QuibleSphere.UI
         }
         /// <summary>
         /// Only the x value moves the right edge of the bar, so values are expected in the range 0
-        /// to 1. For example, 0.5 fills half the width. The y anchor is pinned to 0.
+        /// to 1. For example, 0.5 fills half the width. The y anchor keeps its value.
         /// </summary>
         public float DownloadProgress
         {
-            set { progressBar.anchorMax = new Vector2(value, 0); }
+            set { progressBar.anchorMax = new Vector2(value, progressBar.anchorMax.y); }
         }
         public bool ShowProgress
         {

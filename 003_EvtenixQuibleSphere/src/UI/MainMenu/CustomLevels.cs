@@ -142,10 +142,11 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 return m_InfoBoxCloseButton;
             }
 
-            // With no entries the back button is returned so a controller always has a target.
+            // With no entries the offline back button is returned so a controller always has a
+            // target.
             if (activeButtons.Count <= 0)
             {
-                return m_BackButton;
+                return m_NonSteamBackButton;
             }
 
             return activeButtons[0].ButtonComp;
@@ -165,8 +166,6 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 return;
             }
 
-            // Only the offline back button is selected here, unlike GetSelectable, which returns
-            // the other back button.
             m_NonSteamBackButton.Select();
         }
 
@@ -238,9 +237,9 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 changedTab = false;
             }
 
-            // Both shortcuts read the selected object directly; with nothing selected,
-            // currentSelectedGameObject is null and the GetComponent call throws.
-            if (GameInputManager.GetButtonDown("UI Second Action"))
+            // Both shortcuts act on the selected object, so they do nothing while none is
+            // selected.
+            if (GameInputManager.GetButtonDown("UI Second Action") && EventSystem.current.currentSelectedGameObject)
             {
                 WorkshopLevelButton button;
                 if (m_Toolbar.Value == SUBSCRIBED_LEVELS)
@@ -265,7 +264,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 }
             }
 
-            if (GameInputManager.GetButtonDown("UI Primary Action"))
+            if (GameInputManager.GetButtonDown("UI Primary Action") && EventSystem.current.currentSelectedGameObject)
             {
                 WorkshopLevelButton button;
                 if (m_Toolbar.Value == SUBSCRIBED_LEVELS)
