@@ -46,6 +46,12 @@ namespace Host {
             ((delegate* unmanaged<int, int, void>)Export("linux_joystick_button"))(index, pressed ? 1 : 0);
         }
 
+        /// <summary>Gives the joystick the relative axes of mask (bit n is evdev REL code n); 0 for none.</summary>
+        public static void Relative(int mask) { ((delegate* unmanaged<int, void>)Export("linux_joystick_relative"))(mask); }
+
+        /// <summary>Moves relative axis code (one the joystick has) by delta.</summary>
+        public static void Move(int code, int delta) { ((delegate* unmanaged<int, int, void>)Export("linux_joystick_move"))(code, delta); }
+
         /// <summary>Presses the hat toward direction 0 (up) to 7 clockwise, or centres it (-1).</summary>
         public static void Hat(int direction) {
             int x = direction >= 0 ? HatDirections[direction % 8, 0] : 0;

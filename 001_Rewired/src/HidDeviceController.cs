@@ -83,7 +83,9 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
             axisMap = new Dictionary<int, AxisInput>();
             for (int i = 0; i < axisCount; i++)
             {
-                axisMap.Add(axes[i].KeyCode, axes[i]);
+                // An absolute and a relative axis can share a code (both X axes are 0), so a
+                // relative axis is keyed by the complement of its code.
+                axisMap.Add(axes[i].calibration.IsAbsolute ? axes[i].KeyCode : ~axes[i].KeyCode, axes[i]);
             }
         }
 
@@ -451,7 +453,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
                 if (buttonMap != null && buttonMap.TryGetValue(code, out button)) button.Refresh(value, timestamp);
                 break;
             case 2: // EV_REL
-                if (axisMap != null && axisMap.TryGetValue(code, out axis) && !axis.calibration.IsAbsolute) axis.AddDelta(value, timestamp);
+                if (axisMap != null && axisMap.TryGetValue(~code, out axis) && !axis.calibration.IsAbsolute) axis.AddDelta(value, timestamp);
                 break;
             case 3: // EV_ABS; codes 16-23 are the hat pairs, X even and Y odd
                 if (code >= 16 && code <= 23)

@@ -83,6 +83,7 @@ static struct axis axes[] = {
 };
 #define NUM_AXES ((int)(sizeof(axes) / sizeof(axes[0])))
 static unsigned char key_state[KEY_CNT / 8];
+static int rel_axes; /* REL_* codes as bits (REL_X is bit 0); none unless a test gives some */
 static struct simfd fds[MAX_FDS];
 static struct effect effects[NUM_EFFECTS];
 static int rumble_strong, rumble_weak, rumble_writes;
@@ -459,12 +460,17 @@ static int sim_ioctl(struct simfd *s, unsigned long req, void *arg) {
         switch (nr - 0x20) {
         case 0:
             set_bit(map, EV_SYN); set_bit(map, EV_KEY); set_bit(map, EV_ABS); set_bit(map, EV_FF);
+            if (rel_axes)
+                set_bit(map, EV_REL);
             return copy_bits(arg, map, LONG_BYTES(EV_CNT), size);
         case EV_KEY:
             for (int i = 0; i < NUM_BUTTONS; i++)
                 set_bit(map, FIRST_BUTTON + i);
             return copy_bits(arg, map, LONG_BYTES(KEY_CNT), size);
         case EV_REL:
+            for (int i = 0; i < REL_CNT; i++)
+                if (rel_axes & (1 << i))
+                    set_bit(map, i);
             return copy_bits(arg, map, LONG_BYTES(REL_CNT), size);
         case EV_ABS:
             for (int i = 0; i < NUM_AXES; i++)
@@ -593,6 +599,24 @@ EXPORT void linux_joystick_button(int index, int pressed) {
         key_state[code / 8] &= (unsigned char)~(1u << (code % 8));
     queue_event(EV_KEY, code, pressed ? 1 : 0);
     queue_event(EV_SYN, SYN_REPORT, 0);
+    UNLOCK();
+}
+
+/* Gives the device the relative axes of the mask (bit n is REL code n), as a trackball has;
+ * the plug-in sees them when it next opens the device. */
+EXPORT void linux_joystick_relative(int mask) {
+    LOCK();
+    rel_axes = mask & ((1 << REL_CNT) - 1);
+    UNLOCK();
+}
+
+EXPORT void linux_joystick_move(int code, int delta) {
+    RESOLVE();
+    LOCK();
+    if (code >= 0 && code < REL_CNT && (rel_axes & (1 << code))) {
+        queue_event(EV_REL, code, delta);
+        queue_event(EV_SYN, SYN_REPORT, 0);
+    }
     UNLOCK();
 }
 

@@ -30,6 +30,7 @@ namespace Tests.Game {
         internal static void ResetJoystick() {
             LinuxJoystickStandIn.Install();
             LinuxJoystickStandIn.Plug();
+            LinuxJoystickStandIn.Relative(0);
             for(int i = 0; i < 6; i++) LinuxJoystickStandIn.Axis(i, i == 2 || i == 5 ? -1f : 0f);
             for(int i = 0; i < 12; i++) LinuxJoystickStandIn.Button(i, false);
             LinuxJoystickStandIn.Hat(-1);

@@ -52,6 +52,21 @@ namespace Tests.Linux {
         }
 
         [Fact]
+        public void Start_SetsUpAJoystickWithBothAnAbsoluteAndARelativeXAxis() {
+            LinuxJoystickStandIn.Relative(1);
+            Start();
+            Assert.Equal(1, ReInput.controllers.joystickCount);
+            Rewired.Joystick joystick = ReInput.controllers.Joysticks[0];
+            Assert.Equal(7, joystick.axisCount);
+
+            LinuxJoystickStandIn.Axis(0, 1f);
+            LinuxJoystickStandIn.Move(0, 5);
+            Program.RunFrames(1, false);
+            Assert.Equal(1f, joystick.GetAxis(0));
+            Assert.Equal(5f, joystick.GetAxis(6));
+        }
+
+        [Fact]
         public void Input_AxesButtonsAndHatReachTheCoreEachFrame() {
             Start();
             Rewired.Joystick joystick = ReInput.controllers.Joysticks[0];
