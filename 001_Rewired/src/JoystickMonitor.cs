@@ -43,7 +43,9 @@ internal class JoystickMonitor : IDisposable
         InitializeMonitor(_udev);
         EnumerateDevices(_udev);
 
+        // A background thread, so an application that never disposes the monitor can still exit.
         _pollThread = new Thread(PollThreadLoop);
+        _pollThread.IsBackground = true;
         _pollThread.Start();
 
         // Spins until the thread has started, so that StopThread sees a live thread from the
@@ -270,7 +272,7 @@ internal class JoystickMonitor : IDisposable
     /// <summary>
     /// Rebuilds the device list so that controllers matching a listed device are kept as the same
     /// object, new ones are added only when configured, and any controller not matched is dropped
-    /// from the list without being disposed here.
+    /// from the list and disposed, which closes its device handle.
     /// </summary>
     private void UpdateDevices(List<DeviceInfo> deviceInfos)
     {
@@ -303,6 +305,10 @@ internal class JoystickMonitor : IDisposable
                 else
                     controller.Dispose();
             }
+
+            for (int i = 0; i < _devices.Count; i++)
+                if (!newDevices.Contains(_devices[i]))
+                    _devices[i].Dispose();
 
             // Clear and refill happen under the same lock, so GetJoysticks never sees a half-built
             // list.
