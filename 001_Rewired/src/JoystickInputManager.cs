@@ -326,6 +326,8 @@ internal class JoystickInputManager : PlatformInputManager
                 if (entry.GetMatchScore(previous) < requiredScore) continue;
                 entry.CopyStateFrom(previous);
                 _registry.Register(entry);
+                // The first match is kept; a later one would give this entry another device's ids.
+                break;
             }
         }
     }
