@@ -337,9 +337,9 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if(joystick == null || joystick.inputManagerId >= 0) continue;
 
             JoystickRegistry.JoystickRecord record = FindRegistryRecord(joystick, list, matchKind);
-            // The loop stops at the first joystick with no record. Joysticks after it in this pass
-            // are left for the next pass or get new IDs.
-            if(record == null) break;
+            // A joystick with no record is left for the next pass or gets a new ID; the ones after
+            // it are still looked up.
+            if(record == null) continue;
             int id = record.InputManagerId;
             if(id < 0) continue;
             // The stored ID collides with one already given out this rebuild, so a fresh ID is
