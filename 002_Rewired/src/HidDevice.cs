@@ -752,19 +752,20 @@ using Rewired.Utils;
         }
 
         /// <summary>
-        /// The sort key is location ID, then logical index, then slot. For example, locations 5 and
-        /// 9 order by location alone. Two devices with location 0 and logical index 0 whose slots
-        /// are 2 and -1 put slot 2 first. The result is 0 whenever the kind of a is None.
+        /// The sort key is location ID, then logical index, then kind, then slot. For example,
+        /// locations 5 and 9 order by location alone. Two devices of one kind with location 0 and
+        /// logical index 0 whose slots are 2 and -1 put slot 2 first. The result is 0 whenever
+        /// both kinds are None.
         /// </summary>
         public static int Compare(HidDevice a, HidDevice b) {
             if(a.LocationId > b.LocationId) return 1;
             if(a.LocationId < b.LocationId) return -1;
             if(a.LogicalIndex > b.LogicalIndex) return 1;
             if(a.LogicalIndex < b.LogicalIndex) return -1;
-            // From here on, both devices share location and logical index. A difference in kind
-            // always returns -1, whichever argument comes first.
+            // From here on, both devices share location and logical index. Of two kinds, the
+            // higher sorts first, so a Steam pad comes before a device of kind None.
+            if(a.ControllerKind != b.ControllerKind) return ((int)b.ControllerKind).CompareTo((int)a.ControllerKind);
             if(a.ControllerKind == HatPart.None) return 0;
-            if(a.ControllerKind != b.ControllerKind) return -1;
             if(a.SlotIndex >= 0 && b.SlotIndex < 0) return -1;
             if(a.SlotIndex < 0 && b.SlotIndex >= 0) return 1;
             return a.SlotIndex.CompareTo(b.SlotIndex);

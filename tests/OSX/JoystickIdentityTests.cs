@@ -2,6 +2,7 @@ extern alias OSX;
 
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Host.Game;
@@ -91,6 +92,27 @@ namespace Tests.OSX {
             // With A gone, the same model under another serial number takes A's ids.
             IList sameModel = Assign(List(), Connect("D"));
             Assert.Equal(new[] { 0, 10 }, new[] { Id(sameModel[0], "inputManagerId"), Id(sameModel[0], "rewiredId") });
+        }
+
+        [Fact]
+        public void Ids_AreRestoredForADeviceBehindANewOne() {
+            Assign(List(), Connect("A"), Connect("B"));
+            // A new model comes first in hardware order; B behind it still gets its ids again.
+            IList again = Assign(List(), Connect("C", 3), Connect("B"));
+            Assert.Equal(new[] { 1, 11 }, new[] { Id(again[1], "inputManagerId"), Id(again[1], "rewiredId") });
+        }
+
+        [Fact]
+        public void Devices_OfTwoKindsSortTheSameInEitherOrder() {
+            // A "GamePad-" and a "StreamingGamePad-" Steam pad on one location and logical index.
+            OSX::HidDevice pad = Gamepad("A"), streaming = Gamepad("B");
+            Wiring.Set(pad, "_controllerKind", OSX::HatPart.First);
+            Wiring.Set(streaming, "_controllerKind", OSX::HatPart.Second);
+            var forward = new List<OSX::HidDevice> { pad, streaming };
+            var backward = new List<OSX::HidDevice> { streaming, pad };
+            forward.Sort(OSX::HidDevice.Compare);
+            backward.Sort(OSX::HidDevice.Compare);
+            Assert.Equal(forward, backward);
         }
     }
 }
