@@ -369,10 +369,12 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     public override void Poll() {
 
         for(int i = 0; i < elements.Count; i++) {
-            int value = device.GetElementValue(elements[i]);
+            HidElement button = elements[i];
+            int value = device.GetElementValue(button);
             // Poll reads every value directly, so the handler receives full state even with no
-            // change events; it must be registered first or this dereferences null.
-            outputReceiver.SetSaturation(this, i, value);
+            // change events; it must be registered first or this dereferences null. Values are
+            // passed on as the change events pass them: scaled or 0/1.
+            outputReceiver.SetSaturation(this, i, button.IsRangeDerived ? ScaleValue(button, value, true) : (value > 0 ? 1 : 0));
         }
         for(int i = 0; i < collections.Count; i++) {
             HidElementCollection collection = collections[i];
