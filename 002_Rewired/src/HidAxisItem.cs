@@ -81,8 +81,8 @@ internal class HidAxisItem : HidReportItem
                 if (IsSigned)
                 {
                     CenterValue = 0;
-                    LogicalMin = num * -1;
-                    LogicalMax = num - 1;
+                    LogicalMin = (num >> 1) * -1;
+                    LogicalMax = (num >> 1) - 1;
                 }
                 else
                 {
