@@ -286,8 +286,11 @@ namespace Evtenix.QuibleSphere
             // be set here.
             Physics.gravity = data.Gravity != 0f ? new Vector3(0f, data.Gravity, 0f) : new Vector3(0f, -9.81f, 0f);
 
-            // Deaths reset here whatever HandleDeaths is.
-            Deaths = 0;
+            // Derived classes may clear HandleDeaths to carry deaths across levels.
+            if (HandleDeaths)
+            {
+                Deaths = 0;
+            }
 
             startJumps = data.StartJumps;
 

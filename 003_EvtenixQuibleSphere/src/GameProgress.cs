@@ -108,8 +108,7 @@ namespace Evtenix.QuibleSphere
 		}
 		
 		/// <summary>
-		/// Deaths has no getter, so the stored death count can be written but not read back through
-		/// this struct.
+		/// Where a saved challenge run goes on: its level, and the time and deaths so far.
 		/// </summary>
 		[Serializable]
 		public struct ChallengeContinue
@@ -153,6 +152,7 @@ namespace Evtenix.QuibleSphere
 
 			public int Deaths
 			{
+				get => m_Deaths;
 				set => m_Deaths = value;
 			}
 			

@@ -65,8 +65,8 @@ namespace Evtenix.QuibleSphere
 					GameProgress.ChallengeContinue challengeContinue = ProgressManager.GetChallengeContinue();
 
 					bool foundContinue = false;
-					// Resumes a saved challenge at the stored level and time; with no match (for
-					// example an empty stored identifier), the challenge starts from its first
+					// Resumes a saved challenge at the stored level, time and deaths; with no match
+					// (for example an empty stored identifier), the challenge starts from its first
 					// level.
 					for (int i = 0; i < m_ChallengeLevels.Length; i++)
 					{
@@ -77,6 +77,7 @@ namespace Evtenix.QuibleSphere
 							CurrentLevelIndex = i;
 							m_CurrentLevelIdentifier = challengeContinue.LevelIdentifier;
 							PlayTime = challengeContinue.Time;
+							Deaths = challengeContinue.Deaths;
 							break;
 						}
 					}

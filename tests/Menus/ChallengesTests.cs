@@ -26,9 +26,13 @@ namespace Tests.Menus {
             OpenChallenges();
             Assert.Contains("ChallengeDifficultyLabel: Difficulty: Easy", Program.Show());
 
-            Run("click Play", "frames 200", "hold W", "frames 250");
-            Assert.Contains("<size=28>Stage 2</size>\\nCheckpoint", Program.Show());
+            // A death on the first level counts on through the second.
+            Run("click Play", "frames 200", "key R", "frames 70", "hold W", "frames 250");
+            string second = Program.Show();
+            Assert.Contains("<size=28>Stage 2</size>\\nCheckpoint", second);
+            Assert.Contains("deaths 1", second);
             Assert.Equal("level_2", ProgressManager.GetChallengeContinue().LevelIdentifier);
+            Assert.Equal(1, ProgressManager.GetChallengeContinue().Deaths);
 
             // The second level's gap needs a jump: the ball is put on its finish once it rolls.
             Run("frames 60");
@@ -38,6 +42,7 @@ namespace Tests.Menus {
             Assert.Contains("Text: Finish Challenge", end);
             Assert.Contains("Title: Speedrunner", end);
             Assert.True(ProgressManager.GetChallengeProgress("speedrun").Finished);
+            Assert.Equal(1, ProgressManager.GetChallengeProgress("speedrun").Deaths);
             Assert.True(ProgressManager.IsAchivemenetUnlocked("ACH_CHALLENGE_SPEEDRUN"));
             Assert.Equal("", ProgressManager.GetChallengeContinue().LevelIdentifier);
         }
@@ -45,7 +50,7 @@ namespace Tests.Menus {
         [Fact]
         public void SavedRun_OffersContinueAndWarnsBeforeStartingOver() {
             UnlockAllLevels();
-            ProgressManager.SetChallengeContinue(Challenge("speedrun"), "level_2", 3f, 0);
+            ProgressManager.SetChallengeContinue(Challenge("speedrun"), "level_2", 3f, 2);
             OpenChallenges();
             string panel = Program.Show();
             Assert.Contains("button ContinueChallengeButton", panel);
@@ -59,7 +64,7 @@ namespace Tests.Menus {
 
             string level = Program.Show();
             Assert.Contains("Scene: Game", level);
-            Assert.Contains("points left 1", level);
+            Assert.Contains("points left 1; jumps 0; deaths 2", level);
         }
 
         [Fact]
