@@ -54,15 +54,16 @@ namespace Evtenix.QuibleSphere
                 m_Renderers[i].material.SetFloat("_Mode", 2);
             }
 
-            // The gib stays visible for 10 s, then fades to alpha 0 over 1 s on unscaled time.
-            DOTween.Sequence().AppendInterval(10).OnComplete(() =>
+            // The gib stays visible for 10 s, then fades to alpha 0 over 1 s on unscaled time. The
+            // wait is listed with the fades, so a reset or a new explosion cancels it too.
+            m_FadeTweens.Add(DOTween.Sequence().AppendInterval(10).OnComplete(() =>
             {
                 for (int i = 0; i < m_Renderers.Length; i++)
                 {
                     Tweener fade = m_Renderers[i].material.DOFade(0, 1).SetUpdate(true);
                     m_FadeTweens.Add(fade);
                 }
-            });
+            }));
         }
 
         public void ResetGib()

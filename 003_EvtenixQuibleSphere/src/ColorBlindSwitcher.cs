@@ -21,9 +21,12 @@ namespace Evtenix.QuibleSphere
 
 		private void OnEnable()
 		{
-			// Captured on every enable before any switch, so the material assigned at that moment
-			// becomes the one restored.
-			m_OriginalMaterial = m_TargetBlock.material;
+			// Captured on the first enable, before any switch, so a later enable while colour-blind
+			// mode is on does not take the colour-blind material for the one restored.
+			if (m_OriginalMaterial == null)
+			{
+				m_OriginalMaterial = m_TargetBlock.material;
+			}
 
 			// Removed again in OnDisable so a destroyed switcher never receives settings events.
 			SettingsManager.OnSettingsChanged += OnSettingsChanged;

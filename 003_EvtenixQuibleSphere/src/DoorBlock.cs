@@ -25,9 +25,8 @@ namespace Evtenix.QuibleSphere
             m_DoorCollider = m_Door.GetComponent<Collider>();
             m_DoorRenderers = m_Door.GetComponentsInChildren<Renderer>();
 
-            // Awake shows the door only when StartToggled, while Initialize and Stop show it only
-            // when not StartToggled.
-            m_Door.gameObject.SetActive(StartToggled);
+            // Like Initialize and Stop, Awake shows the door only when not StartToggled.
+            m_Door.gameObject.SetActive(!StartToggled);
         }
 
         public void OpenDoor()
@@ -102,6 +101,7 @@ namespace Evtenix.QuibleSphere
             }
             else
             {
+                m_DoorCollider.enabled = true;
                 m_Door.gameObject.SetActive(true);
                 m_Door.DOScale(Vector3.one, 0.4f);
             }

@@ -415,21 +415,21 @@ namespace Evtenix.QuibleSphere
         /// </summary>
         public static bool GetMouseButtonInScene(int button)
         {
-            if (EventSystem.current.IsPointerOverGameObject())
+            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject())
                 return false;
             return Input.GetMouseButton(button);
         }
 
         public static bool GetMouseButtonDownInScene(int button)
         {
-            if (EventSystem.current.IsPointerOverGameObject())
+            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject())
                 return false;
             return Input.GetMouseButtonDown(button);
         }
 
         public static bool GetMouseButtonUpInScene(int button)
         {
-            if (EventSystem.current.IsPointerOverGameObject())
+            if (EventSystem.current != null && EventSystem.current.IsPointerOverGameObject())
                 return false;
             return Input.GetMouseButtonUp(button);
         }

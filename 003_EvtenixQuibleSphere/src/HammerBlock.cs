@@ -35,6 +35,8 @@ namespace Evtenix.QuibleSphere
         protected override void OnDisabled()
         {
             UpdateManager.RemoveFixedUpdate(this);
+            Variables.OnToggleChanged -= OnToggleChanged;
+            Variables.OnFloatChanged -= OnFloatChanged;
         }
 
         private void OnToggleChanged(string fieldName, bool value)

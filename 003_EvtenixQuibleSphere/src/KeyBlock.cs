@@ -41,6 +41,10 @@ namespace Evtenix.QuibleSphere
 
             LevelManager.OnObjectDeleted += OnObjectDeleted;
 
+            if (m_Target)
+            {
+                m_Target.OnColorChanged += OnDoorColorChanged;
+            }
         }
 
         protected override void OnDisabled()
@@ -53,6 +57,12 @@ namespace Evtenix.QuibleSphere
             m_Variables.OnObjectChanged -= OnObjectChanged;
 
             LevelManager.OnObjectDeleted -= OnObjectDeleted;
+
+            // A disabled or deleted key no longer follows its target's colour.
+            if (m_Target)
+            {
+                m_Target.OnColorChanged -= OnDoorColorChanged;
+            }
         }
 
         /// <summary>

@@ -217,14 +217,17 @@ namespace Evtenix.QuibleSphere
 			NewLevel();
 
 			// Keeps the counter above the largest saved ID, e.g. saved IDs 3 and 7 leave it at 8,
-			// so objects created later cannot clash.
+			// before any object is created, so objects without a saved ID cannot clash.
 			for (int i = 0; i < data.Objects.Count; i++)
 			{
 				if (data.Objects[i].InstanceID >= m_CurrentInstanceID)
 				{
 					m_CurrentInstanceID = data.Objects[i].InstanceID + 1;
 				}
+			}
 
+			for (int i = 0; i < data.Objects.Count; i++)
+			{
 				// Values are only staged here; ApplyAll runs after every object exists so object
 				// references can resolve.
 				CreateObject(data.Objects[i]);
@@ -264,7 +267,10 @@ namespace Evtenix.QuibleSphere
 				{
 					m_CurrentInstanceID = data.Objects[i].InstanceID + 1;
 				}
+			}
 
+			for (int i = 0; i < data.Objects.Count; i++)
+			{
 				CreateObject(data.Objects[i]);
 			}
 
@@ -550,6 +556,7 @@ namespace Evtenix.QuibleSphere
 			}
 
 			m_ActiveObjects.Remove(go);
+			Objects.Remove(go.InstanceID);
 
 			// Pooled under its object ID for reuse by CreateObject.
 			m_PooledObjects[go.ID].Add(go.gameObject);

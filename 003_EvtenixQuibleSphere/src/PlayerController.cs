@@ -174,13 +174,14 @@ namespace Evtenix.QuibleSphere
 
         }
 
+        /// <summary>
+        /// An ended collision carries no contact points, so any exit counts as leaving the ground;
+        /// ground still touched sets it again on its next stay.
+        /// </summary>
         private void OnCollisionExit(Collision collision)
         {
-            if (IsCollisionBelow(collision))
-            {
-                m_IsGrounded = false;
-                m_AirTime = 0;
-            }
+            m_IsGrounded = false;
+            m_AirTime = 0;
         }
 
         /// <summary>

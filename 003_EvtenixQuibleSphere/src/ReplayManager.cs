@@ -89,6 +89,9 @@ namespace Evtenix.QuibleSphere
 			// Assumes a PlayerController already exists when the start event fires; Update reads
 			// this transform every frame.
 			m_PlayerTransform = FindObjectOfType<PlayerController>().transform;
+			// Each start of the level records anew, so an abandoned attempt is not kept.
+			m_Positions.Clear();
+			m_Rotations.Clear();
 			m_Record = true;
 			m_LevelIndex = levelIndex;
 		}
@@ -97,8 +100,7 @@ namespace Evtenix.QuibleSphere
 		{
 			m_Record = false;
 
-			// Frames recorded before this keep piling up across levels, because only the Replay
-			// constructor empties the stacks.
+			// The Replay constructor empties the stacks.
 			byte[] replayData = FileUtil.ZipString(JsonUtility.ToJson(new Replay(m_Positions, m_Rotations)));
 
 			string replayFolder = Application.dataPath + "/Replays";

@@ -56,6 +56,7 @@ namespace Tests.Editor {
             Assert.Contains("Object 1 spawnpoint at (2.5, 0, 0) turned (0, 90, 0)", Program.Show());
             ClickAt(1200, 540, 2);
             Assert.DoesNotContain("Object 1", Program.Show());
+            Assert.Empty(Evtenix.QuibleSphere.LevelManager.Instance.Objects);
         }
 
         [Fact]

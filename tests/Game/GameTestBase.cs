@@ -44,6 +44,21 @@ namespace Tests.Game {
             Run("wait 0.3", "frames 30", "click PlayButton", "frames 60", "click SelectLevelButton", "frames 30", "click " + levelName, "frames 250");
         }
 
+        /// <summary>A level file in the Custom Levels folder, picked there from the main menu.</summary>
+        protected void PlayCustom(string name, params string[] objects) {
+            Directory.CreateDirectory(Path.Combine(Folder, "Documents"));
+            Directory.CreateDirectory(Evtenix.QuibleSphere.LevelManager.CustomLevelsDirectory);
+            File.WriteAllBytes(Path.Combine(Evtenix.QuibleSphere.LevelManager.CustomLevelsDirectory, name + ".qsl"), Evtenix.QuibleSphere.FileUtil.ZipString("{\"ln\":\"" + name + "\",\"lt\":60,\"o\":[" + string.Join(",", objects) + "]}"));
+            Program.Start("Loading");
+            Run("wait 0.5", "frames 30", "click PlayButton", "frames 60", "click CustomLevelsButton", "frames 60", "click " + name, "frames 250");
+        }
+
+        /// <summary>One object of a level file (iid 0: none saved), unturned, of scale 1, with the object references given.</summary>
+        protected static string Block(string id, int iid, int x, int z, string objectRefs = "") {
+            return "{\"n\":\"" + id + "\",\"id\":\"" + id + "\",\"iid\":" + iid + ",\"p\":{\"x\":" + x + ",\"y\":0,\"z\":" + z + "},\"r\":{\"x\":0,\"y\":0,\"z\":0},\"s\":{\"x\":1,\"y\":1,\"z\":1},"
+                + "\"ff\":[],\"v3\":[],\"of\":[" + objectRefs + "],\"cf\":[],\"tf\":[],\"sf\":[]}";
+        }
+
         protected static string Run(params string[] commands) {
             string last = null;
             foreach(string command in commands) last = Program.Execute(command) ?? last;

@@ -30,6 +30,19 @@ namespace Tests.Play {
         }
 
         [Fact]
+        public void Door_ASecondKeyClosesItAgainSoItBlocks() {
+            PlayCustom("Two Keys", Block("spawnpoint", 1, 0, 0), Block("key", 2, 0, 4, "{\"n\":\"Target\",\"o\":4}"),
+                Block("key", 3, 2, 4, "{\"n\":\"Target\",\"o\":4}"), Block("door", 4, 0, 8));
+            var door = Object.FindObjectOfType<DoorBlock>();
+            Visit(0f, 4f);
+            Run("frames 30");
+            Assert.False(door.Door.GetComponent<Collider>().enabled);
+            Visit(2f, 4f);
+            Run("frames 30");
+            Assert.True(door.Door.gameObject.activeSelf && door.Door.GetComponent<Collider>().enabled);
+        }
+
+        [Fact]
         public void Laser_KillsTheBall() {
             Play("Hazards");
             Run("hold W", "frames 120");

@@ -40,6 +40,14 @@ namespace Tests.Play {
         }
 
         [Fact]
+        public void Replay_KeepsOnlyTheAttemptThatFinished() {
+            NewGame();
+            Run("hold D", "frames 20", "release D", "key Escape", "frames 5", "click RestartButton", "frames 300", "hold W", "frames 400", "release W");
+            byte[] file = File.ReadAllBytes(Path.Combine(Application.dataPath, "Replays", "replay0.json"));
+            Assert.All(JsonUtility.FromJson<ReplayManager.Replay>(FileUtil.UnZipString(file)).Positions, position => Assert.Equal(0f, position.x));
+        }
+
+        [Fact]
         public void BugReport_PausesSubmitsOnlyWithSummaryAndDescriptionAndWritesTheReport() {
             NewGame();
             Run("key F12", "frames 30");

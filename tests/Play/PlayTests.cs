@@ -54,6 +54,22 @@ namespace Tests.Play {
         }
 
         [Fact]
+        public void RollingOffAnEdge_LeavesAJumpOnlyForItsShortAirTime() {
+            Play("First Steps");
+            Player.JumpsAmount = 1;
+            Run("hold D", "frames 30", "release D", "frames 40", "key Space", "frames 2");
+            Assert.Equal(1, Player.JumpsAmount);
+            Assert.True(Player.Controller.Rig.velocity.y < 0f);
+        }
+
+        [Fact]
+        public void CustomLevel_ObjectsWithoutASavedIdLoadBesideSavedIds() {
+            PlayCustom("Old Level", Block("spawnpoint", 0, 0, 0), Block("finish", 1, 0, 4));
+            Assert.Contains("Player: (0.00, 3.50, 0.00)", Program.Show());
+            Assert.Equal(2, LevelManager.Instance.Objects.Count);
+        }
+
+        [Fact]
         public void Timer_StartsAtTheFirstMoveAndPointsLeftGoDown() {
             Play("First Steps");
             Run("frames 60");
