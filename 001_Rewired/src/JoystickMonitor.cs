@@ -107,10 +107,10 @@ internal class JoystickMonitor : IDisposable
         _readFds = EventBufferNative.CreateFdSet();
 
         _timeout = new Rewired.Utils.Classes.Data.NativeBuffer(HidReportDefinitions.TimeValue.Size);
-        _monitor = LibudevBackendRouter.GetDeviceLink(udev, "udev");
+        _monitor = LibudevBackendRouter.CreateMonitor(udev, "udev");
         LibudevBackendRouter.AddMonitorFilter(_monitor, "input", null);
-        LibudevBackendRouter.GetDeviceFlags(_monitor);
-        _monitorFd = LibudevBackendRouter.GetDeviceAction(_monitor);
+        LibudevBackendRouter.EnableMonitorReceiving(_monitor);
+        _monitorFd = LibudevBackendRouter.GetMonitorFd(_monitor);
     }
 
     /// <summary>
@@ -127,23 +127,23 @@ internal class JoystickMonitor : IDisposable
 
         try
         {
-            enumerator = LibudevBackendRouter.GetParentDevice(udev);
+            enumerator = LibudevBackendRouter.CreateEnumerator(udev);
 
-            LibudevBackendRouter.SetSysattrValue(enumerator, "input");
-            LibudevBackendRouter.GetSysattrValue(enumerator, "event*");
-            LibudevBackendRouter.GetDevnum(enumerator);
+            LibudevBackendRouter.AddMatchSubsystem(enumerator, "input");
+            LibudevBackendRouter.AddMatchSysname(enumerator, "event*");
+            LibudevBackendRouter.ScanDevices(enumerator);
 
-            IntPtr entry = LibudevBackendRouter.GetDeviceFileHandle(enumerator);
+            IntPtr entry = LibudevBackendRouter.GetFirstListEntry(enumerator);
 
             while (entry != IntPtr.Zero)
             {
-                string path = (string)LibudevBackendRouter.GetDeviceNodeInfo(entry);
+                string path = (string)LibudevBackendRouter.GetListEntryName(entry);
 
                 IntPtr device = IntPtr.Zero;
 
                 try
                 {
-                    device = LibudevBackendRouter.GetDeviceByName(udev, path);
+                    device = LibudevBackendRouter.GetDeviceFromSyspath(udev, path);
 
                     // A continue inside this try still runs the finally block, which releases the
                     // device and advances the entry; without that advance the loop would never
@@ -151,12 +151,12 @@ internal class JoystickMonitor : IDisposable
                     if (device == IntPtr.Zero)
                         continue;
 
-                    IntPtr inputDevice = LibudevBackendRouter.GetNextListEntry(device);
+                    IntPtr inputDevice = LibudevBackendRouter.GetParentDevice(device);
 
                     if (inputDevice == IntPtr.Zero)
                         continue;
 
-                    Utf8Pointer sysName = LibudevBackendRouter.GetDeviceNode(inputDevice);
+                    Utf8Pointer sysName = LibudevBackendRouter.GetDeviceSysname(inputDevice);
                     string sysNameString = sysName.ToString();
 
                     if (!sysNameString.StartsWith("input"))
@@ -172,7 +172,7 @@ internal class JoystickMonitor : IDisposable
                     // USB descriptor strings are not.
                     info.IsJoystick = bluetoothLink != IntPtr.Zero;
 
-                    info.DisplayName = (string)LibudevBackendRouter.GetEntryPath(inputDevice);
+                    info.DisplayName = (string)LibudevBackendRouter.GetDeviceSyspath(inputDevice);
 
                     info.ProductName = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "name"));
 
@@ -236,15 +236,15 @@ internal class JoystickMonitor : IDisposable
                     info.Names.Snd = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "capabilities/snd");
                     info.Names.Sw = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "capabilities/sw");
 
-                    info.Manufacturer = (string)LibudevBackendRouter.GetEntryPath(device);
-                    info.Suffix = (string)LibudevBackendRouter.GetDeviceNode(device);
+                    info.Manufacturer = (string)LibudevBackendRouter.GetDeviceSyspath(device);
+                    info.Suffix = (string)LibudevBackendRouter.GetDeviceSysname(device);
 
-                    info.Category = (string)LibudevBackendRouter.GetDeviceTag(device);
-                    info.Label = (string)LibudevBackendRouter.GetDeviceDriver(device);
+                    info.Category = (string)LibudevBackendRouter.GetDeviceSysnum(device);
+                    info.Label = (string)LibudevBackendRouter.GetDeviceNode(device);
 
-                    info.BaseKey = (string)LibudevBackendRouter.GetDeviceDriver(device);
-                    info.Tag = (string)LibudevBackendRouter.GetEntryDevtype(device);
-                    info.IsVirtual = LibudevBackendRouter.GetDeviceMajor(device) == 1;
+                    info.BaseKey = (string)LibudevBackendRouter.GetDeviceNode(device);
+                    info.Tag = (string)LibudevBackendRouter.GetDeviceDevtype(device);
+                    info.IsVirtual = LibudevBackendRouter.GetDeviceIsInitialized(device) == 1;
 
                     info.ComputeInstanceGuid();
                 }
@@ -253,7 +253,7 @@ internal class JoystickMonitor : IDisposable
                     if (device != IntPtr.Zero)
                         LibudevBackendRouter.ReleaseDevice(device);
 
-                    entry = LibudevBackendRouter.OpenDeviceHandle(entry);
+                    entry = LibudevBackendRouter.GetNextListEntry(entry);
                 }
             }
         }
@@ -263,7 +263,7 @@ internal class JoystickMonitor : IDisposable
         finally
         {
             if (enumerator != IntPtr.Zero)
-                LibudevBackendRouter.RetainContext(enumerator);
+                LibudevBackendRouter.ReleaseEnumerator(enumerator);
         }
 
         UpdateDevices(deviceInfos);
@@ -428,15 +428,15 @@ internal class JoystickMonitor : IDisposable
             // yields no device.
             while (EventBufferNative.Select(fd + 1, _readFds, IntPtr.Zero, IntPtr.Zero, _timeout) >= 0 && EventBufferNative.IsInFdSet(fd, _readFds))
             {
-                device = LibudevBackendRouter.GetDeviceContext(monitor);
+                device = LibudevBackendRouter.ReceiveMonitorDevice(monitor);
 
                 if (device == IntPtr.Zero)
                     break;
 
-                DeviceEventInfo eventInfo = new DeviceEventInfo((string)LibudevBackendRouter.GetDeviceDriver(device),
-                    (string)LibudevBackendRouter.GetEntryValue(device),
-                    (string)LibudevBackendRouter.GetEntryDevtype(device),
-                    (string)LibudevBackendRouter.GetDeviceSubsystem(device)
+                DeviceEventInfo eventInfo = new DeviceEventInfo((string)LibudevBackendRouter.GetDeviceNode(device),
+                    (string)LibudevBackendRouter.GetDeviceSubsystem(device),
+                    (string)LibudevBackendRouter.GetDeviceDevtype(device),
+                    (string)LibudevBackendRouter.GetDeviceAction(device)
                 );
 
                 _pendingEvents.Enqueue(eventInfo);

@@ -88,84 +88,84 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static void RetainContext(IntPtr handle) {
+    public static void ReleaseEnumerator(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                LinkedLibudevBinding.RetainContext(handle);
+                LinkedLibudevBinding.ReleaseEnumerator(handle);
                 break;
             case BackendKind.Probed:
-                ProbedLibudevBinding.RetainContext(handle);
+                ProbedLibudevBinding.ReleaseEnumerator(handle);
                 break;
             case BackendKind.Dlopen:
-                DlopenLibudevBinding.RetainContext(handle);
+                DlopenLibudevBinding.ReleaseEnumerator(handle);
                 break;
         }
     }
 
     /// <summary>
-    /// Gets the device's parent, if it exists.
+    /// Creates a device enumerator. Returns IntPtr.Zero on failure.
     /// </summary>
-    public static IntPtr GetParentDevice(IntPtr handle) {
+    public static IntPtr CreateEnumerator(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetParentDevice(handle);
+                return LinkedLibudevBinding.CreateEnumerator(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetParentDevice(handle);
+                return ProbedLibudevBinding.CreateEnumerator(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetParentDevice(handle);
+                return DlopenLibudevBinding.CreateEnumerator(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static int SetSysattrValue(IntPtr handle, string name) {
+    public static int AddMatchSubsystem(IntPtr handle, string name) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.SetSysattrValue(handle, name);
+                return LinkedLibudevBinding.AddMatchSubsystem(handle, name);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.SetSysattrValue(handle, name);
+                return ProbedLibudevBinding.AddMatchSubsystem(handle, name);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.SetSysattrValue(handle, name);
+                return DlopenLibudevBinding.AddMatchSubsystem(handle, name);
             default:
                 // -1 is the fallback for every int-returning member when no binding was found.
                 return -1;
         }
     }
 
-    public static int GetSysattrValue(IntPtr handle, string name) {
+    public static int AddMatchSysname(IntPtr handle, string name) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetSysattrValue(handle, name);
+                return LinkedLibudevBinding.AddMatchSysname(handle, name);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetSysattrValue(handle, name);
+                return ProbedLibudevBinding.AddMatchSysname(handle, name);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetSysattrValue(handle, name);
+                return DlopenLibudevBinding.AddMatchSysname(handle, name);
             default:
                 return -1;
         }
     }
 
-    public static int GetDevnum(IntPtr handle) {
+    public static int ScanDevices(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDevnum(handle);
+                return LinkedLibudevBinding.ScanDevices(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDevnum(handle);
+                return ProbedLibudevBinding.ScanDevices(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDevnum(handle);
+                return DlopenLibudevBinding.ScanDevices(handle);
             default:
                 return -1;
         }
     }
 
-    public static IntPtr GetDeviceFileHandle(IntPtr handle) {
+    public static IntPtr GetFirstListEntry(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceFileHandle(handle);
+                return LinkedLibudevBinding.GetFirstListEntry(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceFileHandle(handle);
+                return ProbedLibudevBinding.GetFirstListEntry(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceFileHandle(handle);
+                return DlopenLibudevBinding.GetFirstListEntry(handle);
             default:
                 return IntPtr.Zero;
         }
@@ -188,46 +188,46 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static IntPtr GetDeviceByName(IntPtr handle, string name) {
+    public static IntPtr GetDeviceFromSyspath(IntPtr handle, string name) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceByName(handle, name);
+                return LinkedLibudevBinding.GetDeviceFromSyspath(handle, name);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceByName(handle, name);
+                return ProbedLibudevBinding.GetDeviceFromSyspath(handle, name);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceByName(handle, name);
+                return DlopenLibudevBinding.GetDeviceFromSyspath(handle, name);
             default:
                 return IntPtr.Zero;
         }
     }
 
     /// <summary>
-    /// Gets an iterator's pointer to the next device, or returns IntPtr.Zero if missing.
+    /// Gets the device's parent, or returns IntPtr.Zero if missing.
     /// </summary>
-    public static IntPtr GetNextListEntry(IntPtr handle) {
+    public static IntPtr GetParentDevice(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetNextListEntry(handle);
+                return LinkedLibudevBinding.GetParentDevice(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetNextListEntry(handle);
+                return ProbedLibudevBinding.GetParentDevice(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetNextListEntry(handle);
+                return DlopenLibudevBinding.GetParentDevice(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
     /// <summary>
-    /// Attempts to find a udev device of a given subsystem and of a specific type, if no type is
-    /// specified, the first device found will be returned.
+    /// Attempts to find a parent of the device of a given subsystem and of a specific type, if no
+    /// type is specified, the first parent of that subsystem will be returned.
     /// </summary>
     public static IntPtr FindDeviceBySubsystem(IntPtr handle, string subsystem, string type) {
         return FindDeviceBySubsystemCore(handle, subsystem, type);
     }
 
     private static IntPtr FindDeviceBySubsystemCore(IntPtr handle, string subsystem, string type) {
-        // A zero list handle returns IntPtr.Zero before the subsystem is checked. A blank
-        // subsystem therefore throws only when a real list is given.
+        // A zero device returns IntPtr.Zero before the subsystem is checked. A blank subsystem
+        // therefore throws only when a real device is given.
         if (handle == IntPtr.Zero) return IntPtr.Zero;
         if (String.IsNullOrEmpty(subsystem)) {
             // Both null and "" throw here. The exception is raised before the try blocks below, so
@@ -235,48 +235,46 @@ internal static class LibudevBackendRouter {
             throw new ArgumentNullException("subsystem cannot be blank.");
         }
 
-        // A failure while advancing the iterator ends the search, and IntPtr.Zero is returned as
+        // A failure while moving to the next parent ends the search, and IntPtr.Zero is returned as
         // if nothing matched.
         try {
-            var list = handle;
-            // The handle passed in is treated as the first list entry and is never examined
-            // itself. The loop advances before each check, so the first entry looked at is the one
-            // after it. The walk ends when the next entry is IntPtr.Zero.
-            while ((list = GetNextListEntry(list)) != IntPtr.Zero) {
-                // A failure while reading one entry skips only that entry. The walk goes on with
+            var parent = handle;
+            // The device passed in is never examined itself. The loop moves up before each check,
+            // so the first device looked at is its parent. The walk ends when there is no parent.
+            while ((parent = GetParentDevice(parent)) != IntPtr.Zero) {
+                // A failure while reading one parent skips only that parent. The walk goes on with
                 // the next one.
                 try {
                     string str;
-                    // The entry value is taken to be the subsystem name. The result is cast to
-                    // string, so an entry whose value is empty or null is skipped rather than
-                    // compared.
-                    str = (string) GetEntryValue(list);
+                    // The result is cast to string, so a parent whose subsystem is empty or null is
+                    // skipped rather than compared.
+                    str = (string) GetDeviceSubsystem(parent);
                     if (String.IsNullOrEmpty(str)) continue;
                     // The subsystem comparison ignores case and is ordinal. For example, "INPUT"
                     // matches "input".
                     if (!subsystem.Equals(str, StringComparison.OrdinalIgnoreCase)) continue;
-                    // With no type given, the first entry whose subsystem matches is returned, and
+                    // With no type given, the first parent whose subsystem matches is returned, and
                     // its devtype is not read.
-                    if (String.IsNullOrEmpty(type)) return list;
-                    str = (string) GetEntryDevtype(list);
+                    if (String.IsNullOrEmpty(type)) return parent;
+                    str = (string) GetDeviceDevtype(parent);
                     // A devtype that comes back null does not match any non-empty type, so the
                     // walk continues.
                     if (!type.Equals(str, StringComparison.OrdinalIgnoreCase)) continue;
-                    return list;
+                    return parent;
                 } catch { } // empty catch required
             }
         } catch { } // empty catch required
         return IntPtr.Zero;
     }
 
-    public static Utf8Pointer GetEntryValue(IntPtr handle) {
+    public static Utf8Pointer GetDeviceSubsystem(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetEntryValue(handle);
+                return LinkedLibudevBinding.GetDeviceSubsystem(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetEntryValue(handle);
+                return ProbedLibudevBinding.GetDeviceSubsystem(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetEntryValue(handle);
+                return DlopenLibudevBinding.GetDeviceSubsystem(handle);
             default:
                 // default(Utf8Pointer) is what callers receive under None.
                 // FindDeviceBySubsystemCore casts this value to string and then treats null or
@@ -285,27 +283,53 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static Utf8Pointer GetEntryDevtype(IntPtr handle) {
+    public static Utf8Pointer GetDeviceDevtype(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetEntryDevtype(handle);
+                return LinkedLibudevBinding.GetDeviceDevtype(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetEntryDevtype(handle);
+                return ProbedLibudevBinding.GetDeviceDevtype(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetEntryDevtype(handle);
+                return DlopenLibudevBinding.GetDeviceDevtype(handle);
             default:
                 return default(Utf8Pointer);
         }
     }
 
-    public static Utf8Pointer GetEntryPath(IntPtr handle) {
+    public static Utf8Pointer GetDeviceSyspath(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetEntryPath(handle);
+                return LinkedLibudevBinding.GetDeviceSyspath(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetEntryPath(handle);
+                return ProbedLibudevBinding.GetDeviceSyspath(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetEntryPath(handle);
+                return DlopenLibudevBinding.GetDeviceSyspath(handle);
+            default:
+                return default(Utf8Pointer);
+        }
+    }
+
+    public static Utf8Pointer GetDeviceSysname(IntPtr handle) {
+        switch (_version) {
+            case BackendKind.Linked:
+                return LinkedLibudevBinding.GetDeviceSysname(handle);
+            case BackendKind.Probed:
+                return ProbedLibudevBinding.GetDeviceSysname(handle);
+            case BackendKind.Dlopen:
+                return DlopenLibudevBinding.GetDeviceSysname(handle);
+            default:
+                return default(Utf8Pointer);
+        }
+    }
+
+    public static Utf8Pointer GetDeviceSysnum(IntPtr handle) {
+        switch (_version) {
+            case BackendKind.Linked:
+                return LinkedLibudevBinding.GetDeviceSysnum(handle);
+            case BackendKind.Probed:
+                return ProbedLibudevBinding.GetDeviceSysnum(handle);
+            case BackendKind.Dlopen:
+                return DlopenLibudevBinding.GetDeviceSysnum(handle);
             default:
                 return default(Utf8Pointer);
         }
@@ -324,40 +348,14 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static Utf8Pointer GetDeviceTag(IntPtr handle) {
+    public static int GetDeviceIsInitialized(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceTag(handle);
+                return LinkedLibudevBinding.GetDeviceIsInitialized(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceTag(handle);
+                return ProbedLibudevBinding.GetDeviceIsInitialized(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceTag(handle);
-            default:
-                return default(Utf8Pointer);
-        }
-    }
-
-    public static Utf8Pointer GetDeviceDriver(IntPtr handle) {
-        switch (_version) {
-            case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceDriver(handle);
-            case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceDriver(handle);
-            case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceDriver(handle);
-            default:
-                return default(Utf8Pointer);
-        }
-    }
-
-    public static int GetDeviceMajor(IntPtr handle) {
-        switch (_version) {
-            case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceMajor(handle);
-            case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceMajor(handle);
-            case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceMajor(handle);
+                return DlopenLibudevBinding.GetDeviceIsInitialized(handle);
             default:
                 return -1;
         }
@@ -377,16 +375,16 @@ internal static class LibudevBackendRouter {
     }
 
     /// <summary>
-    /// Gets the device's subsystem, for comparison.
+    /// Gets what happened to a device the monitor received, such as "add" or "remove".
     /// </summary>
-    public static Utf8Pointer GetDeviceSubsystem(IntPtr handle) {
+    public static Utf8Pointer GetDeviceAction(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceSubsystem(handle);
+                return LinkedLibudevBinding.GetDeviceAction(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceSubsystem(handle);
+                return ProbedLibudevBinding.GetDeviceAction(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceSubsystem(handle);
+                return DlopenLibudevBinding.GetDeviceAction(handle);
             default:
                 return default(Utf8Pointer);
         }
@@ -405,40 +403,40 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static IntPtr OpenDeviceHandle(IntPtr handle) {
+    public static IntPtr GetNextListEntry(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.OpenDeviceHandle(handle);
+                return LinkedLibudevBinding.GetNextListEntry(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.OpenDeviceHandle(handle);
+                return ProbedLibudevBinding.GetNextListEntry(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.OpenDeviceHandle(handle);
+                return DlopenLibudevBinding.GetNextListEntry(handle);
             default:
                 return IntPtr.Zero;
         }
     }
 
-    public static Utf8Pointer GetDeviceNodeInfo(IntPtr handle) {
+    public static Utf8Pointer GetListEntryName(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceNodeInfo(handle);
+                return LinkedLibudevBinding.GetListEntryName(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceNodeInfo(handle);
+                return ProbedLibudevBinding.GetListEntryName(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceNodeInfo(handle);
+                return DlopenLibudevBinding.GetListEntryName(handle);
             default:
                 return default(Utf8Pointer);
         }
     }
 
-    public static IntPtr GetDeviceLink(IntPtr handle, string name) {
+    public static IntPtr CreateMonitor(IntPtr handle, string name) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceLink(handle, name);
+                return LinkedLibudevBinding.CreateMonitor(handle, name);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceLink(handle, name);
+                return ProbedLibudevBinding.CreateMonitor(handle, name);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceLink(handle, name);
+                return DlopenLibudevBinding.CreateMonitor(handle, name);
             default:
                 return IntPtr.Zero;
         }
@@ -457,40 +455,40 @@ internal static class LibudevBackendRouter {
         }
     }
 
-    public static int GetDeviceFlags(IntPtr handle) {
+    public static int EnableMonitorReceiving(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceFlags(handle);
+                return LinkedLibudevBinding.EnableMonitorReceiving(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceFlags(handle);
+                return ProbedLibudevBinding.EnableMonitorReceiving(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceFlags(handle);
+                return DlopenLibudevBinding.EnableMonitorReceiving(handle);
             default:
                 return -1;
         }
     }
 
-    public static int GetDeviceAction(IntPtr handle) {
+    public static int GetMonitorFd(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceAction(handle);
+                return LinkedLibudevBinding.GetMonitorFd(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceAction(handle);
+                return ProbedLibudevBinding.GetMonitorFd(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceAction(handle);
+                return DlopenLibudevBinding.GetMonitorFd(handle);
             default:
                 return -1;
         }
     }
 
-    public static IntPtr GetDeviceContext(IntPtr handle) {
+    public static IntPtr ReceiveMonitorDevice(IntPtr handle) {
         switch (_version) {
             case BackendKind.Linked:
-                return LinkedLibudevBinding.GetDeviceContext(handle);
+                return LinkedLibudevBinding.ReceiveMonitorDevice(handle);
             case BackendKind.Probed:
-                return ProbedLibudevBinding.GetDeviceContext(handle);
+                return ProbedLibudevBinding.ReceiveMonitorDevice(handle);
             case BackendKind.Dlopen:
-                return DlopenLibudevBinding.GetDeviceContext(handle);
+                return DlopenLibudevBinding.ReceiveMonitorDevice(handle);
             default:
                 return IntPtr.Zero;
         }

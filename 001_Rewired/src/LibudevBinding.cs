@@ -39,7 +39,7 @@ internal struct ProbedLibudev : ILibudevLocator {
 
 /// <summary>
 /// The libudev calls that LibudevBackendRouter makes, imported from the library the plug-in is
-/// linked against, under the router's names; each throws DllNotFoundException when that library
+/// linked against; each throws DllNotFoundException when that library
 /// is missing. LibudevBinding makes the same calls on a library opened at run time.
 /// </summary>
 internal static class LinkedLibudevBinding {
@@ -48,39 +48,38 @@ internal static class LinkedLibudevBinding {
 
     [DllImport(Library, EntryPoint = "udev_new")] public static extern IntPtr CreateContext();
     [DllImport(Library, EntryPoint = "udev_unref")] public static extern IntPtr ReleaseContext(IntPtr udev);
-    [DllImport(Library, EntryPoint = "udev_enumerate_new")] public static extern IntPtr GetParentDevice(IntPtr udev);
-    [DllImport(Library, EntryPoint = "udev_enumerate_unref")] public static extern IntPtr RetainContext(IntPtr enumerator);
-    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem")] public static extern int SetSysattrValue(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string subsystem);
-    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname")] public static extern int GetSysattrValue(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string sysname);
-    [DllImport(Library, EntryPoint = "udev_enumerate_scan_devices")] public static extern int GetDevnum(IntPtr enumerator);
-    [DllImport(Library, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetDeviceFileHandle(IntPtr enumerator);
-    [DllImport(Library, EntryPoint = "udev_list_entry_get_name")] public static extern Utf8Pointer GetDeviceNodeInfo(IntPtr entry);
-    [DllImport(Library, EntryPoint = "udev_list_entry_get_next")] public static extern IntPtr OpenDeviceHandle(IntPtr entry);
-    [DllImport(Library, EntryPoint = "udev_device_new_from_syspath")] public static extern IntPtr GetDeviceByName(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string syspath);
+    [DllImport(Library, EntryPoint = "udev_enumerate_new")] public static extern IntPtr CreateEnumerator(IntPtr udev);
+    [DllImport(Library, EntryPoint = "udev_enumerate_unref")] public static extern IntPtr ReleaseEnumerator(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_subsystem")] public static extern int AddMatchSubsystem(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string subsystem);
+    [DllImport(Library, EntryPoint = "udev_enumerate_add_match_sysname")] public static extern int AddMatchSysname(IntPtr enumerator, [MarshalAs(UnmanagedType.LPUTF8Str)] string sysname);
+    [DllImport(Library, EntryPoint = "udev_enumerate_scan_devices")] public static extern int ScanDevices(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_enumerate_get_list_entry")] public static extern IntPtr GetFirstListEntry(IntPtr enumerator);
+    [DllImport(Library, EntryPoint = "udev_list_entry_get_name")] public static extern Utf8Pointer GetListEntryName(IntPtr entry);
+    [DllImport(Library, EntryPoint = "udev_list_entry_get_next")] public static extern IntPtr GetNextListEntry(IntPtr entry);
+    [DllImport(Library, EntryPoint = "udev_device_new_from_syspath")] public static extern IntPtr GetDeviceFromSyspath(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string syspath);
     [DllImport(Library, EntryPoint = "udev_device_unref")] public static extern IntPtr ReleaseDevice(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetNextListEntry(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8Pointer GetEntryValue(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_devtype")] public static extern Utf8Pointer GetEntryDevtype(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_syspath")] public static extern Utf8Pointer GetEntryPath(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_sysname")] public static extern Utf8Pointer GetDeviceNode(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_sysnum")] public static extern Utf8Pointer GetDeviceTag(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_devnode")] public static extern Utf8Pointer GetDeviceDriver(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_action")] public static extern Utf8Pointer GetDeviceSubsystem(IntPtr device);
-    [DllImport(Library, EntryPoint = "udev_device_get_is_initialized")] public static extern int GetDeviceMajor(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_parent")] public static extern IntPtr GetParentDevice(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_subsystem")] public static extern Utf8Pointer GetDeviceSubsystem(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_devtype")] public static extern Utf8Pointer GetDeviceDevtype(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_syspath")] public static extern Utf8Pointer GetDeviceSyspath(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_sysname")] public static extern Utf8Pointer GetDeviceSysname(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_sysnum")] public static extern Utf8Pointer GetDeviceSysnum(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_devnode")] public static extern Utf8Pointer GetDeviceNode(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_action")] public static extern Utf8Pointer GetDeviceAction(IntPtr device);
+    [DllImport(Library, EntryPoint = "udev_device_get_is_initialized")] public static extern int GetDeviceIsInitialized(IntPtr device);
     [DllImport(Library, EntryPoint = "udev_device_get_property_value")] public static extern Utf8Pointer GetDeviceProperty(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
     [DllImport(Library, EntryPoint = "udev_device_get_sysattr_value")] public static extern Utf8Pointer GetDeviceAttribute(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
     [DllImport(Library, EntryPoint = "udev_device_set_sysattr_value")] public static extern int SetDeviceAttributeValue(IntPtr device, [MarshalAs(UnmanagedType.LPUTF8Str)] string name, [MarshalAs(UnmanagedType.LPUTF8Str)] string value);
-    [DllImport(Library, EntryPoint = "udev_monitor_new_from_netlink")] public static extern IntPtr GetDeviceLink(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
+    [DllImport(Library, EntryPoint = "udev_monitor_new_from_netlink")] public static extern IntPtr CreateMonitor(IntPtr udev, [MarshalAs(UnmanagedType.LPUTF8Str)] string name);
     [DllImport(Library, EntryPoint = "udev_monitor_filter_add_match_subsystem_devtype")] public static extern int AddMonitorFilter(IntPtr monitor, [MarshalAs(UnmanagedType.LPUTF8Str)] string subsystem, [MarshalAs(UnmanagedType.LPUTF8Str)] string devtype);
-    [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving")] public static extern int GetDeviceFlags(IntPtr monitor);
-    [DllImport(Library, EntryPoint = "udev_monitor_get_fd")] public static extern int GetDeviceAction(IntPtr monitor);
-    [DllImport(Library, EntryPoint = "udev_monitor_receive_device")] public static extern IntPtr GetDeviceContext(IntPtr monitor);
+    [DllImport(Library, EntryPoint = "udev_monitor_enable_receiving")] public static extern int EnableMonitorReceiving(IntPtr monitor);
+    [DllImport(Library, EntryPoint = "udev_monitor_get_fd")] public static extern int GetMonitorFd(IntPtr monitor);
+    [DllImport(Library, EntryPoint = "udev_monitor_receive_device")] public static extern IntPtr ReceiveMonitorDevice(IntPtr monitor);
 }
 
 /// <summary>
 /// The libudev calls that LibudevBackendRouter makes, for a library a locator finds and opens at
-/// run time. Each member wraps the udev function its callers need, whatever the router calls it
-/// (the router's names are kept; LinkedLibudevBinding declares the same calls). The type
+/// run time (LinkedLibudevBinding declares the same calls). The type
 /// initializer opens the library, so every call throws when it can't be used.
 /// </summary>
 internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, ILibudevLocator {
@@ -132,35 +131,35 @@ internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, I
     #region Enumerator
 
     /// <summary>udev_enumerate_new</summary>
-    public static IntPtr GetParentDevice(IntPtr udev) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_new)(udev); }
+    public static IntPtr CreateEnumerator(IntPtr udev) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_new)(udev); }
 
     /// <summary>udev_enumerate_unref</summary>
-    public static void RetainContext(IntPtr enumerator) { ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_unref)(enumerator); }
+    public static void ReleaseEnumerator(IntPtr enumerator) { ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_unref)(enumerator); }
 
     /// <summary>udev_enumerate_add_match_subsystem</summary>
-    public static int SetSysattrValue(IntPtr enumerator, string subsystem) { return CallWithString(_enumerate_add_match_subsystem, enumerator, subsystem); }
+    public static int AddMatchSubsystem(IntPtr enumerator, string subsystem) { return CallWithString(_enumerate_add_match_subsystem, enumerator, subsystem); }
 
     /// <summary>udev_enumerate_add_match_sysname</summary>
-    public static int GetSysattrValue(IntPtr enumerator, string sysname) { return CallWithString(_enumerate_add_match_sysname, enumerator, sysname); }
+    public static int AddMatchSysname(IntPtr enumerator, string sysname) { return CallWithString(_enumerate_add_match_sysname, enumerator, sysname); }
 
     /// <summary>udev_enumerate_scan_devices</summary>
-    public static int GetDevnum(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, int>)_enumerate_scan_devices)(enumerator); }
+    public static int ScanDevices(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, int>)_enumerate_scan_devices)(enumerator); }
 
     /// <summary>udev_enumerate_get_list_entry</summary>
-    public static IntPtr GetDeviceFileHandle(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_get_list_entry)(enumerator); }
+    public static IntPtr GetFirstListEntry(IntPtr enumerator) { return ((delegate* unmanaged<IntPtr, IntPtr>)_enumerate_get_list_entry)(enumerator); }
 
     /// <summary>udev_list_entry_get_name: the device's syspath</summary>
-    public static Utf8Pointer GetDeviceNodeInfo(IntPtr entry) { return ((delegate* unmanaged<IntPtr, void*>)_list_entry_get_name)(entry); }
+    public static Utf8Pointer GetListEntryName(IntPtr entry) { return ((delegate* unmanaged<IntPtr, void*>)_list_entry_get_name)(entry); }
 
     /// <summary>udev_list_entry_get_next</summary>
-    public static IntPtr OpenDeviceHandle(IntPtr entry) { return ((delegate* unmanaged<IntPtr, IntPtr>)_list_entry_get_next)(entry); }
+    public static IntPtr GetNextListEntry(IntPtr entry) { return ((delegate* unmanaged<IntPtr, IntPtr>)_list_entry_get_next)(entry); }
 
     #endregion
 
     #region Device
 
     /// <summary>udev_device_new_from_syspath</summary>
-    public static IntPtr GetDeviceByName(IntPtr udev, string syspath) {
+    public static IntPtr GetDeviceFromSyspath(IntPtr udev, string syspath) {
         IntPtr text = Marshal.StringToCoTaskMemUTF8(syspath);
         try {
             return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr>)_device_new_from_syspath)(udev, text);
@@ -173,31 +172,31 @@ internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, I
     public static void ReleaseDevice(IntPtr device) { ((delegate* unmanaged<IntPtr, IntPtr>)_device_unref)(device); }
 
     /// <summary>udev_device_get_parent: borrowed from the child, never released</summary>
-    public static IntPtr GetNextListEntry(IntPtr device) { return ((delegate* unmanaged<IntPtr, IntPtr>)_device_get_parent)(device); }
+    public static IntPtr GetParentDevice(IntPtr device) { return ((delegate* unmanaged<IntPtr, IntPtr>)_device_get_parent)(device); }
 
     /// <summary>udev_device_get_subsystem</summary>
-    public static Utf8Pointer GetEntryValue(IntPtr device) { return GetString(_device_get_subsystem, device); }
+    public static Utf8Pointer GetDeviceSubsystem(IntPtr device) { return GetString(_device_get_subsystem, device); }
 
     /// <summary>udev_device_get_devtype</summary>
-    public static Utf8Pointer GetEntryDevtype(IntPtr device) { return GetString(_device_get_devtype, device); }
+    public static Utf8Pointer GetDeviceDevtype(IntPtr device) { return GetString(_device_get_devtype, device); }
 
     /// <summary>udev_device_get_syspath</summary>
-    public static Utf8Pointer GetEntryPath(IntPtr device) { return GetString(_device_get_syspath, device); }
+    public static Utf8Pointer GetDeviceSyspath(IntPtr device) { return GetString(_device_get_syspath, device); }
 
     /// <summary>udev_device_get_sysname</summary>
-    public static Utf8Pointer GetDeviceNode(IntPtr device) { return GetString(_device_get_sysname, device); }
+    public static Utf8Pointer GetDeviceSysname(IntPtr device) { return GetString(_device_get_sysname, device); }
 
     /// <summary>udev_device_get_sysnum</summary>
-    public static Utf8Pointer GetDeviceTag(IntPtr device) { return GetString(_device_get_sysnum, device); }
+    public static Utf8Pointer GetDeviceSysnum(IntPtr device) { return GetString(_device_get_sysnum, device); }
 
     /// <summary>udev_device_get_devnode: the path to open, such as /dev/input/event0</summary>
-    public static Utf8Pointer GetDeviceDriver(IntPtr device) { return GetString(_device_get_devnode, device); }
+    public static Utf8Pointer GetDeviceNode(IntPtr device) { return GetString(_device_get_devnode, device); }
 
     /// <summary>udev_device_get_action: "add" or "remove" for a monitor's device</summary>
-    public static Utf8Pointer GetDeviceSubsystem(IntPtr device) { return GetString(_device_get_action, device); }
+    public static Utf8Pointer GetDeviceAction(IntPtr device) { return GetString(_device_get_action, device); }
 
     /// <summary>udev_device_get_is_initialized</summary>
-    public static int GetDeviceMajor(IntPtr device) { return ((delegate* unmanaged<IntPtr, int>)_device_get_is_initialized)(device); }
+    public static int GetDeviceIsInitialized(IntPtr device) { return ((delegate* unmanaged<IntPtr, int>)_device_get_is_initialized)(device); }
 
     /// <summary>udev_device_get_property_value</summary>
     public static Utf8Pointer GetDeviceProperty(IntPtr device, string name) { return GetString(_device_get_property_value, device, name); }
@@ -222,7 +221,7 @@ internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, I
     #region Monitor
 
     /// <summary>udev_monitor_new_from_netlink</summary>
-    public static IntPtr GetDeviceLink(IntPtr udev, string name) {
+    public static IntPtr CreateMonitor(IntPtr udev, string name) {
         IntPtr text = Marshal.StringToCoTaskMemUTF8(name);
         try {
             return ((delegate* unmanaged<IntPtr, IntPtr, IntPtr>)_monitor_new_from_netlink)(udev, text);
@@ -244,13 +243,13 @@ internal static unsafe class LibudevBinding<TLocator> where TLocator : struct, I
     }
 
     /// <summary>udev_monitor_enable_receiving</summary>
-    public static int GetDeviceFlags(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_enable_receiving)(monitor); }
+    public static int EnableMonitorReceiving(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_enable_receiving)(monitor); }
 
     /// <summary>udev_monitor_get_fd</summary>
-    public static int GetDeviceAction(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_get_fd)(monitor); }
+    public static int GetMonitorFd(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, int>)_monitor_get_fd)(monitor); }
 
     /// <summary>udev_monitor_receive_device</summary>
-    public static IntPtr GetDeviceContext(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, IntPtr>)_monitor_receive_device)(monitor); }
+    public static IntPtr ReceiveMonitorDevice(IntPtr monitor) { return ((delegate* unmanaged<IntPtr, IntPtr>)_monitor_receive_device)(monitor); }
 
     #endregion
 
