@@ -91,17 +91,17 @@ internal abstract partial class ControllerBase : System.IDisposable, HidJoystick
     }
 
     /// <summary>
-    /// Reports the IsTemporary flag, which QueryCapabilities fills from bit 80 of the device query.
+    /// Reports the rumble flag, which QueryCapabilities fills from bit 80 of the device query.
     /// </summary>
-    public bool HasCapability {
-        get { return _deviceInfo.Capabilities.IsTemporary; }
+    public bool HasRumble {
+        get { return _deviceInfo.Capabilities.HasRumble; }
     }
 
     /// <summary>
     /// Two motors when that flag is set, otherwise none.
     /// </summary>
     public int RumbleMotorCount {
-        get { return HasCapability ? 2 : 0; }
+        get { return HasRumble ? 2 : 0; }
     }
 
     #endregion
@@ -202,30 +202,30 @@ internal abstract partial class ControllerBase : System.IDisposable, HidJoystick
         var buffer = new Rewired.Utils.Classes.Data.NativeBuffer(element_count * (Rewired.Utils.SystemInfo.is64Bit ? 8 : 4));
 
         // The request takes the buffer's length in bytes.
-        if(HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(21, buffer.Length), (System.IntPtr)buffer) < 0)
+        if(HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEventBitsRequest(21, buffer.Length), (System.IntPtr)buffer) < 0)
             return false;
 
-        capabilities.IsEnabled = HidNativeHelper.TestBit(90, (System.IntPtr)buffer);
-        capabilities.IsVisible = HidNativeHelper.TestBit(82, (System.IntPtr)buffer);
-        capabilities.IsLocked = HidNativeHelper.TestBit(88, (System.IntPtr)buffer);
-        capabilities.IsReadOnly = HidNativeHelper.TestBit(89, (System.IntPtr)buffer);
-        capabilities.IsHidden = HidNativeHelper.TestBit(91, (System.IntPtr)buffer);
-        capabilities.IsSelected = HidNativeHelper.TestBit(92, (System.IntPtr)buffer);
-        capabilities.IsExpanded = HidNativeHelper.TestBit(87, (System.IntPtr)buffer);
-        capabilities.IsDirty = HidNativeHelper.TestBit(83, (System.IntPtr)buffer);
-        capabilities.IsPinned = HidNativeHelper.TestBit(84, (System.IntPtr)buffer);
-        capabilities.IsFocused = HidNativeHelper.TestBit(85, (System.IntPtr)buffer);
-        capabilities.IsCached = HidNativeHelper.TestBit(86, (System.IntPtr)buffer);
-        capabilities.IsCompressed = HidNativeHelper.TestBit(93, (System.IntPtr)buffer);
-        capabilities.IsEncrypted = HidNativeHelper.TestBit(96, (System.IntPtr)buffer);
-        capabilities.IsArchived = HidNativeHelper.TestBit(97, (System.IntPtr)buffer);
-        capabilities.IsTemporary = HidNativeHelper.TestBit(80, (System.IntPtr)buffer);
+        capabilities.HasSine = HidNativeHelper.TestBit(90, (System.IntPtr)buffer);
+        capabilities.HasConstant = HidNativeHelper.TestBit(82, (System.IntPtr)buffer);
+        capabilities.HasSquare = HidNativeHelper.TestBit(88, (System.IntPtr)buffer);
+        capabilities.HasTriangle = HidNativeHelper.TestBit(89, (System.IntPtr)buffer);
+        capabilities.HasSawUp = HidNativeHelper.TestBit(91, (System.IntPtr)buffer);
+        capabilities.HasSawDown = HidNativeHelper.TestBit(92, (System.IntPtr)buffer);
+        capabilities.HasRamp = HidNativeHelper.TestBit(87, (System.IntPtr)buffer);
+        capabilities.HasSpring = HidNativeHelper.TestBit(83, (System.IntPtr)buffer);
+        capabilities.HasFriction = HidNativeHelper.TestBit(84, (System.IntPtr)buffer);
+        capabilities.HasDamper = HidNativeHelper.TestBit(85, (System.IntPtr)buffer);
+        capabilities.HasInertia = HidNativeHelper.TestBit(86, (System.IntPtr)buffer);
+        capabilities.HasCustom = HidNativeHelper.TestBit(93, (System.IntPtr)buffer);
+        capabilities.HasGain = HidNativeHelper.TestBit(96, (System.IntPtr)buffer);
+        capabilities.HasAutocenter = HidNativeHelper.TestBit(97, (System.IntPtr)buffer);
+        capabilities.HasRumble = HidNativeHelper.TestBit(80, (System.IntPtr)buffer);
 
-        // The result of this call is not checked. If the call fails, effectCount stays 0, so Mode
-        // becomes 0.
+        // The result of this call is not checked. If the call fails, effectCount stays 0, so
+        // EffectCount becomes 0.
         HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEffectsRequest(), out effectCount);
 
-        capabilities.Mode = (int)effectCount;
+        capabilities.EffectCount = (int)effectCount;
 
         return true;
     }

@@ -1,23 +1,24 @@
 /// <summary>
-/// Mutable set of independent flags; every flag starts false and Mode starts at 0.
+/// The force-feedback effects a device supports; every flag starts false and EffectCount starts
+/// at 0.
 /// </summary>
 internal class FeatureFlags {
-    public int Mode;
-    public bool IsEnabled;
-    public bool IsVisible;
-    public bool IsLocked;
-    public bool IsReadOnly;
-    public bool IsHidden;
-    public bool IsSelected;
-    public bool IsExpanded;
-    public bool IsDirty;
-    public bool IsPinned;
-    public bool IsFocused;
-    public bool IsCached;
-    public bool IsCompressed;
-    public bool IsEncrypted;
-    public bool IsArchived;
-    public bool IsTemporary;
+    public int EffectCount;
+    public bool HasSine;
+    public bool HasConstant;
+    public bool HasSquare;
+    public bool HasTriangle;
+    public bool HasSawUp;
+    public bool HasSawDown;
+    public bool HasRamp;
+    public bool HasSpring;
+    public bool HasFriction;
+    public bool HasDamper;
+    public bool HasInertia;
+    public bool HasCustom;
+    public bool HasGain;
+    public bool HasAutocenter;
+    public bool HasRumble;
 
     public FeatureFlags() {
     }

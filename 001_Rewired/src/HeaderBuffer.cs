@@ -1,17 +1,17 @@
 using Rewired.Utils.Classes.Data;
 
 /// <summary>
-/// Fixed-size request buffer sized by HidNativeInterop.IoctlRequest.StructSize, with Kind at offset
-/// 0 and Index at offset 2.
+/// Fixed-size request buffer sized by HidNativeInterop.IoctlRequest.StructSize, with the effect
+/// type at offset 0 and the effect id at offset 2.
 /// </summary>
 internal class HeaderBuffer : NativeBuffer {
-    public ushort Kind {
+    public ushort EffectType {
         set {
             base.Write(value, 0);
         }
     }
 
-    public short Index {
+    public short EffectId {
         get {
             return base.ReadShort(2);
         }

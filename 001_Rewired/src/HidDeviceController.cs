@@ -102,9 +102,9 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
         #region Force Feedback
 
-        // The rumble report and buffer exist only when HasCapability is true. Every rumble path
+        // The rumble report and buffer exist only when HasRumble is true. Every rumble path
         // checks it before touching them.
-        if (HasCapability)
+        if (HasRumble)
         {
             rumbleReport = new ReportBuffer();
             rumbleBuffer = new NativeBuffer(Marshal.SizeOf(typeof(HidNativeInterop.InputEventRecord)));
@@ -143,14 +143,14 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
     {
         // An out-of-range motor index is ignored and leaves IsActive unchanged.
         if (motorIndex < 0 || motorIndex >= RumbleMotorCount) { return; }
-        if (!HasCapability) { return; }
+        if (!HasRumble) { return; }
 
         // Both motor levels are zeroed first, so only the motor set in this call keeps a nonzero
         // level.
         if (stopPrevious)
         {
-            rumbleReport.Checksum = 0;
-            rumbleReport.Sequence = 0;
+            rumbleReport.WeakMagnitude = 0;
+            rumbleReport.StrongMagnitude = 0;
         }
 
         // The level is clamped to 0-1 and then scaled to 0-65535, so 0.5 gives 32767.
@@ -159,12 +159,12 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         {
             case 0:
             {
-                rumbleReport.Sequence = level;
+                rumbleReport.StrongMagnitude = level;
                 break;
             }
             case 1:
             {
-                rumbleReport.Checksum = level;
+                rumbleReport.WeakMagnitude = level;
                 break;
             }
             default:
@@ -177,12 +177,12 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
     public void SetRumble(float leftMotorLevel, float rightMotorLevel)
     {
-        if (!HasCapability) { return; }
+        if (!HasRumble) { return; }
 
-        // The right motor level goes into Sequence and the left into Checksum, matching motor
-        // indexes 0 and 1 in SetVibration.
-        rumbleReport.Sequence = (ushort)(MathTools.Clamp01(rightMotorLevel) * 65535f);
-        rumbleReport.Checksum = (ushort)(MathTools.Clamp01(leftMotorLevel) * 65535f);
+        // The right motor level goes into the strong magnitude and the left into the weak one,
+        // matching motor indexes 0 and 1 in SetVibration.
+        rumbleReport.StrongMagnitude = (ushort)(MathTools.Clamp01(rightMotorLevel) * 65535f);
+        rumbleReport.WeakMagnitude = (ushort)(MathTools.Clamp01(leftMotorLevel) * 65535f);
 
         IsActive = true;
     }
@@ -206,7 +206,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
     {
         if ((object)report == null) return;
 
-        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildSetRequest(), (IntPtr)(NativeBuffer)report);
+        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildUploadEffectRequest(), (IntPtr)(NativeBuffer)report);
     }
 
     private void PlayEffect(HeaderBuffer report)
@@ -217,7 +217,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         rumbleBuffer.Write((ushort)21, addr);
 
         addr += 2;
-        rumbleBuffer.Write((ushort)report.Index, addr);
+        rumbleBuffer.Write((ushort)report.EffectId, addr);
 
         addr += 2;
         rumbleBuffer.Write(1, addr);
@@ -326,9 +326,9 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
             // All three capability queries must succeed, or nothing is built and initialized stays
             // false. IsConfigured then reports false and OnReady returns before building any
             // lookup maps.
-            if (HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(1, keysSize), keysPtr) >= 0 &&
-                HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(3, absSize), absPtr) >= 0 &&
-                HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsRequest(2, relSize), relPtr) >= 0)
+            if (HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEventBitsRequest(1, keysSize), keysPtr) >= 0 &&
+                HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEventBitsRequest(3, absSize), absPtr) >= 0 &&
+                HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildEventBitsRequest(2, relSize), relPtr) >= 0)
             {
                 // Buttons
                 for (int code = 288; code <= 767; code++)
@@ -502,7 +502,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
     private bool ReadAbsInfo(int code, NativeRecordHandle target)
     {
-        int result = HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildSizedRequest(code), (IntPtr)target);
+        int result = HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildAbsInfoRequest(code), (IntPtr)target);
         // The record is refreshed even when the query fails, so callers must check the result
         // before using the record.
         target.Refresh();
@@ -511,7 +511,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
     private bool ReadKeyState(NativeBuffer buffer)
     {
-        int result = HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildBitRequest(buffer.Length), (IntPtr)buffer);
+        int result = HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildKeyStateRequest(buffer.Length), (IntPtr)buffer);
         return result >= 0;
     }
 

@@ -43,7 +43,7 @@ internal abstract partial class ControllerBase {
     int HidJoystickDevice.productId { get { return ProductId; } }
     ControllerLayout HidJoystickDevice.controllerLayout { get { return Layout; } }
     bool HidJoystickDevice.isBluetooth { get { return IsJoystick; } }
-    bool HidJoystickDevice.supportsVibration { get { return HasCapability; } }
+    bool HidJoystickDevice.supportsVibration { get { return HasRumble; } }
     int HidJoystickDevice.vibrationMotorCount { get { return RumbleMotorCount; } }
     Rewired.Controller.Extension HidJoystickDevice.extension { get { return Extension; } }
 

@@ -9,21 +9,21 @@ internal static class HidNativeInterop {
     /// Each builder makes an ioctl request code of type 'E'; direction 2 reads and direction 1
     /// writes.
     /// </summary>
-    public static long BuildBitRequest(Int32 size) {
+    public static long BuildKeyStateRequest(Int32 size) {
         return HidNativeFunctions.EncodeIoctl(2u, (byte)'E', 0x18, size);
     }
 
-    public static long BuildAbsRequest(Int32 number, Int32 size) {
-        // The number is added to 0x20, so it must keep the sum within the 8-bit number field.
-        return HidNativeFunctions.EncodeIoctl(2u, (byte)'E', 0x20 + number, size);
+    public static long BuildEventBitsRequest(Int32 eventType, Int32 size) {
+        // The event type is added to 0x20, so it must keep the sum within the 8-bit number field.
+        return HidNativeFunctions.EncodeIoctl(2u, (byte)'E', 0x20 + eventType, size);
     }
 
-    public static long BuildSizedRequest(Int32 abs) {
+    public static long BuildAbsInfoRequest(Int32 abs) {
         // The size is AbsInfo's marshalled size, six ints, which is 24 bytes.
         return HidNativeFunctions.EncodeReadRequest((byte)'E', 0x40 + abs, Marshal.SizeOf(typeof(AbsInfo)));
     }
 
-    public static long BuildSetRequest() {
+    public static long BuildUploadEffectRequest() {
         return HidNativeFunctions.EncodeIoctl(1u, (byte)'E', 0x80, IoctlRequest.StructSize);
     }
 
@@ -34,15 +34,15 @@ internal static class HidNativeInterop {
 
     #region Structs
     public struct IoctlRequest {
-        public ushort Bustype;
-        public short Vendor;
-        public ushort Product;
-        public DeviceIdPair Ids;
-        public DeviceIdentity Identity;
+        public ushort Type;
+        public short Id;
+        public ushort Direction;
+        public DeviceIdPair Trigger;
+        public DeviceIdentity Replay;
 
         /// <summary>
         /// The struct size differs by pointer size, 44 bytes on 32-bit and 48 on 64-bit, and it is
-        /// encoded into the BuildSetRequest code.
+        /// encoded into the BuildUploadEffectRequest code.
         /// </summary>
         public static int StructSize {
             get {
@@ -55,8 +55,8 @@ internal static class HidNativeInterop {
     }
 
     public struct DeviceIdentity {
-        public ushort Vendor;
-        public ushort Product;
+        public ushort Length;
+        public ushort Delay;
     }
 
     public struct AbsInfo
@@ -83,8 +83,8 @@ internal static class HidNativeInterop {
 
     public struct DeviceIdPair
     {
-        public ushort Major;
-        public ushort Minor;
+        public ushort Button;
+        public ushort Interval;
     }
     #endregion
 }

@@ -1,24 +1,25 @@
 /// <summary>
-/// Sequence sits at offset 16 and Checksum at offset 18, before the header is complete.
+/// A rumble effect: the strong motor's magnitude sits at offset 16 and the weak motor's at
+/// offset 18.
 /// </summary>
 internal class ReportBuffer : HeaderBuffer {
-    public ushort Checksum {
+    public ushort WeakMagnitude {
         set {
             base.Write(value, 18);
         }
     }
 
-    public ushort Sequence {
+    public ushort StrongMagnitude {
         set {
             base.Write(value, 16);
         }
     }
 
     /// <summary>
-    /// The constructor presets Kind 80 and Index -1 for every new buffer.
+    /// The constructor presets the rumble effect type, 80, and id -1, so the upload gets a new id.
     /// </summary>
     public ReportBuffer() {
-        this.Kind = 80;
-        this.Index = -1;
+        this.EffectType = 80;
+        this.EffectId = -1;
     }
 }
