@@ -475,7 +475,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
             if (!axes[p].calibration.IsAbsolute) continue;
             if (!ReadAbsInfo(axes[p].KeyCode, record)) continue;
             record.Refresh();
-            axes[p].Refresh(record.Version, now);
+            axes[p].Refresh(record.Value, now);
         }
 
         for (int p = 0; p < hatCount; p++)
@@ -483,13 +483,13 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
             if (ReadAbsInfo(hats[p].KeyCode, record))
             {
                 record.Refresh();
-                hats[p].UpdateAxis(record.Version, 0, now);
+                hats[p].UpdateAxis(record.Value, 0, now);
             }
             // The second read does not call Refresh, unlike the first, so the code relies on
             // ReadAbsInfo's own Refresh of the record.
             if (ReadAbsInfo(hats[p].SecondKeyCode, record))
             {
-                hats[p].UpdateAxis(record.Version, 1, now);
+                hats[p].UpdateAxis(record.Value, 1, now);
             }
         }
 

@@ -2,16 +2,16 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Six consecutive 32-bit ints read from native memory, 24 bytes in all, in field order at offsets
-/// 0 to 20.
+/// An absolute axis's info (struct input_absinfo): six consecutive 32-bit ints read from native
+/// memory, 24 bytes in all, in field order at offsets 0 to 20.
 /// </summary>
 internal class NativeRecord {
-    public int Version;
-    public int MinX;
-    public int MaxX;
-    public int MinY;
-    public int MaxY;
-    public int Extra;
+    public int Value;
+    public int Minimum;
+    public int Maximum;
+    public int Fuzz;
+    public int Flat;
+    public int Resolution;
 
     public NativeRecord() {
     }
@@ -25,11 +25,11 @@ internal class NativeRecord {
     /// changes need another read.
     /// </summary>
     public void ReadFrom(IntPtr ptr) {
-        this.Version = Marshal.ReadInt32(ptr);
-        this.MinX = Marshal.ReadInt32(ptr, 4);
-        this.MaxX = Marshal.ReadInt32(ptr, 8);
-        this.MinY = Marshal.ReadInt32(ptr, 12);
-        this.MaxY = Marshal.ReadInt32(ptr, 16);
-        this.Extra = Marshal.ReadInt32(ptr, 20);
+        this.Value = Marshal.ReadInt32(ptr);
+        this.Minimum = Marshal.ReadInt32(ptr, 4);
+        this.Maximum = Marshal.ReadInt32(ptr, 8);
+        this.Fuzz = Marshal.ReadInt32(ptr, 12);
+        this.Flat = Marshal.ReadInt32(ptr, 16);
+        this.Resolution = Marshal.ReadInt32(ptr, 20);
     }
 }

@@ -14,27 +14,27 @@ internal class NativeRecordHandle {
         }
     }
 
-    public int Version {
+    public int Value {
         get {
-            return this.record.Version;
+            return this.record.Value;
         }
     }
 
-    public int MinX {
+    public int Minimum {
         get {
-            return this.record.MinX;
+            return this.record.Minimum;
         }
     }
 
-    public int MaxX {
+    public int Maximum {
         get {
-            return this.record.MaxX;
+            return this.record.Maximum;
         }
     }
 
-    public int MaxY {
+    public int Flat {
         get {
-            return this.record.MaxY;
+            return this.record.Flat;
         }
     }
 

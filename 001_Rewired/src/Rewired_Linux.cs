@@ -56,7 +56,7 @@ internal class LinuxJoystickDataSource_Axis : KeyInput {
         // The implicit conversion from NativeRecord runs here, so a null record leaves calibration
         // null and Value would then fail on it.
         this.calibration = (AxisCalibration)absInfo;
-        Refresh(absInfo.Version, Rewired.ReInput.realTime);
+        Refresh(absInfo.Value, Rewired.ReInput.realTime);
     }
 
     #endregion
@@ -111,8 +111,8 @@ internal class AxisCalibration { // abs axis info
 
     //---
 
-    public static AxisCalibration Create(int c, int d, int e, int f, int g) {
-        return new AxisCalibration(c, d, e, f, g);
+    public static AxisCalibration Create(int min, int max, int fuzz, int flat, int resolution) {
+        return new AxisCalibration(min, max, fuzz, flat, resolution);
 	}
 	
     public static AxisCalibration CreateEmpty() {
@@ -154,9 +154,8 @@ internal class AxisCalibration { // abs axis info
     //---
     public static implicit operator AxisCalibration (NativeRecord source) {
         if (source == null) return null;
-        // The record's MinX, MaxX, MinY, MaxY and Extra fill min, max, fuzz, flat and resolution
-        // in that order; a null record yields a null calibration.
-        return Create(source.MinX, source.MaxX, source.MinY, source.MaxY, source.Extra);
+        // A null record yields a null calibration.
+        return Create(source.Minimum, source.Maximum, source.Fuzz, source.Flat, source.Resolution);
     }
 }
 

@@ -11,7 +11,7 @@ namespace Tests.Linux {
     public class ElementRulesTests {
 
         private static NativeRecord AbsInfo(int value, int min, int max) {
-            return new NativeRecord { Version = value, MinX = min, MaxX = max };
+            return new NativeRecord { Value = value, Minimum = min, Maximum = max };
         }
 
         [Theory]
