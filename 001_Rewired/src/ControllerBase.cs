@@ -62,8 +62,8 @@ internal abstract partial class ControllerBase : System.IDisposable, HidJoystick
         get { return _deviceInfo.Description; }
     }
 
-    public string SerialNumber {
-        get { return _deviceInfo.SerialNumber; }
+    public string Manufacturer {
+        get { return _deviceInfo.Manufacturer; }
     }
 
     public int VendorId {
@@ -82,8 +82,8 @@ internal abstract partial class ControllerBase : System.IDisposable, HidJoystick
         get { return _deviceInfo.InstanceGuid; }
     }
 
-    public bool IsJoystick {
-        get { return _deviceInfo.IsJoystick; }
+    public bool IsBluetooth {
+        get { return _deviceInfo.IsBluetooth; }
     }
 
     public Rewired.Controller.Extension Extension {

@@ -3,26 +3,26 @@
 /// controller, which fills it in.
 /// </summary>
 internal class DeviceInfo {
-    public string DisplayName;
+    public string InputSysPath;
     public readonly DeviceInfo.DeviceStrings Names;
     public readonly FeatureFlags Capabilities;
-    public string Manufacturer;
-    public string Suffix;
-    public string Category;
-    public string Label;
+    public string SysPath;
+    public string SysName;
+    public string SysNum;
+    public string DevNode;
     public string BaseKey;
-    public string Tag;
+    public string DevType;
     public string ProductName;
-    public bool IsVirtual;
-    public bool IsJoystick;
-    public string Revision;
-    public string Driver;
-    public string Location;
+    public bool IsInitialized;
+    public bool IsBluetooth;
+    public string BusType;
+    public string BluetoothAddress;
+    public string Version;
     public int VendorId;
     public int ProductId;
-    public string SerialNumber;
+    public string Manufacturer;
     public string Description;
-    public string Alias;
+    public string SerialNumber;
     public Rewired.PidVid VendorProductId;
     public System.Guid InstanceGuid;
 
@@ -41,7 +41,7 @@ internal class DeviceInfo {
     }
 
     /// <summary>
-    /// Two devices match only when vendor, product, description, joystick flag and BaseKey are all
+    /// Two devices match only when vendor, product, description, Bluetooth flag and BaseKey are all
     /// equal. Serial number and GUID are not compared.
     /// </summary>
     public bool IsSameDevice(DeviceInfo c) {
@@ -49,7 +49,7 @@ internal class DeviceInfo {
         if(VendorId != c.VendorId) return false;
         if(ProductId != c.ProductId) return false;
         if(Description != c.Description) return false;
-        if(IsJoystick != c.IsJoystick) return false;
+        if(IsBluetooth != c.IsBluetooth) return false;
         if(BaseKey != c.BaseKey) return false;
         return true;
     }

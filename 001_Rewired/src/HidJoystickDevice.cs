@@ -42,18 +42,18 @@ internal abstract partial class ControllerBase {
     Rewired.PidVid HidJoystickDevice.pidVid { get { return VendorProductId; } }
     int HidJoystickDevice.productId { get { return ProductId; } }
     ControllerLayout HidJoystickDevice.controllerLayout { get { return Layout; } }
-    bool HidJoystickDevice.isBluetooth { get { return IsJoystick; } }
+    bool HidJoystickDevice.isBluetooth { get { return IsBluetooth; } }
     bool HidJoystickDevice.supportsVibration { get { return HasRumble; } }
     int HidJoystickDevice.vibrationMotorCount { get { return RumbleMotorCount; } }
     Rewired.Controller.Extension HidJoystickDevice.extension { get { return Extension; } }
 
     /// <summary>
-    /// The device's id/version, which the monitor keeps as a hex string in Location; 0 if absent.
+    /// The device's id/version, which the monitor keeps as a hex string in Version; 0 if absent.
     /// </summary>
     int HidJoystickDevice.productVersion {
         get {
             int version;
-            if(int.TryParse(_deviceInfo.Location, System.Globalization.NumberStyles.HexNumber, null, out version)) return version;
+            if(int.TryParse(_deviceInfo.Version, System.Globalization.NumberStyles.HexNumber, null, out version)) return version;
             return 0;
         }
     }

@@ -170,9 +170,9 @@ internal class JoystickMonitor : IDisposable
                     IntPtr bluetoothLink = LibudevBackendRouter.FindDeviceBySubsystem(device, "bluetooth", "link");
                     // A Bluetooth link parent decides the branch below: its address is read, and
                     // USB descriptor strings are not.
-                    info.IsJoystick = bluetoothLink != IntPtr.Zero;
+                    info.IsBluetooth = bluetoothLink != IntPtr.Zero;
 
-                    info.DisplayName = (string)LibudevBackendRouter.GetDeviceSyspath(inputDevice);
+                    info.InputSysPath = (string)LibudevBackendRouter.GetDeviceSyspath(inputDevice);
 
                     info.ProductName = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "name"));
 
@@ -203,12 +203,12 @@ internal class JoystickMonitor : IDisposable
                     // reference type, so later assignments still reach the stored entry.
                     deviceInfos.Add(info);
 
-                    info.Revision = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "id/bustype");
-                    info.Location = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "id/version");
+                    info.BusType = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "id/bustype");
+                    info.Version = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "id/version");
 
-                    if (info.IsJoystick)
+                    if (info.IsBluetooth)
                     {
-                        info.Driver = (string)LibudevBackendRouter.GetDeviceAttribute(bluetoothLink, "address");
+                        info.BluetoothAddress = (string)LibudevBackendRouter.GetDeviceAttribute(bluetoothLink, "address");
 
                         info.Description = info.ProductName;
                     }
@@ -218,9 +218,9 @@ internal class JoystickMonitor : IDisposable
 
                         if (usbDevice != IntPtr.Zero)
                         {
-                            info.SerialNumber = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(usbDevice, "manufacturer"));
+                            info.Manufacturer = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(usbDevice, "manufacturer"));
                             info.Description = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(usbDevice, "product"));
-                            info.Alias = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(usbDevice, "serial"));
+                            info.SerialNumber = Rewired.Utils.StringTools.SanitizeDeviceString((string)LibudevBackendRouter.GetDeviceAttribute(usbDevice, "serial"));
                         }
                         else
                             info.Description = info.ProductName;
@@ -236,15 +236,15 @@ internal class JoystickMonitor : IDisposable
                     info.Names.Snd = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "capabilities/snd");
                     info.Names.Sw = (string)LibudevBackendRouter.GetDeviceAttribute(inputDevice, "capabilities/sw");
 
-                    info.Manufacturer = (string)LibudevBackendRouter.GetDeviceSyspath(device);
-                    info.Suffix = (string)LibudevBackendRouter.GetDeviceSysname(device);
+                    info.SysPath = (string)LibudevBackendRouter.GetDeviceSyspath(device);
+                    info.SysName = (string)LibudevBackendRouter.GetDeviceSysname(device);
 
-                    info.Category = (string)LibudevBackendRouter.GetDeviceSysnum(device);
-                    info.Label = (string)LibudevBackendRouter.GetDeviceNode(device);
+                    info.SysNum = (string)LibudevBackendRouter.GetDeviceSysnum(device);
+                    info.DevNode = (string)LibudevBackendRouter.GetDeviceNode(device);
 
                     info.BaseKey = (string)LibudevBackendRouter.GetDeviceNode(device);
-                    info.Tag = (string)LibudevBackendRouter.GetDeviceDevtype(device);
-                    info.IsVirtual = LibudevBackendRouter.GetDeviceIsInitialized(device) == 1;
+                    info.DevType = (string)LibudevBackendRouter.GetDeviceDevtype(device);
+                    info.IsInitialized = LibudevBackendRouter.GetDeviceIsInitialized(device) == 1;
 
                     info.ComputeInstanceGuid();
                 }

@@ -83,7 +83,7 @@ namespace Tests.Linux {
 
             var changes = new Action<DeviceInfo>[] {
                 d => d.VendorId = 2, d => d.ProductId = 2, d => d.Description = "Other",
-                d => d.IsJoystick = true, d => d.BaseKey = "/dev/input/event4",
+                d => d.IsBluetooth = true, d => d.BaseKey = "/dev/input/event4",
             };
             foreach (var change in changes) {
                 DeviceInfo b = make();
