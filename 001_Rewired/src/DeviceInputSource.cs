@@ -90,16 +90,16 @@ internal class DeviceInputSource : IDisposable, IInputSource {
 
     #region IDisposable implementation
     public void Dispose() {
-        Dispose3(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
     ~DeviceInputSource() {
-        Dispose3(false);
+        Dispose(false);
     }
 
     // dispose-pattern
-    protected virtual void Dispose3(bool disposing) {
+    protected virtual void Dispose(bool disposing) {
         // Disposal runs once; further calls return immediately.
         if(disposed) return;
 

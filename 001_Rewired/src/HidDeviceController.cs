@@ -117,7 +117,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
     {
         for (int i = 0; i < buttonCount; i++)
         {
-            buttons[i].SetUpdateLoop2(updateLoop);
+            buttons[i].SetUpdateLoop(updateLoop);
         }
 
         ReadInput();
@@ -204,9 +204,9 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
     private void UploadEffect(HeaderBuffer report)
     {
-        if ((object)report == null) return;
+        if (report == null) return;
 
-        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildUploadEffectRequest(), (IntPtr)(NativeBuffer)report);
+        HidNativeFunctions.InvokeIoctl(Handle, (ulong)HidNativeInterop.BuildUploadEffectRequest(), (IntPtr)report);
     }
 
     private void PlayEffect(HeaderBuffer report)
@@ -222,7 +222,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         addr += 2;
         rumbleBuffer.Write(1, addr);
 
-        int numBytesSent = HidNativeReader.Write(Handle, (IntPtr)rumbleBuffer, rumbleBuffer.Length);
+        HidNativeReader.Write(Handle, (IntPtr)rumbleBuffer, rumbleBuffer.Length);
     }
 
     public int InstanceId { get { return instanceId; } }
@@ -231,7 +231,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
 
     public InputSource InputSource { get { return InputSource.Linux; } }
 
-    public bool HasPendingChanges
+    public bool HasReceivedInput
     {
         get
         {
@@ -277,7 +277,7 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         return axes[index].Value;
     }
 
-    public int GetAxisCode(int index)
+    public int GetAxisRawValue(int index)
     {
         if (index < 0 || index >= axisCount) { return 0; }
 
@@ -515,14 +515,14 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         return result >= 0;
     }
 
-    private int GetBit(int c, NativeBuffer d)
+    private int GetBit(int code, NativeBuffer buffer)
     {
-        int byteIndex = c / 8;
-        int bitIndex = c % 8;
+        int byteIndex = code / 8;
+        int bitIndex = code % 8;
 
         // Device codes map into bytes in little-endian bit order. For example, code 289 is byte
         // 36, bit 1.
-        if ((d[byteIndex] & (1 << bitIndex)) > 0) return 1;
+        if ((buffer[byteIndex] & (1 << bitIndex)) > 0) return 1;
 
         return 0;
     }
@@ -556,16 +556,16 @@ internal partial class HidDeviceController : ControllerBase, IDisposable, HidJoy
         DisposeCore(false);
     }
 
-    protected override void DisposeCore(bool c)
+    protected override void DisposeCore(bool disposing)
     {
         // This guard makes repeated disposal, or a finalizer running after Dispose, a no-op.
         if (disposed) return;
-        base.DisposeCore(c);
+        base.DisposeCore(disposing);
         disposed = true;
     }
 
-    public static bool IsSupportedDevice(ushort c, ushort d)
+    public static bool IsSupportedDevice(ushort vendorId, ushort productId)
     {
-        return Rewired.HID.SpecialDevices.IsSupportedSpecialDevice(c, d, null);
+        return Rewired.HID.SpecialDevices.IsSupportedSpecialDevice(vendorId, productId, null);
     }
 }

@@ -11,10 +11,10 @@ internal class HidNativeFunctions {
     static extern int ioctl32(int fd, UInt32 request, IntPtr ptr);
 
     [DllImport("libc.so.6", EntryPoint = "ioctl")]
-    static extern int ioctl(int fd, UInt64 request, out long param3);
+    static extern int ioctl(int fd, UInt64 request, out long value);
 
     [DllImport("libc.so.6", EntryPoint = "ioctl")]
-    static extern int ioctl32(int fd, UInt32 request, out long param3);
+    static extern int ioctl32(int fd, UInt32 request, out long value);
 
     /// <summary>
     /// The pointer-size check picks which native ioctl declaration is called; on 32-bit the request
@@ -28,11 +28,11 @@ internal class HidNativeFunctions {
         }
     }
 
-    public static int InvokeIoctl(int fd, ulong request, out long param3) {
+    public static int InvokeIoctl(int fd, ulong request, out long value) {
         if(SystemInfo.is64Bit) {
-            return ioctl(fd, request, out param3);
+            return ioctl(fd, request, out value);
         } else {
-            return ioctl32(fd, (uint)request, out param3);
+            return ioctl32(fd, (uint)request, out value);
         }
     }
 

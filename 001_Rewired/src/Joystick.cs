@@ -22,7 +22,7 @@ internal partial class HidDeviceController {
     int Joystick.axisCount { get { return AxisCount; } }
     int Joystick.buttonCount { get { return ButtonCount; } }
     int Joystick.hatCount { get { return HatCount; } }
-    bool Joystick.hasReceivedInput { get { return HasPendingChanges; } }
+    bool Joystick.hasReceivedInput { get { return HasReceivedInput; } }
     Rewired.InputSource Joystick.inputSourceName { get { return InputSource; } }
 
     float Joystick.GetAxis(int index) { return GetAxisValue(index); }

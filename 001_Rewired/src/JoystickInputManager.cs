@@ -12,8 +12,8 @@ using Rewired.Utils;
 
 internal class JoystickInputManager : PlatformInputManager
 {
-    private const InputSource LinuxInputSource = (InputSource)7;
-    private const InputPlatform LinuxPlatform = (InputPlatform)9;
+    private const InputSource LinuxInputSource = InputSource.Linux;
+    private const InputPlatform LinuxPlatform = InputPlatform.Linux;
 
     private IInputSource _source;
     private List<JoystickEntry> _joysticks;
@@ -344,24 +344,24 @@ internal class JoystickInputManager : PlatformInputManager
             {
                 // A record is usable only if its rewiredId is free in the current list and it
                 // holds a real inputManagerId, meaning one that is not negative.
-                if (IsRewiredIdUsed(joysticks, record.rewiredId2)) continue;
-                if (record.inputManagerId2 < 0) continue;
+                if (IsRewiredIdUsed(joysticks, record.rewiredId)) continue;
+                if (record.inputManagerId < 0) continue;
                 match = record;
                 break;
             }
             if (match == null) continue;
 
-            int inputManagerId = match.inputManagerId2;
+            int inputManagerId = match.inputManagerId;
             // The stored inputManagerId may already be held by another current entry. In that case
             // the lowest free id is taken and written back into the record, so the record follows
             // the new id.
             if (!IsInputManagerIdAvailable(joysticks, inputManagerId))
             {
                 inputManagerId = GetFreeInputManagerId(joysticks);
-                match.inputManagerId2 = inputManagerId;
+                match.inputManagerId = inputManagerId;
             }
             entry.inputManagerId = inputManagerId;
-            entry.rewiredId = match.rewiredId2;
+            entry.rewiredId = match.rewiredId;
             _registry.Register(entry);
         }
     }
@@ -465,8 +465,8 @@ internal class JoystickInputManager : PlatformInputManager
 
     private class JoystickEntry : IInputManagerJoystickPublic
     {
-        private const AxisDirection VerticalHatAxis = (AxisDirection)0;
-        private const AxisDirection HorizontalHatAxis = (AxisDirection)1;
+        private const AxisDirection VerticalHatAxis = AxisDirection.Vertical;
+        private const AxisDirection HorizontalHatAxis = AxisDirection.Horizontal;
 
         private int _rewiredId;
         private int _inputManagerId;
@@ -965,22 +965,22 @@ internal class JoystickInputManager : PlatformInputManager
         {
             if (layout == ControllerLayout.Gamepad)
             {
-                return (ControlDeviceType)0;
+                return ControlDeviceType.Gamepad;
             }
             if (layout == ControllerLayout.Joystick)
             {
-                return (ControlDeviceType)2;
+                return ControlDeviceType.Joystick;
             }
             else if (layout == ControllerLayout.Wheel)
             {
-                return (ControlDeviceType)3;
+                return ControlDeviceType.Wheel;
             }
             else if (layout == ControllerLayout.ControlPad)
             {
-                return (ControlDeviceType)1;
+                return ControlDeviceType.ControlPad;
             }
 
-            return (ControlDeviceType)100;
+            return ControlDeviceType.Unknown;
         }
 
         private void LoadHardwareMap()
@@ -1130,10 +1130,10 @@ internal class JoystickInputManager : PlatformInputManager
                 // Records are keyed by rewiredId or device guid, using the instance mode of
                 // Matches. An existing record is overwritten in place rather than added again.
                 if (!record.Matches(entry, MatchMode.InstanceGuid)) continue;
-                record.rewiredId2 = entry.rewiredId;
+                record.rewiredId = entry.rewiredId;
                 record.deviceGuid = entry.deviceGuid;
                 record.hardwareGuid = entry.hardwareHashGuid;
-                record.inputManagerId2 = entry.inputManagerId;
+                record.inputManagerId = entry.inputManagerId;
                 record.hardwareAxisCount = entry.hardwareAxisCount;
                 record.hardwareButtonCount = entry.hardwareButtonCount;
                 record.hardwareHatCount = entry.hardwareHatCount;
@@ -1141,10 +1141,10 @@ internal class JoystickInputManager : PlatformInputManager
                 return;
             }
             RegistryRecord newRecord = new RegistryRecord();
-            newRecord.rewiredId2 = entry.rewiredId;
+            newRecord.rewiredId = entry.rewiredId;
             newRecord.deviceGuid = entry.deviceGuid;
             newRecord.hardwareGuid = entry.hardwareHashGuid;
-            newRecord.inputManagerId2 = entry.inputManagerId;
+            newRecord.inputManagerId = entry.inputManagerId;
             newRecord.hardwareAxisCount = entry.hardwareAxisCount;
             newRecord.hardwareButtonCount = entry.hardwareButtonCount;
             newRecord.hardwareHatCount = entry.hardwareHatCount;
@@ -1176,17 +1176,17 @@ internal class JoystickInputManager : PlatformInputManager
             for (int i = _records.Count - 1; i >= 0; i--)
             {
                 if (i == keepIndex) continue;
-                if (_records[i].rewiredId2 != rewiredId && _records[i].deviceGuid != deviceGuid) continue;
+                if (_records[i].rewiredId != rewiredId && _records[i].deviceGuid != deviceGuid) continue;
                 _records.RemoveAt(i);
             }
         }
 
         public class RegistryRecord
         {
-            public int rewiredId2;
+            public int rewiredId;
             public Guid deviceGuid;
             public Guid hardwareGuid;
-            public int inputManagerId2;
+            public int inputManagerId;
             public int hardwareAxisCount;
             public int hardwareButtonCount;
             public int hardwareHatCount;
@@ -1195,7 +1195,7 @@ internal class JoystickInputManager : PlatformInputManager
             {
                 // As in GetMatchScore, an equal rewiredId matches regardless of mode or element
                 // counts.
-                if (entry.rewiredId == rewiredId2) return true;
+                if (entry.rewiredId == rewiredId) return true;
                 if (hardwareAxisCount != entry.hardwareAxisCount) return false;
                 if (hardwareButtonCount != entry.hardwareButtonCount) return false;
                 if (hardwareHatCount != entry.hardwareHatCount) return false;

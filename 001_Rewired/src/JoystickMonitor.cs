@@ -465,14 +465,14 @@ internal class JoystickMonitor : IDisposable
 
     public void Dispose()
     {
-        Dispose2(true);
+        Dispose(true);
 
         GC.SuppressFinalize(this);
     }
 
     ~JoystickMonitor()
     {
-        Dispose2(false);
+        Dispose(false);
     }
 
     /// <summary>
@@ -480,7 +480,7 @@ internal class JoystickMonitor : IDisposable
     /// their own finalization. The thread is stopped before the context is released so the poll
     /// loop is not still using it.
     /// </summary>
-    protected virtual void Dispose2(bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (_disposed)
             return;

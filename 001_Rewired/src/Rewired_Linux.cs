@@ -21,7 +21,7 @@ internal class LinuxJoystickDataSource_Axis : KeyInput {
             if(calibration.IsAbsolute) {
                 // A centered absolute axis reports 0
                 if(Position == calibration.Zero) return 0f;
-                return Rewired.Utils.MathTools.ValueInNewRange((float)Position, (float)calibration.Min, (float)calibration.Max, -1f, 1f);
+                return Rewired.Utils.MathTools.ValueInNewRange(Position, calibration.Min, calibration.Max, -1f, 1f);
             }
             // If axis is neither absolute nor relative, return raw value
             if(!isRelative) {
@@ -38,7 +38,7 @@ internal class LinuxJoystickDataSource_Axis : KeyInput {
             if(absCalData == null) {
                 return Position;
             }
-            return Rewired.Utils.MathTools.ValueInNewRange((float)Position, (float)absCalData.Minimum, (float)absCalData.Maximum, -1f, 1f);
+            return Rewired.Utils.MathTools.ValueInNewRange(Position, absCalData.Minimum, absCalData.Maximum, -1f, 1f);
         }
     }
 
@@ -179,8 +179,8 @@ internal class ButtonInput : KeyInput {
         get { return pollingButtonLoopSet.Current.effectiveValue[0]; }
     }
 
-    public void SetUpdateLoop2(Rewired.UpdateLoopType c) {
-        pollingButtonLoopSet.SetUpdateLoop(c);
+    public void SetUpdateLoop(Rewired.UpdateLoopType updateLoop) {
+        pollingButtonLoopSet.SetUpdateLoop(updateLoop);
     }
 
     public void ClearPressedFlag() {
@@ -214,7 +214,7 @@ internal class DirectionalPad: KeyInput {
     public int Angle {
         get {
             // Returns -1 only when both axes read exactly zero.
-            if (Position == 0 && relatedValue == (int)0) {
+            if (Position == 0 && relatedValue == 0) {
                 // neither x nor y axis are deflected, no angle is indicated
                 return (-1);
             } else { 

@@ -91,7 +91,7 @@ namespace Rewired.Dev.Tools {
 
             // Each axis shows its value in -1..1 and the raw value the device sent.
             for (int i = 0; i < joy.AxisCount; i++) {
-                DrawLine("Axis " + i, joy.GetAxisValue(i).ToString("f3") + " (" + joy.GetAxisCode(i) + ")");
+                DrawLine("Axis " + i, joy.GetAxisValue(i).ToString("f3") + " (" + joy.GetAxisRawValue(i) + ")");
             }
 
             for (int i = 0; i < joy.HatCount; i++) {
