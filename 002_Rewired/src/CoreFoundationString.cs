@@ -22,7 +22,7 @@ internal sealed class CoreFoundationString : IDisposable
     /// <summary>
     /// The CFStringRef, zero once disposed.
     /// </summary>
-    public IntPtr rRgeIOcUFniCgcOgHrOHlQOqdEf
+    public IntPtr Handle
     {
         get { return handle; }
     }

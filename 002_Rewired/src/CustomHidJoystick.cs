@@ -78,13 +78,6 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         }
     }
 
-    /// <summary>
-    /// The factory under the name the device search calls it by.
-    /// </summary>
-    public static CustomHidJoystick reDupChbxMCJSDEVHzgiTAfUwrvq(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
-        return construct(device, driver, hidOutputReportHandler);
-    }
-
     public static CustomHidJoystick construct(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
         if (device == null) return null;
         if (driver == null) return null;

@@ -16,10 +16,7 @@ using Rewired.Utils;
 
         public enum DeviceMode {
             Normal,
-            Raw,
-            // The names the device search sets the modes by.
-            DqHcuhBGUDzLvueXgYwzoiNFjNt = Raw,
-            lvxwMllKsInPzmmEuXkhroKYYby = Normal
+            Raw
         }
 
         private Action<HidValueQueue> _elementValueChanged;
@@ -413,7 +410,7 @@ using Rewired.Utils;
                 // afterwards, so they must stay valid through the device reference.
                 IntPtr elementsArrayRef = HidNative.IOHIDDeviceCopyMatchingElements(_deviceRef, IntPtr.Zero, 0);
                 if(elementsArrayRef == IntPtr.Zero) throw new Exception("Error creating all device elements array!");
-                if((int)CoreFoundationNative.CFGetTypeID(elementsArrayRef) != IoHidElementTypeIds.YgMBpyAjQMgaSvHtkUtHyiYigDS()) throw new Exception("Error creating all device elements array!");
+                if((int)CoreFoundationNative.CFGetTypeID(elementsArrayRef) != IoHidElementTypeIds.GetArrayTypeID()) throw new Exception("Error creating all device elements array!");
                 numElements = (int)CoreFoundationNative.CFArrayGetCount(elementsArrayRef);
                 IntPtr[] elementsRefsArray = new IntPtr[numElements];
 

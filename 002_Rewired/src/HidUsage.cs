@@ -23,24 +23,6 @@ internal sealed class HidUsage {
         }
     }
 
-    /// <summary>
-    /// The usage page, under the name the device search reads it by.
-    /// </summary>
-    public ushort gGuigKyIuElxQVylBLwdMYcKjRe {
-        get {
-            return usagePage;
-        }
-    }
-
-    /// <summary>
-    /// The usage id, under the name the device search reads it by.
-    /// </summary>
-    public ushort cgDOTsRxofuIUpIWvWeaAJDFaFZ {
-        get {
-            return usageId;
-        }
-    }
-
     public string UsageName {
         get {
             UsageNameTable table = UsageNameTable.Instance;

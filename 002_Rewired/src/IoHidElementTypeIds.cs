@@ -6,7 +6,7 @@ internal static class IoHidElementTypeIds
     /// <summary>
     /// The type id of CFArray.
     /// </summary>
-    public static int YgMBpyAjQMgaSvHtkUtHyiYigDS()
+    public static int GetArrayTypeID()
     {
         return CoreFoundationNative.CFArrayGetTypeID();
     }

@@ -16,10 +16,10 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     SimpleCallback attachedCallback;
     UpdateCallback detachedCallback;
     bool isDisposed;
-    HidJoystickBase[] jNUHXVmmclqpxAYXsPeJOjvbaMLj;
+    HidJoystickBase[] devices;
 
     public HidJoystickBase[] Devices {
-        get { return jNUHXVmmclqpxAYXsPeJOjvbaMLj; }
+        get { return devices; }
     }
 
     public int DeviceCount {
@@ -69,7 +69,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
             // Rebuild joystick list
 
-            HidJoystickBase[] oldSticks = (jNUHXVmmclqpxAYXsPeJOjvbaMLj != null) ? jNUHXVmmclqpxAYXsPeJOjvbaMLj : new HidJoystickBase[0];
+            HidJoystickBase[] oldSticks = (devices != null) ? devices : new HidJoystickBase[0];
             var newSticks = new List<HidJoystickBase>();
 
             // Add all connected sticks
@@ -128,7 +128,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     public void PollDevices() {
 
         for (int i = 0; i < deviceCount; i++) {
-            HidJoystickBase s = jNUHXVmmclqpxAYXsPeJOjvbaMLj[i];
+            HidJoystickBase s = devices[i];
             if (s == null) continue;
             s.Poll();
         }
@@ -231,12 +231,12 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
             if (p == null) continue;
 
             // Check if currently acquired
-            int existingStickIndex = FindJoystickIndex(jNUHXVmmclqpxAYXsPeJOjvbaMLj, p.DeviceGuid, p.LocationId);
+            int existingStickIndex = FindJoystickIndex(devices, p.DeviceGuid, p.LocationId);
             if (existingStickIndex >= 0) {
                 // Already acquired - add to list
                 p.Pause();
                 hidList.RemoveAt(i);
-                sticks.Add(jNUHXVmmclqpxAYXsPeJOjvbaMLj[existingStickIndex]);
+                sticks.Add(devices[existingStickIndex]);
                 continue;
             }
 
@@ -261,9 +261,9 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
         GamepadDeviceFilter.EnsureInitialized();
 
         // Find all devices currently connected (generic desktop page: joystick, gamepad, multi-axis)
-        List<HidDevice> joysticks = WGpFCKcWOvQZDccuZFVVpXfWxLY(1u, 4u, false);
-        List<HidDevice> gamepads = WGpFCKcWOvQZDccuZFVVpXfWxLY(1u, 5u, false);
-        List<HidDevice> multiAxis = WGpFCKcWOvQZDccuZFVVpXfWxLY(1u, 8u, false);
+        List<HidDevice> joysticks = FindDevicesWithUsage(1u, 4u, false);
+        List<HidDevice> gamepads = FindDevicesWithUsage(1u, 5u, false);
+        List<HidDevice> multiAxis = FindDevicesWithUsage(1u, 8u, false);
 
         // Exclude any duplicates
         var sticksToAdd = new List<DeviceKey>();
@@ -309,7 +309,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     /// <summary>
     /// Finds all HID devices on the system that have the specified usage page and usage.
     /// </summary>
-    List<HidDevice> WGpFCKcWOvQZDccuZFVVpXfWxLY(uint usagePage, uint usage, bool filterKbMouseTouch) {
+    List<HidDevice> FindDevicesWithUsage(uint usagePage, uint usage, bool filterKbMouseTouch) {
         return FindDevices(IOKitNative.IOServiceMatching("IOHIDDevice"), usage, usagePage, filterKbMouseTouch);
     }
 
@@ -372,7 +372,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
             for (int i = 0; i < info.ElementCount; i++) {
 
                 HidElement n = info.Elements[i];
-                if (n.Usage.cgDOTsRxofuIUpIWvWeaAJDFaFZ != usage || n.Usage.gGuigKyIuElxQVylBLwdMYcKjRe != usagePage) continue;
+                if (n.Usage.Id != usage || n.Usage.Page != usagePage) continue;
 
                 HidDevice info2 = HidDevice.Create(device, i);
                 if (info2 == null) continue;
@@ -425,7 +425,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
                     // Create the output report handler
                     HidOutputReportHandler outputReportHandler = new HidOutputReportHandler(device.WriteOutputReport);
 
-                    device.Mode = HidDevice.DeviceMode.DqHcuhBGUDzLvueXgYwzoiNFjNt;
+                    device.Mode = HidDevice.DeviceMode.Raw;
 
                     // Create the driver instance
                     HIDDeviceDriver driver = HIDDeviceDriver.GetDriver(
@@ -472,7 +472,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
                     // Create the device wrapper
                     if (driver != null) {
-                        CustomHidJoystick joystick = CustomHidJoystick.reDupChbxMCJSDEVHzgiTAfUwrvq(device, driver, outputReportHandler);
+                        CustomHidJoystick joystick = CustomHidJoystick.construct(device, driver, outputReportHandler);
                         if (joystick == null) throw new Exception();
                         return joystick; // created a valid custom driver for this device
                     }
@@ -486,15 +486,15 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
         }
 
         // Unknown driver
-        if (device.Mode != 0) device.Mode = HidDevice.DeviceMode.lvxwMllKsInPzmmEuXkhroKYYby;
+        if (device.Mode != 0) device.Mode = HidDevice.DeviceMode.Normal;
 
         // Use a HID joystick class
         return XboxHidJoystick.TryCreate(device);
     }
 
     void SetDevices(HidJoystickBase[] newSticks) {
-        if (jNUHXVmmclqpxAYXsPeJOjvbaMLj == newSticks) return;
-        jNUHXVmmclqpxAYXsPeJOjvbaMLj = newSticks;
+        if (devices == newSticks) return;
+        devices = newSticks;
         deviceCount = Devices.Length;
     }
 
@@ -517,10 +517,10 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
     void ClearDevices() {
         for (int i = 0; i < deviceCount; i++) {
-            if (jNUHXVmmclqpxAYXsPeJOjvbaMLj[i] == null) continue;
-            jNUHXVmmclqpxAYXsPeJOjvbaMLj[i].Pause();
+            if (devices[i] == null) continue;
+            devices[i].Pause();
         }
-        jNUHXVmmclqpxAYXsPeJOjvbaMLj = null;
+        devices = null;
         deviceCount = 0;
     }
 

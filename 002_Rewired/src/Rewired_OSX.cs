@@ -216,13 +216,13 @@ internal static class HidNative
 		CoreFoundationString key = new CoreFoundationString("DeviceQueueRef");
 		if (HidJoystickManager.Is64Bit)
 		{
-			SetInt64Property(device, key.rRgeIOcUFniCgcOgHrOHlQOqdEf, (long)value);
+			SetInt64Property(device, key.Handle, (long)value);
 		}
 		else
 		{
 			// On 32-bit builds the pointer fits in 32 bits. Going through int first keeps the bit
 			// pattern, so 0x80000000 becomes 2147483648u rather than overflowing.
-			SetUInt32Property(device, key.rRgeIOcUFniCgcOgHrOHlQOqdEf, (uint)(int)value);
+			SetUInt32Property(device, key.Handle, (uint)(int)value);
 		}
 		// Keeps the managed key wrapper alive until both property calls have finished. Without
 		// this, it could be collected and its native string freed while still in use.
