@@ -26,7 +26,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     private HIDTouchpad[] touchpads;
     private IJoystickElementHandler inputHandler;
     // Its own flag: the base's Dispose returns early on the base's flag, so sharing one would
-    // keep the device from being paused.
+    // keep the device from being disposed.
     private bool isDisposed;
 
     private HidDevice rawDevice { get { return device; } }
@@ -71,9 +71,9 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
             hidDevice.InputReported += InputReportReceived;
         } catch {
             Rewired.Logger.LogWarning("Error creating Custom HID joystick!");
-            // On failure the device is paused before rethrowing, so no half-built joystick keeps
+            // On failure the device is disposed before rethrowing, so no half-built joystick keeps
             // running.
-            Pause();
+            Dispose();
             throw; // then rethrow
         }
     }
@@ -114,8 +114,8 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         return false;
     }
 
-    public override void Update2(Rewired.UpdateLoopType updateLoop) {
-        base.Update2(updateLoop);
+    public override void Update(Rewired.UpdateLoopType updateLoop) {
+        base.Update(updateLoop);
         // Locked because reports arrive through the InputReported event while lookups read the
         // same set.
         lock(buttonLoop) {
@@ -126,10 +126,10 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         }
     }
 
-    public override void Initialize() {
-        base.Initialize();
+    public override void ClearWasTrueThisFrame() {
+        base.ClearWasTrueThisFrame();
         lock(buttonLoop) {
-            // Clears per-frame "was true" flags so a press seen before initialization is not
+            // Clears per-frame "was true" flags so a press seen in an earlier frame is not
             // reported as this frame's.
             buttonLoop.Current.ClearWasTrueThisFrame();
         }

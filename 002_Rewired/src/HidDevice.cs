@@ -63,7 +63,7 @@ using Rewired.Utils;
 
         /// <summary>
         /// The service is retained before the device is created, so Dispose releases it only when
-        /// _isIOObjectRetained is true. On any failure, Pause releases whatever was acquired and
+        /// _isIOObjectRetained is true. On any failure, Dispose releases whatever was acquired and
         /// the exception goes on to Create, which returns null.
         /// </summary>
         private HidDevice(uint deviceSvc, int logicalDeviceIndex) {
@@ -81,7 +81,7 @@ using Rewired.Utils;
                 DetermineConnectionType();
             } catch {
                 Logger.LogWarning("Error creating HID device!");
-                Pause();
+                Dispose();
                 throw;
             }
             _seizeDevice = false;
@@ -145,8 +145,8 @@ using Rewired.Utils;
             get {
                 return _mode;
             }
-            // A mode change is refused while the device is started or open, because Shutdown and
-            // Reset choose the queue or reader from the current mode. A change in between would
+            // A mode change is refused while the device is started or open, because Start and
+            // Stop choose the queue or reader from the current mode. A change in between would
             // stop the wrong one.
             set {
                 if(_mode == value) return;
@@ -275,8 +275,8 @@ using Rewired.Utils;
             return 0;
         }
 
-        public void Update3() {
-            Update2(Rewired.ReInput.currentUpdateLoop);
+        public void Update() {
+            Update(Rewired.ReInput.currentUpdateLoop);
         }
 
         /// <summary>
@@ -337,12 +337,12 @@ using Rewired.Utils;
         /// The driver updates on every loop, and the raw reader is initialised on every loop as
         /// well.
         /// </summary>
-        public void Update2(Rewired.UpdateLoopType loopType) {
+        public void Update(Rewired.UpdateLoopType loopType) {
             if(_driver != null) _driver.Update(loopType);
             if(_inputReader != null) _inputReader.Initialize();
         }
 
-        public void Initialize() {
+        public void ClearWasTrueThisFrame() {
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ using Rewired.Utils;
         /// the mode. It returns early if the device is already started. A failed open leaves the
         /// device stopped.
         /// </summary>
-        public void Shutdown() {
+        public void Start() {
             if(_isStarted) return;
 
             uint holdClaimed = _seizeDevice ? 1u : 0u;
@@ -373,10 +373,10 @@ using Rewired.Utils;
         }
 
         /// <summary>
-        /// This is the reverse of Shutdown. The queue or reader stops before the device closes, and
+        /// This is the reverse of Start. The queue or reader stops before the device closes, and
         /// the mode chosen at start decides which of them is stopped.
         /// </summary>
-        public void Reset() {
+        public void Stop() {
             if(!_isStarted) return;
 
             switch(_mode) {
@@ -609,7 +609,7 @@ using Rewired.Utils;
         }
 
         /// <summary>
-        /// The options value, including the seize flag passed by Shutdown, is not forwarded. The
+        /// The options value, including the seize flag passed by Start, is not forwarded. The
         /// device is always opened with 0.
         /// </summary>
         bool OpenDevice(uint options) {
@@ -772,17 +772,17 @@ using Rewired.Utils;
             Dispose(false);
         }
 
-        public void Pause() {
+        public void Dispose() {
             Dispose(true);
             GC.SuppressFinalize(this);
         }
 
         void IDisposable.Dispose() {
-            Pause();
+            Dispose();
         }
 
         /// <summary>
-        /// Driver and output handler are disposed before Reset, then native refs are released. Only
+        /// Driver and output handler are disposed before Stop, then native refs are released. Only
         /// the finalizer path skips managed cleanup. A second call does nothing.
         /// </summary>
         void Dispose(bool disposing) {
@@ -794,7 +794,7 @@ using Rewired.Utils;
                 if(_outputReportHandler != null) {
                     _outputReportHandler.Dispose();
                 }
-                Reset();
+                Stop();
                 if(_deviceRef != IntPtr.Zero) {
                     CoreFoundationNative.CFRelease(_deviceRef);
                     _deviceRef = IntPtr.Zero;

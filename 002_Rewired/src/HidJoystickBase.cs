@@ -129,33 +129,33 @@ public int SlotIndex {
 			return device.LogicalIndex;
 		}
 	}
-public virtual void Update3() {
-		Update2(Rewired.ReInput.currentUpdateLoop);
+public virtual void Update() {
+		Update(Rewired.ReInput.currentUpdateLoop);
 	}
-public virtual void Update2(Rewired.UpdateLoopType updateLoop) {
-		device.Update2(updateLoop);
+public virtual void Update(Rewired.UpdateLoopType updateLoop) {
+		device.Update(updateLoop);
 	}
-public virtual void Initialize() {
-		device.Initialize();
+public virtual void ClearWasTrueThisFrame() {
+		device.ClearWasTrueThisFrame();
 	}
-public virtual void Shutdown() {
-		device.Shutdown();
+public virtual void Start() {
+		device.Start();
 	}
-public virtual void Reset() {
-		device.Reset();
+public virtual void Stop() {
+		device.Stop();
 	}
 ~HidJoystickBase() {
 		Dispose(false);
 	}
-public void Pause() {
+public void Dispose() {
 		Dispose(true);
 		System.GC.SuppressFinalize(this);
 	}
 void System.IDisposable.Dispose() {
-		Pause();
+		Dispose();
 	}
 /// <summary>
-/// Idempotent: only the first call pauses the device. The finalizer path passes false and leaves
+/// Idempotent: only the first call disposes the device. The finalizer path passes false and leaves
 /// the device alone, since it may already have been collected.
 /// </summary>
 protected virtual void Dispose(bool disposing) {
@@ -163,12 +163,12 @@ protected virtual void Dispose(bool disposing) {
 			return;
 		}
 		if (disposing && device != null) {
-			device.Pause();
+			device.Dispose();
 		}
 		isDisposed = true;
 	}
 /// <summary>
-/// The constructor rethrows on a null device; it calls Pause first so the finalizer is suppressed
+/// The constructor rethrows on a null device; it calls Dispose first so the finalizer is suppressed
 /// and no half-built instance is finalized later.
 /// </summary>
 protected HidJoystickBase(HidDevice hidDevice) {
@@ -180,7 +180,7 @@ protected HidJoystickBase(HidDevice hidDevice) {
 			}
 		} catch {
 			Logger.LogWarning("Error creating HID joystick!");
-			Pause();
+			Dispose();
 			throw;
 		}
 		instanceId = GetNextInstanceId();

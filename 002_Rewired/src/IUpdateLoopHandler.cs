@@ -1,14 +1,14 @@
 internal interface IUpdateLoopHandler
 {
-    void Update3();
+    void Update();
 
-    void Update2(Rewired.UpdateLoopType p0);
+    void Update(Rewired.UpdateLoopType updateLoop);
 
-    void Initialize();
+    void ClearWasTrueThisFrame();
 
-    void Shutdown();
+    void Start();
 
-    void Reset();
+    void Stop();
 
-    void Pause();
+    void Dispose();
 }

@@ -737,7 +737,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         public void Update() {
             if(!IsConnected) return;
-            Source.Update3();
+            Source.Update();
             if(Source.DeviceCategory == SimpleToggle.On) ReadCustomJoystickState();
             UpdateAxes();
             UpdateButtons();
@@ -745,7 +745,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         public void ClearWasTrueThisFrame() { // resets buttonWasTrueThisFrame variables
             if(!IsConnected) return;
-            Source.Initialize();
+            Source.ClearWasTrueThisFrame();
             for(int i = 0; i < HardwareButtonCount; i++) {
                 if(HardwareButtons[i] == null) continue;
                 HardwareButtons[i].ClearWasTrueThisFrame();

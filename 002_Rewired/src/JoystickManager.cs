@@ -92,10 +92,10 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
                 if (!isNewStick) continue;
 
                 s.RegisterHandler(this);
-                s.Shutdown();
+                s.Start();
             }
 
-            // Pause unused sticks
+            // Dispose unused sticks
             for (int i = 0; i < oldSticks.Length; i++) {
                 HidJoystickBase s = oldSticks[i];
                 if (s == null) continue;
@@ -108,7 +108,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
                     }
                 }
                 if (stillConnected) continue;
-                s.Pause();
+                s.Dispose();
             }
 
             // Sort the connected sticks
@@ -234,7 +234,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
             int existingStickIndex = FindJoystickIndex(devices, p.DeviceGuid, p.LocationId);
             if (existingStickIndex >= 0) {
                 // Already acquired - add to list
-                p.Pause();
+                p.Dispose();
                 hidList.RemoveAt(i);
                 sticks.Add(devices[existingStickIndex]);
                 continue;
@@ -242,7 +242,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
             HidJoystickBase s = CreateJoystick(p);
             if (s == null) {
-                p.Pause();
+                p.Dispose();
                 hidList.RemoveAt(i);
                 continue;
             }
@@ -296,7 +296,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
             // Check if already processed
             if (sticksToAdd.FindIndex(delegate (DeviceKey d) { return d.DeviceService == hidDeviceList[i].IoService && d.LogicalIndex == hidDeviceList[i].LogicalIndex; }) >= 0) {
-                hidDeviceList[i].Pause();
+                hidDeviceList[i].Dispose();
                 hidDeviceList.RemoveAt(i);
                 continue;
             }
@@ -384,20 +384,20 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
             if (hadMatch) {
 
-                // Found at least 1 exact usage match - use these and pause others
+                // Found at least 1 exact usage match - use these and dispose others
                 foreach (HidDevice match in miscUsages) {
                     if (match.HasElements) deviceInfo.Add(match);
-                    else match.Pause();
+                    else match.Dispose();
                 }
 
             } else {
 
                 // No exact match
-                foreach (HidDevice match in miscUsages) match.Pause();
+                foreach (HidDevice match in miscUsages) match.Dispose();
             }
 
         } finally {
-            info.Pause();
+            info.Dispose();
         }
     }
 
@@ -518,7 +518,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     void ClearDevices() {
         for (int i = 0; i < deviceCount; i++) {
             if (devices[i] == null) continue;
-            devices[i].Pause();
+            devices[i].Dispose();
         }
         devices = null;
         deviceCount = 0;

@@ -77,7 +77,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         displayString += "\n";
 
         // Every joystick is updated and then reset, not just the selected one. Each device gets
-        // one Update2 per frame, followed by Initialize.
+        // one Update per frame, followed by ClearWasTrueThisFrame.
         UpdateLoopType updateLoop = ReInput.currentUpdateLoop;
         for (int i = 0; i < joysticks.Count; i++) {
             joysticks[i].UpdateJoystick(updateLoop);
@@ -397,11 +397,11 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         }
 
         public void UpdateJoystick(UpdateLoopType updateLoop) {
-            Joystick.Update2(updateLoop);
+            Joystick.Update(updateLoop);
         }
 
         public void ResetState() {
-            Joystick.Initialize();
+            Joystick.ClearWasTrueThisFrame();
         }
 
         /// <summary>

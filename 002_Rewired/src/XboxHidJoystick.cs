@@ -22,15 +22,15 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         XboxHidJoystick j = null;
         try {
             j = new XboxHidJoystick(hidDevice);
-            // A device whose controls were all rejected is paused and discarded rather than
+            // A device whose controls were all rejected is disposed and discarded rather than
             // returned.
             if(!j.IsActive) {
                 // Device has no usable elements
-                j.Pause();
+                j.Dispose();
                 return null;
             }
         } catch {
-            // Any construction failure, already logged and paused by the constructor, becomes a
+            // Any construction failure, already logged and disposed by the constructor, becomes a
             // null result.
             return null;
         }
@@ -69,8 +69,8 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
             device.ElementValueChanged += OnElementValueChanged;
         } catch {
             Logger.LogWarning("Error creating HID joystick!");
-            // Pause releases what the base opened before the exception reaches TryCreate.
-            Pause();
+            // Dispose releases what the base opened before the exception reaches TryCreate.
+            Dispose();
             throw;
         }
         outputReceiver = null;
@@ -403,8 +403,8 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         return HidElements[i].IsRangeDerived;
     }
 
-    public override void Update2(UpdateLoopType updateLoopType) {
-        base.Update2(updateLoopType);
+    public override void Update(UpdateLoopType updateLoopType) {
+        base.Update(updateLoopType);
         if(forceFeedback != null) {
             forceFeedback.Update();
         }
