@@ -151,7 +151,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     /// </summary>
     public override void SetForce (int motorIndex, float power, bool autoUpdate) {
     }
-    public override void Calibrate() {
+    public override void StopVibration() {
     }
 
     #region Private Methods

@@ -248,7 +248,7 @@ public abstract void SetForce(int motorIndex, float value, bool autoUpdate);
 /// <summary>
 /// Stops vibration.
 /// </summary>
-public abstract void Calibrate();
+public abstract void StopVibration();
 public ushort UsagePage { 
 		get {
 			return device.PrimaryUsagePage;

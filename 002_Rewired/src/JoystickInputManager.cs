@@ -591,7 +591,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if(!IsConnected) return;
             if(Source == null) return;
             if(!Source.HasVibrationMotors) return;
-            Source.Calibrate();
+            Source.StopVibration();
         }
 
         #endregion

@@ -328,7 +328,7 @@ internal interface IJoystick : IUpdateLoopHandler
 
     void RegisterHandler(IJoystickElementHandler handler);
 
-    void Calibrate();
+    void StopVibration();
 }
 
 internal interface IJoystickElementHandler

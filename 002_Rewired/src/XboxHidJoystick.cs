@@ -463,7 +463,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         (forceFeedback as IForceEffectPlayer).PlayEffect(motor, magnitude, doClamp);
     }
 
-    public override void Calibrate() {
+    public override void StopVibration() {
         if(!HasVibrationMotors) return;
         (forceFeedback as IForceEffectPlayer).StopEffects();
     }
