@@ -152,72 +152,72 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
     /// Calls the joystick element changed callback.
     /// </summary>
     /// <param name="joystick">Joystick</param>
+    /// <param name="stickIndex">Stick index</param>
+    /// <param name="value">X-axis value</param>
+    public void NotifyStickXChanged(IJoystick joystick, int stickIndex, int value) {
+        if (elementChangedCallback != null) elementChangedCallback(joystick, 0, stickIndex, 0, value);
+    }
+
+    /// <summary>
+    /// Calls the joystick element changed callback.
+    /// </summary>
+    /// <param name="joystick">Joystick</param>
+    /// <param name="stickIndex">Stick index</param>
+    /// <param name="value">Y-axis value</param>
+    public void NotifyStickYChanged(IJoystick joystick, int stickIndex, int value) {
+        if (elementChangedCallback != null) elementChangedCallback(joystick, 1, stickIndex, 0, value);
+    }
+
+    /// <summary>
+    /// Calls the joystick element changed callback.
+    /// </summary>
+    /// <param name="joystick">Joystick</param>
+    /// <param name="stickIndex">Stick index</param>
+    /// <param name="axisIndex">Index of the axis among the stick's axes other than X and Y</param>
+    /// <param name="value">Axis value</param>
+    public void NotifyStickAxisChanged(IJoystick joystick, int stickIndex, int axisIndex, int value) {
+        if (elementChangedCallback != null) elementChangedCallback(joystick, 2, stickIndex, axisIndex, value);
+    }
+
+    /// <summary>
+    /// Calls the joystick element changed callback.
+    /// </summary>
+    /// <param name="joystick">Joystick</param>
+    /// <param name="stickIndex">Stick index</param>
+    /// <param name="hatIndex">Index of the hat switch on the stick</param>
+    /// <param name="angle">The hat's angle in hundredths of a degree, -1 when centered</param>
+    public void NotifyStickHatChanged(IJoystick joystick, int stickIndex, int hatIndex, int angle) {
+        if (elementChangedCallback != null) elementChangedCallback(joystick, 3, stickIndex, hatIndex, angle);
+    }
+
+    /// <summary>
+    /// Calls the joystick element changed callback.
+    /// </summary>
+    /// <param name="joystick">Joystick</param>
     /// <param name="buttonIndex">Button index</param>
-    /// <param name="buttonValue">Button value</param>
-    public void NotifyAxisChanged(IJoystick joystick, int buttonIndex, int buttonValue) {
-        if (elementChangedCallback != null) elementChangedCallback(joystick, 0, buttonIndex, 0, buttonValue);
+    /// <param name="value">Button value</param>
+    public void NotifyButtonChanged(IJoystick joystick, int buttonIndex, int value) {
+        if (elementChangedCallback != null) elementChangedCallback(joystick, 4, 0, buttonIndex, value);
     }
 
-    /// <summary>
-    /// Calls the joystick element changed callback.
-    /// </summary>
-    /// <param name="joystick">Joystick</param>
-    /// <param name="axisIndex">Axis index</param>
-    /// <param name="value">Value</param>
-    public void NotifyButtonChanged(IJoystick joystick, int axisIndex, int value) {
-        if (elementChangedCallback != null) elementChangedCallback(joystick, 1, axisIndex, 0, value);
+    void IJoystickElementHandler.SetStickX(IJoystick joystick, int stickIndex, int value) {
+        NotifyStickXChanged(joystick, stickIndex, value);
     }
 
-    /// <summary>
-    /// Calls the joystick element changed callback.
-    /// </summary>
-    /// <param name="joystick">Joystick</param>
-    /// <param name="hatSwitchIndex">Index of the hat switch</param>
-    /// <param name="axis1Value">Primary Axis value</param>
-    /// <param name="axis2Value">Secondary Axis value</param>
-    public void NotifyHatChanged(IJoystick joystick, int hatSwitchIndex, int axis1Value, int axis2Value) {
-        if (elementChangedCallback != null) elementChangedCallback(joystick, 2, hatSwitchIndex, axis1Value, axis2Value);
+    void IJoystickElementHandler.SetStickY(IJoystick joystick, int stickIndex, int value) {
+        NotifyStickYChanged(joystick, stickIndex, value);
     }
 
-    /// <summary>
-    /// Calls the joystick element changed callback.
-    /// </summary>
-    /// <param name="joystick">Joystick</param>
-    /// <param name="ballIndex">Index of the ball</param>
-    /// <param name="deltaX">The change on the horizontal axis of the ball</param>
-    /// <param name="deltaY">The change on the vertical axis of the ball</param>
-    public void NotifyTrackballChanged(IJoystick joystick, int ballIndex, int deltaX, int deltaY) {
-        if (elementChangedCallback != null) elementChangedCallback(joystick, 3, ballIndex, deltaX, deltaY);
+    void IJoystickElementHandler.SetStickAxis(IJoystick joystick, int stickIndex, int axisIndex, int value) {
+        NotifyStickAxisChanged(joystick, stickIndex, axisIndex, value);
     }
 
-    /// <summary>
-    /// Calls the joystick element changed callback.
-    /// </summary>
-    /// <param name="joystick">Joystick</param>
-    /// <param name="axisIndex">Axis index</param>
-    /// <param name="value">Value</param>
-    public void NotifyDpadChanged(IJoystick joystick, int axisIndex, int value) {
-        if (elementChangedCallback != null) elementChangedCallback(joystick, 4, 0, axisIndex, value);
+    void IJoystickElementHandler.SetStickHat(IJoystick joystick, int stickIndex, int hatIndex, int angle) {
+        NotifyStickHatChanged(joystick, stickIndex, hatIndex, angle);
     }
 
-    void IJoystickElementHandler.SetPosition(IJoystick joystick, int buttonIndex, int buttonValue) {
-        NotifyAxisChanged(joystick, buttonIndex, buttonValue);
-    }
-
-    void IJoystickElementHandler.SetVelocity(IJoystick joystick, int axisIndex, int value) {
-        NotifyButtonChanged(joystick, axisIndex, value);
-    }
-
-    void IJoystickElementHandler.SetAxisRange(IJoystick joystick, int hatSwitchIndex, int axis1Value, int axis2Value) {
-        NotifyHatChanged(joystick, hatSwitchIndex, axis1Value, axis2Value);
-    }
-
-    void IJoystickElementHandler.SetDeadZone(IJoystick joystick, int ballIndex, int deltaX, int deltaY) {
-        NotifyTrackballChanged(joystick, ballIndex, deltaX, deltaY);
-    }
-
-    void IJoystickElementHandler.SetSaturation(IJoystick joystick, int axisIndex, int value) {
-        NotifyDpadChanged(joystick, axisIndex, value);
+    void IJoystickElementHandler.SetButton(IJoystick joystick, int buttonIndex, int value) {
+        NotifyButtonChanged(joystick, buttonIndex, value);
     }
 
     List<HidJoystickBase> GetConnectedJoysticks() {

@@ -333,16 +333,16 @@ internal interface IJoystick : IUpdateLoopHandler
 
 internal interface IJoystickElementHandler
 {
-    void SetPosition(IJoystick joystick, int elementIndex, int value);
+    void SetStickX(IJoystick joystick, int stickIndex, int value);
 
-    void SetVelocity(IJoystick joystick, int elementIndex, int value);
+    void SetStickY(IJoystick joystick, int stickIndex, int value);
 
-    void SetSaturation(IJoystick joystick, int elementIndex, int value);
+    void SetButton(IJoystick joystick, int buttonIndex, int value);
 
     /// <summary>
-    /// Both bounds are raw integer element values from the device.
+    /// The axis index counts the stick's axes other than X and Y.
     /// </summary>
-    void SetAxisRange(IJoystick joystick, int elementIndex, int min, int max);
+    void SetStickAxis(IJoystick joystick, int stickIndex, int axisIndex, int value);
 
-    void SetDeadZone(IJoystick joystick, int elementIndex, int lower, int upper);
+    void SetStickHat(IJoystick joystick, int stickIndex, int hatIndex, int angle);
 }

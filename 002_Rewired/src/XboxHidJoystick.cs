@@ -374,25 +374,25 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
             // Poll reads every value directly, so the handler receives full state even with no
             // change events; it must be registered first or this dereferences null. Values are
             // passed on as the change events pass them: scaled or 0/1.
-            outputReceiver.SetSaturation(this, i, button.IsRangeDerived ? ScaleValue(button, value, true) : (value > 0 ? 1 : 0));
+            outputReceiver.SetButton(this, i, button.IsRangeDerived ? ScaleValue(button, value, true) : (value > 0 ? 1 : 0));
         }
         for(int i = 0; i < collections.Count; i++) {
             HidElementCollection collection = collections[i];
             if(collection.FirstElement != null) {
                 HidElement first = collection.FirstElement;
-                outputReceiver.SetPosition(this, i, ScaleValue(first, device.GetElementValue(first), false));
+                outputReceiver.SetStickX(this, i, ScaleValue(first, device.GetElementValue(first), false));
             }
             if(collection.LastElement != null) {
                 HidElement last = collection.LastElement;
-                outputReceiver.SetVelocity(this, i, ScaleValue(last, device.GetElementValue(last), false));
+                outputReceiver.SetStickY(this, i, ScaleValue(last, device.GetElementValue(last), false));
             }
             for(int j = 0; j < collection.FieldElementCount; j++) {
                 HidElement fieldElement = collection.GetFieldElement(j);
-                outputReceiver.SetAxisRange(this, i, j, ScaleValue(fieldElement, device.GetElementValue(fieldElement), false));
+                outputReceiver.SetStickAxis(this, i, j, ScaleValue(fieldElement, device.GetElementValue(fieldElement), false));
             }
             for(int j = 0; j < collection.CollectionElementCount; j++) {
                 HidElement collectionElement = collection.GetCollectionElement(j);
-                outputReceiver.SetDeadZone(this, i, j, GetHatAngle(collectionElement, device.GetElementValue(collectionElement)));
+                outputReceiver.SetStickHat(this, i, j, GetHatAngle(collectionElement, device.GetElementValue(collectionElement)));
             }
         }
     }
@@ -483,26 +483,26 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
             int elementIndex;
             HidElement element;
 
-            // Lookups run in the same order as Poll (position, velocity, axis, hat, button), so a
+            // Lookups run in the same order as Poll (stick X, stick Y, axis, hat, button), so a
             // cookie found in an earlier role is never checked against later ones.
             if(FindFirstElementByCookie(out collectionIndex, out element, cookie)) {
-                outputReceiver.SetPosition(this, collectionIndex, ScaleValue(element, intValue, false));
+                outputReceiver.SetStickX(this, collectionIndex, ScaleValue(element, intValue, false));
             } else if(FindLastElementByCookie(out collectionIndex, out element, cookie)) {
-                outputReceiver.SetVelocity(this, collectionIndex, ScaleValue(element, intValue, false));
+                outputReceiver.SetStickY(this, collectionIndex, ScaleValue(element, intValue, false));
             } else if(FindFieldElementByCookie(out collectionIndex, out elementIndex, out element, cookie)) {
-                outputReceiver.SetAxisRange(this, collectionIndex, elementIndex, ScaleValue(element, intValue, false));
+                outputReceiver.SetStickAxis(this, collectionIndex, elementIndex, ScaleValue(element, intValue, false));
             } else if(FindCollectionElementByCookie(out collectionIndex, out elementIndex, out element, cookie)) {
-                outputReceiver.SetDeadZone(this, collectionIndex, elementIndex, GetHatAngle(element, intValue));
+                outputReceiver.SetStickHat(this, collectionIndex, elementIndex, GetHatAngle(element, intValue));
             } else {
                 for(int i = 0; i < elements.Count; i++) {
                     HidElement button = elements[i];
                     if(button.Cookie != cookie) continue;
                     if(button.IsRangeDerived) {
-                        outputReceiver.SetSaturation(this, i, ScaleValue(button, intValue, true));
+                        outputReceiver.SetButton(this, i, ScaleValue(button, intValue, true));
                     } else {
                         // Digital buttons are reduced to 0 or 1; only range-derived buttons get
                         // the scaled 0..65536 value.
-                        outputReceiver.SetSaturation(this, i, intValue > 0 ? 1 : 0);
+                        outputReceiver.SetButton(this, i, intValue > 0 ? 1 : 0);
                     }
                     // Each cookie feeds at most one button slot.
                     break;
