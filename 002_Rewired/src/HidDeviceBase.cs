@@ -42,15 +42,15 @@ internal abstract class HidDeviceBase : IDisposable, IUpdatableDisposable {
     }
 
     public void Dispose() {
-        Dispose2(true);
+        Dispose(true);
         GC.SuppressFinalize(this);
     }
 
     ~HidDeviceBase() {
-        Dispose2(false);
+        Dispose(false);
     }
 
-    protected virtual void Dispose2(bool disposing) {
+    protected virtual void Dispose(bool disposing) {
         if(m_Disposed) return;
         // Runs on the finalizer path as well, so the native handle is released even without an
         // explicit Dispose.

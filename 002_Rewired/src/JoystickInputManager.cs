@@ -731,7 +731,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if(!IsConnected) return;
             for (int i = 0; i < HardwareButtonCount; ++i) {
                 if(HardwareButtons[i] == null) continue;
-                HardwareButtons[i].SetUpdateLoop2(updateLoop);
+                HardwareButtons[i].SetUpdateLoop(updateLoop);
             }
         }
 
@@ -1384,15 +1384,15 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         #region Dispose
         ~JoystickController() {
-            Dispose6(false);
+            Dispose(false);
         }
 
         public void Dispose() {
-            Dispose6(true);
+            Dispose(true);
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose6(bool disposing) {
+        protected virtual void Dispose(bool disposing) {
             // Disposing only sets the flag, and IsConnected then stays false. The source device is
             // not released here.
             if(isDisposed) return;
@@ -1527,7 +1527,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 buttonLoop = other.buttonLoop;
             }
 
-            public void SetUpdateLoop2(Rewired.UpdateLoopType updateLoop) {
+            public void SetUpdateLoop(Rewired.UpdateLoopType updateLoop) {
                 buttonLoop.SetUpdateLoop(updateLoop);
             }
 

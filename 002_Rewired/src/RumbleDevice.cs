@@ -16,7 +16,7 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
 
     /// <summary>
     /// The escape parameter block points at the 2-byte report buffer, so that buffer must outlive
-    /// every command sent; both are freed together under the write lock in Dispose2.
+    /// every command sent; both are freed together under the write lock in Dispose.
     /// </summary>
     public unsafe RumbleDevice(IntPtr deviceRef, FFDeviceCapabilities capabilities) : base(deviceRef, capabilities) {
         writeLock = new object();
@@ -229,10 +229,10 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     }
 
     ~RumbleDevice() {
-        this.Dispose2(false);
+        this.Dispose(false);
     }
 
-    protected override void Dispose2(bool disposing) {
+    protected override void Dispose(bool disposing) {
         if (this.disposed) return;
         // The queue is disposed first so the worker cannot send after the buffers below are freed.
         if (disposing) {
@@ -255,6 +255,6 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
             }
         }
         this.disposed = true;
-        base.Dispose2(disposing);
+        base.Dispose(disposing);
     }
 }
