@@ -107,7 +107,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     /// <summary>
     /// Returns false for every index: no button of a custom-driver joystick is pressure-sensitive.
     /// </summary>
-    public override bool IsElementEnabled(int id) {
+    public override bool IsButtonPressureSensitive(int id) {
         if(id >= 0) {
             if(id < buttonCount) return false;
         }

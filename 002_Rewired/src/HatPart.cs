@@ -1,9 +1,10 @@
 /// <summary>
-/// Identifies which part of a hat a value belongs to. None means no part.
+/// The kind of Steam virtual gamepad a device is, by its product name prefix. None means
+/// no such pad.
 /// </summary>
 internal enum HatPart
 {
     None = 0,
-    First = 1,
-    Second = 2,
+    GamePad = 1,
+    StreamingGamePad = 2,
 }

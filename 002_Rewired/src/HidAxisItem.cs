@@ -121,10 +121,10 @@ internal class HidAxisItem : HidReportItem
             ScaledMin = 0;
         }
         // Starts at the center so the axis reads neutral until the first report arrives.
-        CacheRawValue();
+        ResetRawValue();
     }
 
-    public override void CacheRawValue()
+    public override void ResetRawValue()
     {
         rawValue = (uint)CenterValue;
     }

@@ -94,15 +94,15 @@ using Rewired.Utils;
             if(LocationId == 0L && VendorId == 0x045E && ProductId == 0x028E && string.Equals(Manufacturer, "Microsoft", StringComparison.OrdinalIgnoreCase)) {
                 specialType = HatPart.None;
                 if(Product.StartsWith("GamePad-", StringComparison.OrdinalIgnoreCase)) {
-                    specialType = HatPart.First;
+                    specialType = HatPart.GamePad;
                 } else if(Product.StartsWith("StreamingGamePad-", StringComparison.OrdinalIgnoreCase)) {
-                    specialType = HatPart.Second;
+                    specialType = HatPart.StreamingGamePad;
                 }
                 int steamControllerID;
                 // The suffix follows "GamePad-" (8 characters) or "StreamingGamePad-" (17), so
                 // "GamePad-3" gives slot 3. If the suffix does not parse, the slot stays -1 and
                 // the properties are left as reported.
-                if(specialType != HatPart.None && Int32.TryParse(Product.Substring(specialType == HatPart.First ? 8 : 17), out steamControllerID)) { // parse ID value
+                if(specialType != HatPart.None && Int32.TryParse(Product.Substring(specialType == HatPart.GamePad ? 8 : 17), out steamControllerID)) { // parse ID value
                     _slotIndex = steamControllerID;
                     
                     _controllerKind = specialType;
@@ -584,7 +584,7 @@ using Rewired.Utils;
             }
 
             try {
-                int result = HidNative.IOHIDDeviceSetReport(_deviceRef, HidDeviceInfo.ConnectionState.Connecting, (CFIndex)(int)reportId, buffer, (CFIndex)length);
+                int result = HidNative.IOHIDDeviceSetReport(_deviceRef, HidDeviceInfo.ConnectionState.Output, (CFIndex)(int)reportId, buffer, (CFIndex)length);
                 return result == 0;
             } catch {
                 return false;

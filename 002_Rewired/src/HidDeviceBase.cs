@@ -13,7 +13,7 @@ internal abstract class HidDeviceBase : IDisposable, IUpdatableDisposable {
     private bool m_Disposed = false; // has Dispose been called already
 
     protected bool IsOpen { get { return deviceRef != IntPtr.Zero; } }
-    public int DeviceIndex { get { return (int)capabilities.MaxEffectCount; } }
+    public int MotorCount { get { return (int)capabilities.MaxEffectCount; } }
 
     public HidDeviceBase(IntPtr deviceRef, FFDeviceCapabilities capabilities) {
         this.deviceRef = deviceRef;

@@ -313,14 +313,14 @@ internal static class HidDeviceInfo
     public static CoreFoundationString MaxOutputReportSizeCache;
 
     /// <summary>
-    /// Disconnected is 0, so a default-initialized value reads as Disconnected.
+    /// Input is 0, so a default-initialized value reads as Input.
     /// </summary>
     public enum ConnectionState
     {
-        Disconnected = 0,
-        Connecting = 1,
-        Connected = 2,
-        Faulted = 3
+        Input = 0,
+        Output = 1,
+        Feature = 2,
+        Count = 3
     }
 
 }

@@ -13,7 +13,7 @@ internal struct HidElementValue
     /// <summary>
     /// The cookie of the element the value belongs to.
     /// </summary>
-    public uint RawValue
+    public uint Cookie
     {
         get { return cookie; }
     }

@@ -61,10 +61,10 @@ internal class HidHatSwitchItem : HidReportItem
         // The step is the range divided by 8, never below 1. This keeps the division above safe
         // for ranges smaller than 8.
         m_stepSize = Rewired.Utils.MathTools.Clamp(num / 8, 1, int.MaxValue);
-        CacheRawValue();
+        ResetRawValue();
     }
 
-    public override void CacheRawValue()
+    public override void ResetRawValue()
     {
         rawValue = (uint)NeutralValue;
     }

@@ -28,7 +28,7 @@ public virtual bool IsSameDevice(HidJoystickBase other, bool compareLocation) {
 		if (DeviceCategory != other.DeviceCategory) {
 			return false;
 		}
-		if (DevicePath != other.DevicePath) {
+		if (SerialNumber != other.SerialNumber) {
 			return false;
 		}
 		if (ProductName != other.ProductName) {
@@ -43,7 +43,7 @@ public virtual bool IsSameDevice(HidJoystickBase other, bool compareLocation) {
 		if (Usage != other.Usage) {
 			return false;
 		}
-		if (DeviceKey != other.DeviceKey) {
+		if (VersionNumber != other.VersionNumber) {
 			return false;
 		}
 		if (VendorId != other.VendorId) {
@@ -109,12 +109,12 @@ public Rewired.Controller.Extension ControllerExtension {
 			return device.ControllerExtension;
 		}
 	}
-public string DevicePath { 
+public string SerialNumber { 
 		get {
 			return device.SerialNumber;
 		}
 	}
-public long DeviceKey { 
+public long VersionNumber { 
 		get {
 			return device.VersionNumber;
 		}
@@ -237,7 +237,7 @@ public abstract int VibrationMotorCount { get; }
 /// <summary>
 /// Whether the button at the index is pressure-sensitive.
 /// </summary>
-public abstract bool IsElementEnabled(int index);
+public abstract bool IsButtonPressureSensitive(int index);
 public abstract void RegisterHandler(IJoystickElementHandler handler);
 /// <summary>
 /// Reads every element once; joysticks that only report through events leave it empty.

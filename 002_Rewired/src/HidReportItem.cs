@@ -1,6 +1,6 @@
 /// <summary>
 /// Common data for one control field in a HID input report. Subclasses reset their raw value to a
-/// neutral state in CacheRawValue.
+/// neutral state in ResetRawValue.
 /// </summary>
 internal abstract class HidReportItem
 {
@@ -14,7 +14,7 @@ internal abstract class HidReportItem
 
     public readonly byte ReportId;
 
-    public abstract void CacheRawValue();
+    public abstract void ResetRawValue();
 
     public HidReportItem(byte reportId, ushort usagePage, ushort usage, int dataIndex, int bitSize)
     {

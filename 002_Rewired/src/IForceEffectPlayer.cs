@@ -1,6 +1,6 @@
 internal interface IForceEffectPlayer
 {
-    void PlayEffect(int p0, float p1, bool p2);
+    void PlayEffect(int motorIndex, float level, bool stopOthers);
 
     void StopEffects();
 }

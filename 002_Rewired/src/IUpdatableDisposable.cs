@@ -1,9 +1,9 @@
 /// <summary>
-/// An updatable, disposable object tied to a device index.
+/// An updatable, disposable object with a motor count.
 /// </summary>
 internal interface IUpdatableDisposable : System.IDisposable
 {
-    int DeviceIndex
+    int MotorCount
     {
         get;
     }

@@ -1113,8 +1113,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         LoopedButtonState[] CreateHardwareButtons(int count) {
             LoopedButtonState[] array = new LoopedButtonState[count];
-            // Pressure sensitivity comes from the source reporting the element index as enabled.
-            for(int i = 0; i < count; i++) { array[i] = new LoopedButtonState(Source.IsElementEnabled(i)); }
+            // Pressure sensitivity comes from the source, which reports it button by button.
+            for(int i = 0; i < count; i++) { array[i] = new LoopedButtonState(Source.IsButtonPressureSensitive(i)); }
             return array;
         }
 
@@ -1132,7 +1132,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 Rewired.Data.Mapping.HardwareJoystickMap.Platform_OSX_Base.Button button = map.Buttons_orig[i];
                 bool isPressureSensitive = false;
                 if(button != null && button.sourceType == Rewired.Data.Mapping.HardwareElementSourceTypeWithHat.Button && !button.requireMultipleButtons && button.sourceButton >= 0 && button.sourceButton < HardwareButtonCount) {
-                    isPressureSensitive = Source.IsElementEnabled(button.sourceButton);
+                    isPressureSensitive = Source.IsButtonPressureSensitive(button.sourceButton);
                 }
                 array[i] = new ButtonState(isPressureSensitive);
             }
@@ -1197,9 +1197,9 @@ internal partial class JoystickInputManager : PlatformInputManager {
             info.hw_productName = Source.ProductName;
             info.hw_productId = Source.ProductId;
             info.hw_manufacturer = Source.ManufacturerName;
-            info.hw_serialNumber = Source.DevicePath;
+            info.hw_serialNumber = Source.SerialNumber;
             info.hw_vendorId = Source.VendorId;
-            info.hw_version = (int)Source.DeviceKey;
+            info.hw_version = (int)Source.VersionNumber;
             info.hw_supportsVibration = Source.HasVibrationMotors;
             info.hw_localVibrationMotorCount = Source != null ? Source.VibrationMotorCount : 0;
         }
@@ -1599,10 +1599,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 record.HardwareHatCount = joystick.HardwareHatCount;
                 record.ProductName = joystick.Source.ProductName;
                 record.Manufacturer = joystick.Source.ManufacturerName;
-                record.SerialNumber = joystick.Source.DevicePath;
+                record.SerialNumber = joystick.Source.SerialNumber;
                 record.VendorId = joystick.Source.VendorId;
                 record.ProductId = joystick.Source.ProductId;
-                record.HardwareVersion = joystick.Source.DeviceKey;
+                record.HardwareVersion = joystick.Source.VersionNumber;
                 record.DeviceId = joystick.Source.LocationId; // Set the device tracking info
                 record.Revision = joystick.Source.SlotIndex;
                 RemoveDuplicates(joystick.rewiredId, i);
@@ -1623,10 +1623,10 @@ internal partial class JoystickInputManager : PlatformInputManager {
             record.HardwareHatCount = joystick.HardwareHatCount;
             record.ProductName = joystick.Source.ProductName;
             record.Manufacturer = joystick.Source.ManufacturerName;
-            record.SerialNumber = joystick.Source.DevicePath;
+            record.SerialNumber = joystick.Source.SerialNumber;
             record.VendorId = joystick.Source.VendorId;
             record.ProductId = joystick.Source.ProductId;
-            record.HardwareVersion = joystick.Source.DeviceKey;
+            record.HardwareVersion = joystick.Source.VersionNumber;
             record.DeviceId = joystick.Source.LocationId;
             record.Revision = joystick.Source.SlotIndex;
             entries.Add(record);
@@ -1676,17 +1676,17 @@ internal partial class JoystickInputManager : PlatformInputManager {
                     case MatchKind.Basic:
                         if(VendorId != joystick.Source.VendorId) return false;
                         if(ProductId != joystick.Source.ProductId) return false;
-                        if(HardwareVersion != joystick.Source.DeviceKey) return false;
-                        if(SerialNumber != joystick.Source.DevicePath) return false;
+                        if(HardwareVersion != joystick.Source.VersionNumber) return false;
+                        if(SerialNumber != joystick.Source.SerialNumber) return false;
                         if(ProductName != joystick.Source.ProductName) return false;
                         if(Manufacturer != joystick.Source.ManufacturerName) return false;
                         return true;
-                    // Same as Basic, but DevicePath is left out, so a device that comes back under
-                    // a different path can still match.
+                    // Same as Basic, but SerialNumber is left out, so a device that comes back
+                    // under a different serial number can still match.
                     case MatchKind.VendorAndProduct:
                         if(VendorId != joystick.Source.VendorId) return false;
                         if(ProductId != joystick.Source.ProductId) return false;
-                        if(HardwareVersion != joystick.Source.DeviceKey) return false;
+                        if(HardwareVersion != joystick.Source.VersionNumber) return false;
                         if(ProductName != joystick.Source.ProductName) return false;
                         if(Manufacturer != joystick.Source.ManufacturerName) return false;
                         return true;

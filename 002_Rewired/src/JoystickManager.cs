@@ -452,7 +452,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
                                     }
 
                                     // Retrieve report. Set length to the returned report length.
-                                    bufferSize = device.GetReport(HidDeviceInfo.ConnectionState.Connected, reportID, buffer, bufferSize);
+                                    bufferSize = device.GetReport(HidDeviceInfo.ConnectionState.Feature, reportID, buffer, bufferSize);
                                     if (bufferSize <= 0) {
                                         return null;
                                     }

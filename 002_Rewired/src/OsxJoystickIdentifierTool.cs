@@ -110,7 +110,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         DrawLine("Manufacturer", joy.Joystick.ManufacturerName);
         DrawLine("Vendor Id", joy.Joystick.VendorId);
         DrawLine("Product Id", joy.Joystick.ProductId);
-        DrawLine("Serial Number", joy.Joystick.DevicePath);
+        DrawLine("Serial Number", joy.Joystick.SerialNumber);
         displayString += "\n";
         // Only type 0 reports a stick count, taken from its collections. Other types show the flat
         // axis, button and hat counts.
@@ -390,8 +390,8 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
                 Axes = new AxisData[ButtonCount];
                 for(int i = 0; i < ButtonCount; i++) {
                     // A button is treated as pressure-sensitive when the joystick reports that
-                    // element index as enabled.
-                    Axes[i] = new AxisData(joy.IsElementEnabled(i));
+                    // button as pressure-sensitive.
+                    Axes[i] = new AxisData(joy.IsButtonPressureSensitive(i));
                 }
             }
         }
@@ -406,7 +406,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
 
         /// <summary>
         /// The incoming int type is cast to StickAxis, so the enum's numeric values must match what
-        /// the callback sends. Unknown writes the X value, and AxisX writes the "other" slot at
+        /// the callback sends. AxisX writes the X value, and OtherAxis writes the "other" slot at
         /// elementIndex.
         /// </summary>
         public void SetStickAxis(StickAxis type, int stickIndex, int elementIndex, int value) {
@@ -418,7 +418,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             if(stickIndex < 0 || stickIndex >= StickCount) throw new ArgumentOutOfRangeException("stickIndex");
             StickData stick = Sticks[stickIndex];
             switch(type) {
-                case StickAxis.Unknown:
+                case StickAxis.AxisX:
                     // An X or Y value for a stick that lacks that axis throws instead of being
                     // stored.
                     if(!stick.HasXAxis) throw new Exception("Stick " + stickIndex + " has no X-Axis but a value was assigned to it!");
@@ -428,7 +428,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
                     if(!stick.HasYAxis) throw new Exception("Stick " + stickIndex + " has no Y-Axis but a value was assigned to it!");
                     stick.YValue = value;
                     break;
-                case StickAxis.AxisX:
+                case StickAxis.OtherAxis:
                     stick.SetOtherValue(elementIndex, value);
                     break;
                 case StickAxis.Hat:
@@ -536,9 +536,9 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
     /// events are routed.
     /// </summary>
     private enum StickAxis {
-        Unknown = 0,
+        AxisX = 0,
         AxisY = 1,
-        AxisX = 2,
+        OtherAxis = 2,
         Hat = 3,
         Button = 4,
     }

@@ -112,7 +112,7 @@ internal static class HidNative
 	public static extern void IOHIDManagerRegisterDeviceMatchingCallback(nint manager, nint callback, nint context);
 
 	[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDManagerRegisterDeviceRemovalCallback")]
-	public static extern void IOHIDManagerRegisterDeviceRemovalCallback(nint maanger, nint callback, nint context);
+	public static extern void IOHIDManagerRegisterDeviceRemovalCallback(nint manager, nint callback, nint context);
 
 	[DllImport("/System/Library/Frameworks/IOKit.framework/IOKit", CallingConvention = CallingConvention.Cdecl, EntryPoint = "IOHIDManagerScheduleWithRunLoop")]
 	public static extern void IOHIDManagerScheduleWithRunLoop(nint manager, nint runLoop, nint runLoopMode);

@@ -54,9 +54,9 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
 
     public void PlayEffect(int motorIndex, float level, bool stopOthers) {
         if (IsOpen && motorIndex >= 0) {
-            // Motor indices at or above DeviceIndex are ignored; a negative index is ignored by
+            // Motor indices at or above MotorCount are ignored; a negative index is ignored by
             // the check above.
-            if (motorIndex >= DeviceIndex) {
+            if (motorIndex >= MotorCount) {
                 return;
             }
 
@@ -70,14 +70,14 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     }
 
     public void StopEffects() {
-        if (this.IsOpen && this.DeviceIndex != 0) {
+        if (this.IsOpen && this.MotorCount != 0) {
             System.Array.Clear(this.values, 0, this.values.Length);
             this.StopCapture();
         }
     }
 
     public void StopAllImmediate() {
-        if (this.IsOpen && this.DeviceIndex != 0) {
+        if (this.IsOpen && this.MotorCount != 0) {
             System.Array.Clear(this.values, 0, this.values.Length);
             object lockObj;
             System.Threading.Monitor.Enter(lockObj = this.writeLock);
@@ -96,14 +96,14 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     /// every 1.5 s.
     /// </summary>
     private void SendMotorValues(bool queued = true) {
-        if (!this.IsOpen || this.DeviceIndex == 0) {
+        if (!this.IsOpen || this.MotorCount == 0) {
             return;
         }
         if (queued) {
             // Only the first two motors are queued; a level of 0.5 becomes (int)(0.5 * 255) = 127,
             // and values outside 0..1 are clamped to 0..255.
-            var left = (this.DeviceIndex > 0) ? this.values[0] : 0.0f;
-            var right = (this.DeviceIndex > 1) ? this.values[1] : 0.0f;
+            var left = (this.MotorCount > 0) ? this.values[0] : 0.0f;
+            var right = (this.MotorCount > 1) ? this.values[1] : 0.0f;
             var packet = new MotorPacket((byte)MathTools.Clamp((int)(left * 255.0f), 0, 255), (byte)MathTools.Clamp((int)(right * 255.0f), 0, 255));
             this.outputQueue.Enqueue(packet);
         } else {
@@ -148,7 +148,7 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     /// clearly above zero; negative and near-zero levels count as off.
     /// </summary>
     private void RefreshMotors() {
-        if (!this.IsOpen || this.DeviceIndex == 0) {
+        if (!this.IsOpen || this.MotorCount == 0) {
             return;
         }
         if (ReInput.unscaledTime < nextRefreshTime) return;

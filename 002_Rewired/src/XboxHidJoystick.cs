@@ -397,7 +397,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         }
     }
 
-    public override bool IsElementEnabled(int i) {
+    public override bool IsButtonPressureSensitive(int i) {
         if(i < 0 || i >= ButtonCount) return false;
         // Bounded by ButtonCount, which is the button list's size.
         return HidElements[i].IsRangeDerived;
@@ -419,20 +419,20 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     public override int ButtonCount { get { return elements.Count; } }
 
     public override int AxisCount { get {
-        int buttonCount = 0;
+        int axisCount = 0;
         for(int i = 0; i < CollectionCount; i++) {
             if(collections[i] == null) continue;
-            buttonCount += collections[i].TotalElementCount;
+            axisCount += collections[i].TotalElementCount;
         }
-        return buttonCount;
+        return axisCount;
     } }
 
-    public override int HatCount { get { int axisCount = 0;
+    public override int HatCount { get { int hatCount = 0;
             for(int i = 0; i < CollectionCount; i++) {
                 if(collections[i] == null) continue;
-                axisCount += collections[i].CollectionElementCount;
+                hatCount += collections[i].CollectionElementCount;
             }
-            return axisCount; } }
+            return hatCount; } }
 
     #endregion
 
@@ -441,7 +441,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     public override int VibrationMotorCount {
         get {
             if(forceFeedback == null) return 0;
-            return forceFeedback.DeviceIndex;
+            return forceFeedback.MotorCount;
         }
     }
 
@@ -477,7 +477,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
 
         HidElementValue value = default(HidElementValue);
         while(queue.TryDequeue(ref value)) {
-            uint cookie = value.RawValue;
+            uint cookie = value.Cookie;
             int intValue = value.IntegerValue;
             int collectionIndex;
             int elementIndex;

@@ -30,8 +30,8 @@ namespace Tests.OSX {
             // The vendor-page element is neither; buttons are sorted by usage.
             Assert.Equal(4, joystick.ButtonCount);
             Assert.Equal(20u, joystick.HidElements[0].Cookie);
-            Assert.False(joystick.IsElementEnabled(0));
-            Assert.True(joystick.IsElementEnabled(3));
+            Assert.False(joystick.IsButtonPressureSensitive(0));
+            Assert.True(joystick.IsButtonPressureSensitive(3));
         }
 
         [Fact]

@@ -106,8 +106,8 @@ namespace Tests.OSX {
         public void Devices_OfTwoKindsSortTheSameInEitherOrder() {
             // A "GamePad-" and a "StreamingGamePad-" Steam pad on one location and logical index.
             OSX::HidDevice pad = Gamepad("A"), streaming = Gamepad("B");
-            Wiring.Set(pad, "_controllerKind", OSX::HatPart.First);
-            Wiring.Set(streaming, "_controllerKind", OSX::HatPart.Second);
+            Wiring.Set(pad, "_controllerKind", OSX::HatPart.GamePad);
+            Wiring.Set(streaming, "_controllerKind", OSX::HatPart.StreamingGamePad);
             var forward = new List<OSX::HidDevice> { pad, streaming };
             var backward = new List<OSX::HidDevice> { streaming, pad };
             forward.Sort(OSX::HidDevice.Compare);
