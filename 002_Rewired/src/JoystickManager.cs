@@ -357,7 +357,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
         try {
 
-            if (info.ControllerKind == 0) {
+            if (info.ControllerKind == HatPart.None) {
 
                 // Skip devices without a location when filtering
                 if (filterKBMouseTouch && info.LocationId == 0) return;
@@ -486,7 +486,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
         }
 
         // Unknown driver
-        if (device.Mode != 0) device.Mode = HidDevice.DeviceMode.Normal;
+        if (device.Mode != HidDevice.DeviceMode.Normal) device.Mode = HidDevice.DeviceMode.Normal;
 
         // Use a HID joystick class
         return XboxHidJoystick.TryCreate(device);

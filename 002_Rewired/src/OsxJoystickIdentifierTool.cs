@@ -114,7 +114,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
         displayString += "\n";
         // Only type 0 reports a stick count, taken from its collections. Other types show the flat
         // axis, button and hat counts.
-        if (joy.Joystick.DeviceCategory == 0) {
+        if (joy.Joystick.DeviceCategory == SimpleToggle.Off) {
             DrawLine("Stick Count", (joy.Joystick as XboxHidJoystick).CollectionCount);
             DrawLine("Axis Count", joy.Joystick.AxisCount);
             DrawLine("Button Count", joy.Joystick.ButtonCount);
@@ -127,7 +127,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             displayString += "\n";
         }
 
-        if(joy.Joystick.DeviceCategory == 0) {
+        if(joy.Joystick.DeviceCategory == SimpleToggle.Off) {
 
             // Monitored Sticks
             int stickCount = (joy.Joystick as XboxHidJoystick).CollectionCount;
@@ -363,7 +363,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             Joystick = joy;
             // Only type 0 joysticks have sticks. For every other type StickCount is 0 and Sticks
             // stays null.
-            StickCount = joy.DeviceCategory == 0 ? (joy as XboxHidJoystick).CollectionCount : 0;
+            StickCount = joy.DeviceCategory == SimpleToggle.Off ? (joy as XboxHidJoystick).CollectionCount : 0;
             AxisCount = joy.AxisCount;
             HatCount = joy.HatCount;
             ButtonCount = joy.ButtonCount;
@@ -377,7 +377,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
             // 2 * 8 = 28.
             ElementCount = ButtonCount + HatCount * 8;
 
-            if(StickCount > 0 && joy.DeviceCategory == 0) {
+            if(StickCount > 0 && joy.DeviceCategory == SimpleToggle.Off) {
                 Sticks = new StickData[StickCount];
                 for(int i = 0; i < StickCount; i++) {
                     Sticks[i] = new StickData((joy as XboxHidJoystick).GetCollection(i));

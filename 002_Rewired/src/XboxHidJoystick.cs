@@ -167,16 +167,16 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
         try {
 
             // Device must support force feedback
-            if((int)ForceFeedbackNative.FFIsForceFeedback(device.IoService) == 0) {
+            if(ForceFeedbackNative.FFIsForceFeedback(device.IoService) == ForceFeedbackResult.Success) {
 
-                if((int)ForceFeedbackNative.FFCreateDevice(device.IoService, ref forceFeedbackReference) != 0) {
+                if(ForceFeedbackNative.FFCreateDevice(device.IoService, ref forceFeedbackReference) != ForceFeedbackResult.Success) {
                     error = true;
                 } else {
                     if(forceFeedbackReference == IntPtr.Zero) {
                         throw new Exception("ffDeviceRef was null!");
                     }
 
-                    if((int)ForceFeedbackNative.FFDeviceGetForceFeedbackCapabilities(forceFeedbackReference, out ffCapabilities) != 0) {
+                    if(ForceFeedbackNative.FFDeviceGetForceFeedbackCapabilities(forceFeedbackReference, out ffCapabilities) != ForceFeedbackResult.Success) {
                         error = true; // Device does not report force feedback capabilities
                     } else {
                         // Rumble is set up only for services that match one of these two driver
@@ -415,7 +415,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
     #region IJoystick Properties
 
     public override SimpleToggle DeviceCategory { get { return SimpleToggle.Off; } }
-    public override InputSource InputSourceType { get { return (InputSource)3; } }
+    public override InputSource InputSourceType { get { return InputSource.OSX; } }
     public override int ButtonCount { get { return elements.Count; } }
 
     public override int AxisCount { get {
