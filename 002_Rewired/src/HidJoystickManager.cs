@@ -31,8 +31,8 @@ internal sealed class HidJoystickManager : IDisposable {
 
     #region Static Properties
 
-    private static bool xenabled;
-    public static bool AsyncUpdates { get { return xenabled; } }
+    private static bool asyncUpdates;
+    public static bool AsyncUpdates { get { return asyncUpdates; } }
 
     #endregion
 
@@ -50,16 +50,16 @@ internal sealed class HidJoystickManager : IDisposable {
 
     private bool isDisposed = false;
     private bool initialized;
-    private JoystickManager xjoysticks;
+    private JoystickManager joysticks;
 
     private readonly bool useCustomDrivers;
     private readonly uint objectId;
 
-    private IntPtr xhidManager = IntPtr.Zero;
+    private IntPtr hidManager = IntPtr.Zero;
     private IntPtr runLoop = IntPtr.Zero;
 
-    private DeviceMatchedCallback xHIDConnectCallback;
-    private DeviceRemovedCallback xHIDDisconnectCallback;
+    private DeviceMatchedCallback deviceMatchedCallback;
+    private DeviceRemovedCallback deviceRemovedCallback;
 
     #endregion
 
@@ -70,9 +70,9 @@ internal sealed class HidJoystickManager : IDisposable {
         this.useCustomDrivers = useCustomDrivers;
 
         // This is static, so the last constructed instance decides async mode for every instance.
-        xenabled = updateAsync;
+        asyncUpdates = updateAsync;
 
-        this.xjoysticks = new JoystickManager(this.useCustomDrivers, elementChangedCallback, attachedCallback, detachedCallback);
+        this.joysticks = new JoystickManager(this.useCustomDrivers, elementChangedCallback, attachedCallback, detachedCallback);
         this.Initialize();
     }
 
@@ -98,11 +98,11 @@ internal sealed class HidJoystickManager : IDisposable {
         }
 
         // Free any allocated resources here
-        if (this.xjoysticks != null) {
+        if (this.joysticks != null) {
             // The joystick list is disposed before the HID manager is torn down; a device event
             // arriving between these steps would reach a null list if the instance were still
             // registered.
-            this.xjoysticks.Dispose(); this.xjoysticks = null;
+            this.joysticks.Dispose(); this.joysticks = null;
         }
         this.DeInitialize();
 
@@ -122,29 +122,29 @@ internal sealed class HidJoystickManager : IDisposable {
     /// returns 0 in that case.
     /// </summary>
     public int GetJoystickCountRefreshed() {
-        this.xjoysticks.RefreshJoysticks();
+        this.joysticks.RefreshJoysticks();
         return this.GetJoystickCount();
     }
 
     public int GetJoystickCount() {
-        if (this.xjoysticks == null) return 0;
-        return this.xjoysticks.DeviceCount;
+        if (this.joysticks == null) return 0;
+        return this.joysticks.DeviceCount;
     }
 
     /// <summary>
     /// Never returns null; an empty array stands in for no device list.
     /// </summary>
-    public HidJoystickBase[] GetJoysticks() { return this.xjoysticks.Devices ?? new HidJoystickBase[0]; }
+    public HidJoystickBase[] GetJoysticks() { return this.joysticks.Devices ?? new HidJoystickBase[0]; }
 
     /// <summary>
     /// In async mode the run loop callbacks keep the list current, so polling here is skipped.
     /// </summary>
-    public void RefreshJoysticksIfSync() {
-        if (!AsyncUpdates) RefreshJoysticks();
+    public void PollJoysticksIfSync() {
+        if (!AsyncUpdates) PollJoysticks();
     }
 
-    public void RefreshJoysticks() {
-        this.xjoysticks.PollDevices();
+    public void PollJoysticks() {
+        this.joysticks.PollDevices();
     }
 
     #endregion
@@ -156,12 +156,12 @@ internal sealed class HidJoystickManager : IDisposable {
             return;
 
         // Create the HID Manager
-        this.xhidManager = HidNative.IOHIDManagerCreate(CoreFoundationNative.Null, 0u);
+        this.hidManager = HidNative.IOHIDManagerCreate(CoreFoundationNative.Null, 0u);
         // May be IntPtr.Zero if the array could not be created; it is still passed to the manager
         // and released below.
         IntPtr dict = CreateDeviceMatchingArray();
 
-        HidNative.IOHIDManagerSetDeviceMatchingMultiple(this.xhidManager, dict);
+        HidNative.IOHIDManagerSetDeviceMatchingMultiple(this.hidManager, dict);
         GC.KeepAlive(dict);
         // The manager keeps its own reference to the matching array, so ours is released
         // immediately.
@@ -169,37 +169,37 @@ internal sealed class HidJoystickManager : IDisposable {
 
         // The delegates are kept in fields because native code holds only raw function pointers; a
         // collected delegate would leave IOKit calling freed thunks.
-        this.xHIDConnectCallback = new DeviceMatchedCallback(OnDeviceConnect);
-        this.xHIDDisconnectCallback = new DeviceRemovedCallback(OnDeviceRemoved);
+        this.deviceMatchedCallback = new DeviceMatchedCallback(OnDeviceConnect);
+        this.deviceRemovedCallback = new DeviceRemovedCallback(OnDeviceRemoved);
 
         // you'll want to store the delegates as class fields to prevent GC
-        HidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.xhidManager, Marshal.GetFunctionPointerForDelegate(this.xHIDConnectCallback), new IntPtr((int)this.objectId));
-        HidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.xhidManager, Marshal.GetFunctionPointerForDelegate(this.xHIDDisconnectCallback), new IntPtr((int)this.objectId));
+        HidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.hidManager, Marshal.GetFunctionPointerForDelegate(this.deviceMatchedCallback), new IntPtr((int)this.objectId));
+        HidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.hidManager, Marshal.GetFunctionPointerForDelegate(this.deviceRemovedCallback), new IntPtr((int)this.objectId));
         // NOTE: Per Apple documentation we'll need to remove the callbacks when finished.
 
         this.runLoop = CoreFoundationNative.CFRetain(CoreFoundationNative.CFRunLoopGetCurrent());
-        HidNative.IOHIDManagerScheduleWithRunLoop(this.xhidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
-        HidNative.IOHIDManagerOpen(this.xhidManager, 0u);
+        HidNative.IOHIDManagerScheduleWithRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
+        HidNative.IOHIDManagerOpen(this.hidManager, 0u);
 
         this.initialized = true;
     }
 
     [MonoPInvokeCallback(typeof(DeviceMatchedCallback))]
     private static void OnDeviceConnect(IntPtr context, int result, IntPtr sender, IntPtr device) {
-        HidJoystickManager driver;
+        HidJoystickManager manager;
         // The context is the tracker id registered in the constructor, not a pointer, so a
         // callback arriving after Unregister finds no instance and is ignored.
-        if (!Rewired.Utils.Classes.Utility.ObjectInstanceTracker.Default.TryGetInstance<HidJoystickManager>((uint)context.ToInt32(), out driver))
+        if (!Rewired.Utils.Classes.Utility.ObjectInstanceTracker.Default.TryGetInstance<HidJoystickManager>((uint)context.ToInt32(), out manager))
             return;
-        driver.xjoysticks.OnJoystickAttached();
+        manager.joysticks.OnJoystickAttached();
     }
 
     [MonoPInvokeCallback(typeof(DeviceRemovedCallback))]
     private static void OnDeviceRemoved(IntPtr context, int result, IntPtr sender, IntPtr device) {
-        HidJoystickManager driver;
-        if (!Rewired.Utils.Classes.Utility.ObjectInstanceTracker.Default.TryGetInstance<HidJoystickManager>((uint)context.ToInt32(), out driver))
+        HidJoystickManager manager;
+        if (!Rewired.Utils.Classes.Utility.ObjectInstanceTracker.Default.TryGetInstance<HidJoystickManager>((uint)context.ToInt32(), out manager))
             return;
-        driver.xjoysticks.OnJoystickDetached();
+        manager.joysticks.OnJoystickDetached();
     }
 
     private void DeInitialize() {
@@ -208,14 +208,14 @@ internal sealed class HidJoystickManager : IDisposable {
 
         // Close first, then clear both callbacks and unschedule, so no event reaches a manager
         // that is about to be released.
-        HidNative.IOHIDManagerClose(this.xhidManager, 0u);
-        HidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.xhidManager, IntPtr.Zero, IntPtr.Zero);
-        HidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.xhidManager, IntPtr.Zero, IntPtr.Zero);
-        HidNative.IOHIDManagerUnscheduleFromRunLoop(this.xhidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
+        HidNative.IOHIDManagerClose(this.hidManager, 0u);
+        HidNative.IOHIDManagerRegisterDeviceMatchingCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
+        HidNative.IOHIDManagerRegisterDeviceRemovalCallback(this.hidManager, IntPtr.Zero, IntPtr.Zero);
+        HidNative.IOHIDManagerUnscheduleFromRunLoop(this.hidManager, this.runLoop, CoreFoundationNative.DefaultRunLoopMode);
 
         CoreFoundationNative.CFRelease(this.runLoop);
-        CoreFoundationNative.CFRelease(this.xhidManager);
-        this.xhidManager = IntPtr.Zero;
+        CoreFoundationNative.CFRelease(this.hidManager);
+        this.hidManager = IntPtr.Zero;
 
         this.initialized = false;
     }

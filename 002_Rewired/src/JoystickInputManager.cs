@@ -59,7 +59,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
         if(devicesChanged) {
             RefreshDevices();
         }
-        hidManager.RefreshJoysticksIfSync();
+        hidManager.PollJoysticksIfSync();
         for(int i = 0; i < joystickCount; i++) {
             JoystickController controller = joysticks[i];
             if(controller == null) continue;
