@@ -1,5 +1,5 @@
 /// <summary>
-/// Classifies a raw HID element by usage page (d) and usage (e) so each control maps to an axis,
+/// Classifies a raw HID element by usage page and usage so each control maps to an axis,
 /// button or hat switch; anything it does not recognise is rejected.
 /// </summary>
 internal class HidUsageRouter
@@ -8,18 +8,18 @@ internal class HidUsageRouter
     /// Only pages 0x01, 0x02, 0x05 and 0x0C can report an axis, so every other page, the Button
     /// page 0x09 included, returns false.
     /// </summary>
-    public static bool IsAnalogUsage(ushort d, ushort e)
+    public static bool IsAnalogUsage(ushort usagePage, ushort usage)
     {
-        switch (d)
+        switch (usagePage)
         {
             case 0x0001:
-                return GenericDesktop.IsAxis(e);
+                return GenericDesktop.IsAxis(usage);
             case 0x0002:
-                return SimulationControls.IsAnalogUsage(e);
+                return SimulationControls.IsAnalogUsage(usage);
             case 0x0005:
-                return GameControls.IsAnalogUsage(e);
+                return GameControls.IsAnalogUsage(usage);
             case 0x000C:
-                return ConsumerControls.IsAnalogUsage(e);
+                return ConsumerControls.IsAnalogUsage(usage);
         }
         
         return false;
@@ -30,22 +30,22 @@ internal class HidUsageRouter
     /// Every usage on the Button page 0x09 counts as a button whatever its number, while the other
     /// pages are checked usage by usage.
     /// </summary>
-    public static bool IsButtonUsage(ushort d, ushort e)
+    public static bool IsButtonUsage(ushort usagePage, ushort usage)
     {
-        switch (d)
+        switch (usagePage)
         {
             case 0x0001:
-                if (GenericDesktop.IsButton(e)) return true;
+                if (GenericDesktop.IsButton(usage)) return true;
                 return false;
             case 0x0002:
-                if (SimulationControls.IsButtonUsage(e)) return true;
+                if (SimulationControls.IsButtonUsage(usage)) return true;
                 return false;
             case 0x0005:
-                return GameControls.IsButtonUsage(e);
+                return GameControls.IsButtonUsage(usage);
             case 0x0009:
                 return true;
             case 0x000C:
-                return ConsumerControls.IsButtonUsage(e);
+                return ConsumerControls.IsButtonUsage(usage);
         }
         
         return false;
@@ -56,9 +56,9 @@ internal class HidUsageRouter
     /// Only pages 0x01, 0x02 and 0x05 pass, so Button (0x09) and Consumer (0x0C) usages that the
     /// other checks accept are still not listed here.
     /// </summary>
-    public static bool IsSupportedPage(ushort d)
+    public static bool IsSupportedPage(ushort usagePage)
     {
-        switch (d)
+        switch (usagePage)
         {
             case 0x0001:
             case 0x0002:
@@ -74,12 +74,12 @@ internal class HidUsageRouter
     /// Only Generic Desktop usage 0x39 is a hat switch; it is tested apart from IsAnalogUsage
     /// because 0x39 falls in the gap between the two axis ranges.
     /// </summary>
-    public static bool IsHatSwitchUsage(ushort d, ushort e)
+    public static bool IsHatSwitchUsage(ushort usagePage, ushort usage)
     {
-        switch (d)
+        switch (usagePage)
         {
             case 0x0001:
-                if (e == 0x0039) return true;
+                if (usage == 0x0039) return true;
                 break;
         }
         return false;
@@ -158,21 +158,21 @@ internal class HidUsageRouter
         /// assumes the ones before it have already failed. For example, 0xB5 is an axis and 0xB3 is
         /// not.
         /// </summary>
-        public static bool IsAnalogUsage(ushort d)
+        public static bool IsAnalogUsage(ushort usage)
         {
-            if (d < 0xB0) return false; // none of these are axes
-            if (d <= 0xB2) return true; // all of these are axes
+            if (usage < 0xB0) return false; // none of these are axes
+            if (usage <= 0xB2) return true; // all of these are axes
             
-            if (d == 0xB5 || d == 0xB6) return true;
+            if (usage == 0xB5 || usage == 0xB6) return true;
             
-            if (d < 0xB8) return false; // none of these are axes
-            if (d <= 0xBB) return true; // all of these are axes
+            if (usage < 0xB8) return false; // none of these are axes
+            if (usage <= 0xBB) return true; // all of these are axes
             
-            if (d == 0xBF) return true;
+            if (usage == 0xBF) return true;
             
             // This leaves 0xC3 to 0xD0 inclusive as the last axis block; anything above 0xD0
             // returns false.
-            if (d < 0xC3 || d > 0xD0) return false; // none of these are axes
+            if (usage < 0xC3 || usage > 0xD0) return false; // none of these are axes
             
             return true; // all of these are axes
         }
@@ -183,17 +183,17 @@ internal class HidUsageRouter
         /// This method covers the Simulation usages that IsAnalogUsage leaves out, so the two sets
         /// do not overlap. For example, 0xB3 is a button here but not an axis there.
         /// </summary>
-        public static bool IsButtonUsage(ushort d)
+        public static bool IsButtonUsage(ushort usage)
         {
-            if (d < 0xB3) return false; // none of these are buttons
-            if (d <= 0xB4) return true; // all of these are buttons
+            if (usage < 0xB3) return false; // none of these are buttons
+            if (usage <= 0xB4) return true; // all of these are buttons
 
-            if (d == 0xB7) return true;
-            if (d < 0xBC) return false; // none of these are buttons
-            if (d <= 0xBE) return true; // all of these are buttons
+            if (usage == 0xB7) return true;
+            if (usage < 0xBC) return false; // none of these are buttons
+            if (usage <= 0xBE) return true; // all of these are buttons
             
-            if (d < 0xC0) return false; // none of these are buttons
-            if (d <= 0xC2) return true; // all of these are buttons
+            if (usage < 0xC0) return false; // none of these are buttons
+            if (usage <= 0xC2) return true; // all of these are buttons
             
             return false;
         }
@@ -207,17 +207,17 @@ internal class HidUsageRouter
         /// Consumer usages are never treated as axes, so a control on this page can only be a
         /// button or nothing.
         /// </summary>
-        public static bool IsAnalogUsage(ushort d)
+        public static bool IsAnalogUsage(ushort usage)
         {
             return false; // no axes
         }
         
         
-        public static bool IsButtonUsage(ushort d)
+        public static bool IsButtonUsage(ushort usage)
         {
             // Listed values are the only Consumer usages accepted as buttons; any unlisted value,
             // including gaps such as 0xBA or 0x101, returns false.
-            switch (d)
+            switch (usage)
             {
                 case 0x20: case 0x21: case 0x22:
                 case 0x30: case 0x31: case 0x32: case 0x33: case 0x34: case 0x35:
@@ -265,9 +265,9 @@ internal class HidUsageRouter
         /// <summary>
         /// Usages 0x21 to 0x29 are axes and 0x2A to 0x36 are buttons, so the two sets stay apart.
         /// </summary>
-        public static bool IsAnalogUsage(ushort d)
+        public static bool IsAnalogUsage(ushort usage)
         {
-            switch (d)
+            switch (usage)
             {
                 case 0x21:
                 case 0x22:
@@ -285,9 +285,9 @@ internal class HidUsageRouter
         }
         
         
-        public static bool IsButtonUsage(ushort d)
+        public static bool IsButtonUsage(ushort usage)
         {
-            switch (d)
+            switch (usage)
             {
                 case 0x2A:
                 case 0x2B:
