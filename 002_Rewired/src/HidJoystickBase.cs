@@ -52,7 +52,7 @@ public virtual bool IsSameDevice(HidJoystickBase other, bool compareLocation) {
 		if (ProductId != other.ProductId) {
 			return false;
 		}
-		if (SlotIndex != other.SlotIndex) {
+		if (LogicalIndex != other.LogicalIndex) {
 			return false;
 		}
 		if (compareLocation && LocationId != other.LocationId) {
@@ -124,7 +124,7 @@ public long LocationId {
 			return device.LocationId;
 		}
 	}
-public int SlotIndex { 
+public int LogicalIndex { 
 		get {
 			return device.LogicalIndex;
 		}
@@ -199,8 +199,8 @@ private static int GetNextInstanceId() {
 		return id;
 	}
 /// <summary>
-/// Orders by location first, then by slot, so several logical devices on one physical location sort
-/// by slot. Any null argument throws.
+/// Orders by location first, then by logical index, so several logical devices on one physical
+/// location sort by logical index. Any null argument throws.
 /// </summary>
 public static int CompareDevices(HidJoystickBase left, HidJoystickBase right) {
 		if (left.LocationId > right.LocationId) {
@@ -209,10 +209,10 @@ public static int CompareDevices(HidJoystickBase left, HidJoystickBase right) {
 		if (left.LocationId < right.LocationId) {
 			return -1;
 		}
-		if (left.SlotIndex > right.SlotIndex) {
+		if (left.LogicalIndex > right.LogicalIndex) {
 			return 1;
 		}
-		if (left.SlotIndex < right.SlotIndex) {
+		if (left.LogicalIndex < right.LogicalIndex) {
 			return -1;
 		}
 		return 0;

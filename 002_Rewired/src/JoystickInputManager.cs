@@ -1603,8 +1603,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
                 record.VendorId = joystick.Source.VendorId;
                 record.ProductId = joystick.Source.ProductId;
                 record.HardwareVersion = joystick.Source.VersionNumber;
-                record.DeviceId = joystick.Source.LocationId; // Set the device tracking info
-                record.Revision = joystick.Source.SlotIndex;
+                record.LocationId = joystick.Source.LocationId; // Set the device tracking info
+                record.LogicalIndex = joystick.Source.LogicalIndex;
                 RemoveDuplicates(joystick.rewiredId, i);
                 return;
             }
@@ -1627,8 +1627,8 @@ internal partial class JoystickInputManager : PlatformInputManager {
             record.VendorId = joystick.Source.VendorId;
             record.ProductId = joystick.Source.ProductId;
             record.HardwareVersion = joystick.Source.VersionNumber;
-            record.DeviceId = joystick.Source.LocationId;
-            record.Revision = joystick.Source.SlotIndex;
+            record.LocationId = joystick.Source.LocationId;
+            record.LogicalIndex = joystick.Source.LogicalIndex;
             entries.Add(record);
             RemoveDuplicates(joystick.rewiredId, Entries.Count - 1);
         }
@@ -1658,20 +1658,20 @@ internal partial class JoystickInputManager : PlatformInputManager {
             public int VendorId; // hardware identification
             public int ProductId; // hardware identification
             public long HardwareVersion; // hardware identification
-            public long DeviceId; // device tracking code
-            public int Revision; // device tracking code
+            public long LocationId; // device tracking code
+            public int LogicalIndex; // device tracking code
             #region Public Methods
 
             public bool IsMatch(JoystickController joystick, MatchKind kind, bool rewiredIdOnly) {
                 // The same rewiredId always matches, regardless of kind. Otherwise the element
-                // counts and SlotIndex must match before the per-kind fields are checked.
+                // counts and LogicalIndex must match before the per-kind fields are checked.
                 if(joystick.rewiredId == RewiredId) return true;
                 if(rewiredIdOnly) return false;
                 if(StickCount != joystick.StickCount) return false;
                 if(HardwareButtonCount != joystick.HardwareButtonCount) return false;
                 if(HardwareAxisCount != joystick.HardwareAxisCount) return false;
                 if(HardwareHatCount != joystick.HardwareHatCount) return false;
-                if(Revision != joystick.Source.SlotIndex) return false;
+                if(LogicalIndex != joystick.Source.LogicalIndex) return false;
                 switch(kind) {
                     case MatchKind.Basic:
                         if(VendorId != joystick.Source.VendorId) return false;
