@@ -29,18 +29,18 @@ internal static class HidDeviceInfo
 
 
     /// <summary>
-    /// Values are explicit and not contiguous: Extended is 129, ExtendedInput 257 and
-    /// ExtendedOutput 513, so the values must not be renumbered or treated as a dense range.
+    /// Values are explicit and not contiguous: Output is 129, Feature 257 and
+    /// Collection 513, so the values must not be renumbered or treated as a dense range.
     /// </summary>
     public enum ReportType
     {
-        Input = 1,
-        Output = 2,
-        Feature = 3,
-        Reserved = 4,
-        Extended = 129,
-        ExtendedInput = 257,
-        ExtendedOutput = 513
+        InputMisc = 1,
+        InputButton = 2,
+        InputAxis = 3,
+        InputScanCodes = 4,
+        Output = 129,
+        Feature = 257,
+        Collection = 513
     }
 
 

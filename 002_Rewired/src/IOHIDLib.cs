@@ -102,7 +102,7 @@ internal static class HidDeviceReader {
             info.Add("Max", HidNative.IOHIDElementGetLogicalMax(element).value);
             info.Add("Min", HidNative.IOHIDElementGetLogicalMin(element).value);
 
-            if(HidNative.IOHIDElementGetType(element) == HidDeviceInfo.ReportType.ExtendedOutput) {
+            if(HidNative.IOHIDElementGetType(element) == HidDeviceInfo.ReportType.Collection) {
                 var children = CoreFoundationHelpers.CopyArrayElements(HidNative.IOHIDElementGetChildren(element));
                 if(children != null) {
                     // Recursion depth follows the element tree; a null or empty children array
