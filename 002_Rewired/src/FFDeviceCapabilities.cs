@@ -14,7 +14,7 @@ internal struct FFDeviceCapabilities
 
     public DeviceShareMode DeviceShareMode;
 
-    public uint MaxEffectCount;
+    public uint MotorCount;
 
     [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32, ArraySubType = UnmanagedType.U1)]
     public byte[] ReservedBytes;

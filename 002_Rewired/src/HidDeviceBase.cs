@@ -13,13 +13,13 @@ internal abstract class HidDeviceBase : IDisposable, IUpdatableDisposable {
     private bool m_Disposed = false; // has Dispose been called already
 
     protected bool IsOpen { get { return deviceRef != IntPtr.Zero; } }
-    public int MotorCount { get { return (int)capabilities.MaxEffectCount; } }
+    public int MotorCount { get { return (int)capabilities.MotorCount; } }
 
     public HidDeviceBase(IntPtr deviceRef, FFDeviceCapabilities capabilities) {
         this.deviceRef = deviceRef;
         this.capabilities = capabilities;
-        // Array length is taken from MaxEffectCount, which must not be negative once cast to int.
-        values = new float[(int)capabilities.MaxEffectCount];
+        // Array length is taken from MotorCount, which must not be negative once cast to int.
+        values = new float[(int)capabilities.MotorCount];
     }
     
     public virtual void Update() {

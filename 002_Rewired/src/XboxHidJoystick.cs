@@ -184,7 +184,7 @@ sealed class XboxHidJoystick : HidJoystickBase, IDisposable, IUpdateLoopHandler,
                         // reference released.
                         if(IOKitNative.IOObjectConformsTo(device.IoService, "Xbox360ControllerClass") || IOKitNative.IOObjectConformsTo(device.IoService, "Wireless360Controller")) {
                             // Detect invalid motor count
-                            if(ffCapabilities.MaxEffectCount != 0) {
+                            if(ffCapabilities.MotorCount != 0) {
                                 forceFeedback = new RumbleDevice(forceFeedbackReference, ffCapabilities);
                             } else {
                                 Logger.LogWarning("Detected a force-feedback capable XBox-compatible gamepad with an invalid motor count. Vibration will be disabled. Make you have installed the latest version of 360Controller driver.");
