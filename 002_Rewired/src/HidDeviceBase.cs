@@ -23,10 +23,10 @@ internal abstract class HidDeviceBase : IDisposable, IUpdatableDisposable {
     }
     
     public virtual void Update() {
-        if(isActive) StopCapture();
+        if(isActive) FlushValues();
     }
 
-    protected virtual void StopCapture() {
+    protected virtual void FlushValues() {
         isActive = false;
     }
 

@@ -47,9 +47,9 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
         this.RefreshMotors();
     }
 
-    protected override void StopCapture() {
+    protected override void FlushValues() {
         SendMotorValues(true);
-        base.StopCapture();
+        base.FlushValues();
     }
 
     public void PlayEffect(int motorIndex, float level, bool stopOthers) {
@@ -72,7 +72,7 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     public void StopEffects() {
         if (this.IsOpen && this.MotorCount != 0) {
             System.Array.Clear(this.values, 0, this.values.Length);
-            this.StopCapture();
+            this.FlushValues();
         }
     }
 
@@ -82,7 +82,7 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
             object lockObj;
             System.Threading.Monitor.Enter(lockObj = this.writeLock);
             try {
-                base.StopCapture();
+                base.FlushValues();
                 this.SendMotorValues(false);
             } finally {
                 System.Threading.Monitor.Exit(lockObj);
@@ -161,9 +161,9 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
             break;
         }
         if (anyActive == false) return;
-        // The override of StopCapture queues the current levels before calling the base, so this
+        // The override of FlushValues queues the current levels before calling the base, so this
         // resends rather than stops.
-        StopCapture();
+        FlushValues();
     }
 
 
