@@ -57,7 +57,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     }
 
     /// <summary>
-    /// Private so callers go through construct, which turns any failure into null instead of a
+    /// Private so callers go through TryCreate, which turns any failure into null instead of a
     /// throw.
     /// </summary>
     private CustomHidJoystick(HidDevice hidDevice, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) : base(hidDevice) {
@@ -78,7 +78,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
         }
     }
 
-    public static CustomHidJoystick construct(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
+    public static CustomHidJoystick TryCreate(HidDevice device, HIDDeviceDriver driver, HidOutputReportHandler hidOutputReportHandler) {
         if (device == null) return null;
         if (driver == null) return null;
         try {

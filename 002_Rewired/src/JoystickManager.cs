@@ -472,7 +472,7 @@ internal sealed partial class JoystickManager : IDisposable, IJoystickElementHan
 
                     // Create the device wrapper
                     if (driver != null) {
-                        CustomHidJoystick joystick = CustomHidJoystick.construct(device, driver, outputReportHandler);
+                        CustomHidJoystick joystick = CustomHidJoystick.TryCreate(device, driver, outputReportHandler);
                         if (joystick == null) throw new Exception();
                         return joystick; // created a valid custom driver for this device
                     }

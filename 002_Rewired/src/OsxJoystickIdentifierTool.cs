@@ -282,15 +282,15 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
     }
 
     void RestartJoystickSource() {
-        List<HidJoystickBase> infos = QueryJoystickTypes();
-        SwitchJoystickSpecialHandling(infos);
+        List<HidJoystickBase> infos = QueryJoysticks();
+        CreateJoystickEntries(infos);
     }
 
     /// <summary>
     /// The count is refreshed before the list is read, so GetJoysticks reflects the current
     /// connections. The result is copied into a new list owned by this tool.
     /// </summary>
-    List<HidJoystickBase> QueryJoystickTypes() {
+    List<HidJoystickBase> QueryJoysticks() {
         joystickSource.GetJoystickCountRefreshed();
         return new List<HidJoystickBase>(joystickSource.GetJoysticks());
     }
@@ -299,7 +299,7 @@ internal sealed partial class OsxJoystickIdentifierTool : IElementIdentifierTool
     /// The entry list is replaced, not merged. Cached stick, hat and button values start over for
     /// every device.
     /// </summary>
-    void SwitchJoystickSpecialHandling(List<HidJoystickBase> infos) {
+    void CreateJoystickEntries(List<HidJoystickBase> infos) {
         joysticks = new List<JoystickEntry>();
         for(int i = 0; i < infos.Count; i++) {
             joysticks.Add(new JoystickEntry(infos[i]));
