@@ -53,8 +53,8 @@ internal static class GamepadDeviceFilter
             }
             for (int i = 0; i < count; i++)
             {
-                Rewired.PidVid PidVid = s_ignoreDevicesExcept[i];
-                if (PidVid.productId == productId && PidVid.vendorId == vendorId)
+                Rewired.PidVid entry = s_ignoreDevicesExcept[i];
+                if (entry.productId == productId && entry.vendorId == vendorId)
                 {
                     return false;
                 }
@@ -64,8 +64,8 @@ internal static class GamepadDeviceFilter
         count = s_ignoreDevices.Count;
         for (int j = 0; j < count; j++)
         {
-            Rewired.PidVid PidVid2 = s_ignoreDevices[j];
-            if (PidVid2.productId == productId && PidVid2.vendorId == vendorId)
+            Rewired.PidVid entry = s_ignoreDevices[j];
+            if (entry.productId == productId && entry.vendorId == vendorId)
             {
                 return true;
             }

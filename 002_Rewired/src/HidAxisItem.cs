@@ -77,18 +77,18 @@ internal class HidAxisItem : HidReportItem
             }
             if (bitSize > 1 && bitSize < 32)
             {
-                int num = 1 << bitSize;
+                int range = 1 << bitSize;
                 if (IsSigned)
                 {
                     CenterValue = 0;
-                    LogicalMin = (num >> 1) * -1;
-                    LogicalMax = (num >> 1) - 1;
+                    LogicalMin = (range >> 1) * -1;
+                    LogicalMax = (range >> 1) - 1;
                 }
                 else
                 {
-                    CenterValue = num >> 1;
+                    CenterValue = range >> 1;
                     LogicalMin = 0;
-                    LogicalMax = num - 1;
+                    LogicalMax = range - 1;
                 }
             }
             else if (IsSigned)
@@ -155,10 +155,10 @@ internal class HidAxisItem : HidReportItem
         {
             return;
         }
-        int num = 1 << BitSize;
-        int num2 = num >> 1;
-        m_signedThreshold = num2 - 1;
-        m_signExtendOffset = num * -1;
+        int range = 1 << BitSize;
+        int half = range >> 1;
+        m_signedThreshold = half - 1;
+        m_signExtendOffset = range * -1;
         m_signExtend = true;
     }
 }

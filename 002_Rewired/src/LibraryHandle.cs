@@ -8,10 +8,10 @@ internal struct LibraryHandle
     private nint handle;
     private string name;
 
-    public LibraryHandle(nint handle, string csString)
+    public LibraryHandle(nint handle, string name)
     {
         this.handle = handle;
-        name = csString;
+        this.name = name;
     }
 
     public static implicit operator nint(LibraryHandle obj)

@@ -107,23 +107,23 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
             var packet = new MotorPacket((byte)MathTools.Clamp((int)(left * 255.0f), 0, 255), (byte)MathTools.Clamp((int)(right * 255.0f), 0, 255));
             this.outputQueue.Enqueue(packet);
         } else {
-            object i;
-            System.Threading.Monitor.Enter(i = this.writeLock);
+            object lockObj;
+            System.Threading.Monitor.Enter(lockObj = this.writeLock);
             try {
                 this.SendInitialize();
                 // The immediate path writes at most as many levels as the report buffer holds,
                 // which is two bytes.
-                for (int e = 0; e < this.values.Length; e++) {
-                    if (e >= this.reportBuffer.Length) {
+                for (int i = 0; i < this.values.Length; i++) {
+                    if (i >= this.reportBuffer.Length) {
                         break;
                     }
 
-                    this.reportBuffer.Write((byte)MathTools.Clamp((int)(this.values[e] * 255.0f), 0, 255), e);
+                    this.reportBuffer.Write((byte)MathTools.Clamp((int)(this.values[i] * 255.0f), 0, 255), i);
                 }
 
                 this.SendCommand(OutputCommand.Update);
             } finally {
-                System.Threading.Monitor.Exit(i);
+                System.Threading.Monitor.Exit(lockObj);
             }
         }
         // unscaledTime is used here while re-initialisation uses realTime, so the two deadlines
@@ -153,8 +153,8 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
         }
         if (ReInput.unscaledTime < nextRefreshTime) return;
         bool anyActive = false;
-        for (int e = 0; e < this.values.Length; e++) {
-            if (this.values[e] < 0f || MathTools.Approximately(this.values[e], 0f)) {
+        for (int i = 0; i < this.values.Length; i++) {
+            if (this.values[i] < 0f || MathTools.Approximately(this.values[i], 0f)) {
                 continue;
             }
             anyActive = true;
@@ -182,16 +182,16 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
     }
 
     private void SendPacket(MotorPacket packet) {
-        double e = ReInput.realTime;
+        double now = ReInput.realTime;
         object lockObj;
         System.Threading.Monitor.Enter(lockObj = this.writeLock);
         try
         {
             // The device is re-initialised on the worker at most every 5 seconds of real time
             // before a level update.
-            if (e >= nextInitializeTime) {
+            if (now >= nextInitializeTime) {
                 SendInitialize();
-                nextInitializeTime = e + 5.0;
+                nextInitializeTime = now + 5.0;
             }
             // These writes overwrite the byte that SendInitialize just set, so initialisation must
             // come first.
@@ -205,13 +205,13 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
 
     private unsafe void SendCommand(OutputCommand command) {
         if (!IsOpen) return; // don't send
-        IoControlBuffers* e;
+        IoControlBuffers* escape;
         object lockObj;
         System.Threading.Monitor.Enter(lockObj = this.writeLock);
         try {
-            e = (IoControlBuffers*)commandParams.Pointer;
-            e->CbInBuffer = this.GetInputSize(command);
-            e->DwCommand = (uint)command;
+            escape = (IoControlBuffers*)commandParams.Pointer;
+            escape->CbInBuffer = this.GetInputSize(command);
+            escape->DwCommand = (uint)command;
             try {
                 // Failures of the escape call are swallowed, so a lost command is only corrected
                 // by a later update or refresh.

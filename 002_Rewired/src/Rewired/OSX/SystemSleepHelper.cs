@@ -88,15 +88,15 @@ namespace Rewired.OSX {
         /// UpdateSystemSleepState implementation for OS versions that raises the sleep timer.
         /// </summary>
         private void __UpdateSystemSleepState_RaiseTimer() {
-            double p = Rewired.Utils.Classes.Utility.Stopwatch.Global.elapsedSeconds;
+            double now = Rewired.Utils.Classes.Utility.Stopwatch.Global.elapsedSeconds;
             // Loops at most once in practice, since setting the last assert time to now makes the
             // elapsed-time test fail on the next pass. The timer is raised only if input arrived
             // since the last raise and at least 30 seconds have passed since it; with a raise at
             // 100 s and input at 110 s, the next raise happens at 130 s or later.
-            while(__lastInputTime > __lastAssertTime && p - __lastAssertTime >= InputTimeout) {
+            while(__lastInputTime > __lastAssertTime && now - __lastAssertTime >= InputTimeout) {
                 // Keep the system awake
                 UpdateSystemActivity(0); // UsrActivity
-                __lastAssertTime = p;
+                __lastAssertTime = now;
             }
         }
 
