@@ -11,7 +11,7 @@ internal struct CFTypeId
     /// </summary>
     public static implicit operator int(CFTypeId index)
     {
-        return ((IntPtr)index.value).ToInt32();
+        return index.value.ToInt32();
     }
 
     public override bool Equals(object obj)
@@ -26,7 +26,7 @@ internal struct CFTypeId
         }
 
         CFTypeId other = (CFTypeId)obj;
-        return (IntPtr)this.value == other.value;
+        return this.value == other.value;
     }
 
     public override int GetHashCode()

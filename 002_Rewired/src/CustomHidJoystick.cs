@@ -6,8 +6,6 @@ using Rewired.HID.Drivers;
 
 using Rewired.Utils;
 
-#pragma warning disable 0162
-
 #region SystemDeviceType_Custom
 internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, IUpdateLoopHandler, IJoystick {
 
@@ -163,7 +161,7 @@ internal sealed class CustomHidJoystick : HidJoystickBase, System.IDisposable, I
     private float GetAxisValue(int rawValue) {
         if(rawValue == 0) return 0.0f;
 
-        return MathTools.Clamp((float)MathTools.Abs(rawValue) / 65535.0f * (float)MathTools.Sign(rawValue), -1.0f, 1.0f);
+        return MathTools.Clamp(MathTools.Abs(rawValue) / 65535.0f * MathTools.Sign(rawValue), -1.0f, 1.0f);
     }
 
     // Called by Constructor

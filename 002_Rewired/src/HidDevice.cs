@@ -215,8 +215,7 @@ using Rewired.Utils;
             try {
                 IntPtr valueRef;
                 HidNative.IOHIDDeviceGetValue(_deviceRef, element.ElementRef, out valueRef);
-                int val = (int)HidNative.IOHIDValueGetIntegerValue(valueRef);
-                return val;
+                return (int)HidNative.IOHIDValueGetIntegerValue(valueRef);
             } catch {
                 // ignore;
             }

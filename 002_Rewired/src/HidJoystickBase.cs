@@ -172,7 +172,6 @@ protected virtual void Dispose(bool disposing) {
 /// and no half-built instance is finalized later.
 /// </summary>
 protected HidJoystickBase(HidDevice hidDevice) {
-		device = hidDevice;
 		try {
 			device = hidDevice;
 			if (device == null) {

@@ -25,8 +25,7 @@ internal sealed class HidUsage {
 
     public string UsageName {
         get {
-            UsageNameTable table = UsageNameTable.Instance;
-            return table.GetUsageName(usagePage, usageId);
+            return UsageNameTable.Instance.GetUsageName(usagePage, usageId);
         }
     }
 }

@@ -7,8 +7,7 @@ internal static class CoreFoundationHelpers {
         // A null pointer or a value that is not a CFString gives an empty string instead of an
         // exception, so every element gets a Name entry.
         if((int)CoreFoundationNative.CFGetTypeID(cfString) != CoreFoundationString.GetTypeID()) return string.Empty;
-        string result = CoreFoundationString.GetString(cfString);
-        return result;
+        return CoreFoundationString.GetString(cfString);
     }
 
     /// <summary>

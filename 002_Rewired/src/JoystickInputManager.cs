@@ -212,7 +212,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
                     // Matching is by reference identity on the source device. Events from a device
                     // that is no longer listed are dropped, but they are still returned to the
                     // pool.
-                    if((object)joysticks[i].Source != (object)inputEvent.Source) continue;
+                    if(joysticks[i].Source != inputEvent.Source) continue;
                     joysticks[i].SetStickValue((StickValueKind)inputEvent.Kind, inputEvent.StickIndex, inputEvent.ElementIndex, inputEvent.Value, inputEvent.Timestamp);
                     break;
                 }
@@ -534,7 +534,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         public string name {
             get {
-                if (!(controllerName != "Unknown Controller"))
+                if (controllerName == "Unknown Controller")
                     return Source.ProductName;
                 else
                     return controllerName;
@@ -543,7 +543,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
 
         public long? systemId {
             get {
-                return (long)_systemId;
+                return _systemId;
             }
         }
 
@@ -1097,7 +1097,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
             if(value == 0) return 0.0f;
             // The raw value is scaled by 65536 and clamped. Example: 32768 gives 0.5, -65536 gives
             // -1, and 100000 is clamped to 1.
-            return Rewired.Utils.MathTools.Clamp((float)Rewired.Utils.MathTools.Abs(value) / (float)65536 * Rewired.Utils.MathTools.Sign(value), -1, 1);
+            return Rewired.Utils.MathTools.Clamp((float)Rewired.Utils.MathTools.Abs(value) / 65536f * Rewired.Utils.MathTools.Sign(value), -1, 1);
         }
 
         Stick GetStick(int index) {
@@ -1505,7 +1505,7 @@ internal partial class JoystickInputManager : PlatformInputManager {
                     } else {
                         // Pressure is scaled to 0..1 over 65536 and clamped. Example: 16384 gives
                         // 0.25. The pressed flag is set for any positive value.
-                        StoredValue = Rewired.Utils.MathTools.Clamp((float)value / (float)65536, 0, 1f);
+                        StoredValue = Rewired.Utils.MathTools.Clamp((float)value / 65536f, 0, 1f);
                         bool pressed = true;
                         if(useTimestamp) buttonLoop.SetValue(0, pressed, timestamp);
                         else buttonLoop.Current.SetValue(0, pressed);

@@ -135,7 +135,7 @@ class RumbleDevice : HidDeviceBase, IForceEffectPlayer {
         object lockObj;
         System.Threading.Monitor.Enter(lockObj = this.writeLock);
         try {
-            this.reportBuffer[0] = (byte)1;
+            this.reportBuffer[0] = 1;
             this.SendCommand(OutputCommand.Initialize);
         } finally
         {
