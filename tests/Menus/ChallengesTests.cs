@@ -43,7 +43,7 @@ namespace Tests.Menus {
             Assert.Contains("Title: Speedrunner", end);
             Assert.True(ProgressManager.GetChallengeProgress("speedrun").Finished);
             Assert.Equal(1, ProgressManager.GetChallengeProgress("speedrun").Deaths);
-            Assert.True(ProgressManager.IsAchivemenetUnlocked("ACH_CHALLENGE_SPEEDRUN"));
+            Assert.True(ProgressManager.IsAchievementUnlocked("ACH_CHALLENGE_SPEEDRUN"));
             Assert.Equal("", ProgressManager.GetChallengeContinue().LevelIdentifier);
         }
 

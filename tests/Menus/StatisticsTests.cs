@@ -47,7 +47,7 @@ namespace Tests.Menus {
             Unlock(GameAssets.AchievementSettings.Achievements.Select(a => a.AchievementID).Where(id => id != "ACH_100_FINISH_GAME").ToArray());
 
             string menu = StartMenu();
-            Assert.True(ProgressManager.IsAchivemenetUnlocked("ACH_100_FINISH_GAME"));
+            Assert.True(ProgressManager.IsAchievementUnlocked("ACH_100_FINISH_GAME"));
             Assert.Contains("Title: Completionist", menu);
             Run("click StatisticsButton", "frames 60");
             Assert.Contains("ProgressText: Game Progress: 100%", Program.Show());

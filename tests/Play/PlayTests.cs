@@ -139,7 +139,7 @@ namespace Tests.Play {
             Play("Hazards");
             Player.transform.position = new Vector3(0f, 1.5f, 18f);
             Run("frames 60");
-            Assert.True(StatsManager.GetInt("STAT_DEATHS") == 0 && ProgressManager.IsAchivemenetUnlocked("ACH_FINISH_GAME"));
+            Assert.True(StatsManager.GetInt("STAT_DEATHS") == 0 && ProgressManager.IsAchievementUnlocked("ACH_FINISH_GAME"));
             Run("click Finish Game", "frames 60");
             Assert.Contains("Thanks for playing!", Program.Show());
         }

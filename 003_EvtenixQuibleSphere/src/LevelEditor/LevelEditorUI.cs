@@ -65,7 +65,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
         public LevelEditorInspector Inspector { get { return m_Inspector; } }
 
         public SaveLevelWindow SaveLevelWindow { get { return m_SaveLevelWindow; } set { m_SaveLevelWindow = value; } }
-        public LoadLevelWindow LoadLevelWindoww { get { return m_LoadLevelWindow; } set { m_LoadLevelWindow = value; } }
+        public LoadLevelWindow LoadLevelWindow { get { return m_LoadLevelWindow; } set { m_LoadLevelWindow = value; } }
         public PublishLevelWindow PublishLevelWindow { get { return m_PublishLevelWindow; } set { m_PublishLevelWindow = value; } }
         public PropertiesWindow PropertiesWindow { get { return m_PropertiesWindow; } set { m_PropertiesWindow = value; } }
         public HelpWindow HelpWindow { get { return m_HelpWindow; } set { m_HelpWindow = value; } }

@@ -148,7 +148,7 @@ namespace Evtenix.QuibleSphere.Managers
             Save();
         }
 
-        public static bool IsAchivemenetUnlocked(string achievementID)
+        public static bool IsAchievementUnlocked(string achievementID)
         {
             return Progress.Achievements.Contains(achievementID);
         }

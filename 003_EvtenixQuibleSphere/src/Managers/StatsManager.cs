@@ -14,7 +14,7 @@ namespace Evtenix.QuibleSphere.Managers
 
         public static void UnlockAchievement(string achievementID)
         {
-            if (ProgressManager.IsAchivemenetUnlocked(achievementID))
+            if (ProgressManager.IsAchievementUnlocked(achievementID))
                 return;
 
             ProgressManager.Progress.AddAchievement(achievementID);

@@ -35,7 +35,7 @@ namespace Evtenix.QuibleSphere.UI
 		private float m_OffScreenPosition = 400;
 
 		private Sequence m_AnimateSequence = null;
-		private Queue<AchInfo> m_AchievmenetQueue = new Queue<AchInfo>();
+		private Queue<AchInfo> m_AchievementQueue = new Queue<AchInfo>();
 
 		private static AchievementNotification instance = null;
 
@@ -77,20 +77,20 @@ namespace Evtenix.QuibleSphere.UI
 		private void DoAchievementUnlocked(string identifier)
 		{
 			AchievementSettings.AchievementEntry entry = m_AchievementSettings.GetAchievementEntry(identifier);
-			m_AchievmenetQueue.Enqueue(new AchInfo(entry.UnlockedIcon, entry.Name, entry.Description));
+			m_AchievementQueue.Enqueue(new AchInfo(entry.UnlockedIcon, entry.Name, entry.Description));
 			CheckAchievements();
 		}
 
 		private void CheckAchievements()
 		{
-			if (m_AchievmenetQueue.Count > 0)
+			if (m_AchievementQueue.Count > 0)
 			{
 				// A new notice starts only when no sequence is playing, otherwise it waits in the
 				// queue until the current one completes. A completed sequence is killed, and a
 				// killed one reports not complete, so it counts as done as well.
 				if (m_AnimateSequence == null || !m_AnimateSequence.IsActive() || m_AnimateSequence.IsComplete())
 				{
-					PopNotification(m_AchievmenetQueue.Dequeue());
+					PopNotification(m_AchievementQueue.Dequeue());
 				}
 			}
 		}

@@ -473,7 +473,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
             return newLevel;
         }
 
-        private void StartLoadingCricle()
+        private void StartLoadingCircle()
         {
             m_LoadingCircle.gameObject.SetActive(true);
             // Independent update keeps the spinner turning while time scale is 0; -1 loops

@@ -52,17 +52,17 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
 			for (int i = 0; i < m_Patches.Length; i++)
 			{
 				// Entries follow array order; an entry without a text asset throws here.
-				CreatePathNote(m_Patches[i].Name, m_Patches[i].Changelog.text);
+				CreatePatchNote(m_Patches[i].Name, m_Patches[i].Changelog.text);
 			}
 		}
 
-		private void CreatePathNote(string title, string changes)
+		private void CreatePatchNote(string title, string changes)
 		{
-			TextMeshProUGUI _newNote = Instantiate(m_PatchText, m_PatchText.transform.parent);
+			TextMeshProUGUI newNote = Instantiate(m_PatchText, m_PatchText.transform.parent);
 			// Heading and body get separate rich-text sizes, e.g. sizes 28 and 22 give
 			// "<size=28>Name</size>" over "<size=22>changes</size>".
-			_newNote.text = string.Format("<size={0}>{1}</size>\n<size={2}>{3}</size>", m_TitleSize, title, m_PatchNoteSize, changes);
-			_newNote.gameObject.SetActive(true);
+			newNote.text = string.Format("<size={0}>{1}</size>\n<size={2}>{3}</size>", m_TitleSize, title, m_PatchNoteSize, changes);
+			newNote.gameObject.SetActive(true);
 		}
 
         public override Selectable GetSelectable()

@@ -210,16 +210,16 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
             {
                 // Sorting by "not unlocked" puts unlocked achievements first, since false sorts
                 // before true. OrderBy is stable, so the settings order is kept within each group.
-                IOrderedEnumerable<AchievementSettings.AchievementEntry> achievements = m_AchievementSettings.Achievements.OrderBy(a => !ProgressManager.IsAchivemenetUnlocked(a.AchievementID));
+                IOrderedEnumerable<AchievementSettings.AchievementEntry> achievements = m_AchievementSettings.Achievements.OrderBy(a => !ProgressManager.IsAchievementUnlocked(a.AchievementID));
 
                 // The query is lazy, so Count() and ElementAt() run the sort again on every step;
-                // IsAchivemenetUnlocked is called O(n²) times.
+                // IsAchievementUnlocked is called O(n²) times.
                 for (int i = 0; i < achievements.Count(); i++)
                 {
                     AchievementSettings.AchievementEntry entry = achievements.ElementAt(i);
 
                     AchievementBox box = Instantiate(m_AchievementBox, m_AchievementBox.transform.parent);
-                    bool unlocked = ProgressManager.IsAchivemenetUnlocked(entry.AchievementID);
+                    bool unlocked = ProgressManager.IsAchievementUnlocked(entry.AchievementID);
 
                     // Only the completion achievement is left out of the totals; it still gets a
                     // box in the list.
