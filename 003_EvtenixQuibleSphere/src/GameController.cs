@@ -153,7 +153,7 @@ namespace Evtenix.QuibleSphere
         public void StartLevel()
         {
             Time.timeScale = 1f;
-            RenderSettings.fogDensity = 0.02f;
+            RenderSettings.fogDensity = PlayerController.ORIGINAL_FOG;
 
             Spawnpoint = GameObject.FindGameObjectWithTag("Respawn");
 
@@ -227,7 +227,7 @@ namespace Evtenix.QuibleSphere
             if (LevelEnded && Player)
             {
                 // After a win the fog eases back toward the default density at rate 5 per second.
-                RenderSettings.fogDensity = Mathf.Lerp(RenderSettings.fogDensity, 0.02f, 5f * Time.deltaTime);
+                RenderSettings.fogDensity = Mathf.Lerp(RenderSettings.fogDensity, PlayerController.ORIGINAL_FOG, 5f * Time.deltaTime);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Evtenix.QuibleSphere
 
             startJumps = data.StartJumps;
 
-            RenderSettings.fogDensity = 0.02f;
+            RenderSettings.fogDensity = PlayerController.ORIGINAL_FOG;
 
             PoolAllCannonBalls();
 

@@ -242,7 +242,7 @@ namespace Evtenix.QuibleSphere
 			bool lastLevel = !LevelSettings.ChallengeSettings.DoingChallenge ? (CurrentLevelIndex >= m_LevelList.Levels.Count - 1) : (CurrentLevelIndex >= m_ChallengeLevels.Length - 1);
 
 			GameInputManager.SetAxis(null);
-			GameInputManager.SetButtons(new ControllerDesignBinding("Confirm", 4));
+			GameInputManager.SetButtons(new ControllerDesignBinding("Confirm", InputLayout.ConfirmButton));
 
 			bool wasFinished = true;
 

@@ -65,7 +65,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
         protected override void OnStopLevel()
         {
             // Restores fog density to 0.02 for the editor view.
-            RenderSettings.fogDensity = 0.02f;
+            RenderSettings.fogDensity = PlayerController.ORIGINAL_FOG;
 
             if (Player)
             {

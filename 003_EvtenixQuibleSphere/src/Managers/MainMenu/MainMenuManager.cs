@@ -497,8 +497,8 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
         private void SetDefaultButtons()
         {
             GameInputManager.SetUILocation(GameInputManager.UILocation.OnTop);
-            GameInputManager.SetButtons(new ControllerDesignBinding("Confirm", 4),
-                new ControllerDesignBinding("Back", 5));
+            GameInputManager.SetButtons(new ControllerDesignBinding("Confirm", InputLayout.ConfirmButton),
+                new ControllerDesignBinding("Back", InputLayout.CancelButton));
             GameInputManager.SetAxis(null);
         }
 

@@ -194,15 +194,15 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
             // changes.
             if (m_Toolbar.Value == SUBSCRIBED_LEVELS)
             {
-                GameInputManager.SetButtons(new ControllerDesignBinding("Play", 4), new ControllerDesignBinding("More Info", 7), new ControllerDesignBinding("Unsubscribe", 8), new ControllerDesignBinding("Back", 5));
+                GameInputManager.SetButtons(new ControllerDesignBinding("Play", InputLayout.ConfirmButton), new ControllerDesignBinding("More Info", 7), new ControllerDesignBinding("Unsubscribe", 8), new ControllerDesignBinding("Back", InputLayout.CancelButton));
             }
             else if (m_Toolbar.Value == MY_LEVELS)
             {
-                GameInputManager.SetButtons(new ControllerDesignBinding("Subscribe", 4), new ControllerDesignBinding("Delete", 8), new ControllerDesignBinding("Back", 5));
+                GameInputManager.SetButtons(new ControllerDesignBinding("Subscribe", InputLayout.ConfirmButton), new ControllerDesignBinding("Delete", 8), new ControllerDesignBinding("Back", InputLayout.CancelButton));
             }
             else if (m_Toolbar.Value == BROWSE_LEVELS)
             {
-                GameInputManager.SetButtons(new ControllerDesignBinding("Subscribe", 4), new ControllerDesignBinding("More Info", 7), new ControllerDesignBinding("Back", 5));
+                GameInputManager.SetButtons(new ControllerDesignBinding("Subscribe", InputLayout.ConfirmButton), new ControllerDesignBinding("More Info", 7), new ControllerDesignBinding("Back", InputLayout.CancelButton));
             }
         }
 

@@ -42,7 +42,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
 
         public override void OnShow()
         {
-            GameInputManager.SetButtons(new ControllerDesignBinding("Play", 4), new ControllerDesignBinding("Back", 5));
+            GameInputManager.SetButtons(new ControllerDesignBinding("Play", InputLayout.ConfirmButton), new ControllerDesignBinding("Back", InputLayout.CancelButton));
         }
 
         private void SetupButtons()
