@@ -10,7 +10,7 @@ namespace Evtenix.QuibleSphere
         private const string START_DELAY_VARIABLE = "Start Offset";
 
         [SerializeField]
-        private LayerMask m_BridgeLayer = (LayerMask)2;
+        private LayerMask m_BridgeLayer = 2;
 
         [SerializeField]
         private Transform m_ChildObjects = null;

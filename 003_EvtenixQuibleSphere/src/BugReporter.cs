@@ -67,7 +67,7 @@ namespace Evtenix.QuibleSphere
         {
             get
             {
-                if (instance == null && instance == null)
+                if (instance == null)
                 {
                     // A new object gets only this component, with no serialized UI references, so
                     // Start would hit null fields unless a scene instance already exists.

@@ -35,7 +35,7 @@ namespace Evtenix.QuibleSphere
         private float m_CannonBallForce = 10f;
 
         [SerializeField]
-        private LayerMask m_LaserSightMask = (LayerMask)2;
+        private LayerMask m_LaserSightMask = 2;
 
         private bool m_Started = false;
         private bool m_DontShoot = false;

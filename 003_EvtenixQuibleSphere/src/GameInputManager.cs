@@ -229,13 +229,11 @@ namespace Evtenix.QuibleSphere
 
             if (last != null)
             {
-                int i = 0;
                 for (int index = 0; index < m_ControllerDesigns.Length; index++)
                 {
-                    i = index;
                     if (((Joystick)last).hardwareTypeGuid == m_ControllerDesigns[index].Template.Guid)
                     {
-                        m_SelectedControllerDesign = i;
+                        m_SelectedControllerDesign = index;
                         break;
                     }
                 }

@@ -357,7 +357,7 @@ namespace Evtenix.QuibleSphere
 				go = Instantiate(data.Prefab, position, rotation);
 			}
 
-			go.gameObject.SetActive(true);
+			go.SetActive(true);
 
 			go.name = data.ObjectName;
 

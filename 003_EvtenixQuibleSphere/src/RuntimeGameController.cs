@@ -155,7 +155,7 @@ namespace Evtenix.QuibleSphere
 
 		protected override void OnLevelCreated(Data.LevelData data)
 		{
-			TotalTimer = (ObscuredFloat)data.LevelTime;
+			TotalTimer = data.LevelTime;
 
 			if (LevelSettings.ChallengeSettings.DoingChallenge)
 			{

@@ -462,7 +462,6 @@ namespace Evtenix.QuibleSphere
             int currentResIndex = 0;
             for (int i = 0; i < m_ValidResolutions.Count; i++)
             {
-                int full = i;
                 resolutionOptions[i] = m_ValidResolutions[i].width + "x" + m_ValidResolutions[i].height;
                 // If no valid resolution matches the current screen size, index 0 is shown but
                 // m_TargetResolution keeps its field default of 800x600. Applying without touching
@@ -471,7 +470,7 @@ namespace Evtenix.QuibleSphere
                 {
                     if (m_ValidResolutions[i].height == Screen.height)
                     {
-                        currentResIndex = full;
+                        currentResIndex = i;
                         m_TargetResolution = m_ValidResolutions[i];
                     }
                 }

@@ -30,7 +30,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
         private void Awake()
         {
-            m_Button.onClick.AddListener(new UnityEngine.Events.UnityAction(OnButtonClick));
+            m_Button.onClick.AddListener(OnButtonClick);
         }
 
         public void Init(string label, int value, string type)

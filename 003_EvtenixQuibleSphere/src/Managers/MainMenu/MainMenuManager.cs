@@ -832,10 +832,9 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
         {
             for (int i = 0; i < m_LevelList.Levels.Count; i++)
             {
-                int index = i;
                 if (m_LevelList.Levels[i].LevelIdentifier == identifier)
                 {
-                    LoadLevel(index, challenge);
+                    LoadLevel(i, challenge);
                     break;
                 }
             }

@@ -138,7 +138,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 Navigation nav = m_ChallengeButtons[0].navigation;
                 nav.selectOnUp = null;
                 nav.selectOnDown = m_BackButton;
-                nav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? (Selectable)m_ContinueChallengeButton : (Selectable)m_PlayChallengeButton;
+                nav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? m_ContinueChallengeButton : m_PlayChallengeButton;
                 nav.mode = Navigation.Mode.Explicit;
                 m_ChallengeButtons[0].navigation = nav;
             }
@@ -151,7 +151,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                 if (i == 0)
                 {
                     nav.selectOnUp = null;
-                    nav.selectOnDown = m_ChallengeButtons.Length > 1 ? (Selectable)m_ChallengeButtons[i + 1] : (Selectable)m_BackButton;
+                    nav.selectOnDown = m_ChallengeButtons.Length > 1 ? m_ChallengeButtons[i + 1] : m_BackButton;
                 }
                 else if (i == m_ChallengeButtons.Length - 1)
                 {
@@ -164,7 +164,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                     nav.selectOnUp = m_ChallengeButtons[i - 1];
                 }
 
-                nav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? (Selectable)m_ContinueChallengeButton : (Selectable)m_PlayChallengeButton;
+                nav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? m_ContinueChallengeButton : m_PlayChallengeButton;
 
                 m_ChallengeButtons[i].navigation = nav;
             }
@@ -172,23 +172,23 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
             Navigation backNav = m_BackButton.navigation;
             backNav.mode = Navigation.Mode.Explicit;
             backNav.selectOnUp = m_ChallengeButtons[m_ChallengeButtons.Length - 1];
-            backNav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? (Selectable)m_ContinueChallengeButton : (Selectable)m_PlayChallengeButton;
+            backNav.selectOnRight = m_ContinueChallengeButton.gameObject.activeSelf ? m_ContinueChallengeButton : m_PlayChallengeButton;
             m_BackButton.navigation = backNav;
 
-            Navigation nav1 = m_ContinueChallengeButton.navigation;
-            nav1.mode = Navigation.Mode.Explicit;
+            Navigation continueNav = m_ContinueChallengeButton.navigation;
+            continueNav.mode = Navigation.Mode.Explicit;
             // Moving left from either action button returns focus to the currently selected
             // challenge rather than the first one.
-            nav1.selectOnLeft = m_ChallengeButtons[m_CurrentChallengeIndex];
-            nav1.selectOnRight = m_PlayChallengeButton;
-            nav1.selectOnDown = m_BackButton;
-            m_ContinueChallengeButton.navigation = nav1;
+            continueNav.selectOnLeft = m_ChallengeButtons[m_CurrentChallengeIndex];
+            continueNav.selectOnRight = m_PlayChallengeButton;
+            continueNav.selectOnDown = m_BackButton;
+            m_ContinueChallengeButton.navigation = continueNav;
 
-            Navigation nav2 = m_PlayChallengeButton.navigation;
-            nav2.mode = Navigation.Mode.Explicit;
-            nav2.selectOnLeft = m_ContinueChallengeButton.gameObject.activeSelf ? (Selectable)m_ContinueChallengeButton : (Selectable)m_ChallengeButtons[m_CurrentChallengeIndex];
-            nav2.selectOnDown = m_BackButton;
-            m_PlayChallengeButton.navigation = nav2;
+            Navigation playNav = m_PlayChallengeButton.navigation;
+            playNav.mode = Navigation.Mode.Explicit;
+            playNav.selectOnLeft = m_ContinueChallengeButton.gameObject.activeSelf ? m_ContinueChallengeButton : m_ChallengeButtons[m_CurrentChallengeIndex];
+            playNav.selectOnDown = m_BackButton;
+            m_PlayChallengeButton.navigation = playNav;
         }
 
         private void OnChallengeClicked(int index)

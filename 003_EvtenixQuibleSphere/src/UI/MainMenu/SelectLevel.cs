@@ -65,13 +65,9 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
                     if (levelProgress.GoalPoints) CurrentProgress++;
                     if (levelProgress.GoalTime) CurrentProgress++;
 
-                    // The index is copied into a local before being passed, so each button keeps
-                    // its own value.
-                    int j = i;
-
                     LevelButton levelButton = Instantiate(m_LevelButtonTemplate, m_LevelButtonTemplate.transform.parent);
 
-                    levelButton.Init(j, m_LevelList.Levels[i].LevelName, levelProgress, MainMenu);
+                    levelButton.Init(i, m_LevelList.Levels[i].LevelName, levelProgress, MainMenu);
                     levelButton.gameObject.SetActive(true);
                     m_LevelButtons.Add(levelButton);
                 }

@@ -151,7 +151,7 @@ namespace Evtenix.QuibleSphere.UI.MainMenu
 
             // When every source is empty, maxProgress is zero and float division gives NaN or
             // infinity rather than throwing.
-            float value = (float)currentAmount / (float)maxProgress;
+            float value = (float)currentAmount / maxProgress;
 
             m_ProgressText.text = "Game Progress: " + (value * 100).ToString("F0") + "%";
             m_ProgressBar.fillAmount = value;
