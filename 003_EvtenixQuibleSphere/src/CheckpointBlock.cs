@@ -61,8 +61,8 @@ namespace Evtenix.QuibleSphere
         {
             Active = false;
             m_Spawnpoint = null;
-            ParticleSystem.EmissionModule e = m_Particles.emission;
-            e.enabled = false;
+            ParticleSystem.EmissionModule emission = m_Particles.emission;
+            emission.enabled = false;
 
             AnyCheckpointsActive = false;
         }
@@ -83,8 +83,8 @@ namespace Evtenix.QuibleSphere
         {
             if (!Active)
             {
-                ParticleSystem.EmissionModule e = m_Particles.emission;
-                e.enabled = false;
+                ParticleSystem.EmissionModule emission = m_Particles.emission;
+                emission.enabled = false;
             }
         }
 
@@ -174,8 +174,8 @@ namespace Evtenix.QuibleSphere
 
         public void SetOwnStatus(bool toggle)
         {
-            ParticleSystem.EmissionModule e = m_Particles.emission;
-            e.enabled = toggle;
+            ParticleSystem.EmissionModule emission = m_Particles.emission;
+            emission.enabled = toggle;
             Active = toggle;
         }
 

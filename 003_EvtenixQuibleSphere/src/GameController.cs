@@ -465,17 +465,17 @@ namespace Evtenix.QuibleSphere
         /// </summary>
         protected virtual int GetTotalPoints()
         {
-            int i = 0;
+            int points = 0;
 
             for (int j = 0; j < allPoints.Length; j++)
             {
                 if (!allPoints[j].PickedUp)
                 {
-                    i++;
+                    points++;
                 }
             }
 
-            return i;
+            return points;
         }
 
         protected virtual void InitializeAllGameEntities()

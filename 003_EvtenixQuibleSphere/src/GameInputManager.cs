@@ -530,9 +530,9 @@ namespace Evtenix.QuibleSphere
             }
             else if (CurrentDevice == InputDevice.Keyboard)
             {
-                Controller last = Instance.m_RewiredPlayer.controllers.GetController(ControllerType.Keyboard, 0);
+                Controller keyboard = Instance.m_RewiredPlayer.controllers.GetController(ControllerType.Keyboard, 0);
 
-                if (last != null)
+                if (keyboard != null)
                 {
                     InputAction action = ReInput.mapping.GetAction(actionName);
 
@@ -542,11 +542,11 @@ namespace Evtenix.QuibleSphere
                         // rather than "UNKNOWN".
                         outputString = "";
 
-                        var elementmap = Instance.m_RewiredPlayer.controllers.maps.ElementMapsWithAction(last, action.id, true);
+                        var elementMaps = Instance.m_RewiredPlayer.controllers.maps.ElementMapsWithAction(keyboard, action.id, true);
 
-                        for (int i = 0; i < elementmap.Count(); i++)
+                        for (int i = 0; i < elementMaps.Count(); i++)
                         {
-                            ActionElementMap keyboardKey = elementmap.ElementAt(i);
+                            ActionElementMap keyboardKey = elementMaps.ElementAt(i);
 
                             if (keyboardKey == null)
                                 throw new NullReferenceException("No action map with the name '" + actionName + "'!");

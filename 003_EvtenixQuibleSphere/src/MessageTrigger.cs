@@ -85,11 +85,11 @@ namespace Evtenix.QuibleSphere
                 // Only the most recently entered trigger stays CurrentActive, so only it re-sends
                 // its text on an input device change.
                 CurrentActive = true;
-                string s = FormatMessage(m_Message);
+                string message = FormatMessage(m_Message);
                 // OnMessageChanged also fires on device changes, while OnTriggerMessage fires only
                 // on entry.
-                OnMessageChanged?.Invoke(s);
-                OnTriggerMessage?.Invoke(s);
+                OnMessageChanged?.Invoke(message);
+                OnTriggerMessage?.Invoke(message);
 
                 // Scans the whole scene on every first entry to clear the other triggers'
                 // CurrentActive flags.

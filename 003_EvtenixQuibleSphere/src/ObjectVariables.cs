@@ -234,14 +234,14 @@ namespace Evtenix.QuibleSphere
         /// </summary>
         public void SetVector3s(Vector3Data[] fields)
         {
-            List<Vector3Data> floats = new List<Vector3Data>();
+            List<Vector3Data> vector3s = new List<Vector3Data>();
 
             for (int i = 0; i < fields.Length; i++)
             {
-                floats.Add(new Vector3Data(fields[i].Name, fields[i].Value));
+                vector3s.Add(new Vector3Data(fields[i].Name, fields[i].Value));
             }
 
-            SetVector3s(floats);
+            SetVector3s(vector3s);
         }
 
         public void SetVector3s(List<Vector3Data> vector3s)
@@ -302,14 +302,14 @@ namespace Evtenix.QuibleSphere
 
         public void SetColors(ColorField[] fields)
         {
-            List<ColorData> floats = new List<ColorData>();
+            List<ColorData> colors = new List<ColorData>();
 
             for (int i = 0; i < fields.Length; i++)
             {
-                floats.Add(new ColorData(fields[i]));
+                colors.Add(new ColorData(fields[i]));
             }
 
-            SetColors(floats);
+            SetColors(colors);
         }
 
         public void SetColors(List<ColorData> colors)
@@ -375,14 +375,14 @@ namespace Evtenix.QuibleSphere
 
         public void SetObjects(ObjectField[] fields)
         {
-            List<ObjectReferenceData> floats = new List<ObjectReferenceData>();
+            List<ObjectReferenceData> objects = new List<ObjectReferenceData>();
 
             for (int i = 0; i < fields.Length; i++)
             {
-                floats.Add(new ObjectReferenceData(fields[i]));
+                objects.Add(new ObjectReferenceData(fields[i]));
             }
 
-            SetObjects(floats);
+            SetObjects(objects);
         }
 
         public void SetObjects(List<ObjectReferenceData> data)
@@ -456,14 +456,14 @@ namespace Evtenix.QuibleSphere
 
         public void SetToggles(ToggleField[] fields)
         {
-            List<ToggleData> floats = new List<ToggleData>();
+            List<ToggleData> toggles = new List<ToggleData>();
 
             for (int i = 0; i < fields.Length; i++)
             {
-                floats.Add(new ToggleData(fields[i]));
+                toggles.Add(new ToggleData(fields[i]));
             }
 
-            SetToggles(floats);
+            SetToggles(toggles);
         }
 
         public void SetToggles(List<ToggleData> toggles)
@@ -527,14 +527,14 @@ namespace Evtenix.QuibleSphere
 
         public void SetStrings(StringField[] fields)
         {
-            List<StringData> floats = new List<StringData>();
+            List<StringData> strings = new List<StringData>();
 
             for (int i = 0; i < fields.Length; i++)
             {
-                floats.Add(new StringData(fields[i]));
+                strings.Add(new StringData(fields[i]));
             }
 
-            SetStrings(floats);
+            SetStrings(strings);
         }
 
         public void SetStrings(List<StringData> strings)

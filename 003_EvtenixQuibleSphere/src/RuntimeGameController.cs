@@ -417,10 +417,10 @@ namespace Evtenix.QuibleSphere
 			GameInputManager.SetAxis(null);
 			GameInputManager.SetButtons(null);
 
-			Sequence createLevel = DOTween.Sequence();
+			Sequence mainMenu = DOTween.Sequence();
 			Tween fadeOut = UI.LevelFadeOut();
 
-			createLevel.Append(fadeOut).SetUpdate(true).OnComplete(() =>
+			mainMenu.Append(fadeOut).SetUpdate(true).OnComplete(() =>
 			{
 				System.GC.Collect();
 				StopLevel();
@@ -436,14 +436,14 @@ namespace Evtenix.QuibleSphere
 			GameInputManager.SetAxis(null);
 			GameInputManager.SetButtons(null);
 
-			Sequence replay = DOTween.Sequence();
+			Sequence nextLevel = DOTween.Sequence();
 			Tween fadeOut = UI.LevelFadeOut();
 			fadeOut.onComplete += NextLevelFadeOutCompleted;
 
-			replay.Append(fadeOut);
+			nextLevel.Append(fadeOut);
 			// Unlike ReplayLevel, this interval uses scaled time, so it stalls if the time scale
 			// is zero.
-			replay.AppendInterval(0.2f).OnComplete(() =>
+			nextLevel.AppendInterval(0.2f).OnComplete(() =>
 			{
 				StartLevel();
 			});

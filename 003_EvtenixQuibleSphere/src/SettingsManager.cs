@@ -723,13 +723,13 @@ namespace Evtenix.QuibleSphere
         {
             SettingsDropdown dropdown = Instantiate(m_DropdownPrefab, m_DropdownPrefab.transform.parent);
 
-            List<TMP_Dropdown.OptionData> d = new List<TMP_Dropdown.OptionData>();
+            List<TMP_Dropdown.OptionData> optionData = new List<TMP_Dropdown.OptionData>();
             for (int i = 0; i < options.Length; i++)
             {
-                d.Add(new TMP_Dropdown.OptionData(options[i]));
+                optionData.Add(new TMP_Dropdown.OptionData(options[i]));
             }
 
-            dropdown.Init(label, d, defaultValue, onValueChanged);
+            dropdown.Init(label, optionData, defaultValue, onValueChanged);
 
             return dropdown.Dropdown;
         }
@@ -756,10 +756,10 @@ namespace Evtenix.QuibleSphere
         {
             // The spacer has no layout element, so it takes up room only if the parent's layout
             // group uses the RectTransform's size.
-            GameObject g = new GameObject("Space");
-            g.transform.SetParent(m_HeaderPrefab.transform.parent);
-            RectTransform r = g.AddComponent<RectTransform>();
-            r.sizeDelta = new Vector2(0.0f, size);
+            GameObject space = new GameObject("Space");
+            space.transform.SetParent(m_HeaderPrefab.transform.parent);
+            RectTransform rect = space.AddComponent<RectTransform>();
+            rect.sizeDelta = new Vector2(0.0f, size);
         }
         #endregion
 

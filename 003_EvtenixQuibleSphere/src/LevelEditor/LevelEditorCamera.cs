@@ -334,11 +334,11 @@ namespace Evtenix.QuibleSphere.LevelEditor
         public static float CalcSignedMouseDelta(Vector2 lhs, Vector2 rhs)
         {
             float distanceBetweenPositions = Vector2.Distance(lhs, rhs);
-            float _pixelSize = 1f / Mathf.Min(Screen.width, Screen.height);
+            float pixelSize = 1f / Mathf.Min(Screen.width, Screen.height);
 
             return !(Mathf.Abs(lhs.x - rhs.x) > Mathf.Abs(lhs.y - rhs.y))
-                ? distanceBetweenPositions * _pixelSize * ((((lhs.y - rhs.y) > 0) ? 1 : -1))
-                : distanceBetweenPositions * _pixelSize * ((((lhs.x - rhs.x) > 0) ? 1 : -1));
+                ? distanceBetweenPositions * pixelSize * ((((lhs.y - rhs.y) > 0) ? 1 : -1))
+                : distanceBetweenPositions * pixelSize * ((((lhs.x - rhs.x) > 0) ? 1 : -1));
         }
 
         /// <summary>

@@ -201,14 +201,14 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 			// Scripts on the copy are switched off so gameplay logic does not run on a preview
 			// object.
-			MonoBehaviour[] mbs = m_Instance.GetComponentsInChildren<MonoBehaviour>();
+			MonoBehaviour[] scripts = m_Instance.GetComponentsInChildren<MonoBehaviour>();
 
-			if (mbs.Length > 0)
+			if (scripts.Length > 0)
 			{
 				//If the instance has any custom scripts, disable them so they don't run.
-				for (int i = 0; i < mbs.Length; i++)
+				for (int i = 0; i < scripts.Length; i++)
 				{
-					mbs[i].enabled = false;
+					scripts[i].enabled = false;
 				}
 			}
 

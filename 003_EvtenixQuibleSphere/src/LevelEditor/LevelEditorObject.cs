@@ -53,14 +53,14 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
 		private void GetOutlines()
 		{
-			Renderer[] renderer = GetComponentsInChildren<Renderer>(true);
+			Renderer[] renderers = GetComponentsInChildren<Renderer>(true);
 
-			m_Outlines = new Outline[renderer.Length];
-			for (int i = 0; i < renderer.Length; i++)
+			m_Outlines = new Outline[renderers.Length];
+			for (int i = 0; i < renderers.Length; i++)
 			{
-				Outline outline = renderer[i].GetComponent<Outline>();
+				Outline outline = renderers[i].GetComponent<Outline>();
 				// Reuses an Outline already on the renderer so the same object never gets two.
-				m_Outlines[i] = outline != null ? outline : renderer[i].gameObject.AddComponent<Outline>();
+				m_Outlines[i] = outline != null ? outline : renderers[i].gameObject.AddComponent<Outline>();
 				m_Outlines[i].color = 0;
 				m_Outlines[i].enabled = false;
 			}

@@ -275,31 +275,31 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
             if(GameInputManager.GetButtonDown("Increase Grid") && LevelEditor.Instance.SnapSettings.MoveSnapX < 10)
             {
-                float num = LevelEditor.Instance.SnapSettings.MoveSnapX;
+                float gridSize = LevelEditor.Instance.SnapSettings.MoveSnapX;
 
                 // Steps of 0.5 at or above 0.5 and 0.1 below it. For example, 0.5 goes to 1.0 and
                 // 0.3 goes to 0.4. SetGridSize clamps the result, so 9.8 becomes 10.
-                if(num >= 0.5f)
-                    num += 0.5f;
+                if(gridSize >= 0.5f)
+                    gridSize += 0.5f;
                 else
-                    num += 0.1f;
+                    gridSize += 0.1f;
 
-                SetGridSize(num);
+                SetGridSize(gridSize);
             }
 
             if(GameInputManager.GetButtonDown("Decrease Grid") && LevelEditor.Instance.SnapSettings.MoveSnapX > 0)
             {
-                float num = LevelEditor.Instance.SnapSettings.MoveSnapX;
+                float gridSize = LevelEditor.Instance.SnapSettings.MoveSnapX;
 
                 // Uses a strict > so that exactly 0.5 drops by 0.1 to 0.4 instead of falling
                 // straight to 0. That keeps the steps symmetric with Increase Grid. At 0.1 the
                 // subtraction leaves a tiny float, not exactly 0, which OnChangeGrid shows as "0".
-                if(num > 0.5f)
-                    num -= 0.5f;
+                if(gridSize > 0.5f)
+                    gridSize -= 0.5f;
                 else
-                    num -= 0.1f;
+                    gridSize -= 0.1f;
 
-                SetGridSize(num);
+                SetGridSize(gridSize);
             }
 
             // The same key also stops test play and cancels screenshots. The PlayingLevel and

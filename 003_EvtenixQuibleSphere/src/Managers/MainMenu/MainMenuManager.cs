@@ -185,7 +185,7 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
             int guard = 0;
             LevelEditor.LevelEditorObject[] objects =
                 LevelManager.Instance.Objects.Values.ToArray();
-            Vector3 rnd = new Vector3(0, 4, 0);
+            Vector3 cameraPosition = new Vector3(0, 4, 0);
             while (!ok && guard < objects.Length)
             {
                 var selected =
@@ -195,7 +195,7 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
                     ok = true;
                     // Places the camera 4 units above the chosen block. A block at (3, 1, 7) puts
                     // the camera at (3, 5, 7).
-                    rnd = new Vector3(selected.transform.position.x,
+                    cameraPosition = new Vector3(selected.transform.position.x,
                         selected.transform.position.y + 4,
                         selected.transform.position.z);
                     break;
@@ -204,7 +204,7 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
                 guard++;
             }
 
-            cameraHolder.transform.position = rnd;
+            cameraHolder.transform.position = cameraPosition;
             // Sets the music lowpass cutoff to 22000, which is at the top of the audible range, so
             // the menu music plays unfiltered.
             m_Music.MusicAudio.outputAudioMixerGroup.audioMixer.SetFloat("MusicLowpass", 22000f);
@@ -610,11 +610,11 @@ namespace Evtenix.QuibleSphere.Managers.MainMenu
 
         private Navigation CreateNavigation(Selectable target, Selectable up, Selectable down)
         {
-            Navigation n = target.navigation;
-            n.selectOnUp = up;
-            n.selectOnDown = down;
+            Navigation navigation = target.navigation;
+            navigation.selectOnUp = up;
+            navigation.selectOnDown = down;
 
-            return n;
+            return navigation;
         }
 
         private void ClickPlay()
