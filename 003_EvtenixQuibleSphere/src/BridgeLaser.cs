@@ -7,7 +7,7 @@ namespace Evtenix.QuibleSphere
     {
         private const string BOB_SPEED_VARIABLE = "Bob Speed";
         private const string POSITION_OFFSET_VARIABLE = "Position Offset";
-        private const string START_DELAY_VARIABLE = "Start Offset";
+        private const string START_OFFSET_VARIABLE = "Start Offset";
 
         [SerializeField]
         private LayerMask m_BridgeLayer = 2;
@@ -138,7 +138,7 @@ namespace Evtenix.QuibleSphere
             {
                 PositionOffset = value;
             }
-            else if (fieldName.Equals(START_DELAY_VARIABLE))
+            else if (fieldName.Equals(START_OFFSET_VARIABLE))
             {
                 m_StartOffset = value;
                 m_BobTime = (Time.timeSinceLevelLoad * m_BobSpeed) + m_StartOffset;

@@ -36,7 +36,7 @@ namespace Evtenix.QuibleSphere
 
         public ObscuredFloat TotalTimer { get; set; }
         public ObscuredFloat PlayTime { get; protected set; }
-        public ObscuredFloat LevelTimer { get { return playTimer; } set { playTimer = value; OnTimerChanged?.Invoke(value); } }
+        public ObscuredFloat LevelTimer { get { return levelTimer; } set { levelTimer = value; OnTimerChanged?.Invoke(value); } }
 
         protected GameObject Spawnpoint { get; set; }
         protected CheckpointBlock[] AllCheckpoints { get; private set; }
@@ -45,7 +45,7 @@ namespace Evtenix.QuibleSphere
         protected ObscuredInt totalPoints;
         protected ObscuredInt pickedUpPoints;
         protected ObscuredInt startJumps;
-        private ObscuredFloat playTimer;
+        private ObscuredFloat levelTimer;
 
         private ObscuredBool playerMoved = false;
 

@@ -210,7 +210,7 @@ namespace Evtenix.QuibleSphere
             ReInput.ControllerDisconnectedEvent -= ControllerConnectedDisconnected;
         }
 
-        private void ControllerConnectedDisconnected(ControllerStatusChangedEventArgs obj)
+        private void ControllerConnectedDisconnected(ControllerStatusChangedEventArgs args)
         {
             ApplyDesign();
         }

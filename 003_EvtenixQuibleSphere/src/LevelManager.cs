@@ -539,9 +539,9 @@ namespace Evtenix.QuibleSphere
 			return obj;
 		}
 
-		public void DeleteObject(LevelEditorObject go)
+		public void DeleteObject(LevelEditorObject obj)
 		{
-			IGameEntity[] entities = go.GetComponentsInChildren<IGameEntity>();
+			IGameEntity[] entities = obj.GetComponentsInChildren<IGameEntity>();
 
 			for (int i = 0; i < entities.Length; i++)
 			{
@@ -555,16 +555,16 @@ namespace Evtenix.QuibleSphere
 				}
 			}
 
-			m_ActiveObjects.Remove(go);
-			Objects.Remove(go.InstanceID);
+			m_ActiveObjects.Remove(obj);
+			Objects.Remove(obj.InstanceID);
 
 			// Pooled under its object ID for reuse by CreateObject.
-			m_PooledObjects[go.ID].Add(go.gameObject);
+			m_PooledObjects[obj.ID].Add(obj.gameObject);
 
-			OnObjectDeleted?.Invoke(go);
+			OnObjectDeleted?.Invoke(obj);
 
-			go.ToggleOutline(false);
-			go.gameObject.SetActive(false);
+			obj.ToggleOutline(false);
+			obj.gameObject.SetActive(false);
 		}
 
 		public static bool DoesLevelExist(string levelName)

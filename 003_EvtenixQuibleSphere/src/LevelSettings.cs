@@ -53,10 +53,10 @@ namespace Evtenix.QuibleSphere
 		/// <summary>
 		///     Resets the level settings.
 		/// </summary>
-		/// <param name="challenge">
+		/// <param name="keepChallenge">
 		///     If true, the current challenge will be kept. It's used for current challenges.
 		/// </param>
-		public void Reset(bool challenge = false)
+		public void Reset(bool keepChallenge = false)
 		{
 			// These values live on a ScriptableObject, so they persist across scene loads until
 			// reset.
@@ -69,7 +69,7 @@ namespace Evtenix.QuibleSphere
 
 			// Keeping the challenge index lets a challenge continue through its level sequence
 			// across resets.
-			if (!challenge)
+			if (!keepChallenge)
 			{
 				// Setting -1 makes DoingChallenge false and CurrentChallenge return the default
 				// challenge.

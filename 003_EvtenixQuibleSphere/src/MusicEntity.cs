@@ -136,7 +136,7 @@ namespace Evtenix.QuibleSphere
 			}
 		}
 
-		private void OnSceneChanged(Scene arg0, LoadSceneMode arg1)
+		private void OnSceneChanged(Scene scene, LoadSceneMode mode)
 		{
 			if (simple)
 			{

@@ -64,23 +64,23 @@ namespace Evtenix.QuibleSphere.Data
         /// A null variables argument gives an object with transform data only and all field lists
         /// empty.
         /// </summary>
-        public ObjectSaveData(LevelEditorObject go, ObjectVariables variables)
+        public ObjectSaveData(LevelEditorObject obj, ObjectVariables variables)
         {
             // The list is freshly created at this point, so clearing it changes nothing; the other
             // lists are appended without clearing.
             ff.Clear();
 
-            n = go.name;
-            id = go.ID;
-            iid = go.InstanceID;
+            n = obj.name;
+            id = obj.ID;
+            iid = obj.InstanceID;
 
-            p = go.transform.position;
+            p = obj.transform.position;
             // Rotation is saved as Euler angles, so loading must rebuild it with Quaternion.Euler
             // and may get an equivalent but different angle triple.
-            r = go.transform.eulerAngles;
+            r = obj.transform.eulerAngles;
             // Local scale is stored while position is world space; the two match only for objects
             // without a scaled parent.
-            s = go.transform.localScale;
+            s = obj.transform.localScale;
 
             if (variables != null)
             {

@@ -123,7 +123,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
             return GameInputManager.GetButton("Alt Modifier");
         }
 
-        private bool CheckMouseOverGUI()
+        private bool IsMouseOutsideGUI()
         {
             // Returns true when the pointer is not over UI, or when there is no event system.
             return CurrentEventSystem == null || !CurrentEventSystem.IsPointerOverGameObject();
@@ -140,7 +140,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
             // We don't allow any orbit type actions if the current action is not valid.
             else if (UnityEngine.Input.GetMouseButtonDown(0) || UnityEngine.Input.GetMouseButtonDown(1) || UnityEngine.Input.GetMouseButtonDown(2))
             {
-                m_CurrentActionValid = CheckMouseOverGUI();
+                m_CurrentActionValid = IsMouseOutsideGUI();
             }
             else if (transform.hasChanged)
             {
@@ -164,7 +164,7 @@ namespace Evtenix.QuibleSphere.LevelEditor
 
             if (GameInputManager.GetAxis(INPUT_MOUSE_SCROLLWHEEL) != 0 || (UnityEngine.Input.GetMouseButton(1) && GameInputManager.GetButton("Alt Modifier")))
             {
-                if (CheckMouseOverGUI())
+                if (IsMouseOutsideGUI())
                 {
                     float mouseDelta = GameInputManager.GetAxis(INPUT_MOUSE_SCROLLWHEEL);
                     // One scroll step is clamped to ±1 and then scaled, so it changes the distance

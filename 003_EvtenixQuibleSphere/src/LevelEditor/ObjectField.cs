@@ -96,14 +96,14 @@ namespace Evtenix.QuibleSphere.LevelEditor
             LevelEditor.MarkAsDirty();
         }
 
-        private void SetText(LevelEditorObject go)
+        private void SetText(LevelEditorObject levelObject)
         {
-            m_PlaceholderText.gameObject.SetActive(go == null);
-            m_Text.gameObject.SetActive(go != null);
+            m_PlaceholderText.gameObject.SetActive(levelObject == null);
+            m_Text.gameObject.SetActive(levelObject != null);
 
-            if (go != null)
+            if (levelObject != null)
             {
-                m_Text.text = go.name;
+                m_Text.text = levelObject.name;
             }
         }
     }

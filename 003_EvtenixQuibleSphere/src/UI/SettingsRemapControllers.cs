@@ -50,7 +50,7 @@ namespace Evtenix.QuibleSphere.UI
 
 		private List<Row> m_Rows = new List<Row>();
 
-		private Selectable m_FirstSelectable;
+		private Selectable m_UpperSelectable;
 		private Selectable m_BackButton;
 
 		private EventSystem m_ES;
@@ -105,10 +105,10 @@ namespace Evtenix.QuibleSphere.UI
 			UpdateManager.RemoveUpdate(this);
 		}
 
-		private bool ElementAllowedCallback(ControllerPollingInfo obj)
+		private bool ElementAllowedCallback(ControllerPollingInfo info)
 		{
 			// Escape is never accepted as a binding, so it stays free to back out of the menu.
-			return obj.keyboardKey != KeyCode.Escape;
+			return info.keyboardKey != KeyCode.Escape;
 		}
 
 		public void GameUpdate()
@@ -136,7 +136,7 @@ namespace Evtenix.QuibleSphere.UI
 		public void Initialize(Selectable upperSelectable, Selectable backButton)
 		{
 			m_ES = EventSystem.current;
-			m_FirstSelectable = upperSelectable;
+			m_UpperSelectable = upperSelectable;
 			m_BackButton = backButton;
 			InitializeUI();
 		}
@@ -318,13 +318,13 @@ namespace Evtenix.QuibleSphere.UI
 					{
 						// The first row is called with both the keyboard and controller flags;
 						// SetButtonNavigation skips a side whose button is inactive.
-						SetButtonNavigation(m_Rows[i].remapRow, null, m_Rows[i + 1].remapRow, false, m_FirstSelectable, null);
-						SetButtonNavigation(m_Rows[i].remapRow, null, m_Rows[i + 1].remapRow, true, m_FirstSelectable, null);
+						SetButtonNavigation(m_Rows[i].remapRow, null, m_Rows[i + 1].remapRow, false, m_UpperSelectable, null);
+						SetButtonNavigation(m_Rows[i].remapRow, null, m_Rows[i + 1].remapRow, true, m_UpperSelectable, null);
 					}
 					else
 					{
-						SetButtonNavigation(m_Rows[i].remapRow, null, null, false, m_FirstSelectable);
-						SetButtonNavigation(m_Rows[i].remapRow, null, null, true, m_FirstSelectable);
+						SetButtonNavigation(m_Rows[i].remapRow, null, null, false, m_UpperSelectable);
+						SetButtonNavigation(m_Rows[i].remapRow, null, null, true, m_UpperSelectable);
 					}
 				}
 				else if (i == m_Rows.Count - 1)
@@ -549,37 +549,37 @@ namespace Evtenix.QuibleSphere.UI
 		{
 			PlayerSaveData saveData = Player.GetSaveData(true);
 
-			bool saveKeyboard = false, saveGamepad = false;
+			bool skipKeyboard = false, skipGamepad = false;
 
 			// A save is written only when exactly one map of that type exists. Zero or several
 			// maps set the skip flag, because the single file per type could not hold them.
 			if (saveData.keyboardMapSaveData.Length == 0)
 			{
-				saveKeyboard = true;
+				skipKeyboard = true;
 			}
 
 			if (saveData.keyboardMapSaveData.Length > 1)
 			{
-				saveKeyboard = true;
+				skipKeyboard = true;
 			}
 
 			if (saveData.joystickMapSaveData.Length == 0)
 			{
-				saveGamepad = true;
+				skipGamepad = true;
 			}
 
 			if (saveData.joystickMapSaveData.Length > 1)
 			{
-				saveGamepad = true;
+				skipGamepad = true;
 			}
 
-			if (!saveKeyboard)
+			if (!skipKeyboard)
 			{
 				string json = saveData.keyboardMapSaveData[0].map.ToJsonString();
 				WriteData("keyboard.json", json);
 			}
 
-			if (!saveGamepad)
+			if (!skipGamepad)
 			{
 				string json = saveData.joystickMapSaveData[0].map.ToJsonString();
 				WriteData("joystick.json", json);

@@ -92,7 +92,7 @@ namespace Evtenix.QuibleSphere.UI
         /// Any change of active scene unsubscribes both static handlers, so this object no longer
         /// receives level-finished events after leaving the scene.
         /// </summary>
-        private void OnSceneChanged(Scene arg0, Scene arg1)
+        private void OnSceneChanged(Scene previous, Scene next)
         {
             OnDestroy();
         }
