@@ -18,7 +18,8 @@ namespace Tests.Game {
             Environment.SetEnvironmentVariable("HOME", Folder);
             Application.rootFolder = Path.Combine(Folder, "data");
             // What a new process starts with: no progress read yet, the keyboard as the device, a
-            // free cursor.
+            // free cursor, the engine's random numbers from their first.
+            typeof(UnityEngine.Random).GetField("s_Random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(0));
             typeof(Evtenix.QuibleSphere.Managers.ProgressManager).GetField("m_Progress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Evtenix.QuibleSphere.GameInputManager.CurrentDevice = Evtenix.QuibleSphere.InputDevice.Keyboard;
             Cursor.visible = true;

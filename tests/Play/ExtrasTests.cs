@@ -34,8 +34,10 @@ namespace Tests.Play {
             Program.Start("Trailer");
             Run("frames 60");
             Assert.Equal(new Vector3(0f, 3.5f, 0f), PlayerStats.Instance.transform.position);
-            Run("frames 300");
-            Assert.True(PlayerStats.Instance.transform.position.z > 10f);
+            // Past the trigger that fires the cannons, while the replay still sets the position: once
+            // it has run out, a cannon ball may knock the ball anywhere.
+            Run("frames 150");
+            Assert.True(PlayerStats.Instance.transform.position.z > 5f);
             Assert.Contains("cannon balls flying 1", Program.Show());
         }
 
